@@ -1,0 +1,13 @@
+using System;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public class ProfessionalOrderLineDto : OrderLineDto
+    {
+        public int? AccountId { get; set; }
+        public Guid? JobUid { get; set; }
+        public string JobName { get; set; }
+        public string JobNumber { get; set; }
+        public DateTime? Date { get; set; }
+    }
+}

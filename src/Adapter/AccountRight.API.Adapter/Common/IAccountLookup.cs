@@ -1,0 +1,9 @@
+namespace VALNEVIK.AccountRight.API.Adapter.Common
+{
+    public interface IAccountLookup : ILookup
+    {
+        bool IsHeader { get; set; }
+
+        int Type { get; set; }
+    }
+}

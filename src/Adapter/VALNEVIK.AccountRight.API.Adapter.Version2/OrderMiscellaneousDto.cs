@@ -1,0 +1,14 @@
+using System;
+using VALNEVIK.Huxley.API.Enums;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public class MiscellaneousOrderDto : OrderDto
+    {
+        public string Comment { get; set; }
+
+        public DateTime? PromisedDate { get; set; }
+
+        public DocumentAction DeliveryIntention { get; set; }
+     }
+}

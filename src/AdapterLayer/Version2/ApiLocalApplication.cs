@@ -1,0 +1,11 @@
+using VALNEVIK.Huxley.API.Core;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public class ApiLocalApplication : ApiApplicationBase
+    {
+        public ApiLocalApplication() { }
+
+        protected ApiLocalApplication(IApplication huxleyApplication) : base(huxleyApplication) { }
+    }
+}

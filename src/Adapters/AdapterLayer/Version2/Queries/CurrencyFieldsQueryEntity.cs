@@ -1,0 +1,8 @@
+namespace VALNEVIK.AccountRight.API.Adapter.Version2.Queries
+{
+    public class CurrencyFieldsQueryEntity
+    {
+        public int? RecordId { get; set; }
+        public string Code { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VALNEVIK.AccountRight.API.Adapter.Common
+{
+    public interface IJobLookup : ILookup
+    {
+        bool IsHeader { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public class StatementRepository : ReadableRepositoryEx<Statement>
+    {
+        public StatementRepository(IApiRequestLogWriter requestLogWriter) : base(new StatementQueryHelperEx(requestLogWriter), requestLogWriter)
+        {
+        }
+    }
+}

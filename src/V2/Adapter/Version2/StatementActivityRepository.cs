@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Specialized;
+using System.Net.Http;
+using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.AccountRight.API.Core.Domain;
+using VALNEVIK.AccountRight.API.Core.Interfaces;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.Accounting;
+using VALNEVIK.Huxley.RF.API.FormTemplates;
+using VALNEVIK.AccountRight.API.Adapter.Helpers;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public class StatementActivityRepository : XpsDocumentRepositoryBase4<StatementActivity,
+        ISaleEventService,ISaleEvent>,
+        IGetDocument<IApiCompanyFile>
+    {
+        public StatementActivityRepository(IApiRequestLogWriter requestLogWriter) :
+            this(requestLogWriter, new StatementInvoiceXpsCreator(new FormDataModelFactoryHelper(), requestLogWriter))
+        {
+        }
+
+        internal StatementActivityRepository(IApiRequestLogWriter requestLogWriter, IXpsCreator creator) :
+            base(new StatementRepositoryQueryHelperEx<StatementActivity>(requestLogWriter),
+                new StatementRepositoryCommandHelper<StatementActivity>(requestLogWriter, new CommandContext()), requestLogWriter, new XpsCreationDispatcher(),
+                creator, FormCategories.statements)
+        {
+        }
+
+        public override byte[] GetDocument(IApiCompanyFile context, Guid id, Uri uri)
+        {
+            UpdateXpsCreatorFromUri(uri);
+
+            return GetXps(context, id, uri, (int)InvoiceLayoutType.ServiceInvoice,
+                FormSubCategories.SalesStatementActivity, FormTemplateType.CFStatementActivityAllAccountTransactions);
+        }
+
+        internal void UpdateXpsCreatorFromUri(Uri uri)
+        {
+            var creator = (IStatementXpsCreator)XpsCreator;
+            NameValueCollection qsParser = uri.ParseQueryString();
+
+            creator.AddFinanceChargesToAmountDue =
+                Convert.ToBoolean(qsParser["addFinanceChargesToAmountDue"]);
+            creator.ToDate = Convert.ToDateTime(qsParser["toDate"]);
+            creator.FromDate = Convert.ToDateTime(qsParser["fromDate"]);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public class BillReverseInfoRepository : ReadableRepositoryEx<BillReverseInfo>
+    {
+        public BillReverseInfoRepository(IApiRequestLogWriter requestLogWriter) : base(new BillReverseInfoQueryHelperEx(requestLogWriter), requestLogWriter) { }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2.Dto
+{
+    public class CategoryLinkQueryDto
+    {
+        public int RecordId { get; set; }
+        public Guid? Uid { get; set; }
+        public string Name { get; set; }
+        public string DisplayID { get; set; }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using VALNEVIK.AccountRight.API.Adapter.Version2;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
+using VALNEVIK.Huxley.RF.API.Core.ViewModels;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public class EmployeePaymentXpsCreator : XpsCreator
+    {
+        public EmployeePaymentXpsCreator(IFormDataModelFactoryHelper queryHelper, IApiRequestLogWriter requestLogWriter) : base(queryHelper, requestLogWriter)
+        {
+        }
+
+        protected override IEnumerable<FormPrintingParams> GetFormPrintingMetadata(int recordId, int copies)
+        {
+            return new List<FormPrintingParams>
+            {
+                new FormPrintingParams(recordId) { NoOfCopies = copies }
+            };
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public class JournalTransactionHistoryCountDto
+    {
+        public int Count { get; set; }
+    }
+}

@@ -1,0 +1,56 @@
+using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
+using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
+using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
+using SD.LLBLGen.Pro.ORMSupportClasses;
+using SD.LLBLGen.Pro.QuerySpec;
+using SD.LLBLGen.Pro.QuerySpec.SelfServicing;
+using SD.LLBLGen.Pro.QuerySpec.SelfServicing.ComparisonOperators;
+using SD.LLBLGen.Pro.QuerySpec.SelfServicing.FieldCompareExtensionMethods;
+using SD.LLBLGen.Pro.QuerySpec.SelfServicing.JoinRelation;
+using SD.LLBLGen.Pro.QuerySpec.SelfServicing.Select;
+using System;
+using System.Linq.Expressions;
+
+using PayrollCategoryDeductionCalculationBasis = VALNEVIK.Huxley.API.Enums.Payroll.DeductionCalculationBasis;
+using PayrollCategoryDeductionLimit = VALNEVIK.Huxley.API.Enums.Payroll.PayrollCategoryLimit;
+using LimitBasisPeriod = VALNEVIK.Huxley.API.Enums.Payroll.PayrollLimitBasisPeriod;
+using CalculationBasisPeriod = VALNEVIK.Huxley.API.Enums.Payroll.DeductionCalculationBasisPeriod;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public class PayrollCategoryDeductionDto : PayrollCategoryDto
+    {
+        public PayrollCategoryDeductionCalculationBasis CalculationBasis { get; set; }
+
+        public decimal CalculationBasisPercentage { get; set; }
+
+        public Guid CalculationBasisPayrollCategoryUID { get; set; }
+
+        public PayrollCategoryType CalculationBasisPayrollCategoryType { get; set; }
+
+        public string CalculationBasisPayrollCategoryDescription { get; set; }
+
+        public decimal CalculationBasisAmount { get; set; }
+
+        public CalculationBasisPeriod CalculationBasisPeriod { get; set; }
+
+        public PayrollCategoryDeductionLimit LimitType { get; set; }
+
+        public decimal LimitPercentage { get; set; }
+
+        public Guid LimitPayrollCategoryUID { get; set; }
+
+        public PayrollCategoryType LimitPayrollCategoryType { get; set; }
+
+        public string LimitPayrollCategoryDescription { get; set; }
+
+        public decimal LimitAmount { get; set; }
+
+        public LimitBasisPeriod LimitPeriod { get; set; }
+      }
+}

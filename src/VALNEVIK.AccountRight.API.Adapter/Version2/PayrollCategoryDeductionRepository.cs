@@ -1,0 +1,14 @@
+using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public class PayrollCategoryDeductionRepository : ReadableRepositoryEx<PayrollCategoryDeduction>
+    {
+        public PayrollCategoryDeductionRepository(IApiRequestLogWriter requestLogWriter)
+            : base(new PayrollCategoryDeductionRepositoryQueryHelperEx(requestLogWriter), requestLogWriter)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.AccountRight.API.Core.Interfaces.DTOs;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2.PayrollEmployeePayment
+{
+    public partial class EmployeePaymentSummaryETPQueryHelper : ICustomerFormQueryHelper<EmployeePaymentSummaryETP>
+    {
+        #region ICustomerFormQueryHelper Members
+
+        public IApiRequestContext ApiRequestContext { get; set; }
+
+        #endregion
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.AccountRight.API.Core.Domain;
+using VALNEVIK.AccountRight.API.Core.Interfaces;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using VALNEVIK.Huxley.RF.API.FormTemplates;
+using VALNEVIK.Huxley.Services.API.PayrollAU.Services;
+using VALNEVIK.Huxley.Utilities.Attributes;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2.PayrollEmployeePayment
+{
+    public class EmployeePaymentSummaryFBTAmendedRepository :
+            XpsDocumentRepositoryBase4<EmployeePaymentSummaryFBTAmended, ISAPIEmployeePaymentSummaryService, IEmployeePaymentSummary>
+    {
+        public EmployeePaymentSummaryFBTAmendedRepository(IApiRequestLogWriter requestLogWriter) :
+            base(new EmployeePaymentSummaryFBTAmendedQueryHelper(),
+                 null,//use base,
+                 requestLogWriter,
+                 new XpsCreationDispatcher(),
+                 new EmployeePaymentSummaryXpsCreator(new FormDataModelFactoryHelper(), requestLogWriter),
+                 FormCategories.PaymentSummary
+                 )
+        {
+        }
+
+        protected byte[] GetXps(IApiCompanyFile context, Guid id, Uri uri)
+        {
+            return base.GetXps(context, id, uri, -1, FormSubCategories.None, FormTemplateType.PSIS);
+        }
+
+        [TraceExecution(VALNEVIK.AccountRight.API.Core.Utilities.Constants.TraceCategories.SessionState)]
+        public override byte[] GetDocument(IApiCompanyFile context, Guid id, Uri uri)
+        {
+            return GetXps(context, id, uri);
+        }
+    }
+}

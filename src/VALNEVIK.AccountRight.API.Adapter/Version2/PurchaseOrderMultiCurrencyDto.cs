@@ -1,0 +1,12 @@
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public abstract class PurchaseOrderMultiCurrencyDto: PurchaseOrderDto
+    {
+        public decimal? CachedTaxAmountForeign { get; set; }
+        public decimal? CachedAmountForeign { get; set; }
+        public decimal? AppliedToDateForeign { get; set; }
+        public decimal? BalanceDueForeign { get; set; }
+        public decimal? CurrencyExchangeRate { get; set; }
+
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2.Dto
+{
+    public class AccountLinkQueryDto
+    {
+        public int RecordId { get; set; }
+
+        public Guid Uid { get; set; }
+
+        public string Name { get; set; }
+
+        public string Identifier { get; set; }
+
+        public bool IsHeader { get; set; }
+    }
+}

@@ -1,0 +1,29 @@
+using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.AccountRight.API.Core.Interfaces.DTOs;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+using SD.LLBLGen.Pro.QuerySpec;
+using System;
+using System.Linq;
+
+namespace  VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    internal class EmployeePaymentRepositoryQueryHelperEx : ICustomerFormQueryHelper<EmployeePayment>
+    {
+        public int? GetPrimaryKeyValue(ApiCompanyFile accountRightCompanyFile, string surrogateKey)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IQueryable<EmployeePayment> GetEntities(ApiCompanyFile apiCompanyFile, System.Web.Http.OData.Query.ODataQueryOptions options = null)
+        {
+            throw new NotImplementedException();
+        }
+
+        public EmployeePayment GetEntity(ApiCompanyFile apiCompanyFile, Guid id, System.Web.Http.OData.Query.ODataQueryOptions options = null)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IApiRequestContext ApiRequestContext { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
+using VALNEVIK.AccountRight.API.Core.Interfaces;
+
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.RF.API.FormTemplates;
+using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters;
+using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
+using System;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public class PurchaseQuoteProfessionalRepository : PurchaseQuoteRepositoryBase<PurchaseQuoteProfessional>
+    {
+        public PurchaseQuoteProfessionalRepository(IApiRequestLogWriter requestLogWriter) : base(
+            new PurchaseQuoteRepositoryQueryHelperEx<PurchaseQuoteProfessional>(requestLogWriter), null,
+            requestLogWriter, FormPurchaseType.ProfessionalQuote)
+        {
+        }
+
+        public override byte[] GetDocument(IApiCompanyFile context, Guid id, Uri uri)
+        {
+            return
+                GetXps(context, id, uri, PurchaseLayoutType.Professional, FormSubCategories.PurchaseQuoteProfessional,
+                    FormTemplateType.PurchaseQuoteProfessional);
+        }
+    }
+}
