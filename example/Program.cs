@@ -1,19 +1,113 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using Autofac;
+using Autofac.Core;
+using Newtonsoft.Json;
+using NLog;
+using VALNEVIK.AccountRight.API.Core.Interfaces;
+using VALNEVIK.AccountRight.API.Core.Interfaces.DTOs;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 
 namespace VALNEVIK.AccountRight.API.Example
 {
-    // The API service's part, and no more: a container with the adapter's module.
+    /// <summary>
+    /// The API service's part, and no more: a container with one adapter module, a company file opened and
+    /// logged in to, and one call of the repository registered for a contract.
+    /// </summary>
     public static class Program
     {
+        private const string Usage = "usage: example 1|2 <company file> <user> <password> <contract> [<query> | get <id> | save <json file> | delete <id>]";
+
         public static int Main(string[] args)
         {
-            var builder = new ContainerBuilder();
-            using (builder.Build())
+            if (args.Length < 5)
             {
-                Console.Error.WriteLine("usage: example 1|2 <company file> <user> <password> <contract> [<id>|<query>]");
+                Console.Error.WriteLine(Usage);
                 return 2;
             }
+
+            try
+            {
+                var builder = new ContainerBuilder();
+                builder.RegisterModule(args[0] == "1" ? new Adapter.Version1.HuxleyAdapterModule() : throw new ArgumentException("Only API version 1 is built yet"));
+                builder.RegisterType<StandardErrorLogWriter>().As<IApiRequestLogWriter>();
+
+                using (var container = builder.Build())
+                using (var companyFile = container.Resolve<ICompanyFileInstantiator>().CreateCompanyFileInstance(
+                           new CompanyFileConnectionContext { DatabaseName = args[1], Username = args[2], Password = args[3] }))
+                {
+                    if (companyFile == null)
+                    {
+                        throw new InvalidOperationException($"The user {args[2]} could not log in to {args[1]}");
+                    }
+
+                    var result = Call(container, companyFile, args[0], args[4], args.Skip(5).ToArray());
+                    Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented));
+                }
+
+                return 0;
+            }
+            catch (Exception e)
+            {
+                var error = e is TargetInvocationException ? e.InnerException : e;
+                Console.Error.WriteLine($"{error.GetType().Name}: {error.Message}");
+                return 1;
+            }
+        }
+
+        private static object Call(IContainer container, IApiCompanyFile companyFile, string version, string contract, string[] action)
+        {
+            var contractType = typeof(IApiCompanyFile).Assembly.GetTypes()
+                .SingleOrDefault(t => t.Namespace == $"VALNEVIK.AccountRight.API.Version{version}.Contracts" && t.Name == contract)
+                ?? throw new ArgumentException($"No contract {contract} in version {version}");
+
+            var service = container.ComponentRegistry.Registrations
+                .SelectMany(r => r.Services.OfType<TypedService>())
+                .Select(s => s.ServiceType)
+                .FirstOrDefault(t => t.IsGenericType && t.GetGenericArguments().Length == 3 && t.GetGenericArguments()[1] == contractType)
+                ?? throw new ArgumentException($"No repository is registered for {contract}");
+            var repository = container.Resolve(service);
+
+            var verb = action.Length > 1 ? action[0] : "list";
+            if ((verb == "save" || verb == "delete") && container.Resolve<ICompanyFileLicenceRepository<IApiCompanyFile>>().IsReadOnly(companyFile))
+            {
+                throw new InvalidOperationException("The company file is read-only: its licence does not allow writes");
+            }
+
+            switch (verb)
+            {
+                case "get":
+                    return Invoke(service, repository, "Get", companyFile, action[1]);
+                case "save":
+                    var instance = JsonConvert.DeserializeObject(File.ReadAllText(action[1]), contractType);
+                    return Invoke(service, repository, "Save", companyFile, instance, null);
+                case "delete":
+                    Invoke(service, repository, "Delete", companyFile, action[1]);
+                    return new { Deleted = action[1] };
+                default:
+                    return ((System.Collections.IEnumerable)Invoke(service, repository, "GetRange", companyFile, null)).Cast<object>().ToList();
+            }
+        }
+
+        private static object Invoke(Type service, object repository, string name, params object[] arguments)
+        {
+            var method = new[] { service }.Concat(service.GetInterfaces())
+                .SelectMany(i => i.GetMethods())
+                .First(m => m.Name == name && m.GetParameters().Length == arguments.Length);
+            return method.Invoke(repository, arguments);
+        }
+
+        private class StandardErrorLogWriter : IApiRequestLogWriter
+        {
+            public IApiRequestContext ApiRequestContext { get; set; }
+
+            public void LogInformation(string message) => Console.Error.WriteLine("info: " + message);
+
+            public void LogWarning(string message) => Console.Error.WriteLine("warning: " + message);
+
+            public void LogError(LogLevel logLevel, string message, Exception exception) => Console.Error.WriteLine($"{logLevel}: {message} {exception?.Message}");
         }
     }
 }

@@ -13,7 +13,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
         {
             var licence = GetValidAccountRightCompanyFile(companyFile).CompanyFile.Licence;
 
-            return Extensions.IsReadOnly(licence.ReadOnlyStatus) || licence.NextCheckDate.Date - DateUtility.TodayForClient() < TimeSpan.Zero;
+            return licence.ReadOnlyStatus.IsReadOnly() || licence.NextCheckDate.Date - DateUtility.TodayForClient() < TimeSpan.Zero;
         }
 
         public string GetSerialNumber(IApiCompanyFile companyFile)

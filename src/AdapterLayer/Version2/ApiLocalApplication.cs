@@ -1,6 +1,6 @@
 using VALNEVIK.Huxley.API.Core;
 
-namespace VALNEVIK.AccountRight.API.Adapter.Version2
+namespace VALNEVIK.AccountRight.API.Adapter.Common
 {
     public class ApiLocalApplication : ApiApplicationBase
     {

@@ -4,7 +4,7 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 
-namespace VALNEVIK.AccountRight.API.Adapter.Version2
+namespace VALNEVIK.AccountRight.API.Adapter
 {
     public static class GeneralHuxleyValidationTranslator
     {

@@ -6,10 +6,10 @@ using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Utilities.Diagnostics;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Utilities;
+using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Utilities.Reflection;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using System.Web.Http.OData.Query;
-using VALNEVIK.AccountRight.API.Core.Exceptions.OData;
 using SD.LLBLGen.Pro.QuerySpec;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
@@ -40,7 +40,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
         where THuxleyLLBLEntity : EntityBase2
         where TApiEntity : class, IEntity<string>
     {
-        public abstract DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey);
+        public virtual DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
+        {
+            var primaryKey = Activator.CreateInstance<THuxleyLLBLEntity>().PrimaryKeyFields[0];
+            return new QueryFactory().Create().Select(() => new QueryEntity { RecordId = primaryKey.ToValue<int?>() }).Where(GetSelectedItemPredicate(surrogateKey));
+        }
         public abstract Func<THuxleyLLBLEntity, ApiCompanyFile, TApiEntity> MapHuxleyLLBLEntityToApiEntity { get; }
         public abstract EntityQuery<THuxleyLLBLEntity> GetApiEntityQuery();
         public abstract IPredicate GetSelectedItemPredicate(string id);

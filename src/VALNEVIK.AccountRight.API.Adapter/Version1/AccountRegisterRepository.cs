@@ -1,5 +1,4 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Common.AccountRegister;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version1.Contracts;
 using VALNEVIK.Huxley.API.Core;

@@ -3,6 +3,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version1
     using VALNEVIK.AccountRight.API.Adapter.Common;
     using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
     using VALNEVIK.AccountRight.API.Version1.Contracts;
+    using VALNEVIK.Huxley.API.Entities;
     using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
     using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
     using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;

@@ -1,7 +1,6 @@
 namespace VALNEVIK.AccountRight.API.Adapter.Version1
 {
     using VALNEVIK.AccountRight.API.Adapter.Common;
-    using VALNEVIK.AccountRight.API.Adapter.Verison1;
     using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
     using VALNEVIK.AccountRight.API.Version1.Contracts;
     using VALNEVIK.Huxley.API;

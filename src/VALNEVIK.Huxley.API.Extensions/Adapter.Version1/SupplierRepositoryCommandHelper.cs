@@ -45,7 +45,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version1
             }
             else
             {
-                var taxCode = taxRepository.GetTaxCode(apiEntity.TaxCodeId, a => a.TaxCodeId);
+                var taxCode = taxRepository.GetTaxCode<Supplier>(apiEntity.TaxCodeId, a => a.TaxCodeId);
                 supplier.BuyingDetails.TaxCodeId = taxCode.Id;
             }
 
@@ -55,7 +55,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version1
             }
             else
             {
-                var taxCode = taxRepository.GetTaxCode(apiEntity.FreightTaxCodeId, a => a.FreightTaxCodeId);
+                var taxCode = taxRepository.GetTaxCode<Supplier>(apiEntity.FreightTaxCodeId, a => a.FreightTaxCodeId);
                 supplier.BuyingDetails.FreightTaxCodeId = taxCode.Id;
             }
 

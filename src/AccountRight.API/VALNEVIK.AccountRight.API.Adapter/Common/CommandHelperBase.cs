@@ -9,6 +9,7 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
+using Severity = VALNEVIK.Huxley.API.Core.Validation.Severity;
 using VALNEVIK.Huxley.API.Services.Core;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
@@ -117,7 +118,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
 
         public virtual TApiEntity UpdateByUid(IApiCompanyFile companyFile, TApiEntity apiEntity, int primaryKey, Func<IApiCompanyFile, string, TApiEntity> getEntityFromSurrogateKeyFunc, params object[] args)
         {
-            return companyFile.ExecuteOperation(accountRightCompanyFile => UpdateInternalByUid(companyFile, accountRightCompanyFile, apiEntity, primaryKey, getEntityFromSurrogateKeyFunc, args));
+            return companyFile.ExecuteOperation(accountRightCompanyFile => UpdateInternal(companyFile, accountRightCompanyFile, apiEntity, primaryKey, getEntityFromSurrogateKeyFunc, args));
         }
 
         protected abstract string GetIdFromAggregate(THuxleyAggregate huxleyAggregate);

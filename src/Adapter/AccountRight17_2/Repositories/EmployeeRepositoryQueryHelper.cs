@@ -8,7 +8,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version1
     using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
     using VALNEVIK.AccountRight.API.Version1.Contracts;
     using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Utilities;
-    using VALNEVIK.Huxley.Domain.LLBLGen.CollectionClasses;
     using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
     using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
     using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;

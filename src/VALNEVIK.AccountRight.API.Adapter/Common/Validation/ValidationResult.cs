@@ -3,6 +3,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common.Validation
     #region
 
     using System;
+    using VALNEVIK.AccountRight.API.Core.Base;
     using VALNEVIK.AccountRight.API.Core.Domain;
     using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
     using Huxley = VALNEVIK.Huxley.API.Core.Validation;

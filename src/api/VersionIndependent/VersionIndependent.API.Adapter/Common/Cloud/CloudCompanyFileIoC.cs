@@ -1,7 +1,5 @@
 using System;
-using Amazon.KinesisFirehose;
 using Autofac;
-using Huxley.Cloud.Configuration;
 using VALNEVIK.Huxley.BusinessLayer;
 using VALNEVIK.Huxley.Cloud.Configuration;
 using VALNEVIK.Huxley.Utilities.DataPlatformTelemetry;

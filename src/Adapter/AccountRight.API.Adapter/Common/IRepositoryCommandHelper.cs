@@ -1,0 +1,20 @@
+using VALNEVIK.AccountRight.API.Core.Domain;
+using VALNEVIK.AccountRight.API.Core.Interfaces;
+using VALNEVIK.Huxley.API.Core;
+using System;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Common
+{
+	public interface IRepositoryCommandHelper<TIHuxleyAggregate, TApiEntity, out TIHuxleyAggregateService>
+		where TIHuxleyAggregate : IAggregateRoot
+		where TApiEntity : class, IEntity<string>
+	{
+		TApiEntity Insert(IApiCompanyFile companyFile, TApiEntity apiEntity,
+			Func<IApiCompanyFile, string, TApiEntity> getEntityFromSurrogateKeyFunc, Func<TIHuxleyAggregateService, TIHuxleyAggregate> newItemFactory = null, params object[] args);
+
+		TApiEntity Update(IApiCompanyFile companyFile, TApiEntity apiEntity,
+			int primaryKey, Func<IApiCompanyFile, string, TApiEntity> getEntityFromSurrogateKeyFunc, params object[] args);
+
+		void Delete(IApiCompanyFile companyFile, string surrogateKey, IRepositoryQueryHelper queryHelper);
+	}
+}

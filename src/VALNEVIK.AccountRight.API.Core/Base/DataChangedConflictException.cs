@@ -1,0 +1,16 @@
+using System;
+using VALNEVIK.AccountRight.API.Core.Interfaces;
+
+namespace VALNEVIK.AccountRight.API.Core.Base
+{
+    /// <summary>
+    /// Raised when a write is based on a row version that another user has since changed.
+    /// </summary>
+    public class DataChangedConflictException : Exception, IDataChangedConflictException
+    {
+        public DataChangedConflictException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,36 @@
+namespace VALNEVIK.AccountRight.API.Core.Base
+{
+    /// <summary>
+    /// An error reported to the API caller: a numeric code, a name, a message and details such as the property at fault.
+    /// </summary>
+    public class Error
+    {
+        public int ErrorCode { get; set; }
+
+        public string Name { get; set; }
+
+        public string Message { get; set; }
+
+        public string AdditionalDetails { get; set; }
+
+        public Severity Severity { get; set; }
+
+        public static Error CreateError(int code, string name = null, string message = null, string additionalDetails = null, Severity severity = Severity.Error)
+        {
+            return new Error
+            {
+                ErrorCode = code,
+                Name = name,
+                Message = message,
+                AdditionalDetails = additionalDetails,
+                Severity = severity
+            };
+        }
+
+        public override string ToString()
+        {
+            var text = $"{ErrorCode} {Name}: {Message}";
+            return string.IsNullOrEmpty(AdditionalDetails) ? text : $"{text} ({AdditionalDetails})";
+        }
+    }
+}

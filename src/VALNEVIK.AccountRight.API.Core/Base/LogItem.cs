@@ -1,0 +1,8 @@
+namespace VALNEVIK.AccountRight.API.Core.Base
+{
+    public enum LogItem
+    {
+        HuxleyValidationError,
+        Validation
+    }
+}

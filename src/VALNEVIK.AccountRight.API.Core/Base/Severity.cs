@@ -1,0 +1,10 @@
+namespace VALNEVIK.AccountRight.API.Core.Base
+{
+    public enum Severity
+    {
+        Error = 0,
+        Warning = 1,
+        Information = 2,
+        Caution = 3
+    }
+}

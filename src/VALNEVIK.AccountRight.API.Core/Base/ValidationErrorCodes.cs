@@ -1,0 +1,20 @@
+namespace VALNEVIK.AccountRight.API.Core.Base
+{
+    public enum ValidationErrorCodes
+    {
+        VALNEVIK0400 = 400,
+        VALNEVIK0401 = 401,
+        VALNEVIK0600 = 600,
+        VALNEVIK0601 = 601,
+        VALNEVIK0700 = 700,
+        E1000PropertyNotSortableFilterable = 1000,
+        InvalidValue = 4000,
+        ValueIsInvalid = 4001,
+        ReferenceIsInvalid = 4002,
+        TaxCodeNotFound = 4003,
+        StringLengthExceeded = 4004,
+        HuxleyError = 4100,
+        ApprovableTimeExceptionIdRequired = 4101,
+        UnpaidBalanceShippingCharge = 4102
+    }
+}

@@ -1,0 +1,34 @@
+using VALNEVIK.AccountRight.API.Core.Domain;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
+
+namespace VALNEVIK.AccountRight.API.Core.Base
+{
+    /// <summary>
+    /// One validation failure, carrying the <see cref="Base.Error"/> reported to the API caller.
+    /// </summary>
+    public class ValidationResult : IValidationResult
+    {
+        public const string ValidationErrorName = "ValidationError";
+
+        private const string UnknownPropertyName = "<< Unknown Property Name >>";
+
+        public ValidationResult(Error error)
+        {
+            error.EnsureArgumentNotNull(nameof(error));
+            Error = error;
+        }
+
+        public ValidationResult(ValidationErrorCodes errorCode, string propertyName)
+            : this(Error.CreateError((int)errorCode, ValidationErrorName, errorCode.ToString(), propertyName ?? UnknownPropertyName))
+        {
+        }
+
+        public Error Error { get; }
+
+        public string Name => Error.Name;
+
+        public string Message => Error.Message;
+
+        public override string ToString() => Error.ToString();
+    }
+}

@@ -1,0 +1,7 @@
+namespace VALNEVIK.AccountRight.API.Core.Interfaces
+{
+    public enum ResourceNotFoundErrorCode
+    {
+        EntityIdInvalid = 3000
+    }
+}

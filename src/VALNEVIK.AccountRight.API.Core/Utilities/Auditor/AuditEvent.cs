@@ -1,0 +1,8 @@
+namespace VALNEVIK.AccountRight.API.Core.Utilities.Auditor
+{
+    public enum AuditEvent
+    {
+        Success,
+        Failure
+    }
+}

@@ -1,0 +1,33 @@
+namespace VALNEVIK.AccountRight.API.Version1.Contracts
+{
+    public class Address
+    {
+        public int Index { get; set; }
+
+        public string Street { get; set; }
+
+        public string City { get; set; }
+
+        public string State { get; set; }
+
+        public string PostCode { get; set; }
+
+        public string Country { get; set; }
+
+        public string Phone1 { get; set; }
+
+        public string Phone2 { get; set; }
+
+        public string Phone3 { get; set; }
+
+        public string Fax { get; set; }
+
+        public string Email { get; set; }
+
+        public string Website { get; set; }
+
+        public string ContactName { get; set; }
+
+        public string Salutation { get; set; }
+    }
+}

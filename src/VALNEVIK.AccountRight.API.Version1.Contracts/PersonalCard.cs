@@ -1,0 +1,6 @@
+namespace VALNEVIK.AccountRight.API.Version1.Contracts
+{
+    public class PersonalCard : Contact
+    {
+    }
+}

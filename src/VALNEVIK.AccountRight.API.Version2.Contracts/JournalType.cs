@@ -1,0 +1,12 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    public enum JournalType
+    {
+        ManualJournal,
+        CashReceipt,
+        CashDisbursement,
+        Sales,
+        Purchases,
+        Write_off
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for Huxley's API enumerations in VALNEVIK.Huxley.API (account types, source journals).
+namespace VALNEVIK.Huxley.API
+{
+    /// <summary>Account type; the number is the first digit of an account's display id (e.g. 1-1100).</summary>
+    public enum AccountType
+    {
+        Asset = 1,
+        Liability = 2,
+        Equity = 3,
+        Income = 4,
+        CostOfSales = 5,
+        Expense = 6,
+        OtherIncome = 8,
+        OtherExpense = 9
+    }
+
+    public enum SourceJournalType
+    {
+        General = 1,
+        Payment = 2,
+        Receipt = 3,
+        Sale = 4,
+        Purchase = 5,
+        Inventory = 6,
+        WriteOff = 7
+    }
+}

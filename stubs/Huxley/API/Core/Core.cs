@@ -1,0 +1,83 @@
+// Stand-in for Huxley's core API: the application, a company file, its connection, and business objects.
+using System;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Security.Licensing;
+
+namespace VALNEVIK.Huxley.API.Core
+{
+    public interface IHuxleyConfigurationSettings
+    {
+        bool SqlExpressAllowed { get; }
+
+        TimeSpan LoginSessionExpiryInterval { get; }
+    }
+
+    public interface IApplication
+    {
+        IHuxleyConfigurationSettings ConfigurationSettings { get; }
+
+        /// <summary>A business service of the type working on the company file.</summary>
+        T CreateService<T>(ICompanyFile companyFile);
+
+        CompanyFileUsabilityResult CompanyFileCanBeUsed(ICompanyFile companyFile, int applicationFeatureSetMask);
+    }
+
+    public sealed class CompanyFileUsabilityResult
+    {
+        public CompanyFileUsabilityResult(int applicationFeatureSetMask, int companyFileFeatureSetMask)
+        {
+            ApplicationFeatureSetMask = applicationFeatureSetMask;
+            CompanyFileFeatureSetMask = companyFileFeatureSetMask;
+        }
+
+        public int ApplicationFeatureSetMask { get; }
+
+        public int CompanyFileFeatureSetMask { get; }
+
+        /// <summary>Usable when the file needs no feature the application lacks.</summary>
+        public bool IsUsable => (CompanyFileFeatureSetMask & ~ApplicationFeatureSetMask) == 0;
+    }
+
+    /// <summary>Where a company file lives: for a local file, the folder (DataSource) and the file name (Database).</summary>
+    public interface IConnection
+    {
+        string DataSource { get; }
+
+        string Database { get; }
+    }
+
+    public interface ICompanyFile : IDisposable
+    {
+        IApplication Application { get; }
+
+        IConnection Connection { get; }
+
+        IUser CurrentUser { get; }
+
+        ILicence Licence { get; }
+
+        IProductProfile ProductProfile { get; }
+
+        bool Login(string userName, string password);
+
+        bool Login(string myDotUserName);
+
+        bool LoginSystemUser(string userName);
+
+        bool LoginTpaUser(string userName, string password);
+    }
+
+    public interface IBusinessObject
+    {
+        /// <summary>The record id (RecordId of the object's row); 0 until the object is saved.</summary>
+        int Id { get; }
+
+        /// <summary>The row version: changes on every save.</summary>
+        byte[] ChangeCtr { get; set; }
+    }
+
+    public interface IAggregateRoot : IBusinessObject
+    {
+    }
+}

@@ -1,0 +1,107 @@
+// Stand-in for Huxley's card business objects: a card (contact) and its customer, supplier, employee and personal kinds.
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.ValueObjects;
+
+namespace VALNEVIK.Huxley.API.Entities
+{
+    public interface ICard : IAggregateRoot
+    {
+        /// <summary>The card id the user enters (CardIdentifier).</summary>
+        string Identifier { get; set; }
+
+        bool IsIndividual { get; set; }
+
+        /// <summary>The last name of an individual.</summary>
+        string Name { get; set; }
+
+        /// <summary>The first name of an individual.</summary>
+        string Name2 { get; set; }
+
+        string CompanyName { get; set; }
+
+        bool IsVisible { get; set; }
+
+        string Notes { get; set; }
+
+        /// <summary>The card's addresses by address index (1 to 5).</summary>
+        IDictionary<int, IAddress> Addresses { get; }
+    }
+
+    public interface ICustomer : ICard
+    {
+        ICustomerSellingDetails SellingDetails { get; }
+    }
+
+    public interface ISupplier : ICard
+    {
+        ISupplierBuyingDetails BuyingDetails { get; }
+
+        /// <summary>The supplier as a card.</summary>
+        ICard Card { get; }
+    }
+
+    public interface IEmployee : ICard
+    {
+    }
+
+    public interface IPersonal : ICard
+    {
+    }
+
+    public interface ICustomerSellingDetails
+    {
+        /// <summary>Tax code record id; 0 for none.</summary>
+        int TaxCodeId { get; set; }
+
+        /// <summary>Freight tax code record id; 0 for none.</summary>
+        int FreightTaxCodeId { get; set; }
+
+        AustralianBusinessNumber ABN { get; }
+
+        Money CreditLimit { get; }
+
+        bool IsOnHold { get; set; }
+
+        decimal VolumeDiscountRate { get; set; }
+
+        bool UseCustomerTaxCode { get; set; }
+
+        string Memo { get; set; }
+
+        FormLayout InvoiceLayout { get; set; }
+
+        Money BillingRate { get; }
+
+        string PrintedForm { get; set; }
+
+        string TaxIdNumber { get; set; }
+    }
+
+    public interface ISupplierBuyingDetails
+    {
+        /// <summary>Tax code record id; 0 for none.</summary>
+        int TaxCodeId { get; set; }
+
+        /// <summary>Freight tax code record id; 0 for none.</summary>
+        int FreightTaxCodeId { get; set; }
+
+        AustralianBusinessNumber ABN { get; }
+
+        Money CreditLimit { get; }
+
+        decimal VolumeDiscountRate { get; set; }
+
+        bool UseSupplierTaxCode { get; set; }
+
+        string Memo { get; set; }
+
+        FormLayout PurchaseLayout { get; set; }
+
+        Money BillingRate { get; }
+
+        string PrintedForm { get; set; }
+
+        string TaxIdNumber { get; set; }
+    }
+}

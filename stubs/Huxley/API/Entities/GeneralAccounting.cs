@@ -1,0 +1,61 @@
+// Stand-in for Huxley's general accounting event (a general journal), its lines and their tax.
+using System;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.ValueObjects;
+
+namespace VALNEVIK.Huxley.API.Entities
+{
+    public interface IGeneralAccountingEvent : IAggregateRoot
+    {
+        /// <summary>The journal number (BusinessEvent.Description); a blank one gets the next free number.</summary>
+        string EventId { get; set; }
+
+        DateTime DateOccurred { get; set; }
+
+        string Memo { get; set; }
+
+        bool DateOccurredIs13Period { get; set; }
+
+        /// <summary>Category record id; null for none.</summary>
+        int? CategoryId { get; set; }
+
+        IList<IGeneralAccountingEventLine> Lines { get; }
+    }
+
+    public interface IGeneralAccountingEventLine : IBusinessObject
+    {
+        /// <summary>The tax exclusive amount.</summary>
+        Money Amount { get; }
+
+        bool IsCredit { get; set; }
+
+        string Description { get; set; }
+
+        /// <summary>Account record id.</summary>
+        int? AccountId { get; set; }
+
+        /// <summary>Job record id; null for none.</summary>
+        int? JobId { get; set; }
+
+        /// <summary>The tax of the line; null for a line without a tax code.</summary>
+        ITaxTransaction TaxTransaction { get; }
+    }
+
+    public interface ITaxTransaction
+    {
+        int? TaxCodeId { get; }
+
+        /// <summary>True when the tax is reported as collected (sales), false as paid (purchases).</summary>
+        bool IsCollected { get; }
+
+        IList<ITaxTransactionComponent> Component { get; }
+    }
+
+    public interface ITaxTransactionComponent
+    {
+        int? TaxCodeId { get; }
+
+        Money Amount { get; }
+    }
+}

@@ -1,0 +1,62 @@
+// Stand-in for Huxley's tax code business object and its type, stored as the company file's tax code type number.
+using System;
+using VALNEVIK.Huxley.API.Core;
+
+namespace VALNEVIK.Huxley.API.Entities
+{
+    /// <summary>
+    /// A tax code type number (TaxCode.TaxCodeType); any enumeration value of a tax code type converts to it.
+    /// 1 is a sales tax such as GST, 7 is a withholding (PAYG) tax, whose amounts are stored negative.
+    /// </summary>
+    public struct TaxCodeType : IEquatable<TaxCodeType>
+    {
+        public static readonly TaxCodeType Sale = new TaxCodeType(1);
+
+        public static readonly TaxCodeType PaygTax = new TaxCodeType(7);
+
+        public TaxCodeType(int value)
+        {
+            Value = value;
+        }
+
+        public int Value { get; }
+
+        public static implicit operator TaxCodeType(Enum codeType) => new TaxCodeType(codeType == null ? 0 : Convert.ToInt32(codeType));
+
+        public static implicit operator TaxCodeType(int value) => new TaxCodeType(value);
+
+        public static explicit operator int(TaxCodeType codeType) => codeType.Value;
+
+        public static bool operator ==(TaxCodeType a, TaxCodeType b) => a.Value == b.Value;
+
+        public static bool operator !=(TaxCodeType a, TaxCodeType b) => a.Value != b.Value;
+
+        public bool Equals(TaxCodeType other) => Value == other.Value;
+
+        public override bool Equals(object obj) => obj is TaxCodeType other && Equals(other);
+
+        public override int GetHashCode() => Value;
+
+        public override string ToString() => Value.ToString();
+    }
+
+    public interface ITaxCode : IAggregateRoot
+    {
+        string Code { get; set; }
+
+        string Description { get; set; }
+
+        TaxCodeType CodeType { get; set; }
+
+        /// <summary>The rate in percent.</summary>
+        double Rate { get; set; }
+
+        /// <summary>Record id of the account the tax collected goes to; null for none.</summary>
+        int? CollectedAccountId { get; set; }
+
+        /// <summary>Record id of the account the tax paid goes to; null for none.</summary>
+        int? PaidAccountId { get; set; }
+
+        decimal Threshold { get; set; }
+    }
+}

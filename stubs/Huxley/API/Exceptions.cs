@@ -1,0 +1,66 @@
+// Stand-in for Huxley's API exceptions and exception codes that the adapter catches and translates.
+using System;
+
+namespace VALNEVIK.Huxley.API
+{
+    public enum ExceptionCode
+    {
+        huxleyError_None = 0,
+        huxleyError_DataChangedConflict,
+        huxleyError_NotValidLayoutAmount,
+        huxleyError_RecordNotFound,
+        huxleyError_Security,
+        huxleyError_SessionTimeout
+    }
+
+    /// <summary>The application-level names of exception codes.</summary>
+    public static class HuxleyApplicationExceptionCode
+    {
+        public const ExceptionCode ValidationErrorDataChanged = ExceptionCode.huxleyError_DataChangedConflict;
+    }
+
+    public class HuxleyException : Exception
+    {
+        public HuxleyException(ExceptionCode exceptionCode, string message)
+            : base(message)
+        {
+            ExceptionCode = exceptionCode;
+        }
+
+        public ExceptionCode ExceptionCode { get; }
+    }
+
+    /// <summary>Raised when the company file data cannot be read or written as asked.</summary>
+    public class HuxleyDataException : HuxleyException
+    {
+        public HuxleyDataException(ExceptionCode exceptionCode, string message)
+            : base(exceptionCode, message)
+        {
+        }
+    }
+
+    /// <summary>Raised when a record was changed or deleted by someone else since it was read (stale ChangeCtr).</summary>
+    public class HuxleyDataChangedConflictException : HuxleyDataException
+    {
+        public HuxleyDataChangedConflictException(string message)
+            : base(ExceptionCode.huxleyError_DataChangedConflict, message)
+        {
+        }
+    }
+
+    public class HuxleySecurityException : HuxleyException
+    {
+        public HuxleySecurityException(string message)
+            : base(ExceptionCode.huxleyError_Security, message)
+        {
+        }
+    }
+
+    public class HuxleySessionTimeoutException : HuxleyException
+    {
+        public HuxleySessionTimeoutException()
+            : base(ExceptionCode.huxleyError_SessionTimeout, "The login session has expired.")
+        {
+        }
+    }
+}

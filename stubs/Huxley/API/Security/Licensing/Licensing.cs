@@ -1,0 +1,27 @@
+// Stand-in for Huxley's licensing: the licence of a company file. The stand-in's licence is never valid, so a
+// company file always reports read-only (see BusinessLayer/CompanyFileLicence.cs); nothing changes that.
+using System;
+
+namespace VALNEVIK.Huxley.API.Security.Licensing
+{
+    public enum ReadOnlyStatus
+    {
+        NotReadOnly = 0,
+        ReadOnlyNotActivated = 1,
+        ReadOnlyExpired = 2
+    }
+
+    public interface ILicence
+    {
+        ReadOnlyStatus ReadOnlyStatus { get; }
+
+        DateTime NextCheckDate { get; }
+
+        string SerialNumber { get; }
+    }
+
+    public static class Extensions
+    {
+        public static bool IsReadOnly(this ReadOnlyStatus status) => status != ReadOnlyStatus.NotReadOnly;
+    }
+}

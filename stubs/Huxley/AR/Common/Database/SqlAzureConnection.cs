@@ -1,0 +1,21 @@
+// Stand-in for AccountRight's SQL Azure connection (the connection of a cloud company file): none can be made here.
+using System;
+using VALNEVIK.Huxley.API.Core;
+
+namespace AR.Common.Database
+{
+    public sealed class SqlAzureConnection : IConnection
+    {
+        private const string Unavailable = "SQL Azure company files cannot be reached here.";
+
+        private SqlAzureConnection()
+        {
+        }
+
+        public string ConnectionString => throw new NotSupportedException(Unavailable);
+
+        public string DataSource => throw new NotSupportedException(Unavailable);
+
+        public string Database => throw new NotSupportedException(Unavailable);
+    }
+}

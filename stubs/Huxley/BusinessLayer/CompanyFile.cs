@@ -1,0 +1,274 @@
+// Stand-in for Huxley's company file: a JSON company file opened through CompanyFileStore, logged in from its users.
+//
+// Rows the stand-in reads besides the adapter's entities (plain names of its own):
+//   "User":            {"UserId": 1, "Name": "Administrator", "Password": "", "RoleIds": [1], "MyDotUserName": null}
+//                      (user names compare ignoring case, passwords exactly; a missing password is "")
+//   "RoleEntitlement": {"RoleId": 1, "SystemEntitlement": "Sales", "IsReadOnly": false}
+//   "FileProfile":     {"ComplianceRegion": "AU", "FeatureSetMask": 0}   (one row; no row: AU, mask 0)
+//   "Licence":         {"SerialNumber": "...", "NextCheckDate": "2026-01-01"} (one row; the licence is never valid)
+//   "CompanyPreference": {"UseMultiCurrency": false}                      (one row)
+//   "Currency":        {"CurrencyCode": "AUD", "IsLocalCurrency": true}
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Security.Licensing;
+using VALNEVIK.Huxley.Data;
+using VALNEVIK.Huxley.Services.API;
+using VALNEVIK.Huxley.Services.API.Entities;
+using VALNEVIK.Huxley.Utilities.Context;
+using VALNEVIK.Huxley.Utilities.Extensions;
+
+namespace VALNEVIK.Huxley.BusinessLayer
+{
+    /// <summary>Resolves the services a company file uses.</summary>
+    public interface IIocContainer
+    {
+        T Resolve<T>() where T : class;
+    }
+
+    public class CompanyFile : ICompanyFile, ISAPICompanyFile, IIntCompanyFile
+    {
+        private readonly ISAPIFileProfile _fileProfile;
+        private bool _disposed;
+
+        public CompanyFile(
+            IApplication application,
+            IConnection connection,
+            IServiceContext serviceContext,
+            IIocContainer iocContainer,
+            ISAPIFileProfile fileProfile,
+            string clientApplicationName,
+            string clientApplicationVersion,
+            UIAccessFlag uiAccessFlag,
+            Guid? userAuthenticationId)
+        {
+            Application = application ?? throw new ArgumentNullException(nameof(application));
+            Connection = connection ?? throw new ArgumentNullException(nameof(connection));
+            ServiceContext = serviceContext;
+            IocContainer = iocContainer;
+            Store = CompanyFileStore.Open(Path.Combine(connection.DataSource, connection.Database));
+            _fileProfile = fileProfile ?? new Repositories.FileProfileRepository().GetCompanyFileProfile(Store);
+            ProductProfile = new ProductProfile(_fileProfile.ComplianceRegion);
+            Licence = new CompanyFileLicence(Store);
+        }
+
+        public IApplication Application { get; }
+
+        public IConnection Connection { get; }
+
+        public IServiceContext ServiceContext { get; }
+
+        public IIocContainer IocContainer { get; }
+
+        /// <summary>The rows of the company file.</summary>
+        public CompanyFileStore Store { get; }
+
+        public ISAPIFileProfile FileProfile => _fileProfile;
+
+        public IProductProfile ProductProfile { get; }
+
+        public ILicence Licence { get; }
+
+        public IUser CurrentUser { get; private set; }
+
+        public Guid? LoginSessionId { get; private set; }
+
+        public bool Login(string userName, string password)
+        {
+            var user = FindUser(r => string.Equals(r.GetString("Name"), userName, StringComparison.OrdinalIgnoreCase));
+            if (user == null || (user.Password ?? string.Empty) != (password ?? string.Empty))
+                return false;
+            StartSession(user);
+            return true;
+        }
+
+        /// <summary>Logs in the user whose MyDotUserName is the name.</summary>
+        public bool Login(string myDotUserName)
+        {
+            if (string.IsNullOrEmpty(myDotUserName))
+                return false;
+            var user = FindUser(r => string.Equals(r.GetString("MyDotUserName"), myDotUserName, StringComparison.OrdinalIgnoreCase));
+            if (user == null)
+                return false;
+            StartSession(user);
+            return true;
+        }
+
+        public bool LoginSystemUser(string userName)
+        {
+            throw new HuxleySecurityException("System user (certificate) logins are not available with a local company file.");
+        }
+
+        /// <summary>A third-party application's user logs in with the user's name and password.</summary>
+        public bool LoginTpaUser(string userName, string password) => Login(userName, password);
+
+        public void SetLoginSession(ILoginSession loginSession)
+        {
+            if (loginSession == null)
+                throw new ArgumentNullException(nameof(loginSession));
+            var user = FindUser(r => r.GetInt("UserId") == loginSession.UserId)
+                ?? throw new HuxleySecurityException($"The user of login session {loginSession.SessionId} is no longer in the company file.");
+            CurrentUser = user;
+            LoginSessionId = loginSession.SessionId;
+        }
+
+        public void Dispose()
+        {
+            _disposed = true;
+        }
+
+        internal void EnsureOpen()
+        {
+            if (_disposed)
+                throw new ObjectDisposedException(nameof(CompanyFile));
+        }
+
+        internal static CompanyFile Of(ICompanyFile companyFile)
+        {
+            if (companyFile is CompanyFile local)
+            {
+                local.EnsureOpen();
+                return local;
+            }
+            throw new NotSupportedException("Only local company files can be worked on here.");
+        }
+
+        private void StartSession(CompanyFileUser user)
+        {
+            CurrentUser = user;
+            LoginSessionId = LoginSessions.Start(Store.FilePath, user.Id, user.Name);
+        }
+
+        private CompanyFileUser FindUser(Func<JObject, bool> match)
+        {
+            lock (Store.SyncRoot)
+            {
+                var row = Store.Rows("User").FirstOrDefault(match);
+                return row == null ? null : new CompanyFileUser(row);
+            }
+        }
+    }
+
+    /// <summary>A user of the company file (a "User" row).</summary>
+    internal sealed class CompanyFileUser : IUser
+    {
+        public CompanyFileUser(JObject row)
+        {
+            Id = row.GetInt("UserId") ?? 0;
+            Name = row.GetString("Name");
+            Password = row.GetString("Password");
+            RoleIds = (row["RoleIds"] as JArray)?.Select(t => t.Value<int>()).ToArray() ?? new int[0];
+        }
+
+        public int Id { get; }
+
+        public string Name { get; }
+
+        public string Password { get; }
+
+        public IEnumerable<int> RoleIds { get; }
+    }
+
+    internal sealed class ProductProfile : IProductProfile
+    {
+        public ProductProfile(ComplianceRegion complianceRegion)
+        {
+            ComplianceRegion = complianceRegion;
+        }
+
+        public ComplianceRegion ComplianceRegion { get; }
+    }
+
+    /// <summary>The licence of a company file: the stand-in's licence is never valid, so the file is always read-only.</summary>
+    internal sealed class CompanyFileLicence : ILicence
+    {
+        public CompanyFileLicence(CompanyFileStore store)
+        {
+            lock (store.SyncRoot)
+            {
+                var row = store.Rows("Licence").FirstOrDefault();
+                SerialNumber = row?.GetString("SerialNumber") ?? string.Empty;
+                NextCheckDate = row?.GetDate("NextCheckDate") ?? DateTime.MinValue;
+            }
+        }
+
+        public ReadOnlyStatus ReadOnlyStatus => ReadOnlyStatus.ReadOnlyNotActivated;
+
+        public DateTime NextCheckDate { get; }
+
+        public string SerialNumber { get; }
+    }
+
+    /// <summary>The login sessions of this process, by session id.</summary>
+    internal static class LoginSessions
+    {
+        private static readonly Dictionary<Guid, Session> Sessions = new Dictionary<Guid, Session>();
+
+        public static Guid Start(string filePath, int userId, string userName)
+        {
+            var session = new Session(Guid.NewGuid(), filePath, userId, userName);
+            lock (Sessions)
+                Sessions[session.SessionId] = session;
+            return session.SessionId;
+        }
+
+        public static ILoginSession Find(string filePath, Guid sessionId, string userName)
+        {
+            lock (Sessions)
+            {
+                return Sessions.TryGetValue(sessionId, out var session)
+                       && string.Equals(session.FilePath, filePath, StringComparison.OrdinalIgnoreCase)
+                       && string.Equals(session.UserName, userName, StringComparison.OrdinalIgnoreCase)
+                    ? session
+                    : null;
+            }
+        }
+
+        /// <summary>Marks the session as used now; false (and the session ends) when it was idle longer than the expiry.</summary>
+        public static bool Touch(string filePath, Guid sessionId, TimeSpan expiry)
+        {
+            lock (Sessions)
+            {
+                if (!Sessions.TryGetValue(sessionId, out var session) || !string.Equals(session.FilePath, filePath, StringComparison.OrdinalIgnoreCase))
+                    return false;
+                var now = DateTime.UtcNow;
+                if (expiry > TimeSpan.Zero && now - session.LastAccessed > expiry)
+                {
+                    Sessions.Remove(sessionId);
+                    return false;
+                }
+                session.LastAccessed = now;
+                return true;
+            }
+        }
+
+        private sealed class Session : ILoginSession
+        {
+            public Session(Guid sessionId, string filePath, int userId, string userName)
+            {
+                SessionId = sessionId;
+                FilePath = filePath;
+                UserId = userId;
+                UserName = userName;
+                LastAccessed = DateTime.UtcNow;
+            }
+
+            public Guid SessionId { get; }
+
+            public string FilePath { get; }
+
+            public int UserId { get; }
+
+            public string UserName { get; }
+
+            public DateTime LastAccessed { get; set; }
+        }
+    }
+}

@@ -1,0 +1,177 @@
+// Stand-in for Huxley's card business objects (customer, supplier, employee, personal) and their addresses.
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.ValueObjects;
+
+namespace VALNEVIK.Huxley.BusinessLayer.Entities
+{
+    internal abstract class CardObject : BusinessObjectBase, ICard
+    {
+        public const int AddressCount = 5;
+
+        protected CardObject(CardType cardType)
+        {
+            CardType = cardType;
+            IsVisible = true;
+            for (var index = 1; index <= AddressCount; index++)
+                Addresses[index] = new AddressObject();
+        }
+
+        public CardType CardType { get; }
+
+        public string Identifier { get; set; }
+
+        public bool IsIndividual { get; set; }
+
+        public string Name { get; set; }
+
+        public string Name2 { get; set; }
+
+        public string CompanyName { get; set; }
+
+        public bool IsVisible { get; set; }
+
+        public string Notes { get; set; }
+
+        public IDictionary<int, IAddress> Addresses { get; } = new SortedDictionary<int, IAddress>();
+
+        public static CardObject Create(CardType cardType)
+        {
+            switch (cardType)
+            {
+                case CardType.Customer:
+                    return new CustomerObject();
+                case CardType.Supplier:
+                    return new SupplierObject();
+                case CardType.Employee:
+                    return new EmployeeObject();
+                default:
+                    return new PersonalObject();
+            }
+        }
+    }
+
+    internal sealed class CustomerObject : CardObject, ICustomer
+    {
+        public CustomerObject() : base(CardType.Customer)
+        {
+        }
+
+        public ICustomerSellingDetails SellingDetails { get; } = new SellingDetailsObject();
+    }
+
+    internal sealed class SupplierObject : CardObject, ISupplier
+    {
+        public SupplierObject() : base(CardType.Supplier)
+        {
+        }
+
+        public ISupplierBuyingDetails BuyingDetails { get; } = new BuyingDetailsObject();
+
+        public ICard Card => this;
+    }
+
+    internal sealed class EmployeeObject : CardObject, IEmployee
+    {
+        public EmployeeObject() : base(CardType.Employee)
+        {
+        }
+    }
+
+    internal sealed class PersonalObject : CardObject, IPersonal
+    {
+        public PersonalObject() : base(CardType.Personal)
+        {
+        }
+    }
+
+    internal sealed class SellingDetailsObject : ICustomerSellingDetails
+    {
+        public int TaxCodeId { get; set; }
+
+        public int FreightTaxCodeId { get; set; }
+
+        public AustralianBusinessNumber ABN { get; } = new AustralianBusinessNumber();
+
+        public Money CreditLimit { get; } = new Money();
+
+        public bool IsOnHold { get; set; }
+
+        public decimal VolumeDiscountRate { get; set; }
+
+        public bool UseCustomerTaxCode { get; set; }
+
+        public string Memo { get; set; }
+
+        public FormLayout InvoiceLayout { get; set; }
+
+        public Money BillingRate { get; } = new Money();
+
+        public string PrintedForm { get; set; }
+
+        public string TaxIdNumber { get; set; }
+    }
+
+    internal sealed class BuyingDetailsObject : ISupplierBuyingDetails
+    {
+        public int TaxCodeId { get; set; }
+
+        public int FreightTaxCodeId { get; set; }
+
+        public AustralianBusinessNumber ABN { get; } = new AustralianBusinessNumber();
+
+        public Money CreditLimit { get; } = new Money();
+
+        public decimal VolumeDiscountRate { get; set; }
+
+        public bool UseSupplierTaxCode { get; set; }
+
+        public string Memo { get; set; }
+
+        public FormLayout PurchaseLayout { get; set; }
+
+        public Money BillingRate { get; } = new Money();
+
+        public string PrintedForm { get; set; }
+
+        public string TaxIdNumber { get; set; }
+    }
+
+    internal sealed class AddressObject : IAddress
+    {
+        public string Salutation { get; set; }
+
+        public string Street { get; set; }
+
+        public string City { get; set; }
+
+        public string State { get; set; }
+
+        public string Country { get; set; }
+
+        public string PostalCode { get; set; }
+
+        public string Phone01 { get; set; }
+
+        public string Phone02 { get; set; }
+
+        public string Phone03 { get; set; }
+
+        public string Fax { get; set; }
+
+        public string Email { get; set; }
+
+        public string WebAddress { get; set; }
+
+        public string ContactName { get; set; }
+
+        public static bool IsEmpty(IAddress address)
+            => new[]
+            {
+                address.Salutation, address.Street, address.City, address.State, address.Country, address.PostalCode, address.Phone01,
+                address.Phone02, address.Phone03, address.Fax, address.Email, address.WebAddress, address.ContactName
+            }.All(string.IsNullOrEmpty);
+    }
+}

@@ -1,0 +1,136 @@
+// Stand-in for Huxley's company services: role entitlements, login sessions, company preferences and settings, read
+// from the company file's rows (see CompanyFile.cs for the row layouts).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Constants;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.ValueObjects;
+using VALNEVIK.Huxley.Services.API.Entities;
+using VALNEVIK.Huxley.Utilities.Extensions;
+
+namespace VALNEVIK.Huxley.BusinessLayer.Services
+{
+    internal sealed class RoleService : IRoleService
+    {
+        private readonly CompanyFile _companyFile;
+
+        public RoleService(CompanyFile companyFile)
+        {
+            _companyFile = companyFile;
+        }
+
+        /// <summary>The RoleEntitlement rows of the roles.</summary>
+        public IEnumerable<IRoleEntitlement> GetEntitlementsForRoles(IEnumerable<int> roleIds)
+        {
+            var roles = new HashSet<int>(roleIds ?? Enumerable.Empty<int>());
+            lock (_companyFile.Store.SyncRoot)
+            {
+                return _companyFile.Store.Rows("RoleEntitlement")
+                    .Where(r => r.GetInt("RoleId") is int roleId && roles.Contains(roleId))
+                    .Select(r => (IRoleEntitlement)new RoleEntitlement(r.GetString("SystemEntitlement"), r.GetBool("IsReadOnly")))
+                    .ToList();
+            }
+        }
+
+        private sealed class RoleEntitlement : IRoleEntitlement
+        {
+            public RoleEntitlement(string systemEntitlement, bool isReadOnly)
+            {
+                SystemEntitlement = systemEntitlement;
+                IsReadOnly = isReadOnly;
+            }
+
+            public string SystemEntitlement { get; }
+
+            public bool IsReadOnly { get; }
+        }
+    }
+
+    internal sealed class UserService : IUserService
+    {
+        private readonly CompanyFile _companyFile;
+
+        public UserService(CompanyFile companyFile)
+        {
+            _companyFile = companyFile;
+        }
+
+        public ILoginSession GetLoginSession(Guid sessionId, string userName)
+            => LoginSessions.Find(_companyFile.Store.FilePath, sessionId, userName);
+    }
+
+    internal sealed class CompanyPreferencesService : ICompanyPreferencesService
+    {
+        private readonly CompanyFile _companyFile;
+
+        public CompanyPreferencesService(CompanyFile companyFile)
+        {
+            _companyFile = companyFile;
+        }
+
+        /// <summary>The CompanyPreference row's preferences (no row: none of them set).</summary>
+        public ICompanyPreferences GetPreferences()
+        {
+            lock (_companyFile.Store.SyncRoot)
+            {
+                var row = _companyFile.Store.Rows("CompanyPreference").FirstOrDefault();
+                return new CompanyPreferences(row?.GetBool("UseMultiCurrency") ?? false);
+            }
+        }
+
+        private sealed class CompanyPreferences : ISAPICompanyPreferences, IIntCompanyPreferences
+        {
+            public CompanyPreferences(bool useMultiCurrency)
+            {
+                UseMultiCurrency = useMultiCurrency;
+            }
+
+            public bool UseMultiCurrency { get; }
+        }
+    }
+
+    internal sealed class CompanySettingsService : ICompanySettingsService
+    {
+        private readonly CompanyFile _companyFile;
+
+        public CompanySettingsService(CompanyFile companyFile)
+        {
+            _companyFile = companyFile;
+        }
+
+        /// <summary>The local currency is the Currency row marked IsLocalCurrency; without one, the region's currency.</summary>
+        public ICompanySettings GetSettings()
+        {
+            lock (_companyFile.Store.SyncRoot)
+            {
+                var code = _companyFile.Store.Rows("Currency").FirstOrDefault(r => r.GetBool("IsLocalCurrency"))?.GetString("CurrencyCode");
+                if (string.IsNullOrWhiteSpace(code))
+                    code = _companyFile.ProductProfile.ComplianceRegion == ComplianceRegion.NZ ? CurrencyCodes.NewZealand : CurrencyCodes.Australia;
+                return new CompanySettings(new CurrencyFormat(code));
+            }
+        }
+
+        private sealed class CompanySettings : ICompanySettings, IIntCompanySettings
+        {
+            public CompanySettings(ICurrencyFormat localCurrencyFormat)
+            {
+                LocalCurrencyFormat = localCurrencyFormat;
+            }
+
+            public ICurrencyFormat LocalCurrencyFormat { get; }
+        }
+
+        private sealed class CurrencyFormat : ICurrencyFormat
+        {
+            public CurrencyFormat(string currencyCode)
+            {
+                CurrencyCode = currencyCode;
+            }
+
+            public string CurrencyCode { get; }
+        }
+    }
+}

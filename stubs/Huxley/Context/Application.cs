@@ -1,0 +1,56 @@
+// Stand-in for Huxley's application: its configuration settings, the services it creates for a company file, and
+// whether a company file can be used.
+using System;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.BusinessLayer;
+using VALNEVIK.Huxley.BusinessLayer.Framework.Utilities;
+using VALNEVIK.Huxley.Service.Factory;
+
+namespace VALNEVIK.Huxley.Context
+{
+    public class Application : IApplication
+    {
+        private readonly IServiceFactoryManager _serviceFactoryManager;
+
+        public Application(IServiceFactoryManager serviceFactoryManager)
+            : this(serviceFactoryManager, new HuxleyConfigurationSettings())
+        {
+        }
+
+        public Application(IServiceFactoryManager serviceFactoryManager, IHuxleyConfigurationSettings configurationSettings)
+        {
+            _serviceFactoryManager = serviceFactoryManager ?? throw new ArgumentNullException(nameof(serviceFactoryManager));
+            ConfigurationSettings = configurationSettings ?? throw new ArgumentNullException(nameof(configurationSettings));
+        }
+
+        public IHuxleyConfigurationSettings ConfigurationSettings { get; }
+
+        public T CreateService<T>(ICompanyFile companyFile)
+        {
+            if (companyFile == null)
+                throw new ArgumentNullException(nameof(companyFile));
+            return _serviceFactoryManager.CreateService<T>(companyFile);
+        }
+
+        /// <summary>Compares the features the company file needs (its FileProfile's FeatureSetMask) with the application's.</summary>
+        public CompanyFileUsabilityResult CompanyFileCanBeUsed(ICompanyFile companyFile, int applicationFeatureSetMask)
+        {
+            var local = BusinessLayer.CompanyFile.Of(companyFile);
+            return new CompanyFileUsabilityResult(applicationFeatureSetMask, local.FileProfile.FeatureSetMask);
+        }
+    }
+
+    /// <summary>The application's settings: appSettings "SqlExpressAllowed" (false) and "LoginSessionExpiryMinutes" (20).</summary>
+    public sealed class HuxleyConfigurationSettings : IHuxleyConfigurationSettings
+    {
+        public HuxleyConfigurationSettings()
+        {
+            SqlExpressAllowed = ConfigurationHelper.GetAppSettingStatic("SqlExpressAllowed", false);
+            LoginSessionExpiryInterval = TimeSpan.FromMinutes(ConfigurationHelper.GetAppSettingStatic("LoginSessionExpiryMinutes", 20));
+        }
+
+        public bool SqlExpressAllowed { get; set; }
+
+        public TimeSpan LoginSessionExpiryInterval { get; set; }
+    }
+}

@@ -1,0 +1,490 @@
+// Stand-in for Huxley's generated LLBLGen entity classes (VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses).
+// Typed accessors over the field values an EntityBase2 holds by name, navigators and prefetch paths (see RelationClasses.cs).
+using System;
+using SD.LLBLGen.Pro.ORMSupportClasses;
+using VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses;
+
+namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
+{
+    public partial class AccountEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int AccountNumber { get => GetValue<int>(); set => SetValue(value); }
+        public string AccountName { get => GetValue<string>(); set => SetValue(value); }
+        public string AccountDescription { get => GetValue<string>(); set => SetValue(value); }
+        public int AcctType { get => GetValue<int>(); set => SetValue(value); }
+        public int SubAcctType { get => GetValue<int>(); set => SetValue(value); }
+        public int ChartLevel { get => GetValue<int>(); set => SetValue(value); }
+        public decimal ConversionOpeningBalance { get => GetValue<decimal>(); set => SetValue(value); }
+        public bool IsHeader { get => GetValue<bool>(); set => SetValue(value); }
+        public bool IsVisible { get => GetValue<bool>(); set => SetValue(value); }
+        public int? ParentPtr { get => GetValue<int?>(); set => SetValue(value); }
+        public int? TaxCodeRecordId { get => GetValue<int?>(); set => SetValue(value); }
+        public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public EntityCollection<AccountBalanceEntity> AccountBalances => GetCollection<AccountBalanceEntity>();
+        public EntityCollection<AccountBankDetailEntity> AccountBankDetails => GetCollection<AccountBankDetailEntity>();
+        public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<AccountEntity>("TaxCode");
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<AccountEntity>("Account");
+        public static IPrefetchPathElement2 PrefetchPathAccountBalances => EntityRelations.Path<AccountEntity>("AccountBalances");
+        public static IPrefetchPathElement2 PrefetchPathAccountBankDetails => EntityRelations.Path<AccountEntity>("AccountBankDetails");
+    }
+
+    public partial class AccountBalanceEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int AccountRecordId { get => GetValue<int>(); set => SetValue(value); }
+        public decimal CurrentBalance { get => GetValue<decimal>(); set => SetValue(value); }
+    }
+
+    public partial class AccountBankDetailEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int AccountRecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int? BankingDetailRecordId { get => GetValue<int?>(); set => SetValue(value); }
+        public string BankCode { get => GetValue<string>(); set => SetValue(value); }
+        public string CompanyTradingName { get => GetValue<string>(); set => SetValue(value); }
+        public bool CreateBankFile { get => GetValue<bool>(); set => SetValue(value); }
+        public string DirectEntryUserId { get => GetValue<string>(); set => SetValue(value); }
+        public bool IncludeSelfBalancingTransaction { get => GetValue<bool>(); set => SetValue(value); }
+        public BankingDetailEntity BankingDetail { get => GetRelated<BankingDetailEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathBankingDetail => EntityRelations.Path<AccountBankDetailEntity>("BankingDetail");
+    }
+
+    public partial class AccountRegisterEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int AccountId { get => GetValue<int>(); set => SetValue(value); }
+        public int Year { get => GetValue<int>(); set => SetValue(value); }
+        public int Month { get => GetValue<int>(); set => SetValue(value); }
+        public decimal Activity { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Adjustment { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Activity13Period { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Adjustment13Period { get => GetValue<decimal>(); set => SetValue(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<AccountRegisterEntity>("Account");
+    }
+
+    public partial class AccountingPropertyEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public DateTime ConvertDate { get => GetValue<DateTime>(); set => SetValue(value); }
+        public int CurrentFiscalYear { get => GetValue<int>(); set => SetValue(value); }
+        public int LastFiscalMonth { get => GetValue<int>(); set => SetValue(value); }
+        public DateTime? LastRolloverDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public int NumberPeriods { get => GetValue<int>(); set => SetValue(value); }
+    }
+
+    public partial class AddressEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string Street { get => GetValue<string>(); set => SetValue(value); }
+        public string City { get => GetValue<string>(); set => SetValue(value); }
+        public string State { get => GetValue<string>(); set => SetValue(value); }
+        public string PostalCode { get => GetValue<string>(); set => SetValue(value); }
+        public string Country { get => GetValue<string>(); set => SetValue(value); }
+        public string Phone01 { get => GetValue<string>(); set => SetValue(value); }
+        public string Phone02 { get => GetValue<string>(); set => SetValue(value); }
+        public string Phone03 { get => GetValue<string>(); set => SetValue(value); }
+        public string Fax { get => GetValue<string>(); set => SetValue(value); }
+        public string Email { get => GetValue<string>(); set => SetValue(value); }
+        public string WebAddress { get => GetValue<string>(); set => SetValue(value); }
+        public string ContactName { get => GetValue<string>(); set => SetValue(value); }
+        public string Salutation { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class BankingDetailEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string AccountName { get => GetValue<string>(); set => SetValue(value); }
+        public string AccountNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string AbaaccountNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string BankNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string Detail1 { get => GetValue<string>(); set => SetValue(value); }
+        public string Detail2 { get => GetValue<string>(); set => SetValue(value); }
+        public string Detail3 { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class BusinessEventEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int Type { get => GetValue<int>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime DateOccurred { get => GetValue<DateTime>(); set => SetValue(value); }
+        public bool DateOccurredIs13Period { get => GetValue<bool>(); set => SetValue(value); }
+        public string Memo { get => GetValue<string>(); set => SetValue(value); }
+        public int? CategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public CategoryEntity Category { get => GetRelated<CategoryEntity>(); set => SetRelated(value); }
+        public EntityCollection<BusinessEventLineEntity> BusinessEventLinesUsingParent => GetCollection<BusinessEventLineEntity>();
+        public static IPrefetchPathElement2 PrefetchPathCategory => EntityRelations.Path<BusinessEventEntity>("Category");
+        public static IPrefetchPathElement2 PrefetchPathBusinessEventLinesUsingParent => EntityRelations.Path<BusinessEventEntity>("BusinessEventLinesUsingParent");
+    }
+
+    public partial class BusinessEventLineEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int ParentId { get => GetValue<int>(); set => SetValue(value); }
+        public int? AccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? JobId { get => GetValue<int?>(); set => SetValue(value); }
+        public bool? IsCredit { get => GetValue<bool?>(); set => SetValue(value); }
+        public decimal? Amount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public JobEntity Job { get => GetRelated<JobEntity>(); set => SetRelated(value); }
+        public TaxTransactionEntity TaxTransaction { get => GetRelated<TaxTransactionEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<BusinessEventLineEntity>("Account");
+        public static IPrefetchPathElement2 PrefetchPathJob => EntityRelations.Path<BusinessEventLineEntity>("Job");
+        public static IPrefetchPathElement2 PrefetchPathTaxTransaction => EntityRelations.Path<BusinessEventLineEntity>("TaxTransaction");
+    }
+
+    public partial class CardEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string CardIdentifier { get => GetValue<string>(); set => SetValue(value); }
+        public int CardType { get => GetValue<int>(); set => SetValue(value); }
+        public string CompanyName { get => GetValue<string>(); set => SetValue(value); }
+        public string Name { get => GetValue<string>(); set => SetValue(value); }
+        public string Name2 { get => GetValue<string>(); set => SetValue(value); }
+        public bool IsIndividual { get => GetValue<bool>(); set => SetValue(value); }
+        public bool IsVisible { get => GetValue<bool>(); set => SetValue(value); }
+        public string Notes { get => GetValue<string>(); set => SetValue(value); }
+        public EntityCollection<CardAddressEntity> CardAddresses => GetCollection<CardAddressEntity>();
+        public EntityCollection<CardBalanceAndHistoryEntity> CardBalanceAndHistories => GetCollection<CardBalanceAndHistoryEntity>();
+        public EntityCollection<CardCustomFieldValueEntity> CardCustomFieldValues => GetCollection<CardCustomFieldValueEntity>();
+        public EntityCollection<CardCustomListValueEntity> CardCustomListValues => GetCollection<CardCustomListValueEntity>();
+        public EntityCollection<CardTagMappingEntity> CardTagMappings => GetCollection<CardTagMappingEntity>();
+        public EntityCollection<TaxCodeEntity> TaxCodes => GetCollection<TaxCodeEntity>();
+        public static IPrefetchPathElement2 PrefetchPathCardAddresses => EntityRelations.Path<CardEntity>("CardAddresses");
+        public static IPrefetchPathElement2 PrefetchPathCardBalanceAndHistories => EntityRelations.Path<CardEntity>("CardBalanceAndHistories");
+        public static IPrefetchPathElement2 PrefetchPathCardCustomFieldValues => EntityRelations.Path<CardEntity>("CardCustomFieldValues");
+        public static IPrefetchPathElement2 PrefetchPathCardCustomListValues => EntityRelations.Path<CardEntity>("CardCustomListValues");
+        public static IPrefetchPathElement2 PrefetchPathCardTagMappings => EntityRelations.Path<CardEntity>("CardTagMappings");
+        public static IPrefetchPathElement2 PrefetchPathTaxCodes => EntityRelations.Path<CardEntity>("TaxCodes");
+    }
+
+    public partial class CardAddressEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int CardRecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int? AddressRecordId { get => GetValue<int?>(); set => SetValue(value); }
+        public int AddressIndex { get => GetValue<int>(); set => SetValue(value); }
+        public AddressEntity Address { get => GetRelated<AddressEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathAddress => EntityRelations.Path<CardAddressEntity>("Address");
+    }
+
+    public partial class CardBalanceAndHistoryEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int CardId { get => GetValue<int>(); set => SetValue(value); }
+        public decimal CurrentBalance { get => GetValue<decimal>(); set => SetValue(value); }
+    }
+
+    public partial class CardCustomFieldValueEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int CardRecordId { get => GetValue<int>(); set => SetValue(value); }
+    }
+
+    public partial class CardCustomListValueEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int CardRecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int? CustomListValueId { get => GetValue<int?>(); set => SetValue(value); }
+        public CustomListValueEntity CustomListValue { get => GetRelated<CustomListValueEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathCustomListValue => EntityRelations.Path<CardCustomListValueEntity>("CustomListValue");
+    }
+
+    public partial class CardTagMappingEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int CardRecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int? TagRecordId { get => GetValue<int?>(); set => SetValue(value); }
+        public TagEntity Tag { get => GetRelated<TagEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathTag => EntityRelations.Path<CardTagMappingEntity>("Tag");
+    }
+
+    public partial class CategoryEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string CategoryNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string CategoryName { get => GetValue<string>(); set => SetValue(value); }
+        public string CategoryDescription { get => GetValue<string>(); set => SetValue(value); }
+        public bool IsInactive { get => GetValue<bool>(); set => SetValue(value); }
+    }
+
+    public partial class CommentEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class CompanyDefaultAccountEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int AccountIndex { get => GetValue<int>(); set => SetValue(value); }
+        public bool IsNeeded { get => GetValue<bool>(); set => SetValue(value); }
+        public int? AccountRecordId { get => GetValue<int?>(); set => SetValue(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<CompanyDefaultAccountEntity>("Account");
+    }
+
+    public partial class CustomListEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+    }
+
+    public partial class CustomListValueEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int CustomListRecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string Value { get => GetValue<string>(); set => SetValue(value); }
+        public CustomListEntity CustomList { get => GetRelated<CustomListEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathCustomList => EntityRelations.Path<CustomListValueEntity>("CustomList");
+    }
+
+    public partial class CustomerSellingDetailEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int CustomerId { get => GetValue<int>(); set => SetValue(value); }
+        public string Abnnumber { get => GetValue<string>(); set => SetValue(value); }
+        public string Abnbranch { get => GetValue<string>(); set => SetValue(value); }
+        public decimal BillingRate { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal CreditLimit { get => GetValue<decimal>(); set => SetValue(value); }
+        public bool IsOnHold { get => GetValue<bool>(); set => SetValue(value); }
+        public string Memo { get => GetValue<string>(); set => SetValue(value); }
+        public decimal VolumeDiscount { get => GetValue<decimal>(); set => SetValue(value); }
+        public bool UseCustomerTaxCode { get => GetValue<bool>(); set => SetValue(value); }
+        public int InvoiceLayoutType { get => GetValue<int>(); set => SetValue(value); }
+        public string PrintedForm { get => GetValue<string>(); set => SetValue(value); }
+        public string TaxIdNumber { get => GetValue<string>(); set => SetValue(value); }
+        public int? PriceLevelId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? TaxCodeId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? FreightTaxCodeId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? IncomeAccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? CommentId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
+        public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public TaxCodeEntity TaxCodeUsingFreight { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public CommentEntity Comment { get => GetRelated<CommentEntity>(); set => SetRelated(value); }
+        public PriceLevelEntity PriceLevel { get => GetRelated<PriceLevelEntity>(); set => SetRelated(value); }
+        public ShippingMethodEntity ShippingMethod { get => GetRelated<ShippingMethodEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<CustomerSellingDetailEntity>("TaxCode");
+        public static IPrefetchPathElement2 PrefetchPathTaxCodeUsingFreight => EntityRelations.Path<CustomerSellingDetailEntity>("TaxCodeUsingFreight");
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<CustomerSellingDetailEntity>("Account");
+        public static IPrefetchPathElement2 PrefetchPathComment => EntityRelations.Path<CustomerSellingDetailEntity>("Comment");
+        public static IPrefetchPathElement2 PrefetchPathPriceLevel => EntityRelations.Path<CustomerSellingDetailEntity>("PriceLevel");
+        public static IPrefetchPathElement2 PrefetchPathShippingMethod => EntityRelations.Path<CustomerSellingDetailEntity>("ShippingMethod");
+    }
+
+    public partial class EmployeePayrollDetailEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int EmployeeId { get => GetValue<int>(); set => SetValue(value); }
+        public DateTime? DateOfBirth { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public int Gender { get => GetValue<int>(); set => SetValue(value); }
+        public DateTime? StartDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public int EmploymentBasis { get => GetValue<int>(); set => SetValue(value); }
+        public int EmploymentCategory { get => GetValue<int>(); set => SetValue(value); }
+        public int EmploymentStatus { get => GetValue<int>(); set => SetValue(value); }
+        public int? EmploymentClassificationId { get => GetValue<int?>(); set => SetValue(value); }
+        public int PaySlipDelivery { get => GetValue<int>(); set => SetValue(value); }
+        public string PaySlipEmail { get => GetValue<string>(); set => SetValue(value); }
+        public decimal AnnualSalary { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal HourlyRate { get => GetValue<decimal>(); set => SetValue(value); }
+        public int PayFrequency { get => GetValue<int>(); set => SetValue(value); }
+        public decimal WeeklyPayPeriodHours { get => GetValue<decimal>(); set => SetValue(value); }
+        public string SuperannuationFundMembershipNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string TaxFileNumber { get => GetValue<string>(); set => SetValue(value); }
+        public decimal WithholdingVariationRate { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal TotalRebates { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal ExtraTax { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal BillingRate { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal CostPerHour { get => GetValue<decimal>(); set => SetValue(value); }
+        public string Memo { get => GetValue<string>(); set => SetValue(value); }
+        public bool IsReportable { get => GetValue<bool>(); set => SetValue(value); }
+        public string Abnnumber { get => GetValue<string>(); set => SetValue(value); }
+        public int? WagesExpenseAccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? SuperannuationFundId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? TaxTableId { get => GetValue<int?>(); set => SetValue(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public SuperannuationFundEntity SuperannuationFund { get => GetRelated<SuperannuationFundEntity>(); set => SetRelated(value); }
+        public TaxTableEntity TaxTable { get => GetRelated<TaxTableEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<EmployeePayrollDetailEntity>("Account");
+        public static IPrefetchPathElement2 PrefetchPathSuperannuationFund => EntityRelations.Path<EmployeePayrollDetailEntity>("SuperannuationFund");
+        public static IPrefetchPathElement2 PrefetchPathTaxTable => EntityRelations.Path<EmployeePayrollDetailEntity>("TaxTable");
+    }
+
+    public partial class JobEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string Identifier { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class JournalLineEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int JournalTransactionRecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int? AccountRecordId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? JobId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal Amount { get => GetValue<decimal>(); set => SetValue(value); }
+        public bool IsCredit { get => GetValue<bool>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public bool Cleared { get => GetValue<bool>(); set => SetValue(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public JobEntity Job { get => GetRelated<JobEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<JournalLineEntity>("Account");
+        public static IPrefetchPathElement2 PrefetchPathJob => EntityRelations.Path<JournalLineEntity>("Job");
+    }
+
+    public partial class JournalTransactionEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string JournalType { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime DateOccurred { get => GetValue<DateTime>(); set => SetValue(value); }
+        public DateTime DatePosted { get => GetValue<DateTime>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public int? BusinessEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public EntityCollection<JournalLineEntity> JournalLines => GetCollection<JournalLineEntity>();
+        public static IPrefetchPathElement2 PrefetchPathJournalLines => EntityRelations.Path<JournalTransactionEntity>("JournalLines");
+    }
+
+    public partial class PriceLevelEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string Name { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class ShippingMethodEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class SuperannuationFundEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class SupplierBuyingDetailEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int SupplierId { get => GetValue<int>(); set => SetValue(value); }
+        public string Abnnumber { get => GetValue<string>(); set => SetValue(value); }
+        public string Abnbranch { get => GetValue<string>(); set => SetValue(value); }
+        public decimal BillingRate { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal CreditLimit { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal? VolumeDiscount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public bool UseSupplierTaxCode { get => GetValue<bool>(); set => SetValue(value); }
+        public string Memo { get => GetValue<string>(); set => SetValue(value); }
+        public int PurchaseLayoutType { get => GetValue<int>(); set => SetValue(value); }
+        public string PrintedForm { get => GetValue<string>(); set => SetValue(value); }
+        public string TaxIdNumber { get => GetValue<string>(); set => SetValue(value); }
+        public decimal CostPerHour { get => GetValue<decimal>(); set => SetValue(value); }
+        public bool IsReportable { get => GetValue<bool>(); set => SetValue(value); }
+        public int? ExpenseAccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? TaxCodeId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? FreightTaxCodeId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? CommentId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
+        public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public TaxCodeEntity TaxCodeUsingFreight { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public CommentEntity Comment { get => GetRelated<CommentEntity>(); set => SetRelated(value); }
+        public ShippingMethodEntity ShippingMethod { get => GetRelated<ShippingMethodEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<SupplierBuyingDetailEntity>("TaxCode");
+        public static IPrefetchPathElement2 PrefetchPathTaxCodeUsingFreight => EntityRelations.Path<SupplierBuyingDetailEntity>("TaxCodeUsingFreight");
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<SupplierBuyingDetailEntity>("Account");
+        public static IPrefetchPathElement2 PrefetchPathComment => EntityRelations.Path<SupplierBuyingDetailEntity>("Comment");
+        public static IPrefetchPathElement2 PrefetchPathShippingMethod => EntityRelations.Path<SupplierBuyingDetailEntity>("ShippingMethod");
+    }
+
+    public partial class TagEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string Tag { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class TaxCodeEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string Code { get => GetValue<string>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public int TaxCodeType { get => GetValue<int>(); set => SetValue(value); }
+        public double Rate { get => GetValue<double>(); set => SetValue(value); }
+        public decimal Threshold { get => GetValue<decimal>(); set => SetValue(value); }
+        public int PayedBehaviour { get => GetValue<int>(); set => SetValue(value); }
+        public int? LinkedCardId { get => GetValue<int?>(); set => SetValue(value); }
+        public TaxCodePaidAccountEntity TaxCodePaidAccount { get => GetRelated<TaxCodePaidAccountEntity>(); set => SetRelated(value); }
+        public TaxCodeCollectedAccountEntity TaxCodeCollectedAccount { get => GetRelated<TaxCodeCollectedAccountEntity>(); set => SetRelated(value); }
+        public CardEntity Card { get => GetRelated<CardEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathTaxCodePaidAccount => EntityRelations.Path<TaxCodeEntity>("TaxCodePaidAccount");
+        public static IPrefetchPathElement2 PrefetchPathTaxCodeCollectedAccount => EntityRelations.Path<TaxCodeEntity>("TaxCodeCollectedAccount");
+        public static IPrefetchPathElement2 PrefetchPathCard => EntityRelations.Path<TaxCodeEntity>("Card");
+    }
+
+    public partial class TaxCodeCollectedAccountEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int TaxCodeId { get => GetValue<int>(); set => SetValue(value); }
+        public int? AccountRecordId { get => GetValue<int?>(); set => SetValue(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<TaxCodeCollectedAccountEntity>("Account");
+    }
+
+    public partial class TaxCodePaidAccountEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int TaxCodeId { get => GetValue<int>(); set => SetValue(value); }
+        public int? AccountRecordId { get => GetValue<int?>(); set => SetValue(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<TaxCodePaidAccountEntity>("Account");
+    }
+
+    public partial class TaxTableEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class TaxTransactionEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int BusinessEventLineId { get => GetValue<int>(); set => SetValue(value); }
+        public int? TaxCodeId { get => GetValue<int?>(); set => SetValue(value); }
+        public bool IsCollected { get => GetValue<bool>(); set => SetValue(value); }
+        public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public EntityCollection<TaxTransactionComponentEntity> TaxTransactionComponents => GetCollection<TaxTransactionComponentEntity>();
+        public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<TaxTransactionEntity>("TaxCode");
+        public static IPrefetchPathElement2 PrefetchPathTaxTransactionComponents => EntityRelations.Path<TaxTransactionEntity>("TaxTransactionComponents");
+    }
+
+    public partial class TaxTransactionComponentEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int TaxTransactionId { get => GetValue<int>(); set => SetValue(value); }
+        public int? TaxCodeId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal Amount { get => GetValue<decimal>(); set => SetValue(value); }
+        public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<TaxTransactionComponentEntity>("TaxCode");
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for Huxley's generated LLBLGen QueryFactory: one entity query per entity.
+using SD.LLBLGen.Pro.QuerySpec;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
+
+namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
+{
+    public class QueryFactory : QueryFactoryBase2
+    {
+        public EntityQuery<AccountEntity> Account => Query<AccountEntity>();
+        public EntityQuery<AccountBalanceEntity> AccountBalance => Query<AccountBalanceEntity>();
+        public EntityQuery<AccountBankDetailEntity> AccountBankDetail => Query<AccountBankDetailEntity>();
+        public EntityQuery<AccountRegisterEntity> AccountRegister => Query<AccountRegisterEntity>();
+        public EntityQuery<AccountingPropertyEntity> AccountingProperty => Query<AccountingPropertyEntity>();
+        public EntityQuery<AddressEntity> Address => Query<AddressEntity>();
+        public EntityQuery<BankingDetailEntity> BankingDetail => Query<BankingDetailEntity>();
+        public EntityQuery<BusinessEventEntity> BusinessEvent => Query<BusinessEventEntity>();
+        public EntityQuery<BusinessEventLineEntity> BusinessEventLine => Query<BusinessEventLineEntity>();
+        public EntityQuery<CardEntity> Card => Query<CardEntity>();
+        public EntityQuery<CardAddressEntity> CardAddress => Query<CardAddressEntity>();
+        public EntityQuery<CardBalanceAndHistoryEntity> CardBalanceAndHistory => Query<CardBalanceAndHistoryEntity>();
+        public EntityQuery<CardCustomFieldValueEntity> CardCustomFieldValue => Query<CardCustomFieldValueEntity>();
+        public EntityQuery<CardCustomListValueEntity> CardCustomListValue => Query<CardCustomListValueEntity>();
+        public EntityQuery<CardTagMappingEntity> CardTagMapping => Query<CardTagMappingEntity>();
+        public EntityQuery<CategoryEntity> Category => Query<CategoryEntity>();
+        public EntityQuery<CommentEntity> Comment => Query<CommentEntity>();
+        public EntityQuery<CompanyDefaultAccountEntity> CompanyDefaultAccount => Query<CompanyDefaultAccountEntity>();
+        public EntityQuery<CustomListEntity> CustomList => Query<CustomListEntity>();
+        public EntityQuery<CustomListValueEntity> CustomListValue => Query<CustomListValueEntity>();
+        public EntityQuery<CustomerSellingDetailEntity> CustomerSellingDetail => Query<CustomerSellingDetailEntity>();
+        public EntityQuery<EmployeePayrollDetailEntity> EmployeePayrollDetail => Query<EmployeePayrollDetailEntity>();
+        public EntityQuery<JobEntity> Job => Query<JobEntity>();
+        public EntityQuery<JournalLineEntity> JournalLine => Query<JournalLineEntity>();
+        public EntityQuery<JournalTransactionEntity> JournalTransaction => Query<JournalTransactionEntity>();
+        public EntityQuery<PriceLevelEntity> PriceLevel => Query<PriceLevelEntity>();
+        public EntityQuery<ShippingMethodEntity> ShippingMethod => Query<ShippingMethodEntity>();
+        public EntityQuery<SuperannuationFundEntity> SuperannuationFund => Query<SuperannuationFundEntity>();
+        public EntityQuery<SupplierBuyingDetailEntity> SupplierBuyingDetail => Query<SupplierBuyingDetailEntity>();
+        public EntityQuery<TagEntity> Tag => Query<TagEntity>();
+        public EntityQuery<TaxCodeEntity> TaxCode => Query<TaxCodeEntity>();
+        public EntityQuery<TaxCodeCollectedAccountEntity> TaxCodeCollectedAccount => Query<TaxCodeCollectedAccountEntity>();
+        public EntityQuery<TaxCodePaidAccountEntity> TaxCodePaidAccount => Query<TaxCodePaidAccountEntity>();
+        public EntityQuery<TaxTableEntity> TaxTable => Query<TaxTableEntity>();
+        public EntityQuery<TaxTransactionEntity> TaxTransaction => Query<TaxTransactionEntity>();
+        public EntityQuery<TaxTransactionComponentEntity> TaxTransactionComponent => Query<TaxTransactionComponentEntity>();
+    }
+}

@@ -1,0 +1,77 @@
+// Stand-in for Huxley's generated LLBLGen relation classes: the one table of relations between the entities.
+// The prefetch paths (XxxEntity.PrefetchPathYyy) follow it; rows of the company file use these FK field names.
+//   One<A, B>(nav, fk)  : A.fk holds B.RecordId          A.nav is a single B
+//   Many<A, B>(nav, fk) : B.fk holds A.RecordId          A.nav is a collection of B
+//   Back<A, B>(nav, fk) : B.fk holds A.RecordId          A.nav is the single B that points at A
+// Every entity's primary key is RecordId (int). Row values: numbers, true/false, ISO dates, byte[] (ChangeCtr) as base64.
+// Rows the adapter's queries expect to find (they dereference these without a null check):
+//   a Card has one CardBalanceAndHistory (CardId); a CardAddress has its Address; an AccountBankDetail has its
+//   BankingDetail; a TaxCode has one TaxCodeCollectedAccount and one TaxCodePaidAccount (TaxCodeId; AccountRecordId may be null).
+using System.Linq;
+using SD.LLBLGen.Pro.ORMSupportClasses;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
+
+namespace VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses
+{
+    public static class EntityRelations
+    {
+        public static readonly EntityRelation[] All =
+        {
+            One<AccountEntity, TaxCodeEntity>                         ("TaxCode", "TaxCodeRecordId"),                               // Account.TaxCodeRecordId -> TaxCode.RecordId
+            One<AccountEntity, AccountEntity>                         ("Account", "ParentPtr"),                                     // Account.ParentPtr -> Account.RecordId
+            Many<AccountEntity, AccountBalanceEntity>                 ("AccountBalances", "AccountRecordId"),                       // AccountBalance.AccountRecordId -> Account.RecordId
+            Many<AccountEntity, AccountBankDetailEntity>              ("AccountBankDetails", "AccountRecordId"),                    // AccountBankDetail.AccountRecordId -> Account.RecordId
+            One<AccountRegisterEntity, AccountEntity>                 ("Account", "AccountId"),                                     // AccountRegister.AccountId -> Account.RecordId
+            One<AccountBankDetailEntity, BankingDetailEntity>         ("BankingDetail", "BankingDetailRecordId"),                   // AccountBankDetail.BankingDetailRecordId -> BankingDetail.RecordId
+            One<BusinessEventEntity, CategoryEntity>                  ("Category", "CategoryId"),                                   // BusinessEvent.CategoryId -> Category.RecordId
+            Many<BusinessEventEntity, BusinessEventLineEntity>        ("BusinessEventLinesUsingParent", "ParentId"),                // BusinessEventLine.ParentId -> BusinessEvent.RecordId
+            One<BusinessEventLineEntity, AccountEntity>               ("Account", "AccountId"),                                     // BusinessEventLine.AccountId -> Account.RecordId
+            One<BusinessEventLineEntity, JobEntity>                   ("Job", "JobId"),                                             // BusinessEventLine.JobId -> Job.RecordId
+            Back<BusinessEventLineEntity, TaxTransactionEntity>       ("TaxTransaction", "BusinessEventLineId"),                    // TaxTransaction.BusinessEventLineId -> BusinessEventLine.RecordId
+            Many<CardEntity, CardAddressEntity>                       ("CardAddresses", "CardRecordId"),                            // CardAddress.CardRecordId -> Card.RecordId
+            Many<CardEntity, CardBalanceAndHistoryEntity>             ("CardBalanceAndHistories", "CardId"),                        // CardBalanceAndHistory.CardId -> Card.RecordId
+            Many<CardEntity, CardCustomFieldValueEntity>              ("CardCustomFieldValues", "CardRecordId"),                    // CardCustomFieldValue.CardRecordId -> Card.RecordId
+            Many<CardEntity, CardCustomListValueEntity>               ("CardCustomListValues", "CardRecordId"),                     // CardCustomListValue.CardRecordId -> Card.RecordId
+            Many<CardEntity, CardTagMappingEntity>                    ("CardTagMappings", "CardRecordId"),                          // CardTagMapping.CardRecordId -> Card.RecordId
+            Many<CardEntity, TaxCodeEntity>                           ("TaxCodes", "LinkedCardId"),                                 // TaxCode.LinkedCardId -> Card.RecordId
+            One<CardAddressEntity, AddressEntity>                     ("Address", "AddressRecordId"),                               // CardAddress.AddressRecordId -> Address.RecordId
+            One<CardCustomListValueEntity, CustomListValueEntity>     ("CustomListValue", "CustomListValueId"),                     // CardCustomListValue.CustomListValueId -> CustomListValue.RecordId
+            One<CardTagMappingEntity, TagEntity>                      ("Tag", "TagRecordId"),                                       // CardTagMapping.TagRecordId -> Tag.RecordId
+            One<CompanyDefaultAccountEntity, AccountEntity>           ("Account", "AccountRecordId"),                               // CompanyDefaultAccount.AccountRecordId -> Account.RecordId
+            One<CustomListValueEntity, CustomListEntity>              ("CustomList", "CustomListRecordId"),                         // CustomListValue.CustomListRecordId -> CustomList.RecordId
+            One<CustomerSellingDetailEntity, TaxCodeEntity>           ("TaxCode", "TaxCodeId"),                                     // CustomerSellingDetail.TaxCodeId -> TaxCode.RecordId
+            One<CustomerSellingDetailEntity, TaxCodeEntity>           ("TaxCodeUsingFreight", "FreightTaxCodeId"),                  // CustomerSellingDetail.FreightTaxCodeId -> TaxCode.RecordId
+            One<CustomerSellingDetailEntity, AccountEntity>           ("Account", "IncomeAccountId"),                               // CustomerSellingDetail.IncomeAccountId -> Account.RecordId
+            One<CustomerSellingDetailEntity, CommentEntity>           ("Comment", "CommentId"),                                     // CustomerSellingDetail.CommentId -> Comment.RecordId
+            One<CustomerSellingDetailEntity, PriceLevelEntity>        ("PriceLevel", "PriceLevelId"),                               // CustomerSellingDetail.PriceLevelId -> PriceLevel.RecordId
+            One<CustomerSellingDetailEntity, ShippingMethodEntity>    ("ShippingMethod", "ShippingMethodId"),                       // CustomerSellingDetail.ShippingMethodId -> ShippingMethod.RecordId
+            One<EmployeePayrollDetailEntity, AccountEntity>           ("Account", "WagesExpenseAccountId"),                         // EmployeePayrollDetail.WagesExpenseAccountId -> Account.RecordId
+            One<EmployeePayrollDetailEntity, SuperannuationFundEntity>("SuperannuationFund", "SuperannuationFundId"),               // EmployeePayrollDetail.SuperannuationFundId -> SuperannuationFund.RecordId
+            One<EmployeePayrollDetailEntity, TaxTableEntity>          ("TaxTable", "TaxTableId"),                                   // EmployeePayrollDetail.TaxTableId -> TaxTable.RecordId
+            One<JournalLineEntity, AccountEntity>                     ("Account", "AccountRecordId"),                               // JournalLine.AccountRecordId -> Account.RecordId
+            One<JournalLineEntity, JobEntity>                         ("Job", "JobId"),                                             // JournalLine.JobId -> Job.RecordId
+            Many<JournalTransactionEntity, JournalLineEntity>         ("JournalLines", "JournalTransactionRecordId"),               // JournalLine.JournalTransactionRecordId -> JournalTransaction.RecordId
+            One<SupplierBuyingDetailEntity, TaxCodeEntity>            ("TaxCode", "TaxCodeId"),                                     // SupplierBuyingDetail.TaxCodeId -> TaxCode.RecordId
+            One<SupplierBuyingDetailEntity, TaxCodeEntity>            ("TaxCodeUsingFreight", "FreightTaxCodeId"),                  // SupplierBuyingDetail.FreightTaxCodeId -> TaxCode.RecordId
+            One<SupplierBuyingDetailEntity, AccountEntity>            ("Account", "ExpenseAccountId"),                              // SupplierBuyingDetail.ExpenseAccountId -> Account.RecordId
+            One<SupplierBuyingDetailEntity, CommentEntity>            ("Comment", "CommentId"),                                     // SupplierBuyingDetail.CommentId -> Comment.RecordId
+            One<SupplierBuyingDetailEntity, ShippingMethodEntity>     ("ShippingMethod", "ShippingMethodId"),                       // SupplierBuyingDetail.ShippingMethodId -> ShippingMethod.RecordId
+            Back<TaxCodeEntity, TaxCodePaidAccountEntity>             ("TaxCodePaidAccount", "TaxCodeId"),                          // TaxCodePaidAccount.TaxCodeId -> TaxCode.RecordId
+            Back<TaxCodeEntity, TaxCodeCollectedAccountEntity>        ("TaxCodeCollectedAccount", "TaxCodeId"),                     // TaxCodeCollectedAccount.TaxCodeId -> TaxCode.RecordId
+            One<TaxCodeEntity, CardEntity>                            ("Card", "LinkedCardId"),                                     // TaxCode.LinkedCardId -> Card.RecordId
+            One<TaxCodeCollectedAccountEntity, AccountEntity>         ("Account", "AccountRecordId"),                               // TaxCodeCollectedAccount.AccountRecordId -> Account.RecordId
+            One<TaxCodePaidAccountEntity, AccountEntity>              ("Account", "AccountRecordId"),                               // TaxCodePaidAccount.AccountRecordId -> Account.RecordId
+            One<TaxTransactionEntity, TaxCodeEntity>                  ("TaxCode", "TaxCodeId"),                                     // TaxTransaction.TaxCodeId -> TaxCode.RecordId
+            Many<TaxTransactionEntity, TaxTransactionComponentEntity> ("TaxTransactionComponents", "TaxTransactionId"),             // TaxTransactionComponent.TaxTransactionId -> TaxTransaction.RecordId
+            One<TaxTransactionComponentEntity, TaxCodeEntity>         ("TaxCode", "TaxCodeId"),                                     // TaxTransactionComponent.TaxCodeId -> TaxCode.RecordId
+        };
+
+        /// <summary>A new prefetch path element for the navigator of the entity.</summary>
+        public static IPrefetchPathElement2 Path<TEntity>(string navigator) where TEntity : EntityBase2
+            => new PrefetchPathElement2(All.Single(r => r.StartEntity == typeof(TEntity) && r.Navigator == navigator));
+
+        private static EntityRelation One<TStart, TEnd>(string navigator, string fkField) => new EntityRelation(typeof(TStart), navigator, typeof(TEnd), fkField, "RecordId", false);
+        private static EntityRelation Many<TStart, TEnd>(string navigator, string fkField) => new EntityRelation(typeof(TStart), navigator, typeof(TEnd), "RecordId", fkField, true);
+        private static EntityRelation Back<TStart, TEnd>(string navigator, string fkField) => new EntityRelation(typeof(TStart), navigator, typeof(TEnd), "RecordId", fkField, false);
+    }
+}

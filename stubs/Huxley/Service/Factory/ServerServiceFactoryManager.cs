@@ -1,0 +1,46 @@
+// Stand-in for Huxley's service factory manager: the business services of a company file, by service interface.
+using System;
+using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Services.Accounting;
+using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.BusinessLayer;
+using VALNEVIK.Huxley.BusinessLayer.Services;
+
+namespace VALNEVIK.Huxley.Service.Factory
+{
+    public interface IServiceFactoryManager
+    {
+        T CreateService<T>(ICompanyFile companyFile);
+    }
+
+    public sealed class ServerServiceFactoryManager : IServiceFactoryManager
+    {
+        private static readonly Dictionary<Type, Func<CompanyFile, object>> Factories = new Dictionary<Type, Func<CompanyFile, object>>
+        {
+            [typeof(ICardService)] = cf => new CardService(cf),
+            [typeof(ICategoryService)] = cf => new CategoryService(cf),
+            [typeof(ITaxCodeService)] = cf => new TaxCodeService(cf),
+            [typeof(IAccountService)] = cf => new AccountService(cf),
+            [typeof(IGeneralAccountingService)] = cf => new GeneralAccountingService(cf),
+            [typeof(IGeneralAccountingServiceLocalTax)] = cf => new GeneralAccountingService(cf),
+            [typeof(IRoleService)] = cf => new RoleService(cf),
+            [typeof(IUserService)] = cf => new UserService(cf),
+            [typeof(ICompanyPreferencesService)] = cf => new CompanyPreferencesService(cf),
+            [typeof(ICompanySettingsService)] = cf => new CompanySettingsService(cf),
+        };
+
+        private ServerServiceFactoryManager()
+        {
+        }
+
+        public static ServerServiceFactoryManager Instance { get; } = new ServerServiceFactoryManager();
+
+        public T CreateService<T>(ICompanyFile companyFile)
+        {
+            if (!Factories.TryGetValue(typeof(T), out var factory))
+                throw new NotSupportedException($"The company file stand-in has no service {typeof(T).FullName}.");
+            return (T)factory(CompanyFile.Of(companyFile));
+        }
+    }
+}

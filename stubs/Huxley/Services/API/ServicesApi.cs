@@ -1,0 +1,60 @@
+// Stand-in for Huxley's server API (SAPI) interfaces: the internal faces of a company file, its connection,
+// file profile, tax codes, preferences and settings that the adapter casts to.
+using System;
+using VALNEVIK.Huxley.API.Configuration;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.ValueObjects;
+using VALNEVIK.Huxley.DataAccessLayer.Utilities;
+
+namespace VALNEVIK.Huxley.Services.API
+{
+    public interface ISAPICompanyFile
+    {
+        /// <summary>Logs the company file in with an existing login session.</summary>
+        void SetLoginSession(ILoginSession loginSession);
+    }
+}
+
+namespace VALNEVIK.Huxley.Services.API.Core
+{
+    public interface ISAPIConnection
+    {
+        /// <summary>A new connection to the company file's data.</summary>
+        CompanyFileConnection GetNewConnection();
+    }
+}
+
+namespace VALNEVIK.Huxley.Services.API.Entities
+{
+    /// <summary>The company file's profile (the company file's FileProfile row).</summary>
+    public interface ISAPIFileProfile
+    {
+        ComplianceRegion ComplianceRegion { get; }
+
+        int FeatureSetMask { get; }
+    }
+
+    public interface IIntCompanyFile
+    {
+        Guid? LoginSessionId { get; }
+    }
+
+    public interface ISAPITaxCode : ITaxCode
+    {
+        Guid? UID { get; }
+    }
+
+    public interface ISAPICompanyPreferences : ICompanyPreferences
+    {
+    }
+
+    public interface IIntCompanyPreferences
+    {
+        bool UseMultiCurrency { get; }
+    }
+
+    public interface IIntCompanySettings
+    {
+        ICurrencyFormat LocalCurrencyFormat { get; }
+    }
+}

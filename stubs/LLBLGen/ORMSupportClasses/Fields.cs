@@ -1,0 +1,174 @@
+// Stand-in for the LLBLGen Pro runtime's entity fields, expressions and sort clauses.
+// A field names an entity's field (or carries an expression) and is evaluated against a query row, the entities a query joined.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SD.LLBLGen.Pro.ORMSupportClasses
+{
+    public interface IExpression
+    {
+    }
+
+    public interface IEntityFieldCore : IExpression
+    {
+        string Name { get; }
+        string ContainingObjectName { get; }
+        string ObjectAlias { get; }
+        string Alias { get; }
+        Type DataType { get; }
+    }
+
+    public interface IEntityField2 : IEntityFieldCore
+    {
+    }
+
+    /// <summary>An expression the in-memory query engine can compute for a row.</summary>
+    internal interface IEvaluable
+    {
+        object Evaluate(QueryRow row);
+
+        /// <summary>The entity fields the expression reads.</summary>
+        IEnumerable<EntityField2> Fields { get; }
+    }
+
+    public class EntityField2 : IEntityField2, IEvaluable
+    {
+        /// <summary>A field computed by an expression rather than read from an entity.</summary>
+        public EntityField2(string name, IExpression expressionToApply)
+        {
+            Name = name;
+            ExpressionToApply = expressionToApply ?? throw new ArgumentNullException(nameof(expressionToApply));
+            DataType = typeof(object);
+        }
+
+        /// <summary>The field of that name of the entity class.</summary>
+        public EntityField2(string name, Type entityType)
+        {
+            var info = EntityInfo.Of(entityType);
+            if (!info.Fields.TryGetValue(name, out var dataType))
+                throw new ArgumentException($"{entityType.Name} has no field {name}", nameof(name));
+            Name = name;
+            ContainingObjectName = info.Name;
+            EntityType = entityType;
+            DataType = dataType;
+        }
+
+        public string Name { get; }
+        public string ContainingObjectName { get; }
+        public string ObjectAlias { get; private set; }
+        public string Alias { get; private set; }
+        public Type DataType { get; }
+        public IExpression ExpressionToApply { get; }
+        internal Type EntityType { get; }
+
+        public EntityField2 As(string alias)
+        {
+            Alias = alias;
+            return this;
+        }
+
+        public EntityField2 SetObjectAlias(string objectAlias)
+        {
+            ObjectAlias = objectAlias;
+            return this;
+        }
+
+        public SortClause Ascending() => new SortClause(this, SortOperator.Ascending);
+        public SortClause Descending() => new SortClause(this, SortOperator.Descending);
+        public Predicate Equal(object value) => this == value;
+        public Predicate NotEqual(object value) => this != value;
+        public Predicate IsNull() => new FieldCompareNullPredicate(this);
+        public Predicate IsNotNull() => new FieldCompareNullPredicate(this) { Negate = true };
+        public Predicate Like(string pattern) => new FieldLikePredicate(this, pattern);
+
+        /// <summary>The field equals one of the values; a single non-string sequence argument gives the values.</summary>
+        public Predicate In(params object[] values) => new FieldCompareRangePredicate(this, values);
+
+        public static Predicate operator ==(EntityField2 field, object value) => Compare(field, ComparisonOperator.Equal, value);
+        public static Predicate operator !=(EntityField2 field, object value) => Compare(field, ComparisonOperator.NotEqual, value);
+        public static Predicate operator <(EntityField2 field, object value) => Compare(field, ComparisonOperator.LesserThan, value);
+        public static Predicate operator >(EntityField2 field, object value) => Compare(field, ComparisonOperator.GreaterThan, value);
+        public static Predicate operator <=(EntityField2 field, object value) => Compare(field, ComparisonOperator.LessEqual, value);
+        public static Predicate operator >=(EntityField2 field, object value) => Compare(field, ComparisonOperator.GreaterEqual, value);
+
+        private static Predicate Compare(EntityField2 field, ComparisonOperator op, object value)
+        {
+            if (value == null && (op == ComparisonOperator.Equal || op == ComparisonOperator.NotEqual))
+                return new FieldCompareNullPredicate(field) { Negate = op == ComparisonOperator.NotEqual };
+            return new FieldCompareValuePredicate(field, op, value);
+        }
+
+        public override bool Equals(object obj) => ReferenceEquals(this, obj);
+        public override int GetHashCode() => base.GetHashCode();
+        public override string ToString() => (ObjectAlias ?? ContainingObjectName) + "." + Name;
+
+        object IEvaluable.Evaluate(QueryRow row)
+        {
+            return ExpressionToApply != null
+                ? row.Evaluate(ExpressionToApply)
+                : row.Source(ObjectAlias ?? ContainingObjectName)?.GetCurrentFieldValue(Name);
+        }
+
+        IEnumerable<EntityField2> IEvaluable.Fields
+            => ExpressionToApply != null ? QueryRow.FieldsOf(ExpressionToApply) : new[] { this };
+    }
+
+    public interface ISortClause
+    {
+    }
+
+    public enum SortOperator
+    {
+        Ascending,
+        Descending
+    }
+
+    public class SortClause : ISortClause
+    {
+        public SortClause(IExpression field, SortOperator sortOperator)
+        {
+            Field = field;
+            SortOperatorToUse = sortOperator;
+        }
+
+        public IExpression Field { get; }
+        public SortOperator SortOperatorToUse { get; }
+    }
+
+    /// <summary>One row of a query: the entity of each source (entity name or alias); null for an unmatched left join.</summary>
+    internal sealed class QueryRow
+    {
+        private readonly KeyValuePair<string, EntityBase2>[] _sources;
+
+        public QueryRow(string key, EntityBase2 entity) : this(new[] { new KeyValuePair<string, EntityBase2>(key, entity) })
+        {
+        }
+
+        private QueryRow(KeyValuePair<string, EntityBase2>[] sources)
+        {
+            _sources = sources;
+        }
+
+        public QueryRow With(string key, EntityBase2 entity)
+            => new QueryRow(_sources.Concat(new[] { new KeyValuePair<string, EntityBase2>(key, entity) }).ToArray());
+
+        public EntityBase2 Source(string key)
+        {
+            foreach (var source in _sources)
+                if (string.Equals(source.Key, key, StringComparison.OrdinalIgnoreCase))
+                    return source.Value;
+            throw new InvalidOperationException(
+                $"The query reads {key}, which is not among its sources ({string.Join(", ", _sources.Select(s => s.Key))})");
+        }
+
+        public object Evaluate(IExpression expression) => Evaluable(expression).Evaluate(this);
+
+        public T Value<T>(IExpression expression) => ValueConverter.Convert<T>(Evaluate(expression));
+
+        public static IEnumerable<EntityField2> FieldsOf(IExpression expression) => Evaluable(expression).Fields;
+
+        private static IEvaluable Evaluable(IExpression expression)
+            => expression as IEvaluable ?? throw new NotSupportedException($"Expression {expression?.GetType().Name} cannot be evaluated here");
+    }
+}

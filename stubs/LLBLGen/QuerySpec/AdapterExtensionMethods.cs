@@ -1,0 +1,21 @@
+// Stand-in for LLBLGen Pro QuerySpec's adapter extension methods: fetch a query through an adapter, in memory.
+using System;
+using System.Collections.Generic;
+using SD.LLBLGen.Pro.ORMSupportClasses;
+
+namespace SD.LLBLGen.Pro.QuerySpec.Adapter
+{
+    public static class AdapterExtensionMethods
+    {
+        /// <summary>The projected rows of the dynamic query.</summary>
+        public static List<TElement> FetchQuery<TElement>(this IDataAccessAdapter adapter, DynamicQuery<TElement> query)
+            => QueryEngine.Fetch(Base(adapter), query);
+
+        /// <summary>The entities of the entity query, with their prefetch paths filled.</summary>
+        public static EntityCollection<TEntity> FetchQuery<TEntity>(this IDataAccessAdapter adapter, EntityQuery<TEntity> query) where TEntity : EntityBase2
+            => QueryEngine.Fetch(Base(adapter), query);
+
+        private static DataAccessAdapterBase Base(IDataAccessAdapter adapter)
+            => adapter as DataAccessAdapterBase ?? throw new NotSupportedException($"{adapter?.GetType().Name} cannot run queries here");
+    }
+}

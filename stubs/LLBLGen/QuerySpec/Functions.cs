@@ -1,0 +1,104 @@
+// Stand-in for LLBLGen Pro QuerySpec's Functions, ConvertFunctions, InPredicateProducers and function expressions.
+// Constants, a value as text and '+' of values, and IN over one field or pairs of fields, computed per row.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using SD.LLBLGen.Pro.ORMSupportClasses;
+using SD.LLBLGen.Pro.QuerySpec.Expressions;
+
+namespace SD.LLBLGen.Pro.QuerySpec
+{
+    public static class Functions
+    {
+        public static FunctionMappingExpression Constant(object value) => new FunctionMappingExpression(value);
+    }
+
+    public static class ConvertFunctions
+    {
+        public static FunctionMappingExpression ToString(IExpression value) => new FunctionMappingExpression(FunctionMappingExpression.Function.ToText, value);
+    }
+
+    public static class InPredicateProducers
+    {
+        /// <summary>The field equals one of the values (or of the values of one sequence argument).</summary>
+        public static IPredicate In(IEntityFieldCore field, params object[] values) => new FieldCompareRangePredicate(field, values);
+
+        /// <summary>
+        /// The pair of fields equals the pair of some value: each field's alias (field.As("Item1")) names the member of
+        /// the value it is compared with.
+        /// </summary>
+        public static IPredicate In<T>(IEntityFieldCore field1, IEntityFieldCore field2, IEnumerable<T> values)
+        {
+            var any = new PredicateExpression();
+            foreach (var value in values)
+                any.AddWithOr(new PredicateExpression(Equal(field1, value)).AddWithAnd(Equal(field2, value)));
+            return any.Count == 0 ? new FieldCompareRangePredicate(field1) : (IPredicate)any;
+        }
+
+        private static Predicate Equal(IEntityFieldCore field, object value)
+        {
+            var member = field.Alias ?? field.Name;
+            var type = value.GetType();
+            var memberValue = type.GetProperty(member) != null ? type.GetProperty(member).GetValue(value)
+                : type.GetField(member) != null ? type.GetField(member).GetValue(value)
+                : throw new ArgumentException($"{type.Name} has no member {member} for field {field.Name}");
+            return memberValue == null
+                ? (Predicate)new FieldCompareNullPredicate(field)
+                : new FieldCompareValuePredicate(field, ComparisonOperator.Equal, memberValue);
+        }
+    }
+}
+
+namespace SD.LLBLGen.Pro.QuerySpec.Expressions
+{
+    /// <summary>A function of values: a constant, a value as text, or the sum (or, with text, concatenation) of two.</summary>
+    public sealed class FunctionMappingExpression : IExpression, IEvaluable
+    {
+        internal enum Function
+        {
+            Constant,
+            ToText,
+            Add
+        }
+
+        private readonly Function _function;
+        private readonly object _constant;
+        private readonly IExpression[] _arguments;
+
+        internal FunctionMappingExpression(object constant)
+        {
+            _function = Function.Constant;
+            _constant = constant;
+            _arguments = new IExpression[0];
+        }
+
+        internal FunctionMappingExpression(Function function, params IExpression[] arguments)
+        {
+            _function = function;
+            _arguments = arguments;
+        }
+
+        public FunctionMappingExpression Add(IExpression other) => new FunctionMappingExpression(Function.Add, this, other);
+
+        object IEvaluable.Evaluate(QueryRow row)
+        {
+            var values = _arguments.Select(row.Evaluate).ToArray();
+            if (_function == Function.Constant)
+                return _constant;
+            // As in SQL, a function of null is null.
+            if (values.Any(v => ValueComparer.Normalize(v) == null))
+                return null;
+            if (_function == Function.ToText)
+                return Text(values[0]);
+            var left = ValueComparer.Normalize(values[0]);
+            var right = ValueComparer.Normalize(values[1]);
+            return left is decimal x && right is decimal y ? x + y : (object)(Text(values[0]) + Text(values[1]));
+        }
+
+        IEnumerable<EntityField2> IEvaluable.Fields => _arguments.SelectMany(QueryRow.FieldsOf);
+
+        private static string Text(object value)
+            => value is Enum e ? Convert.ToInt64(e, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture);
+    }
+}

@@ -1,0 +1,278 @@
+// Stand-in for LLBLGen Pro QuerySpec's queries: EntityQuery, DynamicQuery (Select projections), joins and QueryFactoryBase2.
+// Built fluently as the adapter builds them and run in memory by QueryEngine over the company file's rows.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using SD.LLBLGen.Pro.ORMSupportClasses;
+
+namespace SD.LLBLGen.Pro.QuerySpec
+{
+    /// <summary>What a query can select from: an entity query, or a join of them.</summary>
+    public interface IJoinOperand
+    {
+    }
+
+    /// <summary>One entity a query reads, under its alias or entity name.</summary>
+    internal interface IEntitySource : IJoinOperand
+    {
+        Type EntityType { get; }
+        string SourceKey { get; }
+        Predicate Filter { get; }
+    }
+
+    /// <summary>The state every query has: filter, joins, order, distinct and paging.</summary>
+    public abstract class QueryCore
+    {
+        internal Predicate Filter { get; set; }
+        internal List<SortClause> Sorting { get; } = new List<SortClause>();
+        internal int? RowsToSkip { get; set; }
+        internal int? RowsToTake { get; set; }
+        internal bool IsDistinct { get; set; }
+        internal JoinOperand Source { get; set; }
+
+        internal void CopyFrom(QueryCore other)
+        {
+            Filter = other.Filter;
+            Sorting.AddRange(other.Sorting);
+            RowsToSkip = other.RowsToSkip;
+            RowsToTake = other.RowsToTake;
+            IsDistinct = other.IsDistinct;
+            Source = other.Source;
+        }
+    }
+
+    public abstract class QueryBase<TSelf> : QueryCore where TSelf : QueryBase<TSelf>
+    {
+        /// <summary>Adds the predicate to the filter with AND.</summary>
+        public TSelf Where(IPredicate predicate) => AndWhere(predicate);
+
+        public TSelf AndWhere(IPredicate predicate)
+        {
+            if (predicate != null)
+                Filter = Filter == null ? Predicate.Of(predicate) : new PredicateExpression(Filter).AddWithAnd(predicate);
+            return (TSelf)this;
+        }
+
+        public TSelf OrWhere(IPredicate predicate)
+        {
+            if (predicate != null)
+                Filter = Filter == null ? Predicate.Of(predicate) : new PredicateExpression(Filter).AddWithOr(predicate);
+            return (TSelf)this;
+        }
+
+        public TSelf OrderBy(params ISortClause[] sortClauses)
+        {
+            Sorting.AddRange(sortClauses.Cast<SortClause>());
+            return (TSelf)this;
+        }
+
+        public TSelf Distinct()
+        {
+            IsDistinct = true;
+            return (TSelf)this;
+        }
+
+        /// <summary>At most that many rows.</summary>
+        public TSelf Limit(int rows)
+        {
+            RowsToTake = rows;
+            return (TSelf)this;
+        }
+
+        /// <summary>Skips that many rows.</summary>
+        public TSelf Offset(int rows)
+        {
+            RowsToSkip = rows;
+            return (TSelf)this;
+        }
+
+        /// <summary>The page (1 for the first) of rows of that size.</summary>
+        public TSelf Page(int pageNumber, int pageSize)
+        {
+            RowsToSkip = Math.Max(0, pageNumber - 1) * pageSize;
+            RowsToTake = pageSize;
+            return (TSelf)this;
+        }
+
+        public TSelf From(IJoinOperand source)
+        {
+            Source = source as JoinOperand ?? new JoinOperand(source);
+            return (TSelf)this;
+        }
+    }
+
+    /// <summary>A query whose rows are entities of one type, with the fields and related entities it asks for.</summary>
+    public class EntityQuery<TEntity> : QueryBase<EntityQuery<TEntity>>, IEntitySource where TEntity : EntityBase2
+    {
+        Type IEntitySource.EntityType => typeof(TEntity);
+        string IEntitySource.SourceKey => Alias ?? EntityInfo.Of(typeof(TEntity)).Name;
+        Predicate IEntitySource.Filter => Filter;
+
+        internal List<IEntityFieldCore> Inclusions { get; } = new List<IEntityFieldCore>();
+        internal List<IEntityFieldCore> Exclusions { get; } = new List<IEntityFieldCore>();
+        internal List<PrefetchPathElement2> Paths { get; } = new List<PrefetchPathElement2>();
+        internal string Alias { get; private set; }
+
+        /// <summary>Fetches only these fields (and the keys that relations need).</summary>
+        public EntityQuery<TEntity> Include(params IEntityFieldCore[] fields)
+        {
+            Inclusions.AddRange(fields);
+            return this;
+        }
+
+        public EntityQuery<TEntity> Exclude(params IEntityFieldCore[] fields)
+        {
+            Exclusions.AddRange(fields);
+            return this;
+        }
+
+        public EntityQuery<TEntity> WithPath(params IPrefetchPathElement2[] elements)
+        {
+            Paths.AddRange(elements.Cast<PrefetchPathElement2>());
+            return this;
+        }
+
+        public EntityQuery<TEntity> WithPath(IPrefetchPathElement2 element, Func<IPrefetchPathElement2, IPrefetchPathElement2> configure)
+        {
+            return WithPath(configure(element));
+        }
+
+        public EntityQuery<TEntity> As(string alias)
+        {
+            Alias = alias;
+            return this;
+        }
+
+        public JoinOperand InnerJoin(IJoinOperand right) => new JoinOperand(this).InnerJoin(right);
+        public JoinOperand LeftJoin(IJoinOperand right) => new JoinOperand(this).LeftJoin(right);
+    }
+
+    /// <summary>A query not yet projected: Select gives the typed query.</summary>
+    public class DynamicQuery : QueryBase<DynamicQuery>
+    {
+        /// <summary>Rows projected with the expression; fields are read inside it with XxxFields.Yyy.ToValue&lt;T&gt;().</summary>
+        public DynamicQuery<TResult> Select<TResult>(Expression<Func<TResult>> projection)
+        {
+            var query = new DynamicQuery<TResult>(Projection.Compile(projection, out var fields), fields);
+            query.CopyFrom(this);
+            return query;
+        }
+    }
+
+    public class DynamicQuery<TResult> : QueryBase<DynamicQuery<TResult>>
+    {
+        internal DynamicQuery(Func<QueryRow, TResult> projector, IReadOnlyList<IExpression> projectedFields)
+        {
+            Projector = projector;
+            ProjectedFields = projectedFields;
+        }
+
+        internal Func<QueryRow, TResult> Projector { get; }
+        internal IReadOnlyList<IExpression> ProjectedFields { get; }
+    }
+
+    public enum JoinHint
+    {
+        Inner,
+        Left
+    }
+
+    /// <summary>A source joined with further sources, each on its own condition.</summary>
+    public sealed class JoinOperand : IJoinOperand
+    {
+        internal JoinOperand(IJoinOperand left)
+        {
+            Left = left;
+        }
+
+        /// <summary>The first source; null for QueryTarget, the entity of the query itself.</summary>
+        internal IJoinOperand Left { get; }
+        internal List<JoinPart> Parts { get; } = new List<JoinPart>();
+
+        public JoinOperand InnerJoin(IJoinOperand right) => Add(JoinHint.Inner, right);
+        public JoinOperand LeftJoin(IJoinOperand right) => Add(JoinHint.Left, right);
+
+        public JoinOperand On(IPredicate condition)
+        {
+            if (Parts.Count == 0)
+                throw new InvalidOperationException("On() must follow InnerJoin() or LeftJoin()");
+            Parts[Parts.Count - 1].Condition = Predicate.Of(condition);
+            return this;
+        }
+
+        private JoinOperand Add(JoinHint hint, IJoinOperand right)
+        {
+            Parts.Add(new JoinPart { Hint = hint, Right = right });
+            return this;
+        }
+
+        internal sealed class JoinPart
+        {
+            public JoinHint Hint;
+            public IJoinOperand Right;
+            public Predicate Condition;
+        }
+    }
+
+    /// <summary>The entity of the entity query that From() is called on.</summary>
+    public static class QueryTarget
+    {
+        public static JoinOperand InnerJoin(IJoinOperand right) => new JoinOperand(null).InnerJoin(right);
+        public static JoinOperand LeftJoin(IJoinOperand right) => new JoinOperand(null).LeftJoin(right);
+    }
+
+    public abstract class QueryFactoryBase2
+    {
+        public DynamicQuery Create() => new DynamicQuery();
+
+        protected static EntityQuery<TEntity> Query<TEntity>() where TEntity : EntityBase2 => new EntityQuery<TEntity>();
+    }
+
+    public static class QuerySpecExtensionMethods
+    {
+        /// <summary>Marks the value of a field inside a Select projection; the query engine reads it from each row.</summary>
+        public static T ToValue<T>(this IExpression expression)
+        {
+            throw new InvalidOperationException("ToValue<T>() reads a field only inside a DynamicQuery Select projection");
+        }
+    }
+
+    /// <summary>Compiles a Select projection: each XxxFields.Yyy.ToValue&lt;T&gt;() becomes a read of the row.</summary>
+    internal static class Projection
+    {
+        public static Func<QueryRow, T> Compile<T>(Expression<Func<T>> projection, out IReadOnlyList<IExpression> fields)
+        {
+            var row = Expression.Parameter(typeof(QueryRow), "row");
+            var rewriter = new ToValueRewriter(row);
+            var body = rewriter.Visit(projection.Body);
+            fields = rewriter.Fields;
+            return Expression.Lambda<Func<QueryRow, T>>(body, row).Compile();
+        }
+
+        private sealed class ToValueRewriter : ExpressionVisitor
+        {
+            private readonly ParameterExpression _row;
+
+            public ToValueRewriter(ParameterExpression row)
+            {
+                _row = row;
+            }
+
+            public List<IExpression> Fields { get; } = new List<IExpression>();
+
+            protected override Expression VisitMethodCall(MethodCallExpression node)
+            {
+                if (node.Method.DeclaringType != typeof(QuerySpecExtensionMethods) || node.Method.Name != nameof(QuerySpecExtensionMethods.ToValue))
+                    return base.VisitMethodCall(node);
+                // The field is fixed when the query is built (XxxFields.Yyy, possibly aliased): evaluate it once now.
+                var getField = Expression.Lambda<Func<IExpression>>(
+                    Expression.Convert(node.Arguments[0], typeof(IExpression)));
+                var field = getField.Compile()();
+                Fields.Add(field);
+                return Expression.Call(_row, nameof(QueryRow.Value), new[] { node.Method.ReturnType },
+                    Expression.Constant(field, typeof(IExpression)));
+            }
+        }
+    }
+}

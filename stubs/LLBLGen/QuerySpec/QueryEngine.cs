@@ -1,0 +1,173 @@
+// Stand-in for LLBLGen Pro's query execution, in memory.
+// Join, filter, order, distinct and page the rows the adapter reads, then select fields and follow prefetch paths, or project.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SD.LLBLGen.Pro.ORMSupportClasses;
+
+namespace SD.LLBLGen.Pro.QuerySpec
+{
+    internal static class QueryEngine
+    {
+        public static EntityCollection<TEntity> Fetch<TEntity>(DataAccessAdapterBase adapter, EntityQuery<TEntity> query) where TEntity : EntityBase2
+        {
+            var key = KeyOf(query);
+            var rows = Filtered(adapter, query, query.Source ?? new JoinOperand(query), query);
+            var entities = rows.Select(r => r.Source(key)).Distinct(ReferenceComparer.Instance);
+            var page = Page(query, entities).Cast<TEntity>().ToList();
+
+            SelectFields(page, typeof(TEntity), query.Inclusions, query.Exclusions, query.Paths.Select(p => p.Relation.StartField));
+            foreach (var path in query.Paths)
+                Prefetch(adapter, page, path);
+            return new EntityCollection<TEntity>(page);
+        }
+
+        public static List<TResult> Fetch<TResult>(DataAccessAdapterBase adapter, DynamicQuery<TResult> query)
+        {
+            var rows = Filtered(adapter, query, query.Source ?? ImpliedSource(query), null);
+            if (query.IsDistinct)
+                rows = rows.GroupBy(r => string.Join("\u001f", query.ProjectedFields.Select(f => ValueComparer.Key(r.Evaluate(f)) ?? "\0"))).Select(g => g.First());
+            return Page(query, rows).Select(query.Projector).ToList();
+        }
+
+        /// <summary>The joined rows that pass the filter, in the query's order.</summary>
+        private static IEnumerable<QueryRow> Filtered(DataAccessAdapterBase adapter, QueryCore query, JoinOperand source, IJoinOperand target)
+        {
+            var first = source.Left ?? target ?? throw new NotSupportedException("QueryTarget is only for entity queries");
+            var rows = Read(adapter, first, first == target).Select(e => new QueryRow(KeyOf(first), e));
+            foreach (var part in source.Parts)
+            {
+                var right = Read(adapter, part.Right, false);
+                var rightKey = KeyOf(part.Right);
+                var condition = part.Condition ?? throw new InvalidOperationException("A join has no On() condition");
+                rows = rows.SelectMany(row =>
+                {
+                    var matches = right.Select(e => row.With(rightKey, e)).Where(r => condition.Matches(r) == true).ToList();
+                    return matches.Count == 0 && part.Hint == JoinHint.Left ? new[] { row.With(rightKey, null) } : (IEnumerable<QueryRow>)matches;
+                });
+            }
+            if (query.Filter != null)
+                rows = rows.Where(r => query.Filter.Matches(r) == true);
+
+            IOrderedEnumerable<QueryRow> ordered = null;
+            foreach (var sort in query.Sorting)
+            {
+                var comparer = Comparer<object>.Create(sort.SortOperatorToUse == SortOperator.Ascending
+                    ? (Comparison<object>)ValueComparer.SortCompare
+                    : (a, b) => ValueComparer.SortCompare(b, a));
+                Func<QueryRow, object> value = r => r.Evaluate(sort.Field);
+                ordered = ordered == null ? rows.OrderBy(value, comparer) : ordered.ThenBy(value, comparer);
+            }
+            return ordered ?? rows;
+        }
+
+        private static IEnumerable<T> Page<T>(QueryCore query, IEnumerable<T> rows)
+        {
+            if (query.RowsToSkip.HasValue)
+                rows = rows.Skip(query.RowsToSkip.Value);
+            if (query.RowsToTake.HasValue)
+                rows = rows.Take(query.RowsToTake.Value);
+            return rows;
+        }
+
+        /// <summary>The entities of a source; a joined entity query's own filter limits them (a derived table).</summary>
+        private static List<EntityBase2> Read(DataAccessAdapterBase adapter, IJoinOperand operand, bool isTarget)
+        {
+            var source = SourceOf(operand);
+            var entities = adapter.ReadEntities(source.EntityType);
+            var filter = isTarget ? null : source.Filter;
+            return filter == null ? entities : entities.Where(e => filter.Matches(new QueryRow(source.SourceKey, e)) == true).ToList();
+        }
+
+        /// <summary>A dynamic query without From() reads the one entity its fields belong to.</summary>
+        private static JoinOperand ImpliedSource<TResult>(DynamicQuery<TResult> query)
+        {
+            var fields = query.ProjectedFields.SelectMany(QueryRow.FieldsOf)
+                .Concat(query.Filter?.Fields ?? Enumerable.Empty<EntityField2>())
+                .Concat(query.Sorting.SelectMany(s => QueryRow.FieldsOf(s.Field)))
+                .Where(f => f.EntityType != null)
+                .GroupBy(f => f.ObjectAlias ?? f.ContainingObjectName, StringComparer.OrdinalIgnoreCase)
+                .ToList();
+            if (fields.Count != 1)
+                throw new NotSupportedException($"A query without From() must read one entity; this one reads {(fields.Count == 0 ? "none" : string.Join(", ", fields.Select(g => g.Key)))}");
+            var field = fields[0].First();
+            return new JoinOperand(new SingleSource(field.EntityType, field.ObjectAlias ?? field.ContainingObjectName));
+        }
+
+        /// <summary>Fills the navigator of each parent with the related entities, then follows the sub paths.</summary>
+        private static void Prefetch(DataAccessAdapterBase adapter, IReadOnlyCollection<EntityBase2> parents, PrefetchPathElement2 element)
+        {
+            var relation = element.Relation;
+            if (parents.Count == 0)
+                return;
+            var byKey = adapter.ReadEntities(relation.EndEntity)
+                .Where(e => ValueComparer.Key(e.GetCurrentFieldValue(relation.EndField)) != null)
+                .ToLookup(e => ValueComparer.Key(e.GetCurrentFieldValue(relation.EndField)));
+            var fetched = new List<EntityBase2>();
+            var seen = new HashSet<EntityBase2>(ReferenceComparer.Instance);
+            foreach (var parent in parents)
+            {
+                var key = ValueComparer.Key(parent.GetCurrentFieldValue(relation.StartField));
+                if (key == null)
+                    continue;
+                var related = relation.IsCollection ? byKey[key].ToList() : byKey[key].Take(1).ToList();
+                foreach (var entity in related)
+                {
+                    parent.AddRelated(relation.Navigator, entity, relation.IsCollection);
+                    if (seen.Add(entity))
+                        fetched.Add(entity);
+                }
+            }
+            var keys = element.SubPaths.Select(p => p.Relation.StartField).Concat(new[] { relation.EndField });
+            SelectFields(fetched, relation.EndEntity, element.Inclusions, element.Exclusions, keys);
+            foreach (var subPath in element.SubPaths)
+                Prefetch(adapter, fetched, subPath);
+        }
+
+        /// <summary>
+        /// Keeps only the included fields (or drops the excluded ones) of the entity's own fields; the primary key and the
+        /// keys the relations need are always kept. Fields of other entities in the lists are ignored.
+        /// </summary>
+        private static void SelectFields(IEnumerable<EntityBase2> entities, Type entityType, IEnumerable<IEntityFieldCore> inclusions,
+            IEnumerable<IEntityFieldCore> exclusions, IEnumerable<string> keys)
+        {
+            var info = EntityInfo.Of(entityType);
+            Func<IEnumerable<IEntityFieldCore>, HashSet<string>> own = fields => new HashSet<string>(
+                fields.Where(f => string.Equals(f.ContainingObjectName, info.Name, StringComparison.Ordinal)).Select(f => f.Name));
+            var included = own(inclusions);
+            var excluded = own(exclusions);
+            if (included.Count == 0 && excluded.Count == 0)
+                return;
+            var kept = new HashSet<string>(keys) { info.PrimaryKey };
+            foreach (var entity in entities)
+                foreach (var name in entity.Values.Keys.ToList())
+                    if (!kept.Contains(name) && (excluded.Contains(name) || (included.Count > 0 && !included.Contains(name))))
+                        entity.RemoveValue(name);
+        }
+
+        private static IEntitySource SourceOf(IJoinOperand operand)
+            => operand as IEntitySource ?? throw new NotSupportedException("Only entity queries can be joined here");
+
+        private static string KeyOf(IJoinOperand operand) => SourceOf(operand).SourceKey;
+
+        private sealed class SingleSource : IEntitySource
+        {
+            public SingleSource(Type entityType, string sourceKey)
+            {
+                EntityType = entityType;
+                SourceKey = sourceKey;
+            }
+
+            public Type EntityType { get; }
+            public string SourceKey { get; }
+            public Predicate Filter => null;
+        }
+
+        private sealed class ReferenceComparer : IEqualityComparer<EntityBase2>
+        {
+            public static readonly ReferenceComparer Instance = new ReferenceComparer();
+            public bool Equals(EntityBase2 x, EntityBase2 y) => ReferenceEquals(x, y);
+            public int GetHashCode(EntityBase2 obj) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
+        }
+    }
+}
