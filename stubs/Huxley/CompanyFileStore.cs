@@ -46,7 +46,7 @@ namespace VALNEVIK.Huxley.Data
         /// <summary>The rows of an entity, in file order; an entity the file lacks has none.</summary>
         public IList<JObject> Rows(string entityName)
         {
-            return Table(entityName).Cast<JObject>().ToList();
+            return _root[entityName] is JArray table ? table.Cast<JObject>().ToList() : new List<JObject>();
         }
 
         public JObject Insert(string entityName, JObject row)
@@ -57,13 +57,13 @@ namespace VALNEVIK.Huxley.Data
 
         public bool Delete(string entityName, JObject row)
         {
-            return Table(entityName).Remove(row);
+            return _root[entityName] is JArray table && table.Remove(row);
         }
 
         /// <summary>The next free value of an integer key field of an entity (1 for an empty entity).</summary>
         public int NextId(string entityName, string keyField = "RecordId")
         {
-            return Table(entityName).Cast<JObject>()
+            return Rows(entityName)
                 .Select(r => r[keyField])
                 .Where(v => v != null && v.Type == JTokenType.Integer)
                 .Select(v => v.Value<int>())

@@ -1,7 +1,6 @@
 // Stand-in for Huxley's company-level business objects: users, role entitlements, login sessions, preferences, settings.
 using System;
 using System.Collections.Generic;
-using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities
 {

@@ -1,7 +1,7 @@
 // Stand-in for Huxley's tax code service. Rows written per tax code:
 //   TaxCode                 {RecordId, Uid, ChangeCtr, Code, Description, TaxCodeType, Rate, Threshold}
-//   TaxCodeCollectedAccount {RecordId, ChangeCtr, TaxCodeId, AccountRecordId}   (when the code has a collected account)
-//   TaxCodePaidAccount      {RecordId, ChangeCtr, TaxCodeId, AccountRecordId}   (when the code has a paid account)
+//   TaxCodeCollectedAccount {RecordId, ChangeCtr, TaxCodeId, AccountRecordId}   (always; AccountRecordId null for none)
+//   TaxCodePaidAccount      {RecordId, ChangeCtr, TaxCodeId, AccountRecordId}   (always; AccountRecordId null for none)
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -95,15 +95,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 errors.Add(ValidationCodes.ReferenceNotFound, propertyName, $"There is no account {accountId}.");
         }
 
+        /// <summary>Every tax code has its collected and paid account rows (the tax code queries read both); no account: null.</summary>
         private void WriteLinkedAccount(string entity, int taxCodeId, int? accountId)
         {
             var link = Rows.Where(Store, entity, "TaxCodeId", taxCodeId).FirstOrDefault();
-            if (accountId == null)
-            {
-                if (link != null)
-                    Store.Delete(entity, link);
-                return;
-            }
             if (link == null)
             {
                 link = Rows.New(Store, entity);
@@ -113,7 +108,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             {
                 link.Set("ChangeCtr", ChangeCounters.Next());
             }
-            link.Set("AccountRecordId", accountId.Value);
+            link.Set("AccountRecordId", accountId);
         }
     }
 }

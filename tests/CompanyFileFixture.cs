@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using Autofac;
+using Newtonsoft.Json.Linq;
+using NLog;
+using VALNEVIK.AccountRight.API.Core.Interfaces;
+using VALNEVIK.AccountRight.API.Core.Interfaces.DTOs;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Tests
+{
+    /// <summary>
+    /// A company file made for one test from the sample company file, opened and logged in to through the container
+    /// that an adapter module builds, as the API service does.
+    /// </summary>
+    internal sealed class CompanyFileFixture : IDisposable
+    {
+        private readonly IContainer _container;
+
+        public CompanyFileFixture(Action<JObject> edit = null)
+        {
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleCompanyFile.json")));
+            edit?.Invoke(data);
+            FilePath = Path.Combine(Path.GetTempPath(), $"companyfile-{Guid.NewGuid():N}.json");
+            File.WriteAllText(FilePath, data.ToString());
+
+            var builder = new ContainerBuilder();
+            builder.RegisterModule(new Adapter.Version1.HuxleyAdapterModule());
+            builder.RegisterType<NullLogWriter>().As<IApiRequestLogWriter>();
+            _container = builder.Build();
+            CompanyFile = Open("Administrator", "");
+        }
+
+        public string FilePath { get; }
+
+        public IApiCompanyFile CompanyFile { get; }
+
+        public IApiCompanyFile Open(string user, string password) => _container.Resolve<ICompanyFileInstantiator>()
+            .CreateCompanyFileInstance(new CompanyFileConnectionContext { DatabaseName = FilePath, Username = user, Password = password });
+
+        public T Resolve<T>() => _container.Resolve<T>();
+
+        public IRepository<IApiCompanyFile, T, string> Repository<T>() => _container.Resolve<IRepository<IApiCompanyFile, T, string>>();
+
+        public IReadableRepository<IApiCompanyFile, T, string> Readable<T>() => _container.Resolve<IReadableRepository<IApiCompanyFile, T, string>>();
+
+        /// <summary>The rows of an entity as the company file holds them on disk.</summary>
+        public JArray Rows(string entity) => (JArray)JObject.Parse(File.ReadAllText(FilePath))[entity] ?? new JArray();
+
+        public void Dispose()
+        {
+            CompanyFile?.Dispose();
+            _container.Dispose();
+            File.Delete(FilePath);
+        }
+
+        private sealed class NullLogWriter : IApiRequestLogWriter
+        {
+            public IApiRequestContext ApiRequestContext { get; set; }
+
+            public void LogInformation(string message) { }
+
+            public void LogWarning(string message) { }
+
+            public void LogError(LogLevel logLevel, string message, Exception exception) { }
+        }
+    }
+}
