@@ -3,6 +3,13 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
+using SD.LLBLGen.Pro.ORMSupportClasses;
+using SD.LLBLGen.Pro.QuerySpec;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
+using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 
 #endregion Using Statements
 
@@ -17,6 +24,91 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
         public CustomListRepository(IApiRequestLogWriter requestLogWriter) 
             : base(new CustomListRepositoryQueryHelperEx(requestLogWriter), requestLogWriter)
         {
+        }
+    }
+
+    public partial class CustomListRepositoryQueryHelperEx
+        : QueryHelperEx<CustomList>
+    {
+        public CustomListRepositoryQueryHelperEx(IApiRequestLogWriter requestLogWriter) : base(requestLogWriter) { }
+
+        protected override IEnumerable<CustomList> GetEntities(ApiCompanyFile apiCompanyFile, IPredicate filterPredicate)
+        {
+            List<CustomListsDto> list;
+            using (var repository = new ApiAdapter(apiCompanyFile))
+            {
+                list = repository.FetchQuery<CustomListsDto>(CustomListsQuery(filterPredicate)).ToList();
+            }
+
+            return from d in list.GroupBy(d => new { d.RecordId, d.IsSystem, d.ListIndex, d.ListName, d.ListType })
+                   select
+                   new CustomList()
+                   {
+                       ListId = d.Key.RecordId,
+                       IsSystem = d.Key.IsSystem,
+                       ListIndex = d.Key.ListIndex,
+                       ListName = d.Key.ListName,
+                       ListType = (CustomListsType)d.Key.ListType,
+                       Values = d.Select(v => v.Value).Any(v => v != null)
+                       ? d.Select
+                       (v =>
+                           new CustomListValue
+                           {
+                               Value = v.Value,
+                           }
+                       ).ToList()
+                       : new List<CustomListValue>()
+                   };
+        }
+
+        protected override IPredicate GetSingleEntityPredicate(Guid id)
+        {
+            return null;
+        }
+    }
+
+    public class CustomListsDto
+    {
+        public int RecordId { get; set; }
+
+        public bool IsSystem { get; set; }
+
+        public int ListIndex { get; set; }
+
+        public string ListName { get; set; }
+
+        public int ListType { get; set; }
+
+        public string Value { get; set; }
+
+    }
+
+    public partial class CustomListRepositoryQueryHelperEx
+    {
+        protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
+        {
+            return new QueryFactory().Create()
+                .Select(() => new QueryEntity { RecordId = CustomListFields.RecordId.ToValue<int?>() })
+                .Where(CustomListFields.RecordId == surrogateKey);
+        }
+
+        private DynamicQuery<CustomListsDto> CustomListsQuery(IPredicate filterPredicate)
+        {
+            var factory = new QueryFactory();
+            var query = factory.Create()
+                .From(factory.CustomList.LeftJoin(factory.CustomListValue).On(CustomListValueFields.CustomListRecordId == CustomListFields.RecordId))
+                .Select(() => new CustomListsDto
+                {
+                    RecordId = CustomListFields.RecordId.ToValue<int>(),
+                    IsSystem = CustomListFields.IsSystem.ToValue<bool>(),
+                    ListIndex = CustomListFields.ListIndex.ToValue<int>(),
+                    ListName = CustomListFields.ListName.ToValue<string>(),
+                    ListType = CustomListFields.ListType.ToValue<int>(),
+                    Value = CustomListValueFields.Value.ToValue<string>()
+                })
+                .OrderBy(CustomListFields.ListType.Ascending(), CustomListFields.ListIndex.Ascending());
+            query.AndWhere(filterPredicate);
+            return query;
         }
     }
 }
