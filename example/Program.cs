@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Web.Http.OData.Query;
 using Autofac;
 using Autofac.Core;
 using Newtonsoft.Json;
@@ -87,7 +88,10 @@ namespace VALNEVIK.AccountRight.API.Example
                     Invoke(service, repository, "Delete", companyFile, action[1]);
                     return new { Deleted = action[1] };
                 default:
-                    return ((System.Collections.IEnumerable)Invoke(service, repository, "GetRange", companyFile, null)).Cast<object>().ToList();
+                    // The API service hands the request's OData query to the repository, then applies it to what comes back.
+                    var options = action.Length == 1 ? new ODataQueryOptions(action[0], contractType) : null;
+                    var range = (IQueryable)Invoke(service, repository, "GetRange", companyFile, options);
+                    return (options?.ApplyTo(range) ?? range).Cast<object>().ToList();
             }
         }
 
