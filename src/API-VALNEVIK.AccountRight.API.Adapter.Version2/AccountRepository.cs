@@ -18,6 +18,9 @@ using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.Services.API.Entities;
+using AccountType = VALNEVIK.AccountRight.API.Version2.Contracts.AccountType;
+using ComplianceRegion = VALNEVIK.Huxley.API.Configuration.ComplianceRegion;
+using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

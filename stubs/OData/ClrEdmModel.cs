@@ -64,7 +64,7 @@ namespace System.Web.Http.OData.Query
             type = underlying ?? type;
             var core = EdmCoreModel.Instance;
 
-            if (type.IsEnum || type == typeof(string) || type == typeof(char))
+            if (type.IsEnum || type == typeof(string))
             {
                 return core.GetString(nullable);
             }

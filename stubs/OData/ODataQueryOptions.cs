@@ -56,15 +56,18 @@ namespace System.Web.Http.OData.Query
                 }
             }
 
-            var parsed = ODataQueryParser.Parse(ElementClrType, RawValues.Filter, RawValues.OrderBy);
-            if (RawValues.Filter != null)
+            if (RawValues.Filter != null || RawValues.OrderBy != null)
             {
-                Filter = new FilterQueryOption(RawValues.Filter, parsed.Filter, ElementClrType);
-            }
+                var parsed = ODataQueryParser.Parse(ElementClrType, RawValues.Filter, RawValues.OrderBy);
+                if (parsed.Filter != null)
+                {
+                    Filter = new FilterQueryOption(RawValues.Filter, parsed.Filter, ElementClrType);
+                }
 
-            if (RawValues.OrderBy != null)
-            {
-                OrderBy = new OrderByQueryOption(RawValues.OrderBy, parsed.OrderBy, ElementClrType);
+                if (parsed.OrderBy != null)
+                {
+                    OrderBy = new OrderByQueryOption(RawValues.OrderBy, parsed.OrderBy, ElementClrType);
+                }
             }
 
             if (RawValues.Top != null)

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text;
 using Microsoft.Data.OData;
 using Microsoft.Data.OData.Query;
 using Microsoft.Data.OData.Query.SemanticAst;
@@ -19,12 +20,8 @@ namespace System.Web.Http.OData.Query
 
         static ODataQueryParser()
         {
-            // OData v3 spellings that OData v4 dropped: datetime'...', datetimeoffset'...', guid'...' and substringof(s1, s2).
+            // OData v3's substringof(s1, s2), which OData v4 dropped.
             var core = EdmCoreModel.Instance;
-            U.CustomUriLiteralParsers.AddCustomUriLiteralParser(new V3LiteralParser());
-            U.CustomUriLiteralPrefixes.AddCustomLiteralPrefix("datetime", core.GetDateTimeOffset(true));
-            U.CustomUriLiteralPrefixes.AddCustomLiteralPrefix("datetimeoffset", core.GetDateTimeOffset(true));
-            U.CustomUriLiteralPrefixes.AddCustomLiteralPrefix("guid", core.GetGuid(true));
             U.CustomUriFunctions.AddCustomUriFunction("substringof",
                 new U.FunctionSignatureWithReturnType(core.GetBoolean(true), core.GetString(true), core.GetString(true)));
         }
@@ -35,12 +32,12 @@ namespace System.Web.Http.OData.Query
             var options = new Dictionary<string, string>();
             if (filter != null)
             {
-                options["$filter"] = filter;
+                options["$filter"] = V4Literals("$filter", filter);
             }
 
             if (orderBy != null)
             {
-                options["$orderby"] = orderBy;
+                options["$orderby"] = V4Literals("$orderby", orderBy);
             }
 
             var parser = new U.ODataQueryOptionParser(model.Model, model.RootType, null, options);
@@ -214,53 +211,82 @@ namespace System.Web.Http.OData.Query
             }
         }
 
-        // Reads OData v3's prefixed literals; any other literal is left to Microsoft.OData.Core's own reading.
-        private sealed class V3LiteralParser : U.IUriLiteralParser
+        // Rewrites OData v3's prefixed literals datetime'...', datetimeoffset'...' and guid'...' into OData v4's spelling
+        // (Microsoft.OData.Core 7 reads no such prefixes); string literals are left as they are.
+        private static string V4Literals(string option, string text)
         {
-            public object ParseUriStringToType(string text, IEdmTypeReference targetType, out U.UriLiteralParsingException parsingException)
+            var result = new StringBuilder(text.Length);
+            for (var i = 0; i < text.Length;)
             {
-                parsingException = null;
-                if (TryUnquote(text, "datetime", out var value))
+                var c = text[i];
+                if (c == '\'')
                 {
-                    if (DateTime.TryParseExact(value, DateTimeFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateTime))
+                    var end = i + 1;
+                    while (end < text.Length && !(text[end] == '\'' && (end + 1 == text.Length || text[end + 1] != '\'')))
                     {
-                        return dateTime;
+                        end += text[end] == '\'' ? 2 : 1;
                     }
 
-                    parsingException = new U.UriLiteralParsingException($"'{value}' is not a datetime of the form yyyy-mm-ddThh:mm[:ss[.fffffff]].");
+                    end = Math.Min(end + 1, text.Length);
+                    result.Append(text, i, end - i);
+                    i = end;
                 }
-                else if (TryUnquote(text, "datetimeoffset", out value))
+                else if (char.IsLetter(c) && (i == 0 || !(char.IsLetterOrDigit(text[i - 1]) || text[i - 1] == '_' || text[i - 1] == '.' || text[i - 1] == '/')))
                 {
-                    if (DateTimeOffset.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out var offset))
+                    var end = i;
+                    while (end < text.Length && (char.IsLetterOrDigit(text[end]) || text[end] == '_'))
                     {
-                        return offset;
+                        end++;
                     }
 
-                    parsingException = new U.UriLiteralParsingException($"'{value}' is not a datetimeoffset.");
-                }
-                else if (TryUnquote(text, "guid", out value))
-                {
-                    if (Guid.TryParseExact(value, "D", out var guid))
+                    var word = text.Substring(i, end - i).ToLowerInvariant();
+                    var close = end < text.Length && text[end] == '\'' ? text.IndexOf('\'', end + 1) : -1;
+                    if (close > 0 && (word == "datetime" || word == "datetimeoffset" || word == "guid"))
                     {
-                        return guid;
+                        result.Append(V4Literal(option, word, text.Substring(end + 1, close - end - 1)));
+                        i = close + 1;
                     }
-
-                    parsingException = new U.UriLiteralParsingException($"'{value}' is not a guid of the form dddddddd-dddd-dddd-dddd-dddddddddddd.");
+                    else
+                    {
+                        result.Append(text, i, end - i);
+                        i = end;
+                    }
                 }
-
-                return null;
+                else
+                {
+                    result.Append(c);
+                    i++;
+                }
             }
 
-            private static bool TryUnquote(string text, string prefix, out string value)
-            {
-                value = null;
-                if (text == null || text.Length < prefix.Length + 2 || !text.StartsWith(prefix + "'", StringComparison.OrdinalIgnoreCase) || !text.EndsWith("'", StringComparison.Ordinal))
-                {
-                    return false;
-                }
+            return result.ToString();
+        }
 
-                value = text.Substring(prefix.Length + 1, text.Length - prefix.Length - 2);
-                return true;
+        private static string V4Literal(string option, string prefix, string value)
+        {
+            switch (prefix)
+            {
+                case "datetime":
+                    if (DateTime.TryParseExact(value, DateTimeFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateTime))
+                    {
+                        return dateTime.ToString("yyyy-MM-dd'T'HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture) + "Z";
+                    }
+
+                    throw new ODataException($"The query option {option} has datetime'{value}', which is not a datetime of the form yyyy-mm-ddThh:mm[:ss[.fffffff]].");
+                case "datetimeoffset":
+                    if (DateTimeOffset.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out var offset))
+                    {
+                        return offset.ToString("yyyy-MM-dd'T'HH:mm:ss.FFFFFFFzzz", CultureInfo.InvariantCulture);
+                    }
+
+                    throw new ODataException($"The query option {option} has datetimeoffset'{value}', which is not a datetimeoffset.");
+                default:
+                    if (Guid.TryParseExact(value, "D", out var guid))
+                    {
+                        return guid.ToString("D");
+                    }
+
+                    throw new ODataException($"The query option {option} has guid'{value}', which is not a guid of the form dddddddd-dddd-dddd-dddd-dddddddddddd.");
             }
         }
     }

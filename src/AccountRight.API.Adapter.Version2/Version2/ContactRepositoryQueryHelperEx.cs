@@ -10,6 +10,7 @@ using System.Linq.Expressions;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+    using CardType = VALNEVIK.Huxley.API.Entities.CardType;
     internal class ContactRepositoryQueryHelperEx : ContactRepositoryQueryHelperBaseEx<Contact, ContactDto>
     {
         public ContactRepositoryQueryHelperEx(IApiRequestLogWriter requestLogWriter)

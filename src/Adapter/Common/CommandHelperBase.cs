@@ -12,6 +12,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValidationResult = VALNEVIK.AccountRight.API.Core.Base.ValidationResult;
+using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
+using Severity = VALNEVIK.Huxley.API.Core.Validation.Severity;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
 {

@@ -1,6 +1,6 @@
 using VALNEVIK.AccountRight.API.Core.Base;
 
-namespace VALNEVIK.AccountRight.API.Adapter.Version2
+namespace VALNEVIK.AccountRight.API.Adapter.Common
 {
 	public static class FluentExtensions
 	{

@@ -20,6 +20,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
     using SD.LLBLGen.Pro.QuerySpec;
     using SD.LLBLGen.Pro.QuerySpec.Adapter;
     using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
+    using CardType = VALNEVIK.Huxley.API.Entities.CardType;
 
     public partial class SurrogateKeyHelper : ISurrogateKeyHelper
     {

@@ -13,6 +13,7 @@ using ValidationCode = VALNEVIK.AccountRight.API.Core.Base.ValidationCodeExtensi
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
 {
+    using Version2 = VALNEVIK.AccountRight.API.Version2;
     public class MultiCurrencyHelper : IMultiCurrencyHelper
     {
         private readonly ISurrogateKeyHelper _surrogateKeyHelper;

@@ -7,6 +7,7 @@ using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Utilities.Diagnostics;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Utilities;
+using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Utilities.Reflection;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
@@ -17,7 +18,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
     public abstract class QueryHelperBase2<THuxleyLLBLEntity, TApiEntity> : IRepositoryQueryHelper2<THuxleyLLBLEntity, TApiEntity>, IRepositoryQueryHelper
         where THuxleyLLBLEntity : EntityBase2 where TApiEntity : class, IEntityUid
     {
-        public abstract DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey);
+        public virtual DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
+        {
+            var primaryKey = Activator.CreateInstance<THuxleyLLBLEntity>().PrimaryKeyFields[0];
+            return new QueryFactory().Create().Select(() => new QueryEntity { RecordId = primaryKey.ToValue<int?>() }).Where(GetSelectedItemPredicate(surrogateKey));
+        }
         protected abstract Guid GetEntityIdentifier(THuxleyLLBLEntity huxleyEntity);
         public abstract Func<THuxleyLLBLEntity, ApiCompanyFile, TApiEntity> MapHuxleyLLBLEntityToApiEntity { get; }
         public abstract EntityQuery<THuxleyLLBLEntity> GetApiEntityQuery();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Http.OData.Query;
-using VALNEVIK.AccountRight.API.Adapter.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
@@ -35,7 +34,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
             {
                 BuildODataQueryMapping(options);
 
-                return GetEntities(apiCompanyFile, null).ToList().AsQueryable();
+                return GetEntities(apiCompanyFile, (IPredicate)null).ToList().AsQueryable();
             }
         }
         

@@ -1,6 +1,5 @@
 using System.Web.Http.OData.Query;
 using System.Linq;
-using VALNEVIK.AccountRight.API.Adapter.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Interfaces;

@@ -6,7 +6,6 @@ using VALNEVIK.AccountRight.API.Core.Utilities;
 using VALNEVIK.AccountRight.API.Core.Utilities.Diagnostics;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using System.Web.Http.OData.Query;
-using VALNEVIK.AccountRight.API.Adapter.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Interfaces.DTOs;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common

@@ -15,7 +15,18 @@ namespace VALNEVIK.AccountRight.API.Core.Base
 
         public Severity Severity { get; set; }
 
-        public static Error CreateError(int code, string name = null, string message = null, string additionalDetails = null, Severity severity = Severity.Error)
+        /// <summary>
+        /// The error code as the code that raised the error names it (its number or its name).
+        /// </summary>
+        public string Code { get; set; }
+
+        /// <summary>
+        /// What went wrong, for the log rather than the caller.
+        /// </summary>
+        public string TechnicalMessage { get; set; }
+
+        public static Error CreateError(int code, string name = null, string message = null, string additionalDetails = null,
+            Severity severity = Severity.Error, string errorCode = null, string technicalMessage = null)
         {
             return new Error
             {
@@ -23,7 +34,9 @@ namespace VALNEVIK.AccountRight.API.Core.Base
                 Name = name,
                 Message = message,
                 AdditionalDetails = additionalDetails,
-                Severity = severity
+                Severity = severity,
+                Code = errorCode ?? code.ToString(),
+                TechnicalMessage = technicalMessage
             };
         }
 

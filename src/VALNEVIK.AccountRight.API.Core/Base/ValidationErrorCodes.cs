@@ -13,8 +13,17 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         ReferenceIsInvalid = 4002,
         TaxCodeNotFound = 4003,
         StringLengthExceeded = 4004,
+        MissingField = 4005,
+        ParentAccountHasChildWithSameNumber = 4006,
+        ParentAccountInUseByTransaction = 4007,
+        AccountNumberAlreadyExists = 4008,
+        ParentAccountCannotBeHeader = 4009,
         HuxleyError = 4100,
         ApprovableTimeExceptionIdRequired = 4101,
-        UnpaidBalanceShippingCharge = 4102
+        UnpaidBalanceShippingCharge = 4102,
+        FOREIGN_CURRENCY_FIELDS_INVALID = 4200,
+        FIELD_REQUIRED_FOR_UPDATE = 4201,
+        VALUE_NOT_POSITIVE = 4202,
+        INVALID_CURRENCY = 4203
     }
 }

@@ -23,6 +23,16 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         {
         }
 
+        public ValidationResult(ValidationErrorCodes errorCode, string propertyName, Severity severity, string message)
+            : this(Error.CreateError((int)errorCode, ValidationErrorName, message ?? errorCode.ToMessage(propertyName), propertyName ?? UnknownPropertyName, severity))
+        {
+        }
+
+        /// <summary>
+        /// What a translator of business validations returns for a validation that the API does not report: callers drop it.
+        /// </summary>
+        public static ValidationResult Suppressed { get; } = new ValidationResult(Error.CreateError(0, "Suppressed", "A suppressed validation.", severity: Severity.Information));
+
         public Error Error { get; }
 
         public string Name => Error.Name;

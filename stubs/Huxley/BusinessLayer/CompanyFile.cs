@@ -4,10 +4,12 @@
 //   "User":            {"UserId": 1, "Name": "Administrator", "Password": "", "RoleIds": [1], "MyDotUserName": null}
 //                      (user names compare ignoring case, passwords exactly; a missing password is "")
 //   "RoleEntitlement": {"RoleId": 1, "SystemEntitlement": "Sales", "IsReadOnly": false}
-//   "FileProfile":     {"ComplianceRegion": "AU", "FeatureSetMask": 0}   (one row; no row: AU, mask 0)
+//   "FileProfile":     {"ComplianceRegion": "AU", "FeatureSetMask": 0, "ProductCode": "AccRLiveStandard"}
+//                      (one row; no row: AU, mask 0, no product code)
 //   "Licence":         {"SerialNumber": "...", "NextCheckDate": "2026-01-01"} (one row; the licence is never valid)
-//   "CompanyPreference": {"UseMultiCurrency": false}                      (one row)
-//   "Currency":        {"CurrencyCode": "AUD", "IsLocalCurrency": true}
+//   "CompanyPreference": {"UseMultiCurrency": false, "UseAlphaAccountIdentifier": false, ...} (one row; see CompanyServices.cs)
+//   "Currency":        {"Code": "AUD", "IsLocalCurrency": true, ...}     (see CurrencyService.cs; "CurrencyCode" is read as Code)
+//   "AccountingProperty": {"CurrentFiscalYear": 2027, "LastFiscalMonth": 6, "ConvertDate": "2026-07-01"} (one row)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,8 +21,9 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Security.Licensing;
+using VALNEVIK.Huxley.BusinessLayer.Core;
 using VALNEVIK.Huxley.Data;
-using VALNEVIK.Huxley.Services.API;
+using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.Services.API.Entities;
 using VALNEVIK.Huxley.Utilities.Context;
 using VALNEVIK.Huxley.Utilities.Extensions;
@@ -55,7 +58,7 @@ namespace VALNEVIK.Huxley.BusinessLayer
             IocContainer = iocContainer;
             Store = CompanyFileStore.Open(Path.Combine(connection.DataSource, connection.Database));
             _fileProfile = fileProfile ?? new Repositories.FileProfileRepository().GetCompanyFileProfile(Store);
-            ProductProfile = new ProductProfile(_fileProfile.ComplianceRegion);
+            ProductProfile = new ProductProfile(_fileProfile.ComplianceRegion, ReadProductCode(Store));
             Licence = new CompanyFileLicence(Store);
         }
 
@@ -75,6 +78,21 @@ namespace VALNEVIK.Huxley.BusinessLayer
         public IProductProfile ProductProfile { get; }
 
         public ILicence Licence { get; }
+
+        /// <summary>The AccountingProperty row's properties, read when asked.</summary>
+        public IAccountingProperties AccountingProperties
+        {
+            get
+            {
+                EnsureOpen();
+                lock (Store.SyncRoot)
+                {
+                    var row = Store.Rows("AccountingProperty").FirstOrDefault()
+                        ?? throw new HuxleyDataException(ExceptionCode.huxleyError_RecordNotFound, "The company file has no accounting properties.");
+                    return new AccountingPropertiesValue(row.GetInt("CurrentFiscalYear") ?? 0, row.GetInt("LastFiscalMonth") ?? 0, row.GetDate("ConvertDate"));
+                }
+            }
+        }
 
         public IUser CurrentUser { get; private set; }
 
@@ -119,6 +137,12 @@ namespace VALNEVIK.Huxley.BusinessLayer
             LoginSessionId = loginSession.SessionId;
         }
 
+        public IUnitOfWork GetNewUnitOfWork(bool isReadOnly)
+        {
+            EnsureOpen();
+            return UnitOfWorkProvider.For(Store, isReadOnly);
+        }
+
         public void Dispose()
         {
             _disposed = true;
@@ -144,6 +168,15 @@ namespace VALNEVIK.Huxley.BusinessLayer
         {
             CurrentUser = user;
             LoginSessionId = LoginSessions.Start(Store.FilePath, user.Id, user.Name);
+        }
+
+        private static ProductCode ReadProductCode(CompanyFileStore store)
+        {
+            lock (store.SyncRoot)
+            {
+                var text = store.Rows("FileProfile").FirstOrDefault()?.GetString("ProductCode");
+                return string.IsNullOrWhiteSpace(text) ? default(ProductCode) : (ProductCode)Enum.Parse(typeof(ProductCode), text.Trim(), true);
+            }
         }
 
         private CompanyFileUser FindUser(Func<JObject, bool> match)
@@ -178,12 +211,31 @@ namespace VALNEVIK.Huxley.BusinessLayer
 
     internal sealed class ProductProfile : IProductProfile
     {
-        public ProductProfile(ComplianceRegion complianceRegion)
+        public ProductProfile(ComplianceRegion complianceRegion, ProductCode productCode)
         {
             ComplianceRegion = complianceRegion;
+            ProductCode = productCode;
         }
 
         public ComplianceRegion ComplianceRegion { get; }
+
+        public ProductCode ProductCode { get; }
+    }
+
+    internal sealed class AccountingPropertiesValue : IAccountingProperties
+    {
+        public AccountingPropertiesValue(int currentFiscalYear, int lastFiscalMonth, DateTime? convertDate)
+        {
+            CurrentFiscalYear = currentFiscalYear;
+            LastFiscalMonth = lastFiscalMonth;
+            ConvertDate = convertDate;
+        }
+
+        public int CurrentFiscalYear { get; }
+
+        public int LastFiscalMonth { get; }
+
+        public DateTime? ConvertDate { get; }
     }
 
     /// <summary>The licence of a company file: the stand-in's licence is never valid, so the file is always read-only.</summary>

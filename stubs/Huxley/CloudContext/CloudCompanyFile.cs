@@ -29,6 +29,8 @@ namespace VALNEVIK.Huxley.CloudContext
 
         public IProductProfile ProductProfile => throw new NotSupportedException(Unavailable);
 
+        public IAccountingProperties AccountingProperties => throw new NotSupportedException(Unavailable);
+
         public bool Login(string userName, string password) => throw new NotSupportedException(Unavailable);
 
         public bool Login(string myDotUserName) => throw new NotSupportedException(Unavailable);

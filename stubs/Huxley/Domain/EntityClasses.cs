@@ -10,6 +10,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public string Identifier { get => GetValue<string>(); set => SetValue(value); }
         public int AccountNumber { get => GetValue<int>(); set => SetValue(value); }
         public string AccountName { get => GetValue<string>(); set => SetValue(value); }
         public string AccountDescription { get => GetValue<string>(); set => SetValue(value); }
@@ -21,14 +23,19 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public bool IsVisible { get => GetValue<bool>(); set => SetValue(value); }
         public int? ParentPtr { get => GetValue<int?>(); set => SetValue(value); }
         public int? TaxCodeRecordId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ForeignCurrencyId { get => GetValue<int?>(); set => SetValue(value); }
+        public DateTime LastModified { get => GetValue<DateTime>(); set => SetValue(value); }
+        public DateTime? LastReconcileDate { get => GetValue<DateTime?>(); set => SetValue(value); }
         public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
         public EntityCollection<AccountBalanceEntity> AccountBalances => GetCollection<AccountBalanceEntity>();
         public EntityCollection<AccountBankDetailEntity> AccountBankDetails => GetCollection<AccountBankDetailEntity>();
+        public CurrencyEntity Currency { get => GetRelated<CurrencyEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<AccountEntity>("TaxCode");
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<AccountEntity>("Account");
         public static IPrefetchPathElement2 PrefetchPathAccountBalances => EntityRelations.Path<AccountEntity>("AccountBalances");
         public static IPrefetchPathElement2 PrefetchPathAccountBankDetails => EntityRelations.Path<AccountEntity>("AccountBankDetails");
+        public static IPrefetchPathElement2 PrefetchPathCurrency => EntityRelations.Path<AccountEntity>("Currency");
     }
 
     public partial class AccountBalanceEntity : EntityBase2
@@ -68,6 +75,14 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<AccountRegisterEntity>("Account");
     }
 
+    public partial class AccountTaxCodeEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int AccountId { get => GetValue<int>(); set => SetValue(value); }
+        public int? TaxCodeId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? TaxTableId { get => GetValue<int?>(); set => SetValue(value); }
+    }
+
     public partial class AccountingPropertyEntity : EntityBase2
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
@@ -77,6 +92,17 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int LastFiscalMonth { get => GetValue<int>(); set => SetValue(value); }
         public DateTime? LastRolloverDate { get => GetValue<DateTime?>(); set => SetValue(value); }
         public int NumberPeriods { get => GetValue<int>(); set => SetValue(value); }
+    }
+
+    public partial class ActivityEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public int? IncomeAccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public bool Chargeable { get => GetValue<bool>(); set => SetValue(value); }
+        public decimal Rate { get => GetValue<decimal>(); set => SetValue(value); }
+        public int RateToUse { get => GetValue<int>(); set => SetValue(value); }
+        public bool IsVisible { get => GetValue<bool>(); set => SetValue(value); }
     }
 
     public partial class AddressEntity : EntityBase2
@@ -115,16 +141,26 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public Guid? TransactionUid { get => GetValue<Guid?>(); set => SetValue(value); }
         public int Type { get => GetValue<int>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
         public DateTime DateOccurred { get => GetValue<DateTime>(); set => SetValue(value); }
         public bool DateOccurredIs13Period { get => GetValue<bool>(); set => SetValue(value); }
         public string Memo { get => GetValue<string>(); set => SetValue(value); }
         public int? CategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? CardId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ForeignCurrencyId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? CachedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? CachedTaxAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? AppliedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? AllocatedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
         public CategoryEntity Category { get => GetRelated<CategoryEntity>(); set => SetRelated(value); }
         public EntityCollection<BusinessEventLineEntity> BusinessEventLinesUsingParent => GetCollection<BusinessEventLineEntity>();
+        public EntityCollection<EventPropertyEntity> EventProperties => GetCollection<EventPropertyEntity>();
         public static IPrefetchPathElement2 PrefetchPathCategory => EntityRelations.Path<BusinessEventEntity>("Category");
         public static IPrefetchPathElement2 PrefetchPathBusinessEventLinesUsingParent => EntityRelations.Path<BusinessEventEntity>("BusinessEventLinesUsingParent");
+        public static IPrefetchPathElement2 PrefetchPathEventProperties => EntityRelations.Path<BusinessEventEntity>("EventProperties");
     }
 
     public partial class BusinessEventLineEntity : EntityBase2
@@ -132,6 +168,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
         public int ParentId { get => GetValue<int>(); set => SetValue(value); }
+        public int Type { get => GetValue<int>(); set => SetValue(value); }
         public int? AccountId { get => GetValue<int?>(); set => SetValue(value); }
         public int? JobId { get => GetValue<int?>(); set => SetValue(value); }
         public bool? IsCredit { get => GetValue<bool?>(); set => SetValue(value); }
@@ -149,6 +186,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public DateTime LastModified { get => GetValue<DateTime>(); set => SetValue(value); }
         public string CardIdentifier { get => GetValue<string>(); set => SetValue(value); }
         public int CardType { get => GetValue<int>(); set => SetValue(value); }
         public string CompanyName { get => GetValue<string>(); set => SetValue(value); }
@@ -163,12 +202,18 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public EntityCollection<CardCustomListValueEntity> CardCustomListValues => GetCollection<CardCustomListValueEntity>();
         public EntityCollection<CardTagMappingEntity> CardTagMappings => GetCollection<CardTagMappingEntity>();
         public EntityCollection<TaxCodeEntity> TaxCodes => GetCollection<TaxCodeEntity>();
+        public EntityCollection<CustomerSellingDetailEntity> CustomerSellingDetailsUsingCustomer => GetCollection<CustomerSellingDetailEntity>();
+        public EntityCollection<SupplierBuyingDetailEntity> SupplierBuyingDetails => GetCollection<SupplierBuyingDetailEntity>();
+        public EntityCollection<SupplierPaymentDetailEntity> SupplierPaymentDetails => GetCollection<SupplierPaymentDetailEntity>();
         public static IPrefetchPathElement2 PrefetchPathCardAddresses => EntityRelations.Path<CardEntity>("CardAddresses");
         public static IPrefetchPathElement2 PrefetchPathCardBalanceAndHistories => EntityRelations.Path<CardEntity>("CardBalanceAndHistories");
         public static IPrefetchPathElement2 PrefetchPathCardCustomFieldValues => EntityRelations.Path<CardEntity>("CardCustomFieldValues");
         public static IPrefetchPathElement2 PrefetchPathCardCustomListValues => EntityRelations.Path<CardEntity>("CardCustomListValues");
         public static IPrefetchPathElement2 PrefetchPathCardTagMappings => EntityRelations.Path<CardEntity>("CardTagMappings");
         public static IPrefetchPathElement2 PrefetchPathTaxCodes => EntityRelations.Path<CardEntity>("TaxCodes");
+        public static IPrefetchPathElement2 PrefetchPathCustomerSellingDetailsUsingCustomer => EntityRelations.Path<CardEntity>("CustomerSellingDetailsUsingCustomer");
+        public static IPrefetchPathElement2 PrefetchPathSupplierBuyingDetails => EntityRelations.Path<CardEntity>("SupplierBuyingDetails");
+        public static IPrefetchPathElement2 PrefetchPathSupplierPaymentDetails => EntityRelations.Path<CardEntity>("SupplierPaymentDetails");
     }
 
     public partial class CardAddressEntity : EntityBase2
@@ -193,6 +238,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public int CardRecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int FieldIndex { get => GetValue<int>(); set => SetValue(value); }
+        public string Value { get => GetValue<string>(); set => SetValue(value); }
     }
 
     public partial class CardCustomListValueEntity : EntityBase2
@@ -202,6 +249,14 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? CustomListValueId { get => GetValue<int?>(); set => SetValue(value); }
         public CustomListValueEntity CustomListValue { get => GetRelated<CustomListValueEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathCustomListValue => EntityRelations.Path<CardCustomListValueEntity>("CustomListValue");
+    }
+
+    public partial class CardImageEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int CardId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ImageBinary { get => GetValue<byte[]>(); set => SetValue(value); }
     }
 
     public partial class CardTagMappingEntity : EntityBase2
@@ -218,6 +273,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public string CategoryNumber { get => GetValue<string>(); set => SetValue(value); }
         public string CategoryName { get => GetValue<string>(); set => SetValue(value); }
         public string CategoryDescription { get => GetValue<string>(); set => SetValue(value); }
@@ -241,9 +297,119 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<CompanyDefaultAccountEntity>("Account");
     }
 
+    public partial class CompanyInfoEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string CompanyName { get => GetValue<string>(); set => SetValue(value); }
+        public string Address { get => GetValue<string>(); set => SetValue(value); }
+        public string Phone { get => GetValue<string>(); set => SetValue(value); }
+        public string Fax { get => GetValue<string>(); set => SetValue(value); }
+        public string Email { get => GetValue<string>(); set => SetValue(value); }
+        public string Abn { get => GetValue<string>(); set => SetValue(value); }
+        public string Abnbranch { get => GetValue<string>(); set => SetValue(value); }
+        public string CompanyNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string TaxNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string MpspayeeNumber { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class CompanyPreferenceEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public bool TrackCategories { get => GetValue<bool>(); set => SetValue(value); }
+        public int RequireCategory { get => GetValue<int>(); set => SetValue(value); }
+        public bool LockPeriods { get => GetValue<bool>(); set => SetValue(value); }
+        public DateTime? LockDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public bool ChangeableTransactions { get => GetValue<bool>(); set => SetValue(value); }
+        public bool UseAlphaAccountIdentifier { get => GetValue<bool>(); set => SetValue(value); }
+        public bool? TaxablePaymentsReporting { get => GetValue<bool?>(); set => SetValue(value); }
+        public bool GroupUndepositedFunds { get => GetValue<bool>(); set => SetValue(value); }
+        public bool IsOnlineEmail { get => GetValue<bool>(); set => SetValue(value); }
+        public int CustomerNumberOfDaysForBalanceDue { get => GetValue<int>(); set => SetValue(value); }
+        public int CustomerNumberOfDaysForDiscount { get => GetValue<int>(); set => SetValue(value); }
+        public decimal CustomerDiscountForEarlyPayment { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal CustomerChargeForLatePayment { get => GetValue<decimal>(); set => SetValue(value); }
+        public int CustomerPaymentType { get => GetValue<int>(); set => SetValue(value); }
+        public decimal DefaultCreditLimitCustomer { get => GetValue<decimal>(); set => SetValue(value); }
+        public bool CustomerUseCardTaxCode { get => GetValue<bool>(); set => SetValue(value); }
+        public int SupplierNumberOfDaysForBalanceDue { get => GetValue<int>(); set => SetValue(value); }
+        public int SupplierNumberOfDaysForDiscount { get => GetValue<int>(); set => SetValue(value); }
+        public decimal SupplierDiscountForEarlyPayment { get => GetValue<decimal>(); set => SetValue(value); }
+        public int SupplierPaymentType { get => GetValue<int>(); set => SetValue(value); }
+        public decimal DefaultCreditLimitSupplier { get => GetValue<decimal>(); set => SetValue(value); }
+        public bool VendorUseCardTaxCode { get => GetValue<bool>(); set => SetValue(value); }
+        public bool UseTimesheets { get => GetValue<bool>(); set => SetValue(value); }
+        public int UseTimesheetsAction { get => GetValue<int>(); set => SetValue(value); }
+        public int UseTimesheetsWeekStarts { get => GetValue<int>(); set => SetValue(value); }
+        public string DefaultSaleInvoiceEmailSubject { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultSaleInvoiceEmailBody { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultSaleOrderEmailSubject { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultSaleOrderEmailBody { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultSaleQuoteEmailSubject { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultSaleQuoteEmailBody { get => GetValue<string>(); set => SetValue(value); }
+        public bool IncludeInvoiceNumberInEmail { get => GetValue<bool>(); set => SetValue(value); }
+        public bool IncludeInvoiceOrderNumberInEmail { get => GetValue<bool>(); set => SetValue(value); }
+        public bool IncludeInvoiceQuoteNumberInEmail { get => GetValue<bool>(); set => SetValue(value); }
+        public string DefaultPurchaseInvoiceEmailSubject { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultPurchaseInvoiceEmailBody { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultPurchaseOrderEmailSubject { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultPurchaseOrderEmailBody { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultPurchaseQuoteEmailSubject { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultPurchaseQuoteEmailBody { get => GetValue<string>(); set => SetValue(value); }
+        public bool IncludePurchaseNumberInEmail { get => GetValue<bool>(); set => SetValue(value); }
+        public bool IncludePurchaseOrderNumberInEmail { get => GetValue<bool>(); set => SetValue(value); }
+        public bool IncludePurchaseQuoteNumberInEmail { get => GetValue<bool>(); set => SetValue(value); }
+        public string DefaultPaySlipEmailSubject { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultPaySlipEmailBody { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultNewPaySummaryEmailSubject { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultNewPaySummaryEmailBody { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultAmendmentPaySummaryEmailSubject { get => GetValue<string>(); set => SetValue(value); }
+        public string DefaultAmendmentPaySummaryEmailBody { get => GetValue<string>(); set => SetValue(value); }
+        public int? PriceLevelId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? DefaultCustomerTaxStatusId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? DefaultCustomerFreightId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? DefaultSupplierTaxStatusId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? DefaultSupplierFreightId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? CompanySendEmailProfileId { get => GetValue<int?>(); set => SetValue(value); }
+        public PriceLevelEntity PriceLevel { get => GetRelated<PriceLevelEntity>(); set => SetRelated(value); }
+        public TaxCodeEntity TaxCodeUsingDefaultCustomerTaxStatus { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public TaxCodeEntity TaxCodeUsingDefaultCustomerFreight { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public TaxCodeEntity TaxCodeUsingDefaultSupplierTaxStatus { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public TaxCodeEntity TaxCodeUsingDefaultSupplierFreight { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public CompanySendEmailProfileEntity CompanySendEmailProfile { get => GetRelated<CompanySendEmailProfileEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathPriceLevel => EntityRelations.Path<CompanyPreferenceEntity>("PriceLevel");
+        public static IPrefetchPathElement2 PrefetchPathTaxCodeUsingDefaultCustomerTaxStatus => EntityRelations.Path<CompanyPreferenceEntity>("TaxCodeUsingDefaultCustomerTaxStatus");
+        public static IPrefetchPathElement2 PrefetchPathTaxCodeUsingDefaultCustomerFreight => EntityRelations.Path<CompanyPreferenceEntity>("TaxCodeUsingDefaultCustomerFreight");
+        public static IPrefetchPathElement2 PrefetchPathTaxCodeUsingDefaultSupplierTaxStatus => EntityRelations.Path<CompanyPreferenceEntity>("TaxCodeUsingDefaultSupplierTaxStatus");
+        public static IPrefetchPathElement2 PrefetchPathTaxCodeUsingDefaultSupplierFreight => EntityRelations.Path<CompanyPreferenceEntity>("TaxCodeUsingDefaultSupplierFreight");
+        public static IPrefetchPathElement2 PrefetchPathCompanySendEmailProfile => EntityRelations.Path<CompanyPreferenceEntity>("CompanySendEmailProfile");
+    }
+
+    public partial class CompanySendEmailProfileEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string FromName { get => GetValue<string>(); set => SetValue(value); }
+        public string ReplyToEmail { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class CurrencyEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public string Code { get => GetValue<string>(); set => SetValue(value); }
+        public string Name { get => GetValue<string>(); set => SetValue(value); }
+        public decimal ManualExchangeRate { get => GetValue<decimal>(); set => SetValue(value); }
+    }
+
     public partial class CustomListEntity : EntityBase2
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int ListType { get => GetValue<int>(); set => SetValue(value); }
+        public int ListIndex { get => GetValue<int>(); set => SetValue(value); }
+        public string ListName { get => GetValue<string>(); set => SetValue(value); }
+        public bool IsSystem { get => GetValue<bool>(); set => SetValue(value); }
     }
 
     public partial class CustomListValueEntity : EntityBase2
@@ -276,18 +442,21 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? IncomeAccountId { get => GetValue<int?>(); set => SetValue(value); }
         public int? CommentId { get => GetValue<int?>(); set => SetValue(value); }
         public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? TermsId { get => GetValue<int?>(); set => SetValue(value); }
         public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
         public TaxCodeEntity TaxCodeUsingFreight { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
         public CommentEntity Comment { get => GetRelated<CommentEntity>(); set => SetRelated(value); }
         public PriceLevelEntity PriceLevel { get => GetRelated<PriceLevelEntity>(); set => SetRelated(value); }
         public ShippingMethodEntity ShippingMethod { get => GetRelated<ShippingMethodEntity>(); set => SetRelated(value); }
+        public TermEntity Term { get => GetRelated<TermEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<CustomerSellingDetailEntity>("TaxCode");
         public static IPrefetchPathElement2 PrefetchPathTaxCodeUsingFreight => EntityRelations.Path<CustomerSellingDetailEntity>("TaxCodeUsingFreight");
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<CustomerSellingDetailEntity>("Account");
         public static IPrefetchPathElement2 PrefetchPathComment => EntityRelations.Path<CustomerSellingDetailEntity>("Comment");
         public static IPrefetchPathElement2 PrefetchPathPriceLevel => EntityRelations.Path<CustomerSellingDetailEntity>("PriceLevel");
         public static IPrefetchPathElement2 PrefetchPathShippingMethod => EntityRelations.Path<CustomerSellingDetailEntity>("ShippingMethod");
+        public static IPrefetchPathElement2 PrefetchPathTerm => EntityRelations.Path<CustomerSellingDetailEntity>("Term");
     }
 
     public partial class EmployeePayrollDetailEntity : EntityBase2
@@ -328,10 +497,26 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public static IPrefetchPathElement2 PrefetchPathTaxTable => EntityRelations.Path<EmployeePayrollDetailEntity>("TaxTable");
     }
 
+    public partial class EmploymentClassificationEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+    }
+
+    public partial class EventPropertyEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int BusinessEventId { get => GetValue<int>(); set => SetValue(value); }
+        public string Name { get => GetValue<string>(); set => SetValue(value); }
+        public int? ValueInt { get => GetValue<int?>(); set => SetValue(value); }
+    }
+
     public partial class JobEntity : EntityBase2
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public string Identifier { get => GetValue<string>(); set => SetValue(value); }
+        public bool IsHeader { get => GetValue<bool>(); set => SetValue(value); }
     }
 
     public partial class JournalLineEntity : EntityBase2
@@ -364,10 +549,109 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public static IPrefetchPathElement2 PrefetchPathJournalLines => EntityRelations.Path<JournalTransactionEntity>("JournalLines");
     }
 
+    public partial class LocationEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public string Identifier { get => GetValue<string>(); set => SetValue(value); }
+        public string Name { get => GetValue<string>(); set => SetValue(value); }
+        public bool IsActive { get => GetValue<bool>(); set => SetValue(value); }
+        public bool IsVisible { get => GetValue<bool>(); set => SetValue(value); }
+        public bool CanSell { get => GetValue<bool>(); set => SetValue(value); }
+        public string Notes { get => GetValue<string>(); set => SetValue(value); }
+        public int? AddressId { get => GetValue<int?>(); set => SetValue(value); }
+        public AddressEntity Address { get => GetRelated<AddressEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathAddress => EntityRelations.Path<LocationEntity>("Address");
+    }
+
+    public partial class PaymentMethodEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class PaymentTermsEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string CustomerTerms { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class PayrollCategoryEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public int Type { get => GetValue<int>(); set => SetValue(value); }
+        public int? WageType { get => GetValue<int?>(); set => SetValue(value); }
+        public int? CalculationBasis { get => GetValue<int?>(); set => SetValue(value); }
+        public bool IsSystem { get => GetValue<bool>(); set => SetValue(value); }
+        public int? PayRate { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? PayRateMultiplier { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? FixedHourlyPayRate { get => GetValue<decimal?>(); set => SetValue(value); }
+    }
+
     public partial class PriceLevelEntity : EntityBase2
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public string Name { get => GetValue<string>(); set => SetValue(value); }
+        public int LevelIndex { get => GetValue<int>(); set => SetValue(value); }
+    }
+
+    public partial class PurchaseOrderEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public int CardId { get => GetValue<int>(); set => SetValue(value); }
+        public int? ForeignCurrencyId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal CachedAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal CachedTaxAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal? AllocatedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal CachedAmountForeign { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal CachedTaxAmountForeign { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal? AllocatedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+    }
+
+    public partial class PurchaseOrderPropertyEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int PurchaseOrderId { get => GetValue<int>(); set => SetValue(value); }
+        public string Name { get => GetValue<string>(); set => SetValue(value); }
+        public int? ValueInt { get => GetValue<int?>(); set => SetValue(value); }
+    }
+
+    public partial class ReferralSourceEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class RoleEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public int? SystemRoleEnum { get => GetValue<int?>(); set => SetValue(value); }
+        public bool IsSystem { get => GetValue<bool>(); set => SetValue(value); }
+    }
+
+    public partial class SaleOrderEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public int CardId { get => GetValue<int>(); set => SetValue(value); }
+        public int? ForeignCurrencyId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal CachedAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal CachedTaxAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal? AppliedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? AllocatedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal CachedAmountForeign { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal CachedTaxAmountForeign { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal? AllocatedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+    }
+
+    public partial class SaleQuoteEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
     }
 
     public partial class ShippingMethodEntity : EntityBase2
@@ -379,6 +663,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     public partial class SuperannuationFundEntity : EntityBase2
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
     }
 
@@ -403,16 +688,29 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? FreightTaxCodeId { get => GetValue<int?>(); set => SetValue(value); }
         public int? CommentId { get => GetValue<int?>(); set => SetValue(value); }
         public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? TermsId { get => GetValue<int?>(); set => SetValue(value); }
+        public bool? TaxablePaymentsReporting { get => GetValue<bool?>(); set => SetValue(value); }
         public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
         public TaxCodeEntity TaxCodeUsingFreight { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
         public CommentEntity Comment { get => GetRelated<CommentEntity>(); set => SetRelated(value); }
         public ShippingMethodEntity ShippingMethod { get => GetRelated<ShippingMethodEntity>(); set => SetRelated(value); }
+        public TermEntity Term { get => GetRelated<TermEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<SupplierBuyingDetailEntity>("TaxCode");
         public static IPrefetchPathElement2 PrefetchPathTaxCodeUsingFreight => EntityRelations.Path<SupplierBuyingDetailEntity>("TaxCodeUsingFreight");
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<SupplierBuyingDetailEntity>("Account");
         public static IPrefetchPathElement2 PrefetchPathComment => EntityRelations.Path<SupplierBuyingDetailEntity>("Comment");
         public static IPrefetchPathElement2 PrefetchPathShippingMethod => EntityRelations.Path<SupplierBuyingDetailEntity>("ShippingMethod");
+        public static IPrefetchPathElement2 PrefetchPathTerm => EntityRelations.Path<SupplierBuyingDetailEntity>("Term");
+    }
+
+    public partial class SupplierPaymentDetailEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int SupplierId { get => GetValue<int>(); set => SetValue(value); }
+        public int? BankingDetailsId { get => GetValue<int?>(); set => SetValue(value); }
+        public BankingDetailEntity BankingDetail { get => GetRelated<BankingDetailEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathBankingDetail => EntityRelations.Path<SupplierPaymentDetailEntity>("BankingDetail");
     }
 
     public partial class TagEntity : EntityBase2
@@ -425,6 +723,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public string Code { get => GetValue<string>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
         public int TaxCodeType { get => GetValue<int>(); set => SetValue(value); }
@@ -463,6 +762,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     public partial class TaxTableEntity : EntityBase2
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
     }
 
@@ -486,5 +786,32 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal Amount { get => GetValue<decimal>(); set => SetValue(value); }
         public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<TaxTransactionComponentEntity>("TaxCode");
+    }
+
+    public partial class TermEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public short PaymentType { get => GetValue<short>(); set => SetValue(value); }
+        public int NumberOfDaysForBalanceDue { get => GetValue<int>(); set => SetValue(value); }
+        public int NumberOfDaysForDiscount { get => GetValue<int>(); set => SetValue(value); }
+        public decimal DiscountForEarlyPayment { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal ChargeForLatePayment { get => GetValue<decimal>(); set => SetValue(value); }
+    }
+
+    public partial class TransactableEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public bool IsActive { get => GetValue<bool>(); set => SetValue(value); }
+        public bool IsInventoried { get => GetValue<bool>(); set => SetValue(value); }
+        public bool TaxablePurchase { get => GetValue<bool>(); set => SetValue(value); }
+        public int? TaxablePurchaseId { get => GetValue<int?>(); set => SetValue(value); }
+        public bool TaxableSale { get => GetValue<bool>(); set => SetValue(value); }
+        public int? TaxableSaleId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? BuyingDefaultExpenseAccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
+        public AccountTaxCodeEntity AccountTaxCode { get => GetRelated<AccountTaxCodeEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<TransactableEntity>("TaxCode");
+        public static IPrefetchPathElement2 PrefetchPathAccountTaxCode => EntityRelations.Path<TransactableEntity>("AccountTaxCode");
     }
 }

@@ -10,7 +10,9 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<AccountBalanceEntity> AccountBalance => Query<AccountBalanceEntity>();
         public EntityQuery<AccountBankDetailEntity> AccountBankDetail => Query<AccountBankDetailEntity>();
         public EntityQuery<AccountRegisterEntity> AccountRegister => Query<AccountRegisterEntity>();
+        public EntityQuery<AccountTaxCodeEntity> AccountTaxCode => Query<AccountTaxCodeEntity>();
         public EntityQuery<AccountingPropertyEntity> AccountingProperty => Query<AccountingPropertyEntity>();
+        public EntityQuery<ActivityEntity> Activity => Query<ActivityEntity>();
         public EntityQuery<AddressEntity> Address => Query<AddressEntity>();
         public EntityQuery<BankingDetailEntity> BankingDetail => Query<BankingDetailEntity>();
         public EntityQuery<BusinessEventEntity> BusinessEvent => Query<BusinessEventEntity>();
@@ -20,21 +22,39 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<CardBalanceAndHistoryEntity> CardBalanceAndHistory => Query<CardBalanceAndHistoryEntity>();
         public EntityQuery<CardCustomFieldValueEntity> CardCustomFieldValue => Query<CardCustomFieldValueEntity>();
         public EntityQuery<CardCustomListValueEntity> CardCustomListValue => Query<CardCustomListValueEntity>();
+        public EntityQuery<CardImageEntity> CardImage => Query<CardImageEntity>();
         public EntityQuery<CardTagMappingEntity> CardTagMapping => Query<CardTagMappingEntity>();
         public EntityQuery<CategoryEntity> Category => Query<CategoryEntity>();
         public EntityQuery<CommentEntity> Comment => Query<CommentEntity>();
         public EntityQuery<CompanyDefaultAccountEntity> CompanyDefaultAccount => Query<CompanyDefaultAccountEntity>();
+        public EntityQuery<CompanyInfoEntity> CompanyInfo => Query<CompanyInfoEntity>();
+        public EntityQuery<CompanyPreferenceEntity> CompanyPreference => Query<CompanyPreferenceEntity>();
+        public EntityQuery<CompanySendEmailProfileEntity> CompanySendEmailProfile => Query<CompanySendEmailProfileEntity>();
+        public EntityQuery<CurrencyEntity> Currency => Query<CurrencyEntity>();
         public EntityQuery<CustomListEntity> CustomList => Query<CustomListEntity>();
         public EntityQuery<CustomListValueEntity> CustomListValue => Query<CustomListValueEntity>();
         public EntityQuery<CustomerSellingDetailEntity> CustomerSellingDetail => Query<CustomerSellingDetailEntity>();
         public EntityQuery<EmployeePayrollDetailEntity> EmployeePayrollDetail => Query<EmployeePayrollDetailEntity>();
+        public EntityQuery<EmploymentClassificationEntity> EmploymentClassification => Query<EmploymentClassificationEntity>();
+        public EntityQuery<EventPropertyEntity> EventProperty => Query<EventPropertyEntity>();
         public EntityQuery<JobEntity> Job => Query<JobEntity>();
         public EntityQuery<JournalLineEntity> JournalLine => Query<JournalLineEntity>();
         public EntityQuery<JournalTransactionEntity> JournalTransaction => Query<JournalTransactionEntity>();
+        public EntityQuery<LocationEntity> Location => Query<LocationEntity>();
+        public EntityQuery<PaymentMethodEntity> PaymentMethod => Query<PaymentMethodEntity>();
+        public EntityQuery<PaymentTermsEntity> PaymentTerms => Query<PaymentTermsEntity>();
+        public EntityQuery<PayrollCategoryEntity> PayrollCategory => Query<PayrollCategoryEntity>();
         public EntityQuery<PriceLevelEntity> PriceLevel => Query<PriceLevelEntity>();
+        public EntityQuery<PurchaseOrderEntity> PurchaseOrder => Query<PurchaseOrderEntity>();
+        public EntityQuery<PurchaseOrderPropertyEntity> PurchaseOrderProperty => Query<PurchaseOrderPropertyEntity>();
+        public EntityQuery<ReferralSourceEntity> ReferralSource => Query<ReferralSourceEntity>();
+        public EntityQuery<RoleEntity> Role => Query<RoleEntity>();
+        public EntityQuery<SaleOrderEntity> SaleOrder => Query<SaleOrderEntity>();
+        public EntityQuery<SaleQuoteEntity> SaleQuote => Query<SaleQuoteEntity>();
         public EntityQuery<ShippingMethodEntity> ShippingMethod => Query<ShippingMethodEntity>();
         public EntityQuery<SuperannuationFundEntity> SuperannuationFund => Query<SuperannuationFundEntity>();
         public EntityQuery<SupplierBuyingDetailEntity> SupplierBuyingDetail => Query<SupplierBuyingDetailEntity>();
+        public EntityQuery<SupplierPaymentDetailEntity> SupplierPaymentDetail => Query<SupplierPaymentDetailEntity>();
         public EntityQuery<TagEntity> Tag => Query<TagEntity>();
         public EntityQuery<TaxCodeEntity> TaxCode => Query<TaxCodeEntity>();
         public EntityQuery<TaxCodeCollectedAccountEntity> TaxCodeCollectedAccount => Query<TaxCodeCollectedAccountEntity>();
@@ -42,5 +62,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<TaxTableEntity> TaxTable => Query<TaxTableEntity>();
         public EntityQuery<TaxTransactionEntity> TaxTransaction => Query<TaxTransactionEntity>();
         public EntityQuery<TaxTransactionComponentEntity> TaxTransactionComponent => Query<TaxTransactionComponentEntity>();
+        public EntityQuery<TermEntity> Term => Query<TermEntity>();
+        public EntityQuery<TransactableEntity> Transactable => Query<TransactableEntity>();
     }
 }

@@ -9,6 +9,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 Identifier => F();
         public static EntityField2 AccountNumber => F();
         public static EntityField2 AccountName => F();
         public static EntityField2 AccountDescription => F();
@@ -20,6 +22,9 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 IsVisible => F();
         public static EntityField2 ParentPtr => F();
         public static EntityField2 TaxCodeRecordId => F();
+        public static EntityField2 ForeignCurrencyId => F();
+        public static EntityField2 LastModified => F();
+        public static EntityField2 LastReconcileDate => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(AccountEntity));
     }
 
@@ -59,6 +64,15 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(AccountRegisterEntity));
     }
 
+    public static class AccountTaxCodeFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 AccountId => F();
+        public static EntityField2 TaxCodeId => F();
+        public static EntityField2 TaxTableId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(AccountTaxCodeEntity));
+    }
+
     public static class AccountingPropertyFields
     {
         public static EntityField2 RecordId => F();
@@ -69,6 +83,18 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 LastRolloverDate => F();
         public static EntityField2 NumberPeriods => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(AccountingPropertyEntity));
+    }
+
+    public static class ActivityFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 IncomeAccountId => F();
+        public static EntityField2 Chargeable => F();
+        public static EntityField2 Rate => F();
+        public static EntityField2 RateToUse => F();
+        public static EntityField2 IsVisible => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(ActivityEntity));
     }
 
     public static class AddressFields
@@ -109,12 +135,20 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 TransactionUid => F();
         public static EntityField2 Type => F();
         public static EntityField2 Description => F();
         public static EntityField2 DateOccurred => F();
         public static EntityField2 DateOccurredIs13Period => F();
         public static EntityField2 Memo => F();
         public static EntityField2 CategoryId => F();
+        public static EntityField2 CardId => F();
+        public static EntityField2 ForeignCurrencyId => F();
+        public static EntityField2 CachedAmount => F();
+        public static EntityField2 CachedTaxAmount => F();
+        public static EntityField2 AppliedAmount => F();
+        public static EntityField2 AllocatedAmount => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventEntity));
     }
 
@@ -123,6 +157,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 RecordId => F();
         public static EntityField2 ChangeCtr => F();
         public static EntityField2 ParentId => F();
+        public static EntityField2 Type => F();
         public static EntityField2 AccountId => F();
         public static EntityField2 JobId => F();
         public static EntityField2 IsCredit => F();
@@ -135,6 +170,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 LastModified => F();
         public static EntityField2 CardIdentifier => F();
         public static EntityField2 CardType => F();
         public static EntityField2 CompanyName => F();
@@ -168,6 +205,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 CardRecordId => F();
+        public static EntityField2 FieldIndex => F();
+        public static EntityField2 Value => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CardCustomFieldValueEntity));
     }
 
@@ -177,6 +216,15 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 CardRecordId => F();
         public static EntityField2 CustomListValueId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CardCustomListValueEntity));
+    }
+
+    public static class CardImageFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 CardId => F();
+        public static EntityField2 ImageBinary => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CardImageEntity));
     }
 
     public static class CardTagMappingFields
@@ -192,6 +240,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Uid => F();
         public static EntityField2 CategoryNumber => F();
         public static EntityField2 CategoryName => F();
         public static EntityField2 CategoryDescription => F();
@@ -216,9 +265,111 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CompanyDefaultAccountEntity));
     }
 
+    public static class CompanyInfoFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 CompanyName => F();
+        public static EntityField2 Address => F();
+        public static EntityField2 Phone => F();
+        public static EntityField2 Fax => F();
+        public static EntityField2 Email => F();
+        public static EntityField2 Abn => F();
+        public static EntityField2 Abnbranch => F();
+        public static EntityField2 CompanyNumber => F();
+        public static EntityField2 TaxNumber => F();
+        public static EntityField2 MpspayeeNumber => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CompanyInfoEntity));
+    }
+
+    public static class CompanyPreferenceFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 TrackCategories => F();
+        public static EntityField2 RequireCategory => F();
+        public static EntityField2 LockPeriods => F();
+        public static EntityField2 LockDate => F();
+        public static EntityField2 ChangeableTransactions => F();
+        public static EntityField2 UseAlphaAccountIdentifier => F();
+        public static EntityField2 TaxablePaymentsReporting => F();
+        public static EntityField2 GroupUndepositedFunds => F();
+        public static EntityField2 IsOnlineEmail => F();
+        public static EntityField2 CustomerNumberOfDaysForBalanceDue => F();
+        public static EntityField2 CustomerNumberOfDaysForDiscount => F();
+        public static EntityField2 CustomerDiscountForEarlyPayment => F();
+        public static EntityField2 CustomerChargeForLatePayment => F();
+        public static EntityField2 CustomerPaymentType => F();
+        public static EntityField2 DefaultCreditLimitCustomer => F();
+        public static EntityField2 CustomerUseCardTaxCode => F();
+        public static EntityField2 SupplierNumberOfDaysForBalanceDue => F();
+        public static EntityField2 SupplierNumberOfDaysForDiscount => F();
+        public static EntityField2 SupplierDiscountForEarlyPayment => F();
+        public static EntityField2 SupplierPaymentType => F();
+        public static EntityField2 DefaultCreditLimitSupplier => F();
+        public static EntityField2 VendorUseCardTaxCode => F();
+        public static EntityField2 UseTimesheets => F();
+        public static EntityField2 UseTimesheetsAction => F();
+        public static EntityField2 UseTimesheetsWeekStarts => F();
+        public static EntityField2 DefaultSaleInvoiceEmailSubject => F();
+        public static EntityField2 DefaultSaleInvoiceEmailBody => F();
+        public static EntityField2 DefaultSaleOrderEmailSubject => F();
+        public static EntityField2 DefaultSaleOrderEmailBody => F();
+        public static EntityField2 DefaultSaleQuoteEmailSubject => F();
+        public static EntityField2 DefaultSaleQuoteEmailBody => F();
+        public static EntityField2 IncludeInvoiceNumberInEmail => F();
+        public static EntityField2 IncludeInvoiceOrderNumberInEmail => F();
+        public static EntityField2 IncludeInvoiceQuoteNumberInEmail => F();
+        public static EntityField2 DefaultPurchaseInvoiceEmailSubject => F();
+        public static EntityField2 DefaultPurchaseInvoiceEmailBody => F();
+        public static EntityField2 DefaultPurchaseOrderEmailSubject => F();
+        public static EntityField2 DefaultPurchaseOrderEmailBody => F();
+        public static EntityField2 DefaultPurchaseQuoteEmailSubject => F();
+        public static EntityField2 DefaultPurchaseQuoteEmailBody => F();
+        public static EntityField2 IncludePurchaseNumberInEmail => F();
+        public static EntityField2 IncludePurchaseOrderNumberInEmail => F();
+        public static EntityField2 IncludePurchaseQuoteNumberInEmail => F();
+        public static EntityField2 DefaultPaySlipEmailSubject => F();
+        public static EntityField2 DefaultPaySlipEmailBody => F();
+        public static EntityField2 DefaultNewPaySummaryEmailSubject => F();
+        public static EntityField2 DefaultNewPaySummaryEmailBody => F();
+        public static EntityField2 DefaultAmendmentPaySummaryEmailSubject => F();
+        public static EntityField2 DefaultAmendmentPaySummaryEmailBody => F();
+        public static EntityField2 PriceLevelId => F();
+        public static EntityField2 DefaultCustomerTaxStatusId => F();
+        public static EntityField2 DefaultCustomerFreightId => F();
+        public static EntityField2 DefaultSupplierTaxStatusId => F();
+        public static EntityField2 DefaultSupplierFreightId => F();
+        public static EntityField2 CompanySendEmailProfileId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CompanyPreferenceEntity));
+    }
+
+    public static class CompanySendEmailProfileFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 FromName => F();
+        public static EntityField2 ReplyToEmail => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CompanySendEmailProfileEntity));
+    }
+
+    public static class CurrencyFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 Code => F();
+        public static EntityField2 Name => F();
+        public static EntityField2 ManualExchangeRate => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CurrencyEntity));
+    }
+
     public static class CustomListFields
     {
         public static EntityField2 RecordId => F();
+        public static EntityField2 ListType => F();
+        public static EntityField2 ListIndex => F();
+        public static EntityField2 ListName => F();
+        public static EntityField2 IsSystem => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CustomListEntity));
     }
 
@@ -251,6 +402,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 IncomeAccountId => F();
         public static EntityField2 CommentId => F();
         public static EntityField2 ShippingMethodId => F();
+        public static EntityField2 TermsId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CustomerSellingDetailEntity));
     }
 
@@ -287,10 +439,28 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmployeePayrollDetailEntity));
     }
 
+    public static class EmploymentClassificationFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmploymentClassificationEntity));
+    }
+
+    public static class EventPropertyFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 BusinessEventId => F();
+        public static EntityField2 Name => F();
+        public static EntityField2 ValueInt => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EventPropertyEntity));
+    }
+
     public static class JobFields
     {
         public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
         public static EntityField2 Identifier => F();
+        public static EntityField2 IsHeader => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(JobEntity));
     }
 
@@ -320,11 +490,118 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(JournalTransactionEntity));
     }
 
+    public static class LocationFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 Identifier => F();
+        public static EntityField2 Name => F();
+        public static EntityField2 IsActive => F();
+        public static EntityField2 IsVisible => F();
+        public static EntityField2 CanSell => F();
+        public static EntityField2 Notes => F();
+        public static EntityField2 AddressId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(LocationEntity));
+    }
+
+    public static class PaymentMethodFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Description => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PaymentMethodEntity));
+    }
+
+    public static class PaymentTermsFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 CustomerTerms => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PaymentTermsEntity));
+    }
+
+    public static class PayrollCategoryFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 Type => F();
+        public static EntityField2 WageType => F();
+        public static EntityField2 CalculationBasis => F();
+        public static EntityField2 IsSystem => F();
+        public static EntityField2 PayRate => F();
+        public static EntityField2 PayRateMultiplier => F();
+        public static EntityField2 FixedHourlyPayRate => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PayrollCategoryEntity));
+    }
+
     public static class PriceLevelFields
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 Name => F();
+        public static EntityField2 LevelIndex => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PriceLevelEntity));
+    }
+
+    public static class PurchaseOrderFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 CardId => F();
+        public static EntityField2 ForeignCurrencyId => F();
+        public static EntityField2 CachedAmount => F();
+        public static EntityField2 CachedTaxAmount => F();
+        public static EntityField2 AllocatedAmount => F();
+        public static EntityField2 CachedAmountForeign => F();
+        public static EntityField2 CachedTaxAmountForeign => F();
+        public static EntityField2 AllocatedAmountForeign => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PurchaseOrderEntity));
+    }
+
+    public static class PurchaseOrderPropertyFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 PurchaseOrderId => F();
+        public static EntityField2 Name => F();
+        public static EntityField2 ValueInt => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PurchaseOrderPropertyEntity));
+    }
+
+    public static class ReferralSourceFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Description => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(ReferralSourceEntity));
+    }
+
+    public static class RoleFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 SystemRoleEnum => F();
+        public static EntityField2 IsSystem => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(RoleEntity));
+    }
+
+    public static class SaleOrderFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 CardId => F();
+        public static EntityField2 ForeignCurrencyId => F();
+        public static EntityField2 CachedAmount => F();
+        public static EntityField2 CachedTaxAmount => F();
+        public static EntityField2 AppliedAmount => F();
+        public static EntityField2 AllocatedAmount => F();
+        public static EntityField2 CachedAmountForeign => F();
+        public static EntityField2 CachedTaxAmountForeign => F();
+        public static EntityField2 AllocatedAmountForeign => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SaleOrderEntity));
+    }
+
+    public static class SaleQuoteFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SaleQuoteEntity));
     }
 
     public static class ShippingMethodFields
@@ -337,6 +614,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     public static class SuperannuationFundFields
     {
         public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
         public static EntityField2 Description => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SuperannuationFundEntity));
     }
@@ -362,7 +640,17 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 FreightTaxCodeId => F();
         public static EntityField2 CommentId => F();
         public static EntityField2 ShippingMethodId => F();
+        public static EntityField2 TermsId => F();
+        public static EntityField2 TaxablePaymentsReporting => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SupplierBuyingDetailEntity));
+    }
+
+    public static class SupplierPaymentDetailFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 SupplierId => F();
+        public static EntityField2 BankingDetailsId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SupplierPaymentDetailEntity));
     }
 
     public static class TagFields
@@ -376,6 +664,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Uid => F();
         public static EntityField2 Code => F();
         public static EntityField2 Description => F();
         public static EntityField2 TaxCodeType => F();
@@ -407,6 +696,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     public static class TaxTableFields
     {
         public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
         public static EntityField2 Description => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TaxTableEntity));
     }
@@ -427,5 +717,30 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 TaxCodeId => F();
         public static EntityField2 Amount => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TaxTransactionComponentEntity));
+    }
+
+    public static class TermFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 PaymentType => F();
+        public static EntityField2 NumberOfDaysForBalanceDue => F();
+        public static EntityField2 NumberOfDaysForDiscount => F();
+        public static EntityField2 DiscountForEarlyPayment => F();
+        public static EntityField2 ChargeForLatePayment => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TermEntity));
+    }
+
+    public static class TransactableFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 IsActive => F();
+        public static EntityField2 IsInventoried => F();
+        public static EntityField2 TaxablePurchase => F();
+        public static EntityField2 TaxablePurchaseId => F();
+        public static EntityField2 TaxableSale => F();
+        public static EntityField2 TaxableSaleId => F();
+        public static EntityField2 BuyingDefaultExpenseAccountId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TransactableEntity));
     }
 }

@@ -90,6 +90,14 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     {
     }
 
+    /// <summary>An aggregate over a query's rows: none (the first row's value), the count of non-null values, or of rows.</summary>
+    public enum AggregateFunction
+    {
+        None,
+        Count,
+        CountRow
+    }
+
     public enum SqlServerCompatibilityLevel
     {
         SqlServer2005,
@@ -111,6 +119,13 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
         /// <summary>The rows of the entity, as stored.</summary>
         protected internal abstract IList<JObject> ReadRows(string entityName);
+
+        /// <summary>
+        /// The aggregate of the field (or of the expression, when given) over the rows of the field's entity that pass the
+        /// filter; the filter reads that entity only.
+        /// </summary>
+        public object GetScalar(IEntityField2 field, IExpression expressionToApply, AggregateFunction aggregateFunctionToApply, IPredicate filter)
+            => SD.LLBLGen.Pro.QuerySpec.QueryEngine.GetScalar(this, (EntityField2)field, expressionToApply, aggregateFunctionToApply, filter);
 
         /// <summary>New entities for every row of the entity class.</summary>
         internal List<EntityBase2> ReadEntities(Type entityType)

@@ -94,7 +94,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
         private static Predicate Compare(EntityField2 field, ComparisonOperator op, object value)
         {
-            if (value == null && (op == ComparisonOperator.Equal || op == ComparisonOperator.NotEqual))
+            if ((value == null || value is DBNull) && (op == ComparisonOperator.Equal || op == ComparisonOperator.NotEqual))
                 return new FieldCompareNullPredicate(field) { Negate = op == ComparisonOperator.NotEqual };
             return new FieldCompareValuePredicate(field, op, value);
         }
@@ -118,6 +118,11 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     {
     }
 
+    /// <summary>Where a field is stored in the database; there is no database here, callers pass null.</summary>
+    public interface IFieldPersistenceInfo
+    {
+    }
+
     public enum SortOperator
     {
         Ascending,
@@ -132,26 +137,45 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
             SortOperatorToUse = sortOperator;
         }
 
+        public SortClause(IEntityFieldCore field, IFieldPersistenceInfo persistenceInfo, SortOperator sortOperator) : this(field, sortOperator)
+        {
+        }
+
         public IExpression Field { get; }
         public SortOperator SortOperatorToUse { get; }
     }
 
-    /// <summary>One row of a query: the entity of each source (entity name or alias); null for an unmatched left join.</summary>
+    /// <summary>
+    /// One row of a query: the entity of each source (entity name or alias); null for an unmatched left join.
+    /// The adapter runs the query's sub queries; an aggregated row also holds the rows it stands for.
+    /// </summary>
     internal sealed class QueryRow
     {
         private readonly KeyValuePair<string, EntityBase2>[] _sources;
 
-        public QueryRow(string key, EntityBase2 entity) : this(new[] { new KeyValuePair<string, EntityBase2>(key, entity) })
+        public QueryRow(string key, EntityBase2 entity, DataAccessAdapterBase adapter)
+            : this(new[] { new KeyValuePair<string, EntityBase2>(key, entity) }, adapter, null)
         {
         }
 
-        private QueryRow(KeyValuePair<string, EntityBase2>[] sources)
+        private QueryRow(KeyValuePair<string, EntityBase2>[] sources, DataAccessAdapterBase adapter, IReadOnlyList<QueryRow> group)
         {
             _sources = sources;
+            Adapter = adapter;
+            Group = group;
         }
 
+        public DataAccessAdapterBase Adapter { get; }
+
+        /// <summary>The rows an aggregated row stands for; null for a plain row.</summary>
+        public IReadOnlyList<QueryRow> Group { get; }
+
         public QueryRow With(string key, EntityBase2 entity)
-            => new QueryRow(_sources.Concat(new[] { new KeyValuePair<string, EntityBase2>(key, entity) }).ToArray());
+            => new QueryRow(_sources.Concat(new[] { new KeyValuePair<string, EntityBase2>(key, entity) }).ToArray(), Adapter, null);
+
+        /// <summary>One row standing for the rows (all of a query's rows when it aggregates without grouping); its own values are the first row's.</summary>
+        public static QueryRow Aggregate(IReadOnlyList<QueryRow> rows, DataAccessAdapterBase adapter)
+            => new QueryRow(rows.Count > 0 ? rows[0]._sources : new KeyValuePair<string, EntityBase2>[0], adapter, rows);
 
         public EntityBase2 Source(string key)
         {

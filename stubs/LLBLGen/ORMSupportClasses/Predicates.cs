@@ -14,6 +14,10 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         bool Negate { get; set; }
     }
 
+    public interface IPredicateExpression : IPredicate
+    {
+    }
+
     public enum ComparisonOperator
     {
         Equal,
@@ -128,6 +132,31 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         internal override IEnumerable<EntityField2> Fields => QueryRow.FieldsOf(Field);
     }
 
+    /// <summary>The field's value lies between the two values, both included.</summary>
+    public class FieldBetweenPredicate : Predicate
+    {
+        public FieldBetweenPredicate(IExpression field, IFieldPersistenceInfo persistenceInfo, object valueBegin, object valueEnd)
+        {
+            Field = field;
+            ValueBegin = valueBegin;
+            ValueEnd = valueEnd;
+        }
+
+        public IExpression Field { get; }
+        public object ValueBegin { get; }
+        public object ValueEnd { get; }
+
+        internal override bool? Test(QueryRow row)
+        {
+            var value = row.Evaluate(Field);
+            var fromBegin = ValueComparer.Compare(value, ValueBegin);
+            var toEnd = ValueComparer.Compare(value, ValueEnd);
+            return fromBegin == null || toEnd == null ? (bool?)null : fromBegin >= 0 && toEnd <= 0;
+        }
+
+        internal override IEnumerable<EntityField2> Fields => QueryRow.FieldsOf(Field);
+    }
+
     public class FieldLikePredicate : Predicate
     {
         private readonly Regex _regex;
@@ -176,7 +205,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     }
 
     /// <summary>Predicates joined with AND and OR; AND binds tighter, as in SQL.</summary>
-    public class PredicateExpression : Predicate
+    public class PredicateExpression : Predicate, IPredicateExpression
     {
         private readonly List<KeyValuePair<PredicateExpressionOperator, Predicate>> _items = new List<KeyValuePair<PredicateExpressionOperator, Predicate>>();
 
@@ -187,6 +216,12 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         public PredicateExpression(IPredicate predicate)
         {
             Add(predicate);
+        }
+
+        public PredicateExpression(IPredicate left, PredicateExpressionOperator op, IPredicate right)
+        {
+            Add(left);
+            Append(op, right);
         }
 
         public int Count => _items.Count;

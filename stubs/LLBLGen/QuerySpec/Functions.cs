@@ -1,5 +1,5 @@
-// Stand-in for LLBLGen Pro QuerySpec's Functions, ConvertFunctions, InPredicateProducers and function expressions.
-// Constants, a value as text and '+' of values, and IN over one field or pairs of fields, computed per row.
+// Stand-in for LLBLGen Pro QuerySpec's Functions, ConvertFunctions, InPredicateProducers, SortClauseProducers and function expressions.
+// Constants, a value as text and '+' of values, and IN over one field or pairs of fields, computed per row; row counts over rows.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,6 +12,15 @@ namespace SD.LLBLGen.Pro.QuerySpec
     public static class Functions
     {
         public static FunctionMappingExpression Constant(object value) => new FunctionMappingExpression(value);
+
+        /// <summary>The number of rows (COUNT(*)); a query that selects it returns one row for all its rows.</summary>
+        public static AggregateExpression CountRow() => new AggregateExpression(AggregateFunction.CountRow, null);
+    }
+
+    public static class SortClauseProducers
+    {
+        public static SortClause Ascending(IEntityFieldCore field) => new SortClause(field, SortOperator.Ascending);
+        public static SortClause Descending(IEntityFieldCore field) => new SortClause(field, SortOperator.Descending);
     }
 
     public static class ConvertFunctions
@@ -100,5 +109,30 @@ namespace SD.LLBLGen.Pro.QuerySpec.Expressions
 
         private static string Text(object value)
             => value is Enum e ? Convert.ToInt64(e, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>An aggregate of a value over the rows an aggregated row stands for (see QueryRow.Aggregate).</summary>
+    public sealed class AggregateExpression : IExpression, IEvaluable
+    {
+        private readonly AggregateFunction _function;
+        private readonly IExpression _argument;
+
+        internal AggregateExpression(AggregateFunction function, IExpression argument)
+        {
+            if (function == AggregateFunction.None || (argument == null && function != AggregateFunction.CountRow))
+                throw new ArgumentException($"{function} is not an aggregate of that argument", nameof(function));
+            _function = function;
+            _argument = argument;
+        }
+
+        object IEvaluable.Evaluate(QueryRow row)
+        {
+            var rows = row.Group ?? new[] { row };
+            return _function == AggregateFunction.CountRow
+                ? rows.Count
+                : rows.Count(r => ValueComparer.Normalize(r.Evaluate(_argument)) != null);
+        }
+
+        IEnumerable<EntityField2> IEvaluable.Fields => _argument == null ? Enumerable.Empty<EntityField2>() : QueryRow.FieldsOf(_argument);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for LLBLGen Pro QuerySpec's queries: EntityQuery, DynamicQuery (Select projections), joins and QueryFactoryBase2.
+// Stand-in for LLBLGen Pro QuerySpec's queries: EntityQuery, DynamicQuery (Select projections, scalar sub queries), joins and QueryFactoryBase2.
 // Built fluently as the adapter builds them and run in memory by QueryEngine over the company file's rows.
 using System;
 using System.Collections.Generic;
@@ -144,13 +144,41 @@ namespace SD.LLBLGen.Pro.QuerySpec
             return this;
         }
 
+        /// <summary>A dynamic query of this entity (and its joins, filter and order) selecting the fields or expressions.</summary>
+        public DynamicQuery Select(params object[] projections)
+        {
+            var query = new DynamicQuery();
+            query.CopyFrom(this);
+            var self = new SingleSource(typeof(TEntity), ((IEntitySource)this).SourceKey);
+            query.Source = Source == null ? new JoinOperand(self) : Source.Left == null ? Source.WithLeft(self) : Source;
+            return query.Select(projections);
+        }
+
         public JoinOperand InnerJoin(IJoinOperand right) => new JoinOperand(this).InnerJoin(right);
         public JoinOperand LeftJoin(IJoinOperand right) => new JoinOperand(this).LeftJoin(right);
     }
 
-    /// <summary>A query not yet projected: Select gives the typed query.</summary>
-    public class DynamicQuery : QueryBase<DynamicQuery>
+    /// <summary>
+    /// A query not yet projected: Select(lambda) gives the typed query, Select(fields) rows of values. Used as a value (a sub
+    /// query), it is the first value of its first row, or null.
+    /// </summary>
+    public class DynamicQuery : QueryBase<DynamicQuery>, IExpression, IEvaluable
     {
+        internal List<IExpression> SelectedFields { get; } = new List<IExpression>();
+
+        public DynamicQuery Select(params object[] projections)
+        {
+            SelectedFields.Clear();
+            SelectedFields.AddRange(projections.Select(p => p as IExpression ?? throw new NotSupportedException($"Cannot select {p?.GetType().Name} here")));
+            return this;
+        }
+
+        object IEvaluable.Evaluate(QueryRow row)
+            => QueryEngine.Scalar(row.Adapter ?? throw new InvalidOperationException("A sub query needs the adapter of its query"), this);
+
+        /// <summary>A sub query reads its own sources, none of the outer query's.</summary>
+        IEnumerable<EntityField2> IEvaluable.Fields => Enumerable.Empty<EntityField2>();
+
         /// <summary>Rows projected with the expression; fields are read inside it with XxxFields.Yyy.ToValue&lt;T&gt;().</summary>
         public DynamicQuery<TResult> Select<TResult>(Expression<Func<TResult>> projection)
         {
@@ -184,6 +212,14 @@ namespace SD.LLBLGen.Pro.QuerySpec
         internal JoinOperand(IJoinOperand left)
         {
             Left = left;
+        }
+
+        /// <summary>The same joins from another first source.</summary>
+        internal JoinOperand WithLeft(IJoinOperand left)
+        {
+            var copy = new JoinOperand(left);
+            copy.Parts.AddRange(Parts);
+            return copy;
         }
 
         /// <summary>The first source; null for QueryTarget, the entity of the query itself.</summary>
@@ -229,8 +265,44 @@ namespace SD.LLBLGen.Pro.QuerySpec
         protected static EntityQuery<TEntity> Query<TEntity>() where TEntity : EntityBase2 => new EntityQuery<TEntity>();
     }
 
+    /// <summary>One entity read under a key, with no filter of its own.</summary>
+    internal sealed class SingleSource : IEntitySource
+    {
+        public SingleSource(Type entityType, string sourceKey)
+        {
+            EntityType = entityType;
+            SourceKey = sourceKey;
+        }
+
+        public Type EntityType { get; }
+        public string SourceKey { get; }
+        public Predicate Filter => null;
+    }
+
     public static class QuerySpecExtensionMethods
     {
+        public static PredicateExpression And(this IPredicate left, IPredicate right) => new PredicateExpression(left).AddWithAnd(right);
+        public static PredicateExpression Or(this IPredicate left, IPredicate right) => new PredicateExpression(left).AddWithOr(right);
+
+        /// <summary>The field's text starts with the value (LIKE 'value%', the value's own wildcards taken literally).</summary>
+        public static Predicate StartsWith(this IEntityFieldCore field, string value) => new FieldLikePredicate(field, LikeLiteral(value) + "%");
+
+        public static Predicate EndsWith(this IEntityFieldCore field, string value) => new FieldLikePredicate(field, "%" + LikeLiteral(value));
+
+        /// <summary>Joins to any join operand (an entity query or a join already built).</summary>
+        public static JoinOperand InnerJoin(this IJoinOperand left, IJoinOperand right) => AsJoin(left).InnerJoin(right);
+        public static JoinOperand LeftJoin(this IJoinOperand left, IJoinOperand right) => AsJoin(left).LeftJoin(right);
+
+        private static JoinOperand AsJoin(IJoinOperand operand) => operand as JoinOperand ?? new JoinOperand(operand);
+
+        private static string LikeLiteral(string value)
+        {
+            var sb = new System.Text.StringBuilder();
+            foreach (var ch in value ?? string.Empty)
+                sb.Append(ch == '%' || ch == '_' || ch == '[' ? "[" + ch + "]" : ch.ToString());
+            return sb.ToString();
+        }
+
         /// <summary>Marks the value of a field inside a Select projection; the query engine reads it from each row.</summary>
         public static T ToValue<T>(this IExpression expression)
         {

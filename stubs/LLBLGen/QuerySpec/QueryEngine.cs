@@ -1,9 +1,10 @@
 // Stand-in for LLBLGen Pro's query execution, in memory.
-// Join, filter, order, distinct and page the rows the adapter reads, then select fields and follow prefetch paths, or project.
+// Join, filter, order, aggregate or distinct, and page the rows the adapter reads, then select fields and follow prefetch paths, or project.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using SD.LLBLGen.Pro.ORMSupportClasses;
+using SD.LLBLGen.Pro.QuerySpec.Expressions;
 
 namespace SD.LLBLGen.Pro.QuerySpec
 {
@@ -23,18 +24,49 @@ namespace SD.LLBLGen.Pro.QuerySpec
         }
 
         public static List<TResult> Fetch<TResult>(DataAccessAdapterBase adapter, DynamicQuery<TResult> query)
+            => Projected(adapter, query, query.ProjectedFields).Select(query.Projector).ToList();
+
+        /// <summary>The rows of a query that selects fields: the values of each, in the order selected.</summary>
+        public static List<object[]> Fetch(DataAccessAdapterBase adapter, DynamicQuery query)
         {
-            var rows = Filtered(adapter, query, query.Source ?? ImpliedSource(query), null);
-            if (query.IsDistinct)
-                rows = rows.GroupBy(r => string.Join("\u001f", query.ProjectedFields.Select(f => ValueComparer.Key(r.Evaluate(f)) ?? "\0"))).Select(g => g.First());
-            return Page(query, rows).Select(query.Projector).ToList();
+            if (query.SelectedFields.Count == 0)
+                throw new InvalidOperationException("The query selects nothing: call Select() with the fields to read");
+            return Projected(adapter, query, query.SelectedFields).Select(r => query.SelectedFields.Select(r.Evaluate).ToArray()).ToList();
+        }
+
+        /// <summary>The first value of the query's first row; null when there is no row.</summary>
+        public static object Scalar(DataAccessAdapterBase adapter, DynamicQuery query) => Fetch(adapter, query).FirstOrDefault()?[0];
+
+        /// <summary>The aggregate of the field (or expression) over the field's entity's rows that pass the filter.</summary>
+        public static object GetScalar(DataAccessAdapterBase adapter, EntityField2 field, IExpression expression, AggregateFunction function, IPredicate filter)
+        {
+            if (field.EntityType == null)
+                throw new NotSupportedException("GetScalar needs an entity field");
+            var query = new DynamicQuery { Source = new JoinOperand(new SingleSource(field.EntityType, field.ObjectAlias ?? field.ContainingObjectName)) };
+            query.Where(filter);
+            var value = expression ?? field;
+            return Scalar(adapter, query.Select(function == AggregateFunction.None ? value : new AggregateExpression(function, value)));
+        }
+
+        /// <summary>
+        /// The rows a dynamic query projects: filtered and ordered, then one aggregated row when it selects an aggregate,
+        /// else distinct when asked, then paged.
+        /// </summary>
+        private static IEnumerable<QueryRow> Projected(DataAccessAdapterBase adapter, QueryCore query, IReadOnlyList<IExpression> projected)
+        {
+            var rows = Filtered(adapter, query, query.Source ?? ImpliedSource(query, projected), null);
+            if (projected.Any(f => f is AggregateExpression))
+                rows = new[] { QueryRow.Aggregate(rows.ToList(), adapter) };
+            else if (query.IsDistinct)
+                rows = rows.GroupBy(r => string.Join("\u001f", projected.Select(f => ValueComparer.Key(r.Evaluate(f)) ?? "\0"))).Select(g => g.First());
+            return Page(query, rows);
         }
 
         /// <summary>The joined rows that pass the filter, in the query's order.</summary>
         private static IEnumerable<QueryRow> Filtered(DataAccessAdapterBase adapter, QueryCore query, JoinOperand source, IJoinOperand target)
         {
             var first = source.Left ?? target ?? throw new NotSupportedException("QueryTarget is only for entity queries");
-            var rows = Read(adapter, first, first == target).Select(e => new QueryRow(KeyOf(first), e));
+            var rows = Read(adapter, first, first == target).Select(e => new QueryRow(KeyOf(first), e, adapter));
             foreach (var part in source.Parts)
             {
                 var right = Read(adapter, part.Right, false);
@@ -76,13 +108,13 @@ namespace SD.LLBLGen.Pro.QuerySpec
             var source = SourceOf(operand);
             var entities = adapter.ReadEntities(source.EntityType);
             var filter = isTarget ? null : source.Filter;
-            return filter == null ? entities : entities.Where(e => filter.Matches(new QueryRow(source.SourceKey, e)) == true).ToList();
+            return filter == null ? entities : entities.Where(e => filter.Matches(new QueryRow(source.SourceKey, e, adapter)) == true).ToList();
         }
 
         /// <summary>A dynamic query without From() reads the one entity its fields belong to.</summary>
-        private static JoinOperand ImpliedSource<TResult>(DynamicQuery<TResult> query)
+        private static JoinOperand ImpliedSource(QueryCore query, IEnumerable<IExpression> projected)
         {
-            var fields = query.ProjectedFields.SelectMany(QueryRow.FieldsOf)
+            var fields = projected.SelectMany(QueryRow.FieldsOf)
                 .Concat(query.Filter?.Fields ?? Enumerable.Empty<EntityField2>())
                 .Concat(query.Sorting.SelectMany(s => QueryRow.FieldsOf(s.Field)))
                 .Where(f => f.EntityType != null)
@@ -149,19 +181,6 @@ namespace SD.LLBLGen.Pro.QuerySpec
             => operand as IEntitySource ?? throw new NotSupportedException("Only entity queries can be joined here");
 
         private static string KeyOf(IJoinOperand operand) => SourceOf(operand).SourceKey;
-
-        private sealed class SingleSource : IEntitySource
-        {
-            public SingleSource(Type entityType, string sourceKey)
-            {
-                EntityType = entityType;
-                SourceKey = sourceKey;
-            }
-
-            public Type EntityType { get; }
-            public string SourceKey { get; }
-            public Predicate Filter => null;
-        }
 
         private sealed class ReferenceComparer : IEqualityComparer<EntityBase2>
         {

@@ -1,4 +1,3 @@
-using VALNEVIK.AccountRight.API.Adapter.Common.Operation.Command;
 using VALNEVIK.Huxley.API.Core;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common

@@ -19,13 +19,13 @@ using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Utilities;
 using AllocationType = VALNEVIK.AccountRight.API.Version2.Contracts.AllocationType;
-using CardType = VALNEVIK.Huxley.API.Entities.CardType;
 using ContactType = VALNEVIK.AccountRight.API.Version2.Contracts.ContactType;
 using DocumentAction = VALNEVIK.AccountRight.API.Version2.Contracts.DocumentAction;
 using PurchaseOrderStatus = VALNEVIK.AccountRight.API.Version2.Contracts.PurchaseOrderStatus;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+    using CardType = VALNEVIK.Huxley.API.Entities.CardType;
     internal static class Extensions
     {
         public static BankingDetails GetNewBankingDetails(this AccountBankDetailEntity abde, ApiCompanyFile accountRightCompanyFile)

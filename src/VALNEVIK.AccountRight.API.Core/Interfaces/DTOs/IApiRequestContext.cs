@@ -5,5 +5,9 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces.DTOs
     /// </summary>
     public interface IApiRequestContext
     {
+        /// <summary>
+        /// The keys of the scopes that the request's subscription grants; null or empty when it names none.
+        /// </summary>
+        string[] ScopesList { get; }
     }
 }

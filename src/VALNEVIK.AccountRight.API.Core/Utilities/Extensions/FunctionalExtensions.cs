@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace VALNEVIK.AccountRight.API.Core.Utilities.Extensions
 {
@@ -33,6 +34,51 @@ namespace VALNEVIK.AccountRight.API.Core.Utilities.Extensions
             }
 
             return fallback == null ? default(TResult) : fallback();
+        }
+
+        /// <summary>
+        /// Runs the action on the source unless the source is null; returns the source.
+        /// </summary>
+        public static T Do<T>(this T source, Action<T> action)
+        {
+            if (source != null)
+            {
+                action(source);
+            }
+
+            return source;
+        }
+
+        /// <summary>
+        /// Hands the source to the function and returns its result, so that a step can be written inside a chain of calls.
+        /// </summary>
+        public static TResult Call<T, TResult>(this T source, Func<T, TResult> function)
+        {
+            return function(source);
+        }
+
+        /// <summary>
+        /// The item as a sequence of one.
+        /// </summary>
+        public static IEnumerable<T> ToEnumerable<T>(this T item)
+        {
+            yield return item;
+        }
+
+        /// <summary>
+        /// True when the sequence is null or holds nothing.
+        /// </summary>
+        public static bool IsEmpty<T>(this IEnumerable<T> source)
+        {
+            return source == null || !source.Any();
+        }
+
+        /// <summary>
+        /// The value stored under the key, or the default of <typeparamref name="TValue"/> when there is none.
+        /// </summary>
+        public static TValue GetValueElseDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+        {
+            return dictionary != null && dictionary.TryGetValue(key, out var value) ? value : default(TValue);
         }
 
         public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)

@@ -1,4 +1,4 @@
-// Stand-in for Huxley's product configuration: the compliance region of a company file.
+// Stand-in for Huxley's product configuration: the compliance region and product of a company file.
 namespace VALNEVIK.Huxley.API.Configuration
 {
     /// <summary>The compliance region; callers use the short names, either case, and the long names.</summary>
@@ -12,8 +12,19 @@ namespace VALNEVIK.Huxley.API.Configuration
         NewZealand = NZ
     }
 
+    /// <summary>The AccountRight product a company file is for (the FileProfile row's ProductCode, by name; none: 0).</summary>
+    public enum ProductCode
+    {
+        AccRLiveBasic = 1,
+        AccRLiveStandard = 2,
+        AccRLivePractice = 3,
+        AccRLiveAccountant = 4
+    }
+
     public interface IProductProfile
     {
         ComplianceRegion ComplianceRegion { get; }
+
+        ProductCode ProductCode { get; }
     }
 }

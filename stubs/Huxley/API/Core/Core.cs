@@ -59,6 +59,9 @@ namespace VALNEVIK.Huxley.API.Core
 
         IProductProfile ProductProfile { get; }
 
+        /// <summary>The company file's accounting properties (its AccountingProperty row).</summary>
+        IAccountingProperties AccountingProperties { get; }
+
         bool Login(string userName, string password);
 
         bool Login(string myDotUserName);
@@ -78,6 +81,11 @@ namespace VALNEVIK.Huxley.API.Core
     }
 
     public interface IAggregateRoot : IBusinessObject
+    {
+    }
+
+    /// <summary>A session of work on the company file's data.</summary>
+    public interface IDataSession
     {
     }
 }

@@ -24,8 +24,14 @@ namespace VALNEVIK.Huxley.API.Entities
 
         string Notes { get; set; }
 
+        /// <summary>The kind of card (Card.CardType).</summary>
+        CardType Type { get; }
+
         /// <summary>The card's addresses by address index (1 to 5).</summary>
         IDictionary<int, IAddress> Addresses { get; }
+
+        /// <summary>The record ids of the custom list values chosen for the card (its CardCustomListValue rows).</summary>
+        ICollection<int> CustomListValues { get; }
     }
 
     public interface ICustomer : ICard

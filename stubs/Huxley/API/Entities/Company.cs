@@ -1,6 +1,8 @@
-// Stand-in for Huxley's company-level business objects: users, role entitlements, login sessions, preferences, settings.
+// Stand-in for Huxley's company-level business objects: users, role entitlements, login sessions, the company,
+// preferences, settings and accounting properties.
 using System;
 using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Core;
 
 namespace VALNEVIK.Huxley.API.Entities
 {
@@ -29,8 +31,32 @@ namespace VALNEVIK.Huxley.API.Entities
         string UserName { get; }
     }
 
-    public interface ICompanyPreferences
+    /// <summary>The company's details (the CompanyInfo row).</summary>
+    public interface ICompany : IBusinessObject
     {
+    }
+
+    /// <summary>The company's preferences (the CompanyPreference row).</summary>
+    public interface ICompanyPreferences : IBusinessObject
+    {
+    }
+
+    public interface IIntCompanyPreferences
+    {
+        bool UseMultiCurrency { get; }
+
+        /// <summary>Accounts are identified by free text (DisplayID) rather than by type and number.</summary>
+        bool UseAlphaAccountIdentifier { get; }
+    }
+
+    /// <summary>The company file's accounting properties (the AccountingProperty row).</summary>
+    public interface IAccountingProperties
+    {
+        int CurrentFiscalYear { get; }
+
+        int LastFiscalMonth { get; }
+
+        DateTime? ConvertDate { get; }
     }
 
     public interface ICompanySettings

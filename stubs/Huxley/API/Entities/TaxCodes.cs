@@ -1,4 +1,5 @@
-// Stand-in for Huxley's tax code business object and its type, stored as the company file's tax code type number.
+// Stand-in for Huxley's tax code business object, its type (stored as the company file's tax code type number) and
+// how a tax component's tax is paid.
 using System;
 using VALNEVIK.Huxley.API.Core;
 
@@ -6,11 +7,14 @@ namespace VALNEVIK.Huxley.API.Entities
 {
     /// <summary>
     /// A tax code type number (TaxCode.TaxCodeType); any enumeration value of a tax code type converts to it.
-    /// 1 is a sales tax such as GST, 7 is a withholding (PAYG) tax, whose amounts are stored negative.
+    /// 1 is a sales tax such as GST, 4 a tax on sales only (sales tax), 7 is a withholding (PAYG) tax, whose amounts are
+    /// stored negative.
     /// </summary>
     public struct TaxCodeType : IEquatable<TaxCodeType>
     {
         public static readonly TaxCodeType Sale = new TaxCodeType(1);
+
+        public static readonly TaxCodeType TaxOnSales = new TaxCodeType(4);
 
         public static readonly TaxCodeType PaygTax = new TaxCodeType(7);
 
@@ -58,5 +62,11 @@ namespace VALNEVIK.Huxley.API.Entities
         int? PaidAccountId { get; set; }
 
         decimal Threshold { get; set; }
+    }
+
+    /// <summary>How a tax transaction component's tax is paid (TaxTransactionComponent.PayedBehaviour).</summary>
+    public enum TaxCodePayBehaviour
+    {
+        Tax = 1
     }
 }

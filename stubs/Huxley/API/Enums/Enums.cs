@@ -1,4 +1,5 @@
-// Stand-in for Huxley's enumerations in VALNEVIK.Huxley.API.Enums: card types (Card.CardType) and UI access flags.
+// Stand-in for Huxley's enumerations in VALNEVIK.Huxley.API.Enums: card types (Card.CardType), UI access flags, and the
+// type and status numbers the company file's rows hold (the stand-in's own numbering; 0 is "none" where callers test it).
 using System;
 
 namespace VALNEVIK.Huxley.API.Enums
@@ -16,5 +17,108 @@ namespace VALNEVIK.Huxley.API.Enums
     public enum UIAccessFlag
     {
         None = 0
+    }
+
+    /// <summary>The type of a line of a sale or purchase (BusinessEventLine.Type).</summary>
+    public enum BusinessEventLineTypes
+    {
+        BasicSale = 1,
+        ProfessionalService = 2,
+        SaleAssistantTime = 3,
+        Miscellaneous = 4,
+        PaymentWriteOff = 5,
+        Header = 6,
+        Subtotal = 7,
+        Footer = 8,
+        Description = 9,
+        Attachment = 10
+    }
+
+    /// <summary>The type of a line of a purchase order (PurchaseOrderLine.Type).</summary>
+    public enum PurchaseOrderLineTypes
+    {
+        Basic = 1,
+        RateBasedService = 2,
+        PurchaseAssistanceTimeExpense = 3,
+        Quote = 4,
+        FobDelivered = 5,
+        Group = 6,
+        KitItem = 7,
+        Header = 8,
+        Subtotal = 9,
+        Footer = 10
+    }
+
+    /// <summary>The type of a line of a sale quote (SaleQuoteLine.Type).</summary>
+    public enum SaleQuoteLineTypes
+    {
+        Basic = 1,
+        RateBasedService = 2,
+        SaleAssistanceTimeExpense = 3,
+        BasicFob = 4,
+        BasicCustomerSpecific = 5,
+        Group = 6,
+        KitItem = 7
+    }
+
+    /// <summary>The type of a line of a sale order (SaleOrderLine.Type).</summary>
+    public enum SaleOrderLineTypes
+    {
+        Basic = 1,
+        RateBasedService = 2,
+        SaleAssistanceTimeExpense = 3,
+        BasicFob = 4,
+        BasicCustomerSpecific = 5,
+        Group = 6,
+        KitItem = 7
+    }
+
+    /// <summary>The status of a sale order.</summary>
+    public enum SaleOrderStatus
+    {
+        Open = 1,
+        Closed = 2
+    }
+
+    /// <summary>The layout of an order or quote form.</summary>
+    public enum LayoutType
+    {
+        Service = 1,
+        Itemised = 2,
+        Professional = 3,
+        TimeBilling = 4,
+        Miscellaneous = 5
+    }
+
+    /// <summary>What is to be done with a document (a sale or purchase form).</summary>
+    public enum DocumentAction
+    {
+        Print = 1,
+        Email = 2,
+        PrintMark = 3,
+        EmailMark = 4
+    }
+
+    /// <summary>The timesheet preference (CompanyPreference.UseTimesheetsAction).</summary>
+    public enum PreferencesUseTimesheetsAction
+    {
+        NoCheck = 0,
+        CheckTimesheet = 1
+    }
+
+    /// <summary>The category tracking preference (CompanyPreference.RequireCategory); 0: a category is optional.</summary>
+    public enum PreferencesUseCategoryTrackingAction
+    {
+        AllTransactionsMustHaveACategory = 1
+    }
+
+    /// <summary>The number of a system role (Role.SystemRoleEnum).</summary>
+    public enum SystemRoleId
+    {
+    }
+
+    /// <summary>The kind of a business event (BusinessEvent.Type).</summary>
+    public enum BusinessEventOfType
+    {
     }
 }

@@ -9,8 +9,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         /// <summary>The RecordId of the object's row; 0 until saved.</summary>
         public int Id { get; internal set; }
 
-        /// <summary>The Uid of the object's row; null until saved.</summary>
-        public Guid? UID { get; internal set; }
+        /// <summary>The Uid of the object's row; null until saved. A UID set on a new object is the one it is saved with.</summary>
+        public Guid? UID { get; set; }
 
         public byte[] ChangeCtr { get; set; }
     }

@@ -1,9 +1,11 @@
 // Stand-in for Huxley's card business objects (customer, supplier, employee, personal) and their addresses.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.ValueObjects;
+using CardType = VALNEVIK.Huxley.API.Enums.CardType;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Entities
 {
@@ -35,7 +37,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
 
         public string Notes { get; set; }
 
+        public API.Entities.CardType Type => (API.Entities.CardType)CardType;
+
         public IDictionary<int, IAddress> Addresses { get; } = new SortedDictionary<int, IAddress>();
+
+        public ICollection<int> CustomListValues { get; } = new List<int>();
 
         public static CardObject Create(CardType cardType)
         {
@@ -166,6 +172,15 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public string WebAddress { get; set; }
 
         public string ContactName { get; set; }
+
+        /// <summary>The address as lines: street; city, state and postcode; country (empty parts left out).</summary>
+        public override string ToString()
+            => string.Join(Environment.NewLine, new[]
+            {
+                Street,
+                string.Join(" ", new[] { City, State, PostalCode }.Where(p => !string.IsNullOrWhiteSpace(p))),
+                Country
+            }.Where(p => !string.IsNullOrWhiteSpace(p)));
 
         public static bool IsEmpty(IAddress address)
             => new[]

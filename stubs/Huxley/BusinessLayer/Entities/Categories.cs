@@ -4,7 +4,7 @@ using VALNEVIK.Huxley.Services.API.Entities;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Entities
 {
-    internal sealed class CategoryObject : BusinessObjectBase, ICategory
+    internal sealed class CategoryObject : BusinessObjectBase, ISAPICategory
     {
         public string Identifier { get; set; }
 

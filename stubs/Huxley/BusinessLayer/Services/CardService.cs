@@ -10,6 +10,7 @@
 //   SupplierBuyingDetail  {RecordId, SupplierId, Abnnumber, Abnbranch, BillingRate, CreditLimit, VolumeDiscount, UseSupplierTaxCode,
 //                          Memo, PurchaseLayoutType, PrintedForm, TaxIdNumber, TaxCodeId, FreightTaxCodeId, CostPerHour, IsReportable}
 //   EmployeePayrollDetail {RecordId, EmployeeId}                                  (made once for a new employee)
+//   CardCustomListValue   {RecordId, CardRecordId, CustomListValueId}             per custom list value chosen for the card
 // Fields of those rows that the card object does not hold (price level, income account, ...) are kept as they are.
 using System;
 using System.Collections.Generic;
@@ -22,6 +23,7 @@ using VALNEVIK.Huxley.API.ValueObjects;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.Utilities.Extensions;
 using VALNEVIK.Huxley.API.Services.Entities;
+using CardType = VALNEVIK.Huxley.API.Enums.CardType;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
@@ -89,6 +91,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 card.Addresses[index] = address;
             }
 
+            foreach (var value in Rows.Where(Store, "CardCustomListValue", "CardRecordId", card.Id))
+                if (value.GetInt("CustomListValueId") is int valueId)
+                    card.CustomListValues.Add(valueId);
+
             switch (card)
             {
                 case CustomerObject customer:
@@ -113,6 +119,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             if (!string.IsNullOrWhiteSpace(card.Identifier)
                 && Store.Rows("Card").Any(r => r.GetInt("RecordId") != card.Id && string.Equals(r.GetString("CardIdentifier"), card.Identifier, StringComparison.OrdinalIgnoreCase)))
                 errors.Add(ValidationCodes.DuplicateValue, nameof(ICard.Identifier), $"Another card has the id {card.Identifier}.");
+
+            foreach (var valueId in card.CustomListValues.Where(v => Rows.ById(Store, "CustomListValue", v) == null))
+                errors.Add(ValidationCodes.ReferenceNotFound, nameof(ICard.CustomListValues), $"There is no custom list value {valueId}.");
 
             switch (card)
             {
@@ -140,6 +149,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             row.Set("Notes", card.Notes);
 
             WriteAddresses(card, id);
+            WriteCustomListValues(card, id);
 
             if (!Rows.IsReferenced(Store, "CardBalanceAndHistory", "CardId", id))
             {
@@ -238,6 +248,22 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
 
                 foreach (var field in AddressFields)
                     address.Set(field.Field, field.Get(entry.Value));
+            }
+        }
+
+        private void WriteCustomListValues(CardObject card, int cardId)
+        {
+            var chosen = new HashSet<int>(card.CustomListValues);
+            foreach (var row in Rows.Where(Store, "CardCustomListValue", "CardRecordId", cardId).ToList())
+            {
+                if (!(row.GetInt("CustomListValueId") is int valueId) || !chosen.Remove(valueId))
+                    Store.Delete("CardCustomListValue", row);
+            }
+            foreach (var valueId in chosen)
+            {
+                var row = Rows.New(Store, "CardCustomListValue", false);
+                row.Set("CardRecordId", cardId);
+                row.Set("CustomListValueId", valueId);
             }
         }
 

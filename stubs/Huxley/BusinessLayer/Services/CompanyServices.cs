@@ -1,11 +1,13 @@
 // Stand-in for Huxley's company services: role entitlements, login sessions, company preferences and settings, read
-// from the company file's rows (see CompanyFile.cs for the row layouts).
+// from the company file's rows (see CompanyFile.cs for the row layouts). The preferences are the CompanyPreference row
+//   {RecordId, ChangeCtr, UseMultiCurrency, UseAlphaAccountIdentifier, ...} (the adapter's queries read its other fields).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Constants;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.ValueObjects;
 using VALNEVIK.Huxley.Services.API.Entities;
@@ -77,18 +79,25 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             lock (_companyFile.Store.SyncRoot)
             {
                 var row = _companyFile.Store.Rows("CompanyPreference").FirstOrDefault();
-                return new CompanyPreferences(row?.GetBool("UseMultiCurrency") ?? false);
+                return new CompanyPreferences
+                {
+                    Id = row?.GetInt("RecordId") ?? 0,
+                    ChangeCtr = row?.GetBytes("ChangeCtr"),
+                    UseMultiCurrency = row?.GetBool("UseMultiCurrency") ?? false,
+                    UseAlphaAccountIdentifier = row?.GetBool("UseAlphaAccountIdentifier") ?? false
+                };
             }
         }
 
         private sealed class CompanyPreferences : ISAPICompanyPreferences, IIntCompanyPreferences
         {
-            public CompanyPreferences(bool useMultiCurrency)
-            {
-                UseMultiCurrency = useMultiCurrency;
-            }
+            public int Id { get; set; }
 
-            public bool UseMultiCurrency { get; }
+            public byte[] ChangeCtr { get; set; }
+
+            public bool UseMultiCurrency { get; set; }
+
+            public bool UseAlphaAccountIdentifier { get; set; }
         }
     }
 
@@ -106,7 +115,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         {
             lock (_companyFile.Store.SyncRoot)
             {
-                var code = _companyFile.Store.Rows("Currency").FirstOrDefault(r => r.GetBool("IsLocalCurrency"))?.GetString("CurrencyCode");
+                var code = CurrencyService.CodeOf(_companyFile.Store.Rows("Currency").FirstOrDefault(r => r.GetBool("IsLocalCurrency")));
                 if (string.IsNullOrWhiteSpace(code))
                     code = _companyFile.ProductProfile.ComplianceRegion == ComplianceRegion.NZ ? CurrencyCodes.NewZealand : CurrencyCodes.Australia;
                 return new CompanySettings(new CurrencyFormat(code));

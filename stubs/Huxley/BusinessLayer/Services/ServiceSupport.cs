@@ -1,5 +1,7 @@
 // Stand-in support for Huxley's business services: change counters, validation results, and the common
 // create/load/save/delete of an aggregate stored as a main row (plus rows that belong to it) of the company file.
+// Every save sets the main row's RecordId (new), Uid (new: the object's UID when set and free, else a new one),
+// ChangeCtr and LastModified (local time).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -145,7 +147,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 return ObjectRows.Select(Load).ToList<T>();
         }
 
-        public T InsertItem(T item)
+        public T InsertItem(T item, bool warningsAsErrors = false)
         {
             var obj = Own(item);
             lock (Store.SyncRoot)
@@ -154,15 +156,19 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 Validate(obj, null, errors);
                 errors.ThrowIfAny();
 
+                var uid = obj.UID.GetValueOrDefault();
+                if (uid == Guid.Empty || Store.Rows(EntityName).Any(r => r.GetGuid("Uid") == uid))
+                    uid = Guid.NewGuid();
                 var row = Rows.New(Store, EntityName);
-                row.Set("Uid", Guid.NewGuid());
+                row.Set("Uid", uid);
+                row.Set("LastModified", DateTime.Now);
                 Write(obj, row, true);
                 Store.Save();
                 return Load(row);
             }
         }
 
-        public void UpdateItem(T item)
+        public void UpdateItem(T item, bool warningsAsErrors = false)
         {
             var obj = Own(item);
             lock (Store.SyncRoot)
@@ -177,13 +183,14 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 errors.ThrowIfAny();
 
                 row.Set("ChangeCtr", ChangeCounters.Next());
+                row.Set("LastModified", DateTime.Now);
                 Write(obj, row, false);
                 Store.Save();
                 obj.ChangeCtr = row.GetBytes("ChangeCtr");
             }
         }
 
-        public void DeleteItem(int id)
+        public void DeleteItem(int id, bool warningsAsErrors = false)
         {
             lock (Store.SyncRoot)
             {

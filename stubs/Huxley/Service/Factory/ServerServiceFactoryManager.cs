@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Services.Accounting;
+using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.BusinessLayer;
 using VALNEVIK.Huxley.BusinessLayer.Services;
@@ -28,6 +29,14 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(IUserService)] = cf => new UserService(cf),
             [typeof(ICompanyPreferencesService)] = cf => new CompanyPreferencesService(cf),
             [typeof(ICompanySettingsService)] = cf => new CompanySettingsService(cf),
+            [typeof(ICurrencyService)] = cf => new CurrencyService(cf),
+            [typeof(ICustomFieldService)] = cf => new CustomFieldService(cf),
+            [typeof(ICustomListService)] = cf => new CustomListService(cf),
+            [typeof(ICustomListValueService)] = cf => new CustomListValueService(cf),
+            [typeof(ICommentService)] = cf => new CommentService(cf),
+            [typeof(IReferralSourceService)] = cf => new ReferralSourceService(cf),
+            [typeof(IShippingMethodService)] = cf => new ShippingMethodService(cf),
+            [typeof(ILocationService)] = cf => new LocationService(cf),
         };
 
         private ServerServiceFactoryManager()

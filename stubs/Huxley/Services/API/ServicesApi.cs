@@ -1,22 +1,23 @@
 // Stand-in for Huxley's server API (SAPI) interfaces: the internal faces of a company file, its connection,
-// file profile, tax codes, preferences and settings that the adapter casts to.
+// file profile, accounts, categories, currencies, tax codes, preferences and settings that the adapter casts to.
 using System;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.ValueObjects;
+using VALNEVIK.Huxley.BusinessLayer.Core;
 using VALNEVIK.Huxley.DataAccessLayer.Utilities;
 
-namespace VALNEVIK.Huxley.Services.API
+namespace VALNEVIK.Huxley.Services.API.Core
 {
     public interface ISAPICompanyFile
     {
         /// <summary>Logs the company file in with an existing login session.</summary>
         void SetLoginSession(ILoginSession loginSession);
-    }
-}
 
-namespace VALNEVIK.Huxley.Services.API.Core
-{
+        /// <summary>A new unit of work on the company file's rows; its SubmitChanges writes them to the file.</summary>
+        IUnitOfWork GetNewUnitOfWork(bool isReadOnly);
+    }
+
     public interface ISAPIConnection
     {
         /// <summary>A new connection to the company file's data.</summary>
@@ -44,13 +45,24 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         Guid? UID { get; }
     }
 
-    public interface ISAPICompanyPreferences : ICompanyPreferences
+    /// <summary>An account with its UID (set before the first save to choose the new account's UID).</summary>
+    public interface ISAPIAccount : IAccount
     {
+        Guid? UID { get; set; }
     }
 
-    public interface IIntCompanyPreferences
+    public interface ISAPICategory : ICategory
     {
-        bool UseMultiCurrency { get; }
+        Guid? UID { get; set; }
+    }
+
+    public interface ISAPICurrency : ICurrency
+    {
+        Guid? UID { get; set; }
+    }
+
+    public interface ISAPICompanyPreferences : ICompanyPreferences
+    {
     }
 
     public interface IIntCompanySettings

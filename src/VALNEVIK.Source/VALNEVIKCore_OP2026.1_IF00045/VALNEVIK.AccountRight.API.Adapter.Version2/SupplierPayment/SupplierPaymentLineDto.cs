@@ -1,6 +1,5 @@
 using VALNEVIK.Huxley.API.Enums;
 using System;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Linq;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

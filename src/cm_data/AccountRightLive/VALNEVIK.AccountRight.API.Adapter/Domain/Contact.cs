@@ -13,6 +13,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using System.Collections.Generic;
     using System.Linq;
     using FunctionalExtensions = VALNEVIK.AccountRight.API.Core.Utilities.Extensions.FunctionalExtensions;
+    using Contact = VALNEVIK.AccountRight.API.Version2.Contracts.Contact;
+    using Address = VALNEVIK.AccountRight.API.Version2.Contracts.Address;
 
     public class AddressDto
     {

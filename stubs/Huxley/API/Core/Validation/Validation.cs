@@ -24,7 +24,12 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         RecordInUse = 1006,
         HeaderAccountNotAllowed = 1007,
         JournalOutOfBalance = 1008,
-        JournalHasNoLines = 1009
+        JournalHasNoLines = 1009,
+        AccountWithSameNumberAlreadyExist = 1010,
+        ParentAccountNotFound = 1011,
+        InvalidParentAccount = 1012,
+        ParentAccountCannotBeHeaderAcount = 1013,
+        AssociatedArLiveAccountNotFound = 1014
     }
 
     /// <summary>Validation codes the adapter recognises by number (the same numbers as the matching ValidationCodes).</summary>

@@ -1,8 +1,13 @@
-// Stand-in for Huxley's business object service: create, load, save and delete one kind of business object.
+// Stand-in for Huxley's business object service: create, load, save and delete one kind of business object, and the
+// company preferences service.
 using System.Collections.Generic;
+using VALNEVIK.Huxley.API.Entities;
 
 namespace VALNEVIK.Huxley.API.Services.Core
 {
+    /// <summary>
+    /// The stand-in's validation raises errors only (no warnings), so warningsAsErrors changes nothing it does.
+    /// </summary>
     public interface IBusinessObjectService<T>
     {
         /// <summary>A new, unsaved object with its defaults.</summary>
@@ -14,11 +19,16 @@ namespace VALNEVIK.Huxley.API.Services.Core
         IEnumerable<T> GetAllItems();
 
         /// <summary>Validates and saves a new object; returns it as saved.</summary>
-        T InsertItem(T item);
+        T InsertItem(T item, bool warningsAsErrors = false);
 
         /// <summary>Validates and saves a changed object; a stale ChangeCtr raises HuxleyDataChangedConflictException.</summary>
-        void UpdateItem(T item);
+        void UpdateItem(T item, bool warningsAsErrors = false);
 
-        void DeleteItem(int id);
+        void DeleteItem(int id, bool warningsAsErrors = false);
+    }
+
+    public interface ICompanyPreferencesService
+    {
+        ICompanyPreferences GetPreferences();
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for Huxley's entity services: cards, categories, tax codes, accounts, roles, users, preferences, settings.
+// Stand-in for Huxley's entity services: cards, categories, tax codes, accounts, currencies, custom fields and lists,
+// comments, referral sources, shipping methods, locations, roles, users, settings.
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
@@ -41,13 +42,49 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         ILoginSession GetLoginSession(Guid sessionId, string userName);
     }
 
-    public interface ICompanyPreferencesService
-    {
-        ICompanyPreferences GetPreferences();
-    }
-
     public interface ICompanySettingsService
     {
         ICompanySettings GetSettings();
+    }
+
+    public interface ICurrencyService : IBusinessObjectService<ICurrency>
+    {
+    }
+
+    public interface ICustomFieldService
+    {
+        IEnumerable<ICustomField> GetAllItems();
+    }
+
+    public interface ICustomListService
+    {
+        /// <summary>The custom list of the type with the index (1 to 3).</summary>
+        ICustomList GetCustomListByTypeIndex(CustomListType type, int index);
+    }
+
+    public interface ICustomListValueService : IBusinessObjectService<ICustomListValue>
+    {
+        IEnumerable<ICustomListValue> GetValuesByList(int customListId);
+
+        /// <summary>A new, unsaved value of the custom list.</summary>
+        ICustomListValue GetNewCustomListValue(int customListId);
+    }
+
+    public interface IReferralSourceService : IBusinessObjectService<IReferralSource>
+    {
+    }
+
+    public interface ICommentService : IBusinessObjectService<IComment>
+    {
+    }
+
+    public interface IShippingMethodService : IBusinessObjectService<IShippingMethod>
+    {
+    }
+
+    public interface ILocationService
+    {
+        /// <summary>The record id of the default location.</summary>
+        int GetDefaultLocationId();
     }
 }

@@ -3,6 +3,7 @@ using VALNEVIK.Huxley.API.Entities;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common.DTOs
 {
+    using CardType = VALNEVIK.Huxley.API.Entities.CardType;
     public class ActivityLinkDto
     {
         public Guid UID { get; set; }

@@ -4,7 +4,7 @@ using VALNEVIK.Huxley.API.Enums;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common.DTOs
 {
-    public class SaleOrderDto
+    public partial class SaleOrderDto
     {
         public int RecordId { get; set; }
 

@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
 {
-    public class CustomerPaymentHelper : ICustomerPaymentHelper
+    public partial class CustomerPaymentHelper : ICustomerPaymentHelper
     {
         public bool IsForeignBusinessEvent(ApiCompanyFile companyFile, Guid businessEventUId)
         {

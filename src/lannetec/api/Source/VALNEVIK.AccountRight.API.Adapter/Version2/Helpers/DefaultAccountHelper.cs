@@ -11,7 +11,7 @@ using System.Linq;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
 {
-    public class DefaultAccountHelper : IDefaultAccountHelper
+    public partial class DefaultAccountHelper : IDefaultAccountHelper
     {
         private class TaxCodeDto
         {

@@ -1,0 +1,7 @@
+namespace VALNEVIK.AccountRight.API.Adapter.Common
+{
+    public interface ITaxLookup : ILookup
+    {
+        string TaxCode { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Web.Http.OData.Query;
+
+namespace VALNEVIK.AccountRight.API.Core.Domain
+{
+    /// <summary>
+    /// The OData query of a request for resources of type <typeparamref name="T"/>, with what a repository reports back
+    /// when it pages the results itself: then the API service takes the results as they are and reports the count given.
+    /// </summary>
+    public class ApiODataQueryOptions<T> : ODataQueryOptions
+    {
+        public ApiODataQueryOptions(string query)
+            : base(query, typeof(T))
+        {
+        }
+
+        public bool PagingAppliedDirectly { get; set; }
+
+        public int? PrePagedInlineCount { get; set; }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+
+namespace VALNEVIK.AccountRight.API.Core.Domain.Validation
+{
+    /// <summary>
+    /// Names a property of a resource as the API's JSON names it, to tell the caller which value a validation error is about.
+    /// </summary>
+    public static class JSonPath
+    {
+        /// <summary>
+        /// The path of the property that the expression reads, its names joined by dots: a => a.ParentAccount.UID gives "ParentAccount.UID".
+        /// </summary>
+        public static string PathFor<T, TProperty>(Expression<Func<T, TProperty>> expression)
+        {
+            if (expression == null)
+            {
+                throw new ArgumentNullException(nameof(expression));
+            }
+
+            var names = new List<string>();
+            var node = expression.Body;
+            while (node != null && node.NodeType != ExpressionType.Parameter)
+            {
+                switch (node)
+                {
+                    case UnaryExpression unary when unary.NodeType == ExpressionType.Convert || unary.NodeType == ExpressionType.ConvertChecked:
+                        node = unary.Operand;
+                        break;
+                    case MemberExpression member:
+                        names.Insert(0, member.Member.Name);
+                        node = member.Expression;
+                        break;
+                    default:
+                        throw new ArgumentException($"'{expression}' does not read a property.", nameof(expression));
+                }
+            }
+
+            return string.Join(".", names);
+        }
+    }
+}

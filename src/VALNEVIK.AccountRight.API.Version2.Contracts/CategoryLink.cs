@@ -1,0 +1,13 @@
+using System;
+
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    public class CategoryLink
+    {
+        public Guid UID { get; set; }
+
+        public string Name { get; set; }
+
+        public string DisplayID { get; set; }
+    }
+}

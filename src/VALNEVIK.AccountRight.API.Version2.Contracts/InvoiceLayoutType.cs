@@ -1,0 +1,15 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    /// <summary>
+    /// The layout of a sale, carried as the company file's layout code.
+    /// </summary>
+    public enum InvoiceLayoutType
+    {
+        Service = 1,
+        Itemised = 2,
+        Professional = 3,
+        TimeBilling = 4,
+        Miscellaneous = 5,
+        PreConversion = 6
+    }
+}

@@ -1,0 +1,15 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    public enum PayrollCategoryType
+    {
+        Undefined,
+        Wage,
+        Entitlement,
+        Deduction,
+        Superannuation,
+        Expense,
+        SuperGuaranteeCharge,
+        PostTaxDeduction,
+        Reportable
+    }
+}

@@ -1,0 +1,11 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    public enum ProductLevelType
+    {
+        Unknown,
+        Basic,
+        Standard,
+        Accountant,
+        Practice
+    }
+}

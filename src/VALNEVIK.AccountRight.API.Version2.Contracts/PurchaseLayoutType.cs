@@ -1,0 +1,13 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    /// <summary>
+    /// The layout of a purchase, carried as the company file's layout code.
+    /// </summary>
+    public enum PurchaseLayoutType
+    {
+        Service = 1,
+        Itemised = 2,
+        Professional = 3,
+        Miscellaneous = 5
+    }
+}

@@ -1,0 +1,7 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    public class SupplierLink : CardLink
+    {
+
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for Huxley's entity enumerations in VALNEVIK.Huxley.API.Entities: card types as V2 names them, allocation,
+// purchase order status, custom field and custom list types (the numbers the company file's rows hold).
+namespace VALNEVIK.Huxley.API.Entities
+{
+    /// <summary>The kind of a card, as stored in Card.CardType (the same numbers as VALNEVIK.Huxley.API.Enums.CardType).</summary>
+    public enum CardType
+    {
+        Customer = 15,
+        Supplier = 16,
+        Employee = 17,
+        Personal = 18,
+        Other = Personal
+    }
+
+    public enum AllocationType
+    {
+        None = 0,
+        Equally = 1,
+        Proportionally = 2
+    }
+
+    public enum PurchaseOrderStatus
+    {
+        Open = 1,
+        Closed = 2
+    }
+
+    /// <summary>The cards a custom field is for (CustomField.Type): the card type's number.</summary>
+    public enum CustomFieldType
+    {
+        None = 0,
+        Customer = CardType.Customer,
+        Supplier = CardType.Supplier,
+        Employee = CardType.Employee,
+        Personal = CardType.Personal
+    }
+
+    /// <summary>The cards a custom list is for (CustomList.ListType).</summary>
+    public enum CustomListType
+    {
+        CustomerCustom = 1,
+        SupplierCustom = 2,
+        EmployeeCustom = 3,
+        PersonalCustom = 4
+    }
+}
