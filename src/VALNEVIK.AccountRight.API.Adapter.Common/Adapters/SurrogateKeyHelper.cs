@@ -15,7 +15,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
     using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
     using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
     using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
-    using VALNEVIK.Huxley.Utilities.General;
     using SD.LLBLGen.Pro.ORMSupportClasses;
     using SD.LLBLGen.Pro.QuerySpec;
     using SD.LLBLGen.Pro.QuerySpec.Adapter;

@@ -1,9 +1,7 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
-using VALNEVIK.AccountRight.API.Adapter.Common.MultiCurrency;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain.Validation;
-using VALNEVIK.AccountRight.API.Core.Exceptions;
 using VALNEVIK.Huxley.API.Entities;
 using System;
 using System.Collections.Generic;

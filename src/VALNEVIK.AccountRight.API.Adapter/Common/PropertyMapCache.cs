@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using VALNEVIK.AccountRight.API.Core.Exceptions.OData;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;

@@ -4,7 +4,7 @@ using System.Text;
 namespace VALNEVIK.AccountRight.API.Core.Base
 {
     /// <summary>
-    /// Fluent building of errors and validation results from validation error codes, and the codes' messages.
+    /// The messages of validation error codes.
     /// </summary>
     public static class ValidationCodeExtension
     {
@@ -26,28 +26,6 @@ namespace VALNEVIK.AccountRight.API.Core.Base
             { ValidationErrorCodes.VALUE_NOT_POSITIVE, "The value of {0} must be greater than zero." },
             { ValidationErrorCodes.INVALID_CURRENCY, "{0} does not name an existing currency." }
         };
-
-        public static Error AsError(this ValidationErrorCodes errorCode)
-        {
-            return Error.CreateError((int)errorCode, errorCode.ToString(), errorCode.ToString());
-        }
-
-        public static Error WithMessage(this Error error, string message)
-        {
-            error.Message = message;
-            return error;
-        }
-
-        public static Error AndDetails(this Error error, string details)
-        {
-            error.AdditionalDetails = details;
-            return error;
-        }
-
-        public static ValidationResult AsResult(this Error error)
-        {
-            return new ValidationResult(error);
-        }
 
         /// <summary>
         /// The message of the error code, naming the property at <paramref name="propertyPath"/> when one is given.

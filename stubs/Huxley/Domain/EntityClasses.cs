@@ -155,6 +155,11 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal? CachedTaxAmount { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? AppliedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? AllocatedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? CachedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? CachedTaxAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? AppliedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? AllocatedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? SaleEventId { get => GetValue<int?>(); set => SetValue(value); }
         public CategoryEntity Category { get => GetRelated<CategoryEntity>(); set => SetRelated(value); }
         public EntityCollection<BusinessEventLineEntity> BusinessEventLinesUsingParent => GetCollection<BusinessEventLineEntity>();
         public EntityCollection<EventPropertyEntity> EventProperties => GetCollection<EventPropertyEntity>();

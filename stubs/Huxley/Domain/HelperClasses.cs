@@ -149,6 +149,11 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 CachedTaxAmount => F();
         public static EntityField2 AppliedAmount => F();
         public static EntityField2 AllocatedAmount => F();
+        public static EntityField2 CachedAmountForeign => F();
+        public static EntityField2 CachedTaxAmountForeign => F();
+        public static EntityField2 AppliedAmountForeign => F();
+        public static EntityField2 AllocatedAmountForeign => F();
+        public static EntityField2 SaleEventId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventEntity));
     }
 

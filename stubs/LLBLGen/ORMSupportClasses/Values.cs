@@ -55,7 +55,10 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
     internal static class ValueComparer
     {
-        /// <summary>A value in a comparable form: null, decimal (numbers, enums, bools), string, DateTime, Guid, byte[].</summary>
+        /// <summary>
+        /// A value in a comparable form: null, decimal (numbers, enums, bools), string, DateTime (a DateTimeOffset as its clock
+        /// time, as the database converts it), Guid, byte[].
+        /// </summary>
         public static object Normalize(object value)
         {
             if (value is JValue jValue)
@@ -71,6 +74,8 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
                     return b ? 1m : 0m;
                 case char c:
                     return c.ToString();
+                case DateTimeOffset offset:
+                    return offset.DateTime;
                 case double d:
                     return d >= (double)decimal.MinValue && d <= (double)decimal.MaxValue ? (decimal)d : (object)d;
                 case float f:

@@ -1,5 +1,6 @@
 using System;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
 {

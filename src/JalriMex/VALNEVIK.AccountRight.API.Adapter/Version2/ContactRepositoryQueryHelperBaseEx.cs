@@ -8,7 +8,6 @@ using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Version2;
-using VALNEVIK.AccountRight.API.Core.Domain.Enums;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using SD.LLBLGen.Pro.ORMSupportClasses;

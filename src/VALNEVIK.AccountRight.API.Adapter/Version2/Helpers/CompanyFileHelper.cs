@@ -10,7 +10,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
     using Huxley.API.Core;
     using Huxley.API.Entities;
     using Huxley.API.Services.Core;
-    using Huxley.Services.API.Exceptions;
 
     using ComplianceRegion = VALNEVIK.AccountRight.API.Version2.Contracts.ComplianceRegion;
 

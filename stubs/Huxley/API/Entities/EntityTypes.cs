@@ -9,7 +9,12 @@ namespace VALNEVIK.Huxley.API.Entities
         Supplier = 16,
         Employee = 17,
         Personal = 18,
-        Other = Personal
+        Other = Personal,
+        // The stand-in keeps individual and company cards apart by Card.IsIndividual, not by their type.
+        IndividualCustomer = Customer,
+        CompanyCustomer = Customer,
+        IndividualSupplier = Supplier,
+        CompanySupplier = Supplier
     }
 
     public enum AllocationType
