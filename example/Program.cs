@@ -7,6 +7,7 @@ using Autofac;
 using Autofac.Core;
 using Newtonsoft.Json;
 using NLog;
+using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Interfaces.DTOs;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
@@ -32,7 +33,7 @@ namespace VALNEVIK.AccountRight.API.Example
             try
             {
                 var builder = new ContainerBuilder();
-                builder.RegisterModule(args[0] == "1" ? new Adapter.Version1.HuxleyAdapterModule() : throw new ArgumentException("Only API version 1 is built yet"));
+                builder.RegisterModule(args[0] == "2" ? (IModule)new Adapter.Version2.HuxleyAdapterModule() : new Adapter.Version1.HuxleyAdapterModule());
                 builder.RegisterType<StandardErrorLogWriter>().As<IApiRequestLogWriter>();
 
                 using (var container = builder.Build())
@@ -83,17 +84,26 @@ namespace VALNEVIK.AccountRight.API.Example
                     return Invoke(service, repository, "Get", companyFile, action[1]);
                 case "save":
                     var instance = JsonConvert.DeserializeObject(File.ReadAllText(action[1]), contractType);
-                    return Invoke(service, repository, "Save", companyFile, instance, null);
+                    return version == "2"
+                        ? Invoke(service, repository, "SaveByUid", companyFile, instance, true)
+                        : Invoke(service, repository, "Save", companyFile, instance, null);
                 case "delete":
-                    Invoke(service, repository, "Delete", companyFile, action[1]);
+                    if (version == "2")
+                        Invoke(service, repository, "Delete", companyFile, new OperationContext(), action[1]);
+                    else
+                        Invoke(service, repository, "Delete", companyFile, action[1]);
                     return new { Deleted = action[1] };
                 default:
                     // The API service hands the request's OData query to the repository, then applies it to what comes back.
-                    var options = action.Length == 1 ? new ODataQueryOptions(action[0], contractType) : null;
+                    var options = action.Length == 1 ? QueryOptions(version, contractType, action[0]) : null;
                     var range = (IQueryable)Invoke(service, repository, "GetRange", companyFile, options);
                     return (options?.ApplyTo(range) ?? range).Cast<object>().ToList();
             }
         }
+
+        private static ODataQueryOptions QueryOptions(string version, Type contractType, string query) => version == "2"
+            ? (ODataQueryOptions)Activator.CreateInstance(typeof(ApiODataQueryOptions<>).MakeGenericType(contractType), query)
+            : new ODataQueryOptions(query, contractType);
 
         private static object Invoke(Type service, object repository, string name, params object[] arguments)
         {

@@ -17,7 +17,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
     {
         private readonly IContainer _container;
 
-        public CompanyFileFixture(Action<JObject> edit = null)
+        public CompanyFileFixture(Action<JObject> edit = null, int version = 1)
         {
             var data = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleCompanyFile.json")));
             edit?.Invoke(data);
@@ -25,7 +25,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
             File.WriteAllText(FilePath, data.ToString());
 
             var builder = new ContainerBuilder();
-            builder.RegisterModule(new Adapter.Version1.HuxleyAdapterModule());
+            builder.RegisterModule(version == 2 ? (Module)new Adapter.Version2.HuxleyAdapterModule() : new Adapter.Version1.HuxleyAdapterModule());
             builder.RegisterType<NullLogWriter>().As<IApiRequestLogWriter>();
             _container = builder.Build();
             CompanyFile = Open("Administrator", "");

@@ -1,5 +1,6 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
+using VALNEVIK.AccountRight.API.Adapter.Common.MultiCurrency;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain.Validation;
 using VALNEVIK.Huxley.API.Entities;

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Web.Http.OData.Query;
 
 namespace VALNEVIK.AccountRight.API.Core.Domain
@@ -16,5 +17,20 @@ namespace VALNEVIK.AccountRight.API.Core.Domain
         public bool PagingAppliedDirectly { get; set; }
 
         public int? PrePagedInlineCount { get; set; }
+
+        /// <summary>
+        /// Applies the query to a repository's result; a result that the repository has already paged is only
+        /// filtered and ordered.
+        /// </summary>
+        public override IQueryable ApplyTo(IQueryable query)
+        {
+            if (!PagingAppliedDirectly)
+            {
+                return base.ApplyTo(query);
+            }
+
+            query = Filter?.ApplyTo(query) ?? query;
+            return OrderBy?.ApplyTo(query) ?? query;
+        }
     }
 }

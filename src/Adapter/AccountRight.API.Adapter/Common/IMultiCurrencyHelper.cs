@@ -6,7 +6,7 @@ using VALNEVIK.AccountRight.API.Version2.Contracts.Interfaces;
 using VALNEVIK.Huxley.API.Entities;
 using ValidationResult = VALNEVIK.AccountRight.API.Core.Base.ValidationResult;
 
-namespace VALNEVIK.AccountRight.API.Adapter.Common
+namespace VALNEVIK.AccountRight.API.Adapter.Common.MultiCurrency
 {
     public interface IMultiCurrencyHelper
     {

@@ -20,7 +20,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<ApiCompanyFile>().As<IApiCompanyFile>();
             builder.Register((c) => c.Resolve<IApiCompanyFile>());
 
-            builder.RegisterType<CommandContext>().As<ICommandContext>();
+            // not built yet builder.RegisterType<CommandContext>().As<ICommandContext>();
 
             RegisterRepositories(builder);
             RegisterHelpers(builder);
@@ -30,213 +30,213 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         protected void RegisterRepositories(ContainerBuilder builder)
         {
-            builder.RegisterType<AccountRegisterRepository>().As<IReadableRepository<IApiCompanyFile, AccountRegister, string>>();
-            builder.RegisterType<AccountRepository>().As<IRepository4<IApiCompanyFile, Account, string>>();
-            builder.RegisterType<AccountingPropertiesRepository>().As<IReadableRepository<IApiCompanyFile, AccountingProperties, string>>();
-            builder.RegisterType<BillItemRepository>().As<IRepository3<IApiCompanyFile, BillItem, string>>();
-            builder.RegisterType<BillMiscellaneousRepository>().As<IRepository3<IApiCompanyFile, BillMiscellaneous, string>>();
-            builder.RegisterType<BillProfessionalRepository>().As<IRepository3<IApiCompanyFile, BillProfessional, string>>();
-            builder.RegisterType<BillRepository>().As<IReadableRepository<IApiCompanyFile, Bill, string>>();
-            builder.RegisterType<BillServiceRepository>().As<IRepository3<IApiCompanyFile, BillService, string>>();
-            builder.RegisterType<BillReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, BillReverseInfo, string>>();
-            builder.RegisterType<CategoryRegisterRepository>().As<IReadableRepository<IApiCompanyFile, CategoryRegister, string>>();
-            builder.RegisterType<CategoryRepository>().As<IRepository4<IApiCompanyFile, Category, string>>();
+            // not built yet builder.RegisterType<AccountRegisterRepository>().As<IReadableRepository<IApiCompanyFile, AccountRegister, string>>();
+            // not built yet builder.RegisterType<AccountRepository>().As<IRepository4<IApiCompanyFile, Account, string>>();
+            // not built yet builder.RegisterType<AccountingPropertiesRepository>().As<IReadableRepository<IApiCompanyFile, AccountingProperties, string>>();
+            // not built yet builder.RegisterType<BillItemRepository>().As<IRepository3<IApiCompanyFile, BillItem, string>>();
+            // not built yet builder.RegisterType<BillMiscellaneousRepository>().As<IRepository3<IApiCompanyFile, BillMiscellaneous, string>>();
+            // not built yet builder.RegisterType<BillProfessionalRepository>().As<IRepository3<IApiCompanyFile, BillProfessional, string>>();
+            // not built yet builder.RegisterType<BillRepository>().As<IReadableRepository<IApiCompanyFile, Bill, string>>();
+            // not built yet builder.RegisterType<BillServiceRepository>().As<IRepository3<IApiCompanyFile, BillService, string>>();
+            // not built yet builder.RegisterType<BillReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, BillReverseInfo, string>>();
+            // not built yet builder.RegisterType<CategoryRegisterRepository>().As<IReadableRepository<IApiCompanyFile, CategoryRegister, string>>();
+            // not built yet builder.RegisterType<CategoryRepository>().As<IRepository4<IApiCompanyFile, Category, string>>();
             builder.RegisterType<CompanyFileLicenceRepository>().As<ICompanyFileLicenceRepository<IApiCompanyFile>>();
             builder.RegisterType<CompanyPreferencesRepository>().As<IReadableRepository<IApiCompanyFile, CompanyPreferences, string>>();
             builder.RegisterType<CompanyRepository>().As<IReadableRepository<IApiCompanyFile, Company, string>>();
-            builder.RegisterType<ContactPhotoRepository>().As<IRepository4<IApiCompanyFile, ContactPhoto, string>>();
-            builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
-            builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
-            builder.RegisterType<CreditSettlementRepository>().As<IRepository4<IApiCompanyFile, CreditSettlement, string>>();
-            builder.RegisterType<CurrencyRepository>().As<IRepository4<IApiCompanyFile, Currency, string>>();
-            builder.RegisterType<CustomerPaymentRepository>().As<IRepository4<IApiCompanyFile, CustomerPayment, string>>();
-            builder.RegisterType<CustomerRepository>().As<IRepository4<IApiCompanyFile, Customer, string>>();
-            builder.RegisterType<DebitSettlementRepository>().As<IRepository4<IApiCompanyFile, DebitSettlement, string>>();
-            builder.RegisterType<EmployeeRepository>().As<IRepository4<IApiCompanyFile, Employee, string>>();
-            builder.RegisterType<GeneralJournalRepository>().As<IRepository4<IApiCompanyFile, GeneralJournal, string>>();
-            builder.RegisterType<InvoiceItemRepository>().As<IRepository4<IApiCompanyFile, InvoiceItem, string>>();
-            builder.RegisterType<InvoiceMetaRepository>().As<IReadableRepository<IApiCompanyFile, InvoiceWithGenericLines<InvoiceLineGeneric>, string>>();
-            builder.RegisterType<InvoiceMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, InvoiceMiscellaneous, string>>();
-            builder.RegisterType<InvoiceProfessionalRepository>().As<IRepository4<IApiCompanyFile, InvoiceProfessional, string>>();
-            builder.RegisterType<InvoiceRepository>().As<IReadableRepository<IApiCompanyFile, Invoice, string>>();
-            builder.RegisterType<InvoiceServiceRepository>().As<IRepository4<IApiCompanyFile, InvoiceService, string>>();
-            builder.RegisterType<InvoiceTimeBillingRepository>().As<IRepository4<IApiCompanyFile, InvoiceTimeBilling, string>>();
-            builder.RegisterType<ItemPhotoRepository>().As<IRepository4<IApiCompanyFile, ItemPhoto, string>>();
-            builder.RegisterType<ItemRepository>().As<IRepository4<IApiCompanyFile, Item, string>>();
-            builder.RegisterType<JobRegisterRepository>().As<IReadableRepository<IApiCompanyFile, JobRegister, string>>();
-            builder.RegisterType<JobRepository>().As<IRepository4<IApiCompanyFile, Job, string>>();
-            builder.RegisterType<JournalTransactionRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransaction, string>>();
-            builder.RegisterType<LinkedAccountsRepository>().As<IRepository4<IApiCompanyFile, LinkedAccount, string>>();
-            builder.RegisterType<PersonalCardRepository>().As<IRepository4<IApiCompanyFile, PersonalCard, string>>();
-            builder.RegisterType<SupplierPaymentRepository>().As<IRepository4<IApiCompanyFile, SupplierPayment, string>>();
-            builder.RegisterType<SupplierRepository>().As<IRepository4<IApiCompanyFile, Supplier, string>>();
-            builder.RegisterType<TaxCodeRepository>().As<IRepository4<IApiCompanyFile, TaxCode, string>>();
-            builder.RegisterType<LocationRepository>().As<IReadableRepository<IApiCompanyFile, Location, string>>();
+            // not built yet builder.RegisterType<ContactPhotoRepository>().As<IRepository4<IApiCompanyFile, ContactPhoto, string>>();
+            // not built yet builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
+            // not built yet builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
+            // not built yet builder.RegisterType<CreditSettlementRepository>().As<IRepository4<IApiCompanyFile, CreditSettlement, string>>();
+            // not built yet builder.RegisterType<CurrencyRepository>().As<IRepository4<IApiCompanyFile, Currency, string>>();
+            // not built yet builder.RegisterType<CustomerPaymentRepository>().As<IRepository4<IApiCompanyFile, CustomerPayment, string>>();
+            // not built yet builder.RegisterType<CustomerRepository>().As<IRepository4<IApiCompanyFile, Customer, string>>();
+            // not built yet builder.RegisterType<DebitSettlementRepository>().As<IRepository4<IApiCompanyFile, DebitSettlement, string>>();
+            // not built yet builder.RegisterType<EmployeeRepository>().As<IRepository4<IApiCompanyFile, Employee, string>>();
+            // not built yet builder.RegisterType<GeneralJournalRepository>().As<IRepository4<IApiCompanyFile, GeneralJournal, string>>();
+            // not built yet builder.RegisterType<InvoiceItemRepository>().As<IRepository4<IApiCompanyFile, InvoiceItem, string>>();
+            // not built yet builder.RegisterType<InvoiceMetaRepository>().As<IReadableRepository<IApiCompanyFile, InvoiceWithGenericLines<InvoiceLineGeneric>, string>>();
+            // not built yet builder.RegisterType<InvoiceMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, InvoiceMiscellaneous, string>>();
+            // not built yet builder.RegisterType<InvoiceProfessionalRepository>().As<IRepository4<IApiCompanyFile, InvoiceProfessional, string>>();
+            // not built yet builder.RegisterType<InvoiceRepository>().As<IReadableRepository<IApiCompanyFile, Invoice, string>>();
+            // not built yet builder.RegisterType<InvoiceServiceRepository>().As<IRepository4<IApiCompanyFile, InvoiceService, string>>();
+            // not built yet builder.RegisterType<InvoiceTimeBillingRepository>().As<IRepository4<IApiCompanyFile, InvoiceTimeBilling, string>>();
+            // not built yet builder.RegisterType<ItemPhotoRepository>().As<IRepository4<IApiCompanyFile, ItemPhoto, string>>();
+            // not built yet builder.RegisterType<ItemRepository>().As<IRepository4<IApiCompanyFile, Item, string>>();
+            // not built yet builder.RegisterType<JobRegisterRepository>().As<IReadableRepository<IApiCompanyFile, JobRegister, string>>();
+            // not built yet builder.RegisterType<JobRepository>().As<IRepository4<IApiCompanyFile, Job, string>>();
+            // not built yet builder.RegisterType<JournalTransactionRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransaction, string>>();
+            // not built yet builder.RegisterType<LinkedAccountsRepository>().As<IRepository4<IApiCompanyFile, LinkedAccount, string>>();
+            // not built yet builder.RegisterType<PersonalCardRepository>().As<IRepository4<IApiCompanyFile, PersonalCard, string>>();
+            // not built yet builder.RegisterType<SupplierPaymentRepository>().As<IRepository4<IApiCompanyFile, SupplierPayment, string>>();
+            // not built yet builder.RegisterType<SupplierRepository>().As<IRepository4<IApiCompanyFile, Supplier, string>>();
+            // not built yet builder.RegisterType<TaxCodeRepository>().As<IRepository4<IApiCompanyFile, TaxCode, string>>();
+            // not built yet builder.RegisterType<LocationRepository>().As<IReadableRepository<IApiCompanyFile, Location, string>>();
             builder.RegisterType<CustomListRepository>().As<IReadableRepository<IApiCompanyFile, CustomList, string>>();
 
-            builder.RegisterType<EInvoiceEventRepository>().As<IOperationRepository<IApiCompanyFile, EInvoiceEventEntity, EInvoiceEventResponse>>();
-            builder.RegisterType<EInvoiceEventOperationHelper>().As<IOperationHelper<EInvoiceEventEntity, EInvoiceEventResponse>>();
+            // not built yet builder.RegisterType<EInvoiceEventRepository>().As<IOperationRepository<IApiCompanyFile, EInvoiceEventEntity, EInvoiceEventResponse>>();
+            // not built yet builder.RegisterType<EInvoiceEventOperationHelper>().As<IOperationHelper<EInvoiceEventEntity, EInvoiceEventResponse>>();
 
-            builder.RegisterType<BankFeedsRepository>().As<IOperationRepository<IApiCompanyFile, BankFeeds, BankFeedsResponse>>();
-            builder.RegisterType<BankFeedsCommandHelper>().As<IOperationHelper<BankFeeds, BankFeedsResponse>>();
+            // not built yet builder.RegisterType<BankFeedsRepository>().As<IOperationRepository<IApiCompanyFile, BankFeeds, BankFeedsResponse>>();
+            // not built yet builder.RegisterType<BankFeedsCommandHelper>().As<IOperationHelper<BankFeeds, BankFeedsResponse>>();
 
-            builder.RegisterType<AutoApprovalRepository>().As<IOperationRepository<IApiCompanyFile, AutoApproval, AutoApprovalResponse>>();
-            builder.RegisterType<AutoApprovalCommandHelper>().As<IOperationHelper<AutoApproval, AutoApprovalResponse>>();
+            // not built yet builder.RegisterType<AutoApprovalRepository>().As<IOperationRepository<IApiCompanyFile, AutoApproval, AutoApprovalResponse>>();
+            // not built yet builder.RegisterType<AutoApprovalCommandHelper>().As<IOperationHelper<AutoApproval, AutoApprovalResponse>>();
 
-            builder.RegisterType<InvoiceEmailRepository>().As<IOperationRepository<IApiCompanyFile, SaleEmail, SaleEmailResponse>>();
-            builder.RegisterType<InvoiceEmailOperationHelper>().As<IOperationHelper<SaleEmail, SaleEmailResponse>>();
+            // not built yet builder.RegisterType<InvoiceEmailRepository>().As<IOperationRepository<IApiCompanyFile, SaleEmail, SaleEmailResponse>>();
+            // not built yet builder.RegisterType<InvoiceEmailOperationHelper>().As<IOperationHelper<SaleEmail, SaleEmailResponse>>();
             
-            builder.RegisterType<SupplierPaymentCalculateDiscountsRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
-            builder.RegisterType<SupplierPaymentCalculateDiscountsOperationHelper>().As<IOperationHelper<SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
+            // not built yet builder.RegisterType<SupplierPaymentCalculateDiscountsRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
+            // not built yet builder.RegisterType<SupplierPaymentCalculateDiscountsOperationHelper>().As<IOperationHelper<SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
 
-            builder.RegisterType<CustomerPaymentCalculateDiscountsFeesRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
-            builder.RegisterType<CustomerPaymentCalculateDiscountsFeesOperationHelper>().As<IOperationHelper<CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
+            // not built yet builder.RegisterType<CustomerPaymentCalculateDiscountsFeesRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
+            // not built yet builder.RegisterType<CustomerPaymentCalculateDiscountsFeesOperationHelper>().As<IOperationHelper<CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
 
-            builder.RegisterType<InvoiceEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, EmailContent, string>>();
+            // not built yet builder.RegisterType<InvoiceEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, EmailContent, string>>();
 
-            builder.RegisterType<QuoteEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, SaleQuoteEmailContent, string>>();
+            // not built yet builder.RegisterType<QuoteEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, SaleQuoteEmailContent, string>>();
 
-            builder.RegisterType<CustomerPaymentRecordWithDiscountsAndFeesRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>>();
-            builder.RegisterType<CustomerPaymentRecordWithDiscountsAndFeesOperationHelper>().As<IOperationHelper<CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>>();
+            // not built yet builder.RegisterType<CustomerPaymentRecordWithDiscountsAndFeesRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>>();
+            // not built yet builder.RegisterType<CustomerPaymentRecordWithDiscountsAndFeesOperationHelper>().As<IOperationHelper<CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>>();
 
-            builder.RegisterType<CustomerPaymentSettlePaymentsRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentSettlePayments, CustomerPaymentSettlePaymentsResponse>>();
-            builder.RegisterType<CustomerPaymentSettlePaymentsOperationHelper>().As<IOperationHelper<CustomerPaymentSettlePayments, CustomerPaymentSettlePaymentsResponse>>();
+            // not built yet builder.RegisterType<CustomerPaymentSettlePaymentsRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentSettlePayments, CustomerPaymentSettlePaymentsResponse>>();
+            // not built yet builder.RegisterType<CustomerPaymentSettlePaymentsOperationHelper>().As<IOperationHelper<CustomerPaymentSettlePayments, CustomerPaymentSettlePaymentsResponse>>();
 
-            builder.RegisterType<InvoiceOnlinePaymentMethodOperationHelper>().As<IOperationHelper<InvoiceOnlinePaymentMethodUpdate, InvoiceOnlinePaymentMethodUpdateResponse>>();
-            builder.RegisterType<CustomerPaymentRefundPaymentRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentRefundPayment, CustomerPaymentRefundPaymentResponse>>();
-            builder.RegisterType<InvoiceOnlinePaymentMethodRepository>().As<IOperationRepository<IApiCompanyFile, InvoiceOnlinePaymentMethodUpdate, InvoiceOnlinePaymentMethodUpdateResponse>>();
-            builder.RegisterType<CustomerPaymentRefundPaymentOperationHelper>().As<IOperationHelper<CustomerPaymentRefundPayment, CustomerPaymentRefundPaymentResponse>>();
+            // not built yet builder.RegisterType<InvoiceOnlinePaymentMethodOperationHelper>().As<IOperationHelper<InvoiceOnlinePaymentMethodUpdate, InvoiceOnlinePaymentMethodUpdateResponse>>();
+            // not built yet builder.RegisterType<CustomerPaymentRefundPaymentRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentRefundPayment, CustomerPaymentRefundPaymentResponse>>();
+            // not built yet builder.RegisterType<InvoiceOnlinePaymentMethodRepository>().As<IOperationRepository<IApiCompanyFile, InvoiceOnlinePaymentMethodUpdate, InvoiceOnlinePaymentMethodUpdateResponse>>();
+            // not built yet builder.RegisterType<CustomerPaymentRefundPaymentOperationHelper>().As<IOperationHelper<CustomerPaymentRefundPayment, CustomerPaymentRefundPaymentResponse>>();
 
-            builder.RegisterType<SupplierPaymentRecordWithDiscountsAndFeesRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>> ();
-            builder.RegisterType<SupplierPaymentRecordWithDiscountsAndFeesOperationHelper>().As<IOperationHelper<SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>>();
+            // not built yet builder.RegisterType<SupplierPaymentRecordWithDiscountsAndFeesRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>> ();
+            // not built yet builder.RegisterType<SupplierPaymentRecordWithDiscountsAndFeesOperationHelper>().As<IOperationHelper<SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>>();
 
-            builder.RegisterType<CreditRefundRepository>().As<IRepository4<IApiCompanyFile, CreditRefund, string>>();
-            builder.RegisterType<DebitRefundRepository>().As<IRepository4<IApiCompanyFile, DebitRefund, string>>();
+            // not built yet builder.RegisterType<CreditRefundRepository>().As<IRepository4<IApiCompanyFile, CreditRefund, string>>();
+            // not built yet builder.RegisterType<DebitRefundRepository>().As<IRepository4<IApiCompanyFile, DebitRefund, string>>();
 
-            builder.RegisterType<AttachmentRepository>().As<IRepository4<IApiCompanyFile, AttachmentsData, string>>();
+            // not built yet builder.RegisterType<AttachmentRepository>().As<IRepository4<IApiCompanyFile, AttachmentsData, string>>();
 
-            builder.RegisterType<BillAttachmentRepository>().As<IRepository4<IApiCompanyFile, BillAttachmentsData, string>>();
+            // not built yet builder.RegisterType<BillAttachmentRepository>().As<IRepository4<IApiCompanyFile, BillAttachmentsData, string>>();
 
-            builder.RegisterType<SpendMoneyTxnRepository>().As<IRepository3<IApiCompanyFile, SpendMoneyTxn, string>>();
+            // not built yet builder.RegisterType<SpendMoneyTxnRepository>().As<IRepository3<IApiCompanyFile, SpendMoneyTxn, string>>();
                        
-            builder.RegisterType<ItemPriceMatrixRepository>().As<IRepository4<IApiCompanyFile, ItemPriceMatrix, string>>();
-            builder.RegisterType<ReceiveMoneyTxnRepository>().As<IRepository3<IApiCompanyFile, ReceiveMoneyTxn, string>>();
-            builder.RegisterType<InventoryAdjustmentRepository>().As<IRepository4<IApiCompanyFile, InventoryAdjustment, string>>();
-            builder.RegisterType<InventoryBuildRepository>().As<IRepository4<IApiCompanyFile, InventoryBuild, string>>();
-            builder.RegisterType<TransferMoneyTxnRepository>().As<IRepository4<IApiCompanyFile, TransferMoneyTxn, string>>();
+            // not built yet builder.RegisterType<ItemPriceMatrixRepository>().As<IRepository4<IApiCompanyFile, ItemPriceMatrix, string>>();
+            // not built yet builder.RegisterType<ReceiveMoneyTxnRepository>().As<IRepository3<IApiCompanyFile, ReceiveMoneyTxn, string>>();
+            // not built yet builder.RegisterType<InventoryAdjustmentRepository>().As<IRepository4<IApiCompanyFile, InventoryAdjustment, string>>();
+            // not built yet builder.RegisterType<InventoryBuildRepository>().As<IRepository4<IApiCompanyFile, InventoryBuild, string>>();
+            // not built yet builder.RegisterType<TransferMoneyTxnRepository>().As<IRepository4<IApiCompanyFile, TransferMoneyTxn, string>>();
             
-            builder.RegisterType<PayrollCategoryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategory, string>>();
-            builder.RegisterType<PayrollCategoryWageRepository>().As<IRepository3<IApiCompanyFile, PayrollCategoryWage, string>>();
-            builder.RegisterType<PayrollCategoryEntitlementRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryEntitlement, string>>();
-            builder.RegisterType<PayrollCategoryDeductionRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryDeduction, string>>();
-            builder.RegisterType<PayrollCategoryExpenseRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryExpense, string>>();
-            builder.RegisterType<PayrollCategorySuperannuationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySuperannuation, string>>();
-            builder.RegisterType<PayrollCategoryTaxRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTax, string>>();
-            builder.RegisterType<PayrollCategoryTaxTableRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTaxTable, string>>();
-            builder.RegisterType<EmployeePayrollDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePayrollDetails, string>>();
-            builder.RegisterType<EmployeePaymentSummaryReportRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePaymentSummaryReport, string>>();
-            builder.RegisterType<TaxCodeSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TaxCodeSummary, string>>();
-            builder.RegisterType<PayrollCategorySummaryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySummary, string>>();
+            // not built yet builder.RegisterType<PayrollCategoryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategory, string>>();
+            // not built yet builder.RegisterType<PayrollCategoryWageRepository>().As<IRepository3<IApiCompanyFile, PayrollCategoryWage, string>>();
+            // not built yet builder.RegisterType<PayrollCategoryEntitlementRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryEntitlement, string>>();
+            // not built yet builder.RegisterType<PayrollCategoryDeductionRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryDeduction, string>>();
+            // not built yet builder.RegisterType<PayrollCategoryExpenseRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryExpense, string>>();
+            // not built yet builder.RegisterType<PayrollCategorySuperannuationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySuperannuation, string>>();
+            // not built yet builder.RegisterType<PayrollCategoryTaxRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTax, string>>();
+            // not built yet builder.RegisterType<PayrollCategoryTaxTableRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTaxTable, string>>();
+            // not built yet builder.RegisterType<EmployeePayrollDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePayrollDetails, string>>();
+            // not built yet builder.RegisterType<EmployeePaymentSummaryReportRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePaymentSummaryReport, string>>();
+            // not built yet builder.RegisterType<TaxCodeSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TaxCodeSummary, string>>();
+            // not built yet builder.RegisterType<PayrollCategorySummaryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySummary, string>>();
             
-            builder.RegisterType<BalanceSheetSummaryRepository>().As<IReadableRepository<IApiCompanyFile, BalanceSheetSummary, string>>();
-            builder.RegisterType<ProfitAndLossSummaryRepository>().As<IReadableRepository<IApiCompanyFile, ProfitAndLossSummary, string>>();
-            builder.RegisterType<JournalTransactionHistoryRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransactionHistory, string>>();
-            builder.RegisterType<ActivityRepository>().As<IRepository3<IApiCompanyFile, Activity, string>>();
-            builder.RegisterType<ActivitySlipRepository>().As<IRepository4<IApiCompanyFile, ActivitySlip, string>>();
-            builder.RegisterType<PayrollSuperannuationFundRepository>().As<IRepository4<IApiCompanyFile, PayrollSuperannuationFund, string>>();
-            builder.RegisterType<PayrollEmploymentClassificationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollEmploymentClassification, string>>();
+            // not built yet builder.RegisterType<BalanceSheetSummaryRepository>().As<IReadableRepository<IApiCompanyFile, BalanceSheetSummary, string>>();
+            // not built yet builder.RegisterType<ProfitAndLossSummaryRepository>().As<IReadableRepository<IApiCompanyFile, ProfitAndLossSummary, string>>();
+            // not built yet builder.RegisterType<JournalTransactionHistoryRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransactionHistory, string>>();
+            // not built yet builder.RegisterType<ActivityRepository>().As<IRepository3<IApiCompanyFile, Activity, string>>();
+            // not built yet builder.RegisterType<ActivitySlipRepository>().As<IRepository4<IApiCompanyFile, ActivitySlip, string>>();
+            // not built yet builder.RegisterType<PayrollSuperannuationFundRepository>().As<IRepository4<IApiCompanyFile, PayrollSuperannuationFund, string>>();
+            // not built yet builder.RegisterType<PayrollEmploymentClassificationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollEmploymentClassification, string>>();
 
             // Reads
-            builder.RegisterType<TimesheetRepositoryQueryHelper>().As<ITimesheetRepositoryQueryHelper>();
+            // not built yet builder.RegisterType<TimesheetRepositoryQueryHelper>().As<ITimesheetRepositoryQueryHelper>();
 
             // Writes
-            builder.RegisterType<TimesheetRepositoryCommandHelper>().As<ITimesheetRepositoryCommandHelper>();
+            // not built yet builder.RegisterType<TimesheetRepositoryCommandHelper>().As<ITimesheetRepositoryCommandHelper>();
 
             // Aggregate
-            builder.RegisterType<TimesheetRepository>().As<IOperationRepository<IApiCompanyFile, Timesheet, Timesheet>>();
+            // not built yet builder.RegisterType<TimesheetRepository>().As<IOperationRepository<IApiCompanyFile, Timesheet, Timesheet>>();
 
 
-            builder.RegisterType<StatementRepository>().As<IReadableRepository<IApiCompanyFile, Statement, string>>();
+            // not built yet builder.RegisterType<StatementRepository>().As<IReadableRepository<IApiCompanyFile, Statement, string>>();
 
-            builder.RegisterType<StatementRepository>().As<IReadableRepository<IApiCompanyFile, Statement, string>>();
+            // not built yet builder.RegisterType<StatementRepository>().As<IReadableRepository<IApiCompanyFile, Statement, string>>();
 
-            builder.RegisterType<EmployeePayrollAdviceRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePayrollAdvice, string>>();
+            // not built yet builder.RegisterType<EmployeePayrollAdviceRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePayrollAdvice, string>>();
 
-            builder.RegisterType<OrderRepository>().As<IReadableRepository<IApiCompanyFile, Order, string>>();
+            // not built yet builder.RegisterType<OrderRepository>().As<IReadableRepository<IApiCompanyFile, Order, string>>();
 
-            builder.RegisterType<OrderServiceRepository>().As<IRepository4<IApiCompanyFile, OrderService, string>>();
-            builder.RegisterType<OrderItemRepository>().As<IRepository4<IApiCompanyFile, OrderItem, string>>();
-            builder.RegisterType<OrderMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, OrderMiscellaneous, string>>();
-            builder.RegisterType<OrderProfessionalRepository>().As<IRepository4<IApiCompanyFile, OrderProfessional, string>>();
-            builder.RegisterType<OrderTimeBillingRepository>().As<IRepository4<IApiCompanyFile, OrderTimeBilling, string>>();
+            // not built yet builder.RegisterType<OrderServiceRepository>().As<IRepository4<IApiCompanyFile, OrderService, string>>();
+            // not built yet builder.RegisterType<OrderItemRepository>().As<IRepository4<IApiCompanyFile, OrderItem, string>>();
+            // not built yet builder.RegisterType<OrderMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, OrderMiscellaneous, string>>();
+            // not built yet builder.RegisterType<OrderProfessionalRepository>().As<IRepository4<IApiCompanyFile, OrderProfessional, string>>();
+            // not built yet builder.RegisterType<OrderTimeBillingRepository>().As<IRepository4<IApiCompanyFile, OrderTimeBilling, string>>();
 
 
-            builder.RegisterType<FormTemplateRepository>().As<IReadableRepository<IApiCompanyFile, FormTemplate, string>>();
+            // not built yet builder.RegisterType<FormTemplateRepository>().As<IReadableRepository<IApiCompanyFile, FormTemplate, string>>();
             
-            builder.RegisterType<PurchaseOrderRepository>().As<IReadableRepository<IApiCompanyFile, PurchaseOrder, string>>();
-            builder.RegisterType<PurchaseOrderServiceRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderService, string>>();
-            builder.RegisterType<PurchaseOrderItemRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderItem, string>>();
-            builder.RegisterType<PurchaseOrderProfessionalRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderProfessional, string>>();
-            builder.RegisterType<PurchaseOrderMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderMiscellaneous, string>>();
-            builder.RegisterType<PurchaseOrderReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, PurchaseOrderReverseInfo, string>>();
+            // not built yet builder.RegisterType<PurchaseOrderRepository>().As<IReadableRepository<IApiCompanyFile, PurchaseOrder, string>>();
+            // not built yet builder.RegisterType<PurchaseOrderServiceRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderService, string>>();
+            // not built yet builder.RegisterType<PurchaseOrderItemRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderItem, string>>();
+            // not built yet builder.RegisterType<PurchaseOrderProfessionalRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderProfessional, string>>();
+            // not built yet builder.RegisterType<PurchaseOrderMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderMiscellaneous, string>>();
+            // not built yet builder.RegisterType<PurchaseOrderReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, PurchaseOrderReverseInfo, string>>();
 
-            builder.RegisterType<EmployeePaymentDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePaymentDetails, string>>();
-            builder.RegisterType<EmployeeStandardPayRepository>().As<IRepository3<IApiCompanyFile, EmployeeStandardPay, string>>();
+            // not built yet builder.RegisterType<EmployeePaymentDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePaymentDetails, string>>();
+            // not built yet builder.RegisterType<EmployeeStandardPayRepository>().As<IRepository3<IApiCompanyFile, EmployeeStandardPay, string>>();
             
             // Reads
-            builder.RegisterType<AccountBudgetRepositoryQueryHelper>().As<IAccountBudgetRepositoryQueryHelper>();
+            // not built yet builder.RegisterType<AccountBudgetRepositoryQueryHelper>().As<IAccountBudgetRepositoryQueryHelper>();
 
             // Writes
-            builder.RegisterType<AccountBudgetRepositoryCommandHelper>().As<IAccountBudgetRepositoryCommandHelper>();
+            // not built yet builder.RegisterType<AccountBudgetRepositoryCommandHelper>().As<IAccountBudgetRepositoryCommandHelper>();
 
             // Aggregate
-            builder.RegisterType<AccountBudgetRepository>().As<IOperationRepository<IApiCompanyFile, AccountBudget, AccountBudget>>();
-            builder.RegisterType<JobBudgetRepository>().As<IRepository4<IApiCompanyFile, JobBudget, string>>();
-            builder.RegisterType<BankAccountRepository>().As<IReadableRepository<IApiCompanyFile, BankingAccount, string>>();
-            builder.RegisterType<ProfitLossDistributionRepository>().As<IReadableRepository<IApiCompanyFile, ProfitLossDistribution, string>>();
+            // not built yet builder.RegisterType<AccountBudgetRepository>().As<IOperationRepository<IApiCompanyFile, AccountBudget, AccountBudget>>();
+            // not built yet builder.RegisterType<JobBudgetRepository>().As<IRepository4<IApiCompanyFile, JobBudget, string>>();
+            // not built yet builder.RegisterType<BankAccountRepository>().As<IReadableRepository<IApiCompanyFile, BankingAccount, string>>();
+            // not built yet builder.RegisterType<ProfitLossDistributionRepository>().As<IReadableRepository<IApiCompanyFile, ProfitLossDistribution, string>>();
 
-            builder.RegisterType<QuoteRepository>().As<IReadableRepository<IApiCompanyFile, Quote, string>>();
-            builder.RegisterType<QuoteItemRepository>().As<IRepository4<IApiCompanyFile, QuoteItem, string>>();
-            builder.RegisterType<QuoteMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, QuoteMiscellaneous, string>>();
-            builder.RegisterType<QuoteServiceRepository>().As<IRepository4<IApiCompanyFile, QuoteService, string>>();
-            builder.RegisterType<QuoteProfessionalRepository>().As<IRepository4<IApiCompanyFile, QuoteProfessional, string>>();
-            builder.RegisterType<QuoteTimeBillingRepository>().As<IRepository4<IApiCompanyFile, QuoteTimeBilling, string>>();
+            // not built yet builder.RegisterType<QuoteRepository>().As<IReadableRepository<IApiCompanyFile, Quote, string>>();
+            // not built yet builder.RegisterType<QuoteItemRepository>().As<IRepository4<IApiCompanyFile, QuoteItem, string>>();
+            // not built yet builder.RegisterType<QuoteMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, QuoteMiscellaneous, string>>();
+            // not built yet builder.RegisterType<QuoteServiceRepository>().As<IRepository4<IApiCompanyFile, QuoteService, string>>();
+            // not built yet builder.RegisterType<QuoteProfessionalRepository>().As<IRepository4<IApiCompanyFile, QuoteProfessional, string>>();
+            // not built yet builder.RegisterType<QuoteTimeBillingRepository>().As<IRepository4<IApiCompanyFile, QuoteTimeBilling, string>>();
 
-            builder.RegisterType<StatementInvoiceRepository>().As<IRepository4<IApiCompanyFile, StatementInvoice, string>>();
-            builder.RegisterType<StatementActivityRepository>().As<IRepository4<IApiCompanyFile, StatementActivity, string>>();
+            // not built yet builder.RegisterType<StatementInvoiceRepository>().As<IRepository4<IApiCompanyFile, StatementInvoice, string>>();
+            // not built yet builder.RegisterType<StatementActivityRepository>().As<IRepository4<IApiCompanyFile, StatementActivity, string>>();
 
-            builder.RegisterType<UserRepository>().As<IRepository3<IApiCompanyFile, User, string>>();
-            builder.RegisterType<SystemUserRepository>().As<IRepository3<IApiCompanyFile, SystemUser, string>>();
+            // not built yet builder.RegisterType<UserRepository>().As<IRepository3<IApiCompanyFile, User, string>>();
+            // not built yet builder.RegisterType<SystemUserRepository>().As<IRepository3<IApiCompanyFile, SystemUser, string>>();
 
-            builder.RegisterType<RoleRepository>().As<IReadableRepository<IApiCompanyFile, Role, string>>();
+            // not built yet builder.RegisterType<RoleRepository>().As<IReadableRepository<IApiCompanyFile, Role, string>>();
 
-            builder.RegisterType<PurchaseQuoteServiceRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteService, string>>();
-            builder.RegisterType<PurchaseQuoteItemRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteItem, string>>();
-            builder.RegisterType<PurchaseQuoteProfessionalRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteProfessional, string>>();
+            // not built yet builder.RegisterType<PurchaseQuoteServiceRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteService, string>>();
+            // not built yet builder.RegisterType<PurchaseQuoteItemRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteItem, string>>();
+            // not built yet builder.RegisterType<PurchaseQuoteProfessionalRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteProfessional, string>>();
 
-            builder.RegisterType<EmployeePaymentRepository>().As<IRepository4<IApiCompanyFile, EmployeePayment, string>>();
+            // not built yet builder.RegisterType<EmployeePaymentRepository>().As<IRepository4<IApiCompanyFile, EmployeePayment, string>>();
 
-            builder.RegisterType<NZGSTReportRepository>().As<IReadableRepository<IApiCompanyFile, NZGSTReport, string>>();
+            // not built yet builder.RegisterType<NZGSTReportRepository>().As<IReadableRepository<IApiCompanyFile, NZGSTReport, string>>();
 
-            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryINBRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryINB, string>>();
-            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryETPRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryETP, string>>();
-            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryLHRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryLH, string>>();
-            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryFBTRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryFBT, string>>();
-            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryINBAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryINBAmended, string>>();
-            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryETPAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryETPAmended, string>>();
-            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryLHAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryLHAmended, string>>();
-            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryFBTAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryFBTAmended, string>>();
-            builder.RegisterType<TransactionCodingSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TransactionCodingSummaryMonth, string>>();
-            builder.RegisterType<BankReconciliationReportRepository>().As<IReadableRepository<IApiCompanyFile, BankReconciliationReport, string>>();
-            builder.RegisterType<PartnerRegistrationRepository>().As<IOperationRepository<IApiCompanyFile, PartnerRegistration, PartnerRegistrationResponse>>();
-            builder.RegisterType<PartnerRegistrationCommandHelper>().As<IOperationHelper<PartnerRegistration, PartnerRegistrationResponse>>();
-            builder.RegisterType<PriceLevelDetailRepository>().As<IReadableRepository<IApiCompanyFile, PriceLevelDetail, string>>();
+            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryINBRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryINB, string>>();
+            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryETPRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryETP, string>>();
+            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryLHRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryLH, string>>();
+            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryFBTRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryFBT, string>>();
+            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryINBAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryINBAmended, string>>();
+            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryETPAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryETPAmended, string>>();
+            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryLHAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryLHAmended, string>>();
+            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryFBTAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryFBTAmended, string>>();
+            // not built yet builder.RegisterType<TransactionCodingSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TransactionCodingSummaryMonth, string>>();
+            // not built yet builder.RegisterType<BankReconciliationReportRepository>().As<IReadableRepository<IApiCompanyFile, BankReconciliationReport, string>>();
+            // not built yet builder.RegisterType<PartnerRegistrationRepository>().As<IOperationRepository<IApiCompanyFile, PartnerRegistration, PartnerRegistrationResponse>>();
+            // not built yet builder.RegisterType<PartnerRegistrationCommandHelper>().As<IOperationHelper<PartnerRegistration, PartnerRegistrationResponse>>();
+            // not built yet builder.RegisterType<PriceLevelDetailRepository>().As<IReadableRepository<IApiCompanyFile, PriceLevelDetail, string>>();
 
         }
 
         protected void RegisterHelpers(ContainerBuilder builder)
         {
-            builder.RegisterType<SurrogateKeyHelper>().As<ISurrogateKeyHelper>();
+            // not built yet builder.RegisterType<SurrogateKeyHelper>().As<ISurrogateKeyHelper>();
             builder.RegisterType<MultiCurrencyHelper>().As<IMultiCurrencyHelper>();
         }
     }

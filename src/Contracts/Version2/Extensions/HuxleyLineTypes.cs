@@ -1,0 +1,39 @@
+namespace VALNEVIK.AccountRight.API.Adapter
+{
+    /// <summary>
+    /// The type codes of the lines of a bill (purchase) in the company file, as the lines' Type holds them.
+    /// </summary>
+    public enum HuxleyBillLineType
+    {
+        Item = 1,
+        Service = 2,
+        Professional = 3,
+        Miscellaneous = 4,
+        PreConversion = 5,
+        MiscellaneousLayout = 6,
+        Header = 7,
+        Heading = Header,
+        SubTotal = 8,
+        Subtotal = SubTotal,
+        Footer = 9,
+        Comment = 10
+    }
+
+    /// <summary>
+    /// The type codes of the lines of an invoice (sale) in the company file, as the lines' Type holds them.
+    /// </summary>
+    public enum HuxleyInvoiceLineType
+    {
+        Item = 1,
+        Service = 2,
+        Professional = 3,
+        Miscellaneous = 4,
+        PreConversion = 5,
+        TimeBilling = 6,
+        Header = 7,
+        SubTotal = 8,
+        Subtotal = SubTotal,
+        Footer = 9,
+        Freight = 10
+    }
+}
