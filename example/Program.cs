@@ -71,6 +71,7 @@ namespace VALNEVIK.AccountRight.API.Example
                 .FirstOrDefault(t => t.IsGenericType && t.GetGenericArguments().Length == 3 && t.GetGenericArguments()[1] == contractType)
                 ?? throw new ArgumentException($"No repository is registered for {contract}");
             var repository = container.Resolve(service);
+            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext());
 
             var verb = action.Length > 1 ? action[0] : "list";
             if ((verb == "save" || verb == "delete") && container.Resolve<ICompanyFileLicenceRepository<IApiCompanyFile>>().IsReadOnly(companyFile))
@@ -111,6 +112,12 @@ namespace VALNEVIK.AccountRight.API.Example
                 .SelectMany(i => i.GetMethods())
                 .First(m => m.Name == name && m.GetParameters().Length == arguments.Length);
             return method.Invoke(repository, arguments);
+        }
+
+        /// <summary>A request made with the scope of the whole company file.</summary>
+        private class RequestContext : IApiRequestContext
+        {
+            public string[] ScopesList => new[] { "CompanyFile" };
         }
 
         private class StandardErrorLogWriter : IApiRequestLogWriter

@@ -42,7 +42,16 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
 
         public IRepository<IApiCompanyFile, T, string> Repository<T>() => _container.Resolve<IRepository<IApiCompanyFile, T, string>>();
 
-        public IReadableRepository<IApiCompanyFile, T, string> Readable<T>() => _container.Resolve<IReadableRepository<IApiCompanyFile, T, string>>();
+        public IRepository4<IApiCompanyFile, T, string> Repository4<T>() => WithRequestContext(_container.Resolve<IRepository4<IApiCompanyFile, T, string>>());
+
+        public IReadableRepository<IApiCompanyFile, T, string> Readable<T>() => WithRequestContext(_container.Resolve<IReadableRepository<IApiCompanyFile, T, string>>());
+
+        /// <summary>Hands the repository a request made with the given scopes, as the API service does.</summary>
+        public T WithRequestContext<T>(T repository, params string[] scopes)
+        {
+            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext { ScopesList = scopes.Length == 0 ? new[] { "CompanyFile" } : scopes });
+            return repository;
+        }
 
         /// <summary>The rows of an entity as the company file holds them on disk.</summary>
         public JArray Rows(string entity) => (JArray)JObject.Parse(File.ReadAllText(FilePath))[entity] ?? new JArray();
@@ -52,6 +61,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
             CompanyFile?.Dispose();
             _container.Dispose();
             File.Delete(FilePath);
+        }
+
+        private sealed class RequestContext : IApiRequestContext
+        {
+            public string[] ScopesList { get; set; }
         }
 
         private sealed class NullLogWriter : IApiRequestLogWriter

@@ -18,9 +18,10 @@ using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
-using SD.LLBLGen.Pro.QuerySpec.SelectExpressions;
 using AccountEntityFields = VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses.PayrollCategoryFields;
 using EntityFields = VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses.PayrollCategoryFields;
+using Contracts = VALNEVIK.AccountRight.API.Version2.Contracts;
+using PayrollCategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCategoryType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

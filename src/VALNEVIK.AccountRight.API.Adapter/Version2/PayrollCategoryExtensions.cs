@@ -1,10 +1,10 @@
+using Contracts = VALNEVIK.AccountRight.API.Version2.Contracts;
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
     using System;
     using System.Collections.Generic;
     using System.Linq;
 
-    using global::Huxley.Utilities;
 
     using VALNEVIK.AccountRight.API.Adapter.Common;
     using VALNEVIK.AccountRight.API.Version2.Contracts;

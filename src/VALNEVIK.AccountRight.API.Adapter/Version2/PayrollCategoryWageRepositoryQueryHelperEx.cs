@@ -6,7 +6,6 @@ using SD.LLBLGen.Pro.ORMSupportClasses;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Enums.Payroll;
 using CategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCategoryType;
-using PayrollCategoryTaxDto = VALNEVIK.AccountRight.API.Adapter.Version2.Dto.PayrollCategoryTaxDto;
 using WageType = VALNEVIK.AccountRight.API.Version2.Contracts.PayrollCategoryWageType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2

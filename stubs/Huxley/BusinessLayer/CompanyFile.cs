@@ -94,6 +94,9 @@ namespace VALNEVIK.Huxley.BusinessLayer
             }
         }
 
+        /// <summary>A company file of the stand-in is a local JSON file, never an online one.</summary>
+        public bool IsOnlineFile => false;
+
         public IUser CurrentUser { get; private set; }
 
         public Guid? LoginSessionId { get; private set; }

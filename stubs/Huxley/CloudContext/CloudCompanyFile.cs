@@ -31,6 +31,8 @@ namespace VALNEVIK.Huxley.CloudContext
 
         public IAccountingProperties AccountingProperties => throw new NotSupportedException(Unavailable);
 
+        public bool IsOnlineFile => true;
+
         public bool Login(string userName, string password) => throw new NotSupportedException(Unavailable);
 
         public bool Login(string myDotUserName) => throw new NotSupportedException(Unavailable);

@@ -103,6 +103,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal Rate { get => GetValue<decimal>(); set => SetValue(value); }
         public int RateToUse { get => GetValue<int>(); set => SetValue(value); }
         public bool IsVisible { get => GetValue<bool>(); set => SetValue(value); }
+        public string Identifier { get => GetValue<string>(); set => SetValue(value); }
+        public string Name { get => GetValue<string>(); set => SetValue(value); }
     }
 
     public partial class AddressEntity : EntityBase2
@@ -160,6 +162,10 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal? AppliedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? AllocatedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
         public int? SaleEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? AccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? TransactionSource { get => GetValue<int?>(); set => SetValue(value); }
+        public int? PaymentEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? OriginalSaleEventId { get => GetValue<int?>(); set => SetValue(value); }
         public CategoryEntity Category { get => GetRelated<CategoryEntity>(); set => SetRelated(value); }
         public EntityCollection<BusinessEventLineEntity> BusinessEventLinesUsingParent => GetCollection<BusinessEventLineEntity>();
         public EntityCollection<EventPropertyEntity> EventProperties => GetCollection<EventPropertyEntity>();
@@ -179,6 +185,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public bool? IsCredit { get => GetValue<bool?>(); set => SetValue(value); }
         public decimal? Amount { get => GetValue<decimal?>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public int? SaleEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? DepositedEventId { get => GetValue<int?>(); set => SetValue(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
         public JobEntity Job { get => GetRelated<JobEntity>(); set => SetRelated(value); }
         public TaxTransactionEntity TaxTransaction { get => GetRelated<TaxTransactionEntity>(); set => SetRelated(value); }
@@ -522,6 +530,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public string Identifier { get => GetValue<string>(); set => SetValue(value); }
         public bool IsHeader { get => GetValue<bool>(); set => SetValue(value); }
+        public string Name { get => GetValue<string>(); set => SetValue(value); }
     }
 
     public partial class JournalLineEntity : EntityBase2
@@ -593,6 +602,11 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? PayRate { get => GetValue<int?>(); set => SetValue(value); }
         public decimal? PayRateMultiplier { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? FixedHourlyPayRate { get => GetValue<decimal?>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public int? AccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? StpCategory { get => GetValue<int?>(); set => SetValue(value); }
+        public bool AutoAdjustBase { get => GetValue<bool>(); set => SetValue(value); }
     }
 
     public partial class PriceLevelEntity : EntityBase2

@@ -37,13 +37,16 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<EmployeePayrollDetailEntity> EmployeePayrollDetail => Query<EmployeePayrollDetailEntity>();
         public EntityQuery<EmploymentClassificationEntity> EmploymentClassification => Query<EmploymentClassificationEntity>();
         public EntityQuery<EventPropertyEntity> EventProperty => Query<EventPropertyEntity>();
+        public EntityQuery<ItemEntity> Item => Query<ItemEntity>();
         public EntityQuery<JobEntity> Job => Query<JobEntity>();
         public EntityQuery<JournalLineEntity> JournalLine => Query<JournalLineEntity>();
         public EntityQuery<JournalTransactionEntity> JournalTransaction => Query<JournalTransactionEntity>();
+        public EntityQuery<LinkedPayrollCategoryEntity> LinkedPayrollCategory => Query<LinkedPayrollCategoryEntity>();
         public EntityQuery<LocationEntity> Location => Query<LocationEntity>();
         public EntityQuery<PaymentMethodEntity> PaymentMethod => Query<PaymentMethodEntity>();
         public EntityQuery<PaymentTermsEntity> PaymentTerms => Query<PaymentTermsEntity>();
         public EntityQuery<PayrollCategoryEntity> PayrollCategory => Query<PayrollCategoryEntity>();
+        public EntityQuery<PayrollCategoryExemptionEntity> PayrollCategoryExemption => Query<PayrollCategoryExemptionEntity>();
         public EntityQuery<PriceLevelEntity> PriceLevel => Query<PriceLevelEntity>();
         public EntityQuery<PurchaseOrderEntity> PurchaseOrder => Query<PurchaseOrderEntity>();
         public EntityQuery<PurchaseOrderPropertyEntity> PurchaseOrderProperty => Query<PurchaseOrderPropertyEntity>();

@@ -94,6 +94,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Rate => F();
         public static EntityField2 RateToUse => F();
         public static EntityField2 IsVisible => F();
+        public static EntityField2 Identifier => F();
+        public static EntityField2 Name => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(ActivityEntity));
     }
 
@@ -154,6 +156,10 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 AppliedAmountForeign => F();
         public static EntityField2 AllocatedAmountForeign => F();
         public static EntityField2 SaleEventId => F();
+        public static EntityField2 AccountId => F();
+        public static EntityField2 TransactionSource => F();
+        public static EntityField2 PaymentEventId => F();
+        public static EntityField2 OriginalSaleEventId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventEntity));
     }
 
@@ -168,6 +174,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 IsCredit => F();
         public static EntityField2 Amount => F();
         public static EntityField2 Description => F();
+        public static EntityField2 SaleEventId => F();
+        public static EntityField2 DepositedEventId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventLineEntity));
     }
 
@@ -466,6 +474,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Uid => F();
         public static EntityField2 Identifier => F();
         public static EntityField2 IsHeader => F();
+        public static EntityField2 Name => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(JobEntity));
     }
 
@@ -535,6 +544,11 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 PayRate => F();
         public static EntityField2 PayRateMultiplier => F();
         public static EntityField2 FixedHourlyPayRate => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 AccountId => F();
+        public static EntityField2 StpCategory => F();
+        public static EntityField2 AutoAdjustBase => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PayrollCategoryEntity));
     }
 

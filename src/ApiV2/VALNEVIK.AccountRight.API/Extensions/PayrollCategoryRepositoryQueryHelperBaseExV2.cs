@@ -13,6 +13,8 @@ using VALNEVIK.Huxley.API.Enums.Payroll;
 using VALNEVIK.Huxley.Domain.LLBLGen;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
+using PayrollCategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCategoryType;
+using STPCategory = VALNEVIK.Huxley.API.Enums.STPCategory;
 #pragma warning disable 1591
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2

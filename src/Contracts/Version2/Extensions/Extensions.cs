@@ -25,6 +25,7 @@ using PurchaseOrderStatus = VALNEVIK.AccountRight.API.Version2.Contracts.Purchas
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
     using CardType = VALNEVIK.Huxley.API.Entities.CardType;
+    using TaxCodeType = VALNEVIK.AccountRight.API.Version2.Contracts.TaxCodeType;
     internal static class Extensions
     {
         public static BankingDetails GetNewBankingDetails(this AccountBankDetailEntity abde, ApiCompanyFile accountRightCompanyFile)

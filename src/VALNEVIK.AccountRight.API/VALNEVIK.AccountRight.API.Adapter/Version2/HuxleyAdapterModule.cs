@@ -20,7 +20,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<ApiCompanyFile>().As<IApiCompanyFile>();
             builder.Register((c) => c.Resolve<IApiCompanyFile>());
 
-            // not built yet builder.RegisterType<CommandContext>().As<ICommandContext>();
+            builder.RegisterType<CommandContext>().As<ICommandContext>();
 
             RegisterRepositories(builder);
             RegisterHelpers(builder);
@@ -31,7 +31,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
         protected void RegisterRepositories(ContainerBuilder builder)
         {
             // not built yet builder.RegisterType<AccountRegisterRepository>().As<IReadableRepository<IApiCompanyFile, AccountRegister, string>>();
-            // not built yet builder.RegisterType<AccountRepository>().As<IRepository4<IApiCompanyFile, Account, string>>();
+            builder.RegisterType<AccountRepository>().As<IRepository4<IApiCompanyFile, Account, string>>();
             // not built yet builder.RegisterType<AccountingPropertiesRepository>().As<IReadableRepository<IApiCompanyFile, AccountingProperties, string>>();
             // not built yet builder.RegisterType<BillItemRepository>().As<IRepository3<IApiCompanyFile, BillItem, string>>();
             // not built yet builder.RegisterType<BillMiscellaneousRepository>().As<IRepository3<IApiCompanyFile, BillMiscellaneous, string>>();
@@ -40,15 +40,15 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<BillServiceRepository>().As<IRepository3<IApiCompanyFile, BillService, string>>();
             // not built yet builder.RegisterType<BillReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, BillReverseInfo, string>>();
             // not built yet builder.RegisterType<CategoryRegisterRepository>().As<IReadableRepository<IApiCompanyFile, CategoryRegister, string>>();
-            // not built yet builder.RegisterType<CategoryRepository>().As<IRepository4<IApiCompanyFile, Category, string>>();
+            builder.RegisterType<CategoryRepository>().As<IRepository4<IApiCompanyFile, Category, string>>();
             builder.RegisterType<CompanyFileLicenceRepository>().As<ICompanyFileLicenceRepository<IApiCompanyFile>>();
             builder.RegisterType<CompanyPreferencesRepository>().As<IReadableRepository<IApiCompanyFile, CompanyPreferences, string>>();
             builder.RegisterType<CompanyRepository>().As<IReadableRepository<IApiCompanyFile, Company, string>>();
             // not built yet builder.RegisterType<ContactPhotoRepository>().As<IRepository4<IApiCompanyFile, ContactPhoto, string>>();
-            // not built yet builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
-            // not built yet builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
+            builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
+            builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
             // not built yet builder.RegisterType<CreditSettlementRepository>().As<IRepository4<IApiCompanyFile, CreditSettlement, string>>();
-            // not built yet builder.RegisterType<CurrencyRepository>().As<IRepository4<IApiCompanyFile, Currency, string>>();
+            builder.RegisterType<CurrencyRepository>().As<IRepository4<IApiCompanyFile, Currency, string>>();
             // not built yet builder.RegisterType<CustomerPaymentRepository>().As<IRepository4<IApiCompanyFile, CustomerPayment, string>>();
             // not built yet builder.RegisterType<CustomerRepository>().As<IRepository4<IApiCompanyFile, Customer, string>>();
             // not built yet builder.RegisterType<DebitSettlementRepository>().As<IRepository4<IApiCompanyFile, DebitSettlement, string>>();
@@ -71,7 +71,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<SupplierPaymentRepository>().As<IRepository4<IApiCompanyFile, SupplierPayment, string>>();
             // not built yet builder.RegisterType<SupplierRepository>().As<IRepository4<IApiCompanyFile, Supplier, string>>();
             // not built yet builder.RegisterType<TaxCodeRepository>().As<IRepository4<IApiCompanyFile, TaxCode, string>>();
-            // not built yet builder.RegisterType<LocationRepository>().As<IReadableRepository<IApiCompanyFile, Location, string>>();
+            builder.RegisterType<LocationRepository>().As<IReadableRepository<IApiCompanyFile, Location, string>>();
             builder.RegisterType<CustomListRepository>().As<IReadableRepository<IApiCompanyFile, CustomList, string>>();
 
             // not built yet builder.RegisterType<EInvoiceEventRepository>().As<IOperationRepository<IApiCompanyFile, EInvoiceEventEntity, EInvoiceEventResponse>>();
@@ -236,7 +236,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         protected void RegisterHelpers(ContainerBuilder builder)
         {
-            // not built yet builder.RegisterType<SurrogateKeyHelper>().As<ISurrogateKeyHelper>();
+            builder.RegisterType<SurrogateKeyHelper>().As<ISurrogateKeyHelper>();
             builder.RegisterType<MultiCurrencyHelper>().As<IMultiCurrencyHelper>();
         }
     }

@@ -62,6 +62,9 @@ namespace VALNEVIK.Huxley.API.Core
         /// <summary>The company file's accounting properties (its AccountingProperty row).</summary>
         IAccountingProperties AccountingProperties { get; }
 
+        /// <summary>Whether the company file is hosted online (in the cloud) rather than a local file.</summary>
+        bool IsOnlineFile { get; }
+
         bool Login(string userName, string password);
 
         bool Login(string myDotUserName);

@@ -117,8 +117,14 @@ namespace VALNEVIK.Huxley.API.Enums
     {
     }
 
-    /// <summary>The kind of a business event (BusinessEvent.Type).</summary>
+    /// <summary>The kind of a business event (BusinessEvent.Type); the numbers the adapter's queries use (spend money 4,
+    /// receive money 5, sale 6), the rest the stand-in's own.</summary>
     public enum BusinessEventOfType
     {
+        ReceivePayment = 3,
+        Spend = 4,
+        Receipt = 5,
+        Invoice = 6,
+        CustomerRefund = 8
     }
 }

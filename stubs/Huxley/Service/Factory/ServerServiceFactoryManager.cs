@@ -5,6 +5,7 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
+using VALNEVIK.Huxley.API.Services.Features;
 using VALNEVIK.Huxley.BusinessLayer;
 using VALNEVIK.Huxley.BusinessLayer.Services;
 
@@ -37,6 +38,8 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(IReferralSourceService)] = cf => new ReferralSourceService(cf),
             [typeof(IShippingMethodService)] = cf => new ShippingMethodService(cf),
             [typeof(ILocationService)] = cf => new LocationService(cf),
+            [typeof(IFeatureToggleContainerService)] = cf => new FeatureToggleContainerService(cf),
+            [typeof(ICompanyPropertyService)] = cf => new CompanyPropertyService(cf),
         };
 
         private ServerServiceFactoryManager()

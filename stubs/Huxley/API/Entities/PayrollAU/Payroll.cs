@@ -16,7 +16,10 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         SuperannuationGuarranteeCharge = 9,
         Reportable = 10
     }
+}
 
+namespace VALNEVIK.Huxley.API.Enums.Payroll
+{
     /// <summary>How an entitlement accrues.</summary>
     public enum EntitlementCalculationBasis
     {
@@ -132,13 +135,12 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
     {
         SalaryEarnings = 1
     }
-}
 
-namespace VALNEVIK.Huxley.API.Enums.Payroll
-{
     /// <summary>The pay rate of an hourly wage category (PayrollCategory.PayRate).</summary>
     public enum HourlyWagesPayRate
     {
+        FixedRate = 1,
+        RegularRate = 2
     }
 
     /// <summary>The kind of a wage category: hourly or salary.</summary>
@@ -146,12 +148,5 @@ namespace VALNEVIK.Huxley.API.Enums.Payroll
     {
         WorkHoursWage = 1,
         FixedSalaryWage = 2
-    }
-
-    /// <summary>The kind of a category a wage category is exempt from.</summary>
-    public enum WagesExemptPayrollCategoryType
-    {
-        PreTaxDeduction = 1,
-        Fringe = 2
     }
 }

@@ -1,0 +1,13 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    /// <summary>
+    /// The kind of limit on a deduction payroll category.
+    /// </summary>
+    public enum PayrollCategoryDeductionLimitType
+    {
+        Undefined,
+        Percentage,
+        FlatRate,
+        FlatRateEachPeriod
+    }
+}

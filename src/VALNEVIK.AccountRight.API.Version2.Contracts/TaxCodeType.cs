@@ -1,0 +1,11 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    /// <summary>
+    /// The type of a tax code, carried as the company file's code (TaxCode.TaxCodeType); CZZZNone when there is none, TaxOnSales a tax on sales only.
+    /// </summary>
+    public enum TaxCodeType
+    {
+        CZZZNone = 0,
+        TaxOnSales = 4
+    }
+}

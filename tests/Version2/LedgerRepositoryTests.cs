@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using VALNEVIK.AccountRight.API.Core.Base;
+using VALNEVIK.AccountRight.API.Core.Domain;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+using Xunit;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
+{
+    public class LedgerRepositoryTests
+    {
+        [Fact]
+        public void CreatesReadsUpdatesAndDeletesACategoryByUid()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var repository = file.Repository4<Category>();
+                var created = repository.SaveByUid(file.CompanyFile, new Category { DisplayID = "EAST", Name = "East", IsActive = true }, true);
+                Assert.NotEqual(Guid.Empty, created.UID);
+                Assert.Equal("East", repository.Get(file.CompanyFile, created.UID.ToString()).Name);
+
+                created.Name = "Eastern";
+                repository.SaveByUid(file.CompanyFile, created, true);
+                Assert.Equal("Eastern", repository.Get(file.CompanyFile, created.UID.ToString()).Name);
+
+                repository.Delete(file.CompanyFile, new OperationContext(), created.UID.ToString());
+                Assert.Equal(3, repository.GetRange(file.CompanyFile).Count());
+            }
+        }
+
+        [Fact]
+        public void CreatesAnAccountUnderItsHeaderAndRefusesOneWithoutAType()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var repository = file.Repository4<Account>();
+                var created = repository.SaveByUid(file.CompanyFile, new Account { Number = 6200, Name = "Rent", Type = (AccountType)14, IsActive = true }, true);
+                Assert.Equal("6-6200", created.DisplayID);
+                Assert.Equal("6-6000", created.ParentAccount.DisplayID);
+
+                Assert.Throws<ValidationException>(() => repository.SaveByUid(file.CompanyFile, new Account { Number = 6300, Name = "Power" }, true));
+            }
+        }
+
+        [Fact]
+        public void ReadsCurrenciesAndTheSingleLocalCurrency()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var currency = file.Repository4<Currency>().GetRange(file.CompanyFile).Single();
+                Assert.Equal("AUD", currency.Code);
+                Assert.Equal(1m, currency.CurrencyRate);
+            }
+        }
+
+        [Fact]
+        public void ReadsLocationsAndContactsByScope()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                Assert.Equal("Main store", file.Readable<Location>().GetRange(file.CompanyFile).Single().Name);
+
+                var contacts = file.Readable<Contact>();
+                Assert.Equal(new[] { "CUS001", "SUP001" }, contacts.GetRange(file.CompanyFile).Select(c => c.DisplayID).ToArray());
+                file.WithRequestContext(contacts, "sme-contacts-customer");
+                Assert.Equal(new[] { "CUS001" }, contacts.GetRange(file.CompanyFile).Select(c => c.DisplayID).ToArray());
+            }
+        }
+    }
+}
