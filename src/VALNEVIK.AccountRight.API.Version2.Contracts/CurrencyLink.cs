@@ -9,5 +9,7 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         public string Code { get; set; }
 
         public string Name { get; set; }
+
+        public int RecordId { get; set; }
     }
 }

@@ -2,6 +2,7 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     public enum GSTReportingMethod
     {
-        Standard
+        Standard,
+        IncludedInGSTReporting
     }
 }

@@ -29,5 +29,9 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         public IList<GeneralJournalLine> Lines { get; set; }
 
         public decimal? CurrencyExchangeRate { get; set; }
+
+        public CurrencyLink ForeignCurrency { get; set; }
+
+        public bool IsTaxInclusive { get; set; }
     }
 }

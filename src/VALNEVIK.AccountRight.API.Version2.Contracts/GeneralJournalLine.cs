@@ -1,11 +1,7 @@
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
-    public class GeneralJournalLine
+    public class GeneralJournalLine : LineRowVersion
     {
-        public int RowID { get; set; }
-
-        public long RowVersion { get; set; }
-
         public AccountLink Account { get; set; }
 
         public JobLink Job { get; set; }
@@ -21,6 +17,8 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         public decimal? AmountForeign { get; set; }
 
         public decimal TaxAmount { get; set; }
+
+        public bool IsOverriddenTaxAmount { get; set; }
 
         public decimal? UnitCount { get; set; }
     }

@@ -10,6 +10,9 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         Professional = 3,
         TimeBilling = 4,
         Miscellaneous = 5,
-        PreConversion = 6
+        PreConversion = 6,
+        EmailInvoice = 7,
+        ServiceInvoice = Service,
+        ItemInvoice = Itemised
     }
 }

@@ -10,6 +10,7 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         Expense,
         SuperGuaranteeCharge,
         PostTaxDeduction,
-        Reportable
+        Reportable,
+        Income = Wage
     }
 }

@@ -6,6 +6,11 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
     public enum TaxCodeType
     {
         CZZZNone = 0,
-        TaxOnSales = 4
+        GST = 1,
+        ConsolidatedTax = 2,
+        Tax = 3,
+        TaxOnSales = 4,
+        GST_HST_QST_PST = 5,
+        WithHoldingTax = 7
     }
 }

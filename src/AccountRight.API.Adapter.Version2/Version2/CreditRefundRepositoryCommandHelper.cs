@@ -1,8 +1,6 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using System;
 using System.Collections.Generic;
-using VALNEVIK.AccountRight.API.Adapter.Payment;
-using VALNEVIK.AccountRight.API.Adapter.Profile;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain.Validation;
 using VALNEVIK.AccountRight.API.Core.Interfaces;

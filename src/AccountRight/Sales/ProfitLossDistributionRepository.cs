@@ -1,6 +1,7 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Core.Exceptions;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2

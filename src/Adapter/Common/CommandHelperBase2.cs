@@ -13,6 +13,7 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Services.Core;
 using Severity = VALNEVIK.Huxley.API.Core.Validation.Severity;
+using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
 {

@@ -1,4 +1,3 @@
-using VALNEVIK.AccountRight.API.Adapter.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Interfaces;

@@ -8,6 +8,7 @@ using VALNEVIK.Huxley.API.Entities;
 #endregion Using Statements
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+    using CardType = VALNEVIK.Huxley.API.Entities.CardType;
    
 
     /// <summary>

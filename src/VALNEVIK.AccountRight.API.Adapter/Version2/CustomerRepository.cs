@@ -1,8 +1,5 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
-using VALNEVIK.AccountRight.API.Adapter.Common.OData;
-using VALNEVIK.AccountRight.API.Adapter.Common.OData.Exceptions;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Extensions.Queryables;
 using VALNEVIK.AccountRight.API.Core;
 using VALNEVIK.AccountRight.API.Core.Domain.ApplicationSettings;
 using VALNEVIK.AccountRight.API.Core.Domain.Common.Exceptions;
@@ -15,6 +12,7 @@ using VALNEVIK.AccountRight.API.Version2.Contracts.Common;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using System;
 using VALNEVIK.Huxley.API.ValueObjects;
+using TermsPaymentType = VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2

@@ -24,10 +24,11 @@ using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.Huxley.BusinessLayer.ValueObjects;
 using VALNEVIK.Huxley.Utilities;
+using ComplianceRegion = VALNEVIK.Huxley.API.Configuration.ComplianceRegion;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    internal class CustomerRepositoryQueryHelperEx : ContactRepositoryQueryHelperBaseEx<Customer, CustomerDto>
+    internal partial class CustomerRepositoryQueryHelperEx : ContactRepositoryQueryHelperBaseEx<Customer, CustomerDto>
     {
         const string AliasSalesPerson = "alias_salesperson";
 

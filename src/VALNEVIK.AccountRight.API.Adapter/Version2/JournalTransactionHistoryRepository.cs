@@ -1,5 +1,4 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Common.Infrastructure;
 using VALNEVIK.AccountRight.API.Core.Domain.DocumentModels;
 using VALNEVIK.AccountRight.API.Core.Interfaces.Services.AccountRight;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;

@@ -9,7 +9,6 @@ using VALNEVIK.Huxley.API.Services.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VALNEVIK.AccountRight.API.Adapter.Common.Extensions;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Utilitites.UnitsOfMeasure;

@@ -26,6 +26,7 @@ using VALNEVIK.Huxley.Services.API.Accounting;
 using VALNEVIK.Huxley.Services.API.Entities;
 using Contracts = VALNEVIK.AccountRight.API.Version2.Contracts;
 using TaxCalculationType = VALNEVIK.AccountRight.API.Version2.Contracts.TaxCalculationType;
+using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
 
 #endregion
 

@@ -12,6 +12,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.Huxley.API.Entities;
     using VALNEVIK.Huxley.API.Services.Entities;
     using VALNEVIK.Huxley.Services.API.Entities;
+    using TaxCodeType = VALNEVIK.AccountRight.API.Version2.Contracts.TaxCodeType;
 
     public class TaxCodeRepositoryCommandHelper : CommandHelperBase4<ITaxCode, TaxCode, ITaxCodeService, ICommandContext>
     {
@@ -24,37 +25,37 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
         private static IEnumerable<ValidationResult> Validate(TaxCode apiEntity, DependantData context)
         {
             return Enumerable.Empty<ValidationResult>()
-                .Concat((apiEntity.LinkedSupplier).ValidateNonNullCardExists(
+                .Concat(ContactValidator.ValidateNonNullCardExists(apiEntity.LinkedSupplier,
                                     g => context.GetCardId(),
                                     JSonPath.PathFor<TaxCode>(r => r.LinkedSupplier.UID)))
-                .Concat(apiEntity.ImportDutyPayableAccount.ValidateNonNullAccountExists(
+                .Concat(AccountValidator.ValidateNonNullAccountExists(apiEntity.ImportDutyPayableAccount,
                                     g => (context.GetAccountsMap()).Map(g),
                                     JSonPath.PathFor<TaxCode>(r => r.ImportDutyPayableAccount.UID)))
-                .Concat(apiEntity.ImportDutyPayableAccount.ValidateAccountIsNonHeader(
+                .Concat(AccountValidator.ValidateAccountIsNonHeader(apiEntity.ImportDutyPayableAccount,
                                     g => IsHeaderAccount(g, context),
                                     JSonPath.PathFor<TaxCode>(r => r.ImportDutyPayableAccount.UID)))
-                .Concat(apiEntity.TaxCollectedAccount.ValidateNonNullAccountExists(
+                .Concat(AccountValidator.ValidateNonNullAccountExists(apiEntity.TaxCollectedAccount,
                                     g => (context.GetAccountsMap()).Map(g),
                                     JSonPath.PathFor<TaxCode>(r => r.TaxCollectedAccount.UID)))
-                .Concat(apiEntity.TaxCollectedAccount.ValidateAccountIsNonHeader(
+                .Concat(AccountValidator.ValidateAccountIsNonHeader(apiEntity.TaxCollectedAccount,
                                     g => IsHeaderAccount(g, context),
                                     JSonPath.PathFor<TaxCode>(r => r.TaxCollectedAccount.UID)))
-                .Concat(apiEntity.TaxPaidAccount.ValidateNonNullAccountExists(
+                .Concat(AccountValidator.ValidateNonNullAccountExists(apiEntity.TaxPaidAccount,
                                     g => (context.GetAccountsMap()).Map(g),
                                     JSonPath.PathFor<TaxCode>(r => r.TaxPaidAccount.UID)))
-                .Concat(apiEntity.TaxPaidAccount.ValidateAccountIsNonHeader(
+                .Concat(AccountValidator.ValidateAccountIsNonHeader(apiEntity.TaxPaidAccount,
                                     g => IsHeaderAccount(g, context),
                                     JSonPath.PathFor<TaxCode>(r => r.TaxPaidAccount.UID)))
-                .Concat(apiEntity.WithholdingCreditAccount.ValidateNonNullAccountExists(
+                .Concat(AccountValidator.ValidateNonNullAccountExists(apiEntity.WithholdingCreditAccount,
                                     g => (context.GetAccountsMap()).Map(g),
                                     JSonPath.PathFor<TaxCode>(r => r.WithholdingCreditAccount.UID)))
-                .Concat(apiEntity.WithholdingCreditAccount.ValidateAccountIsNonHeader(
+                .Concat(AccountValidator.ValidateAccountIsNonHeader(apiEntity.WithholdingCreditAccount,
                                     g => IsHeaderAccount(g, context),
                                     JSonPath.PathFor<TaxCode>(r => r.WithholdingCreditAccount.UID)))
-                .Concat(apiEntity.WithholdingPayableAccount.ValidateNonNullAccountExists(
+                .Concat(AccountValidator.ValidateNonNullAccountExists(apiEntity.WithholdingPayableAccount,
                                     g => (context.GetAccountsMap()).Map(g),
                                     JSonPath.PathFor<TaxCode>(r => r.WithholdingPayableAccount.UID)))
-                .Concat(apiEntity.WithholdingPayableAccount.ValidateAccountIsNonHeader(
+                .Concat(AccountValidator.ValidateAccountIsNonHeader(apiEntity.WithholdingPayableAccount,
                                     g => IsHeaderAccount(g, context),
                                     JSonPath.PathFor<TaxCode>(r => r.WithholdingPayableAccount.UID)));
         }

@@ -5,6 +5,10 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         Error = 0,
         Warning = 1,
         Information = 2,
-        Caution = 3
+        Caution = 3,
+        Critical = 4,
+        Fatal = 5,
+        Medium = 6,
+        Auto = 7
     }
 }

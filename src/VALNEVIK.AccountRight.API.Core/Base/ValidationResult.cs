@@ -23,6 +23,19 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         {
         }
 
+        public ValidationResult(ValidationErrorCodes errorCode, string propertyName, Severity severity)
+            : this(errorCode, propertyName, severity, null)
+        {
+        }
+
+        /// <summary>
+        /// An error whose message is the details given.
+        /// </summary>
+        public ValidationResult(ValidationErrorCodes errorCode, string propertyName, string details)
+            : this(errorCode, propertyName, Severity.Error, details)
+        {
+        }
+
         public ValidationResult(ValidationErrorCodes errorCode, string propertyName, Severity severity, string message)
             : this(Error.CreateError((int)errorCode, ValidationErrorName, message ?? errorCode.ToMessage(propertyName), propertyName ?? UnknownPropertyName, severity))
         {

@@ -19,6 +19,20 @@ namespace VALNEVIK.AccountRight.API.Core.Domain
         public int? PrePagedInlineCount { get; set; }
 
         /// <summary>
+        /// Whether the $top and $skip given (each a non-negative number, as parsing ensures) can page a query: their sum must fit
+        /// a row number.
+        /// </summary>
+        public bool ValidateTopAndSkipOptions
+        {
+            get
+            {
+                long top = Top?.Value ?? 0;
+                long skip = Skip?.Value ?? 0;
+                return top >= 0 && skip >= 0 && top + skip <= int.MaxValue;
+            }
+        }
+
+        /// <summary>
         /// Applies the query to a repository's result; a result that the repository has already paged is only
         /// filtered and ordered.
         /// </summary>

@@ -3,6 +3,12 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces
     public enum ResourceNotFoundErrorCode
     {
         EntityIdInvalid = 3000,
-        FoundNoResults = 3001
+        FoundNoResults = 3001,
+        Error3000 = 3002,
+        GeneralInvalidUid = 3003,
+        VALNEVIK_000003 = 3004,
+        DoesNotExistInTargetCompanyFile = 3005,
+        TransactionNotFound = 3006,
+        BillPurchaseNotFound = 3007
     }
 }

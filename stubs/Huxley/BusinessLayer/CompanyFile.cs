@@ -10,6 +10,8 @@
 //   "CompanyPreference": {"UseMultiCurrency": false, "UseAlphaAccountIdentifier": false, ...} (one row; see CompanyServices.cs)
 //   "Currency":        {"Code": "AUD", "IsLocalCurrency": true, ...}     (see CurrencyService.cs; "CurrencyCode" is read as Code)
 //   "AccountingProperty": {"CurrentFiscalYear": 2027, "LastFiscalMonth": 6, "ConvertDate": "2026-07-01"} (one row)
+//   "CompanySetting":  {"DefaultSaleLayout": 1, "ExcludeARLForms": false} (one row; see CompanyServices.cs)
+//   "PaymentMethod":   {"RecordId": 1, "Description": "Cash"}             (see PaymentMethodService.cs)
 using System;
 using System.Collections.Generic;
 using System.IO;

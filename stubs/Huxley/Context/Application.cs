@@ -40,17 +40,21 @@ namespace VALNEVIK.Huxley.Context
         }
     }
 
-    /// <summary>The application's settings: appSettings "SqlExpressAllowed" (false) and "LoginSessionExpiryMinutes" (20).</summary>
+    /// <summary>The application's settings: appSettings "SqlExpressAllowed" (false), "LoginSessionExpiryMinutes" (20) and
+    /// "ApplyODataPagingOnDbLevel" (true).</summary>
     public sealed class HuxleyConfigurationSettings : IHuxleyConfigurationSettings
     {
         public HuxleyConfigurationSettings()
         {
             SqlExpressAllowed = ConfigurationHelper.GetAppSettingStatic("SqlExpressAllowed", false);
             LoginSessionExpiryInterval = TimeSpan.FromMinutes(ConfigurationHelper.GetAppSettingStatic("LoginSessionExpiryMinutes", 20));
+            ApplyODataPagingOnDbLevel = ConfigurationHelper.GetAppSettingStatic("ApplyODataPagingOnDbLevel", true);
         }
 
         public bool SqlExpressAllowed { get; set; }
 
         public TimeSpan LoginSessionExpiryInterval { get; set; }
+
+        public bool ApplyODataPagingOnDbLevel { get; set; }
     }
 }

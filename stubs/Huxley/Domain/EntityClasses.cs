@@ -71,6 +71,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal Adjustment { get => GetValue<decimal>(); set => SetValue(value); }
         public decimal Activity13Period { get => GetValue<decimal>(); set => SetValue(value); }
         public decimal Adjustment13Period { get => GetValue<decimal>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public decimal? UnitCount { get => GetValue<decimal?>(); set => SetValue(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<AccountRegisterEntity>("Account");
     }
@@ -92,6 +94,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int LastFiscalMonth { get => GetValue<int>(); set => SetValue(value); }
         public DateTime? LastRolloverDate { get => GetValue<DateTime?>(); set => SetValue(value); }
         public int NumberPeriods { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
     }
 
     public partial class ActivityEntity : EntityBase2
@@ -124,6 +127,46 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public string WebAddress { get => GetValue<string>(); set => SetValue(value); }
         public string ContactName { get => GetValue<string>(); set => SetValue(value); }
         public string Salutation { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class BankFeedAccountEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public int? AccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public string FinancialInstitutionName { get => GetValue<string>(); set => SetValue(value); }
+        public string FinancialInstitutionCode { get => GetValue<string>(); set => SetValue(value); }
+        public string BankAccountName { get => GetValue<string>(); set => SetValue(value); }
+        public string BankNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string BankAccountNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string BankAccountType { get => GetValue<string>(); set => SetValue(value); }
+        public string RegistrationStatus { get => GetValue<string>(); set => SetValue(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public EntityCollection<BankFeedTransactionEntity> BankFeedTransactions => GetCollection<BankFeedTransactionEntity>();
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<BankFeedAccountEntity>("Account");
+        public static IPrefetchPathElement2 PrefetchPathBankFeedTransactions => EntityRelations.Path<BankFeedAccountEntity>("BankFeedTransactions");
+    }
+
+    public partial class BankFeedTransactionEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public int? BankFeedAccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public DateTime StatementDate { get => GetValue<DateTime>(); set => SetValue(value); }
+        public DateTime Date { get => GetValue<DateTime>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public string TextField { get => GetValue<string>(); set => SetValue(value); }
+        public string Reference { get => GetValue<string>(); set => SetValue(value); }
+        public decimal Amount { get => GetValue<decimal>(); set => SetValue(value); }
+        public bool IsCredit { get => GetValue<bool>(); set => SetValue(value); }
+        public int Status { get => GetValue<int>(); set => SetValue(value); }
+        public int? BusinessEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public BankFeedAccountEntity BankFeedAccount { get => GetRelated<BankFeedAccountEntity>(); set => SetRelated(value); }
+        public BusinessEventEntity BusinessEvent { get => GetRelated<BusinessEventEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathBankFeedAccount => EntityRelations.Path<BankFeedTransactionEntity>("BankFeedAccount");
+        public static IPrefetchPathElement2 PrefetchPathBusinessEvent => EntityRelations.Path<BankFeedTransactionEntity>("BusinessEvent");
     }
 
     public partial class BankingDetailEntity : EntityBase2
@@ -166,6 +209,14 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? TransactionSource { get => GetValue<int?>(); set => SetValue(value); }
         public int? PaymentEventId { get => GetValue<int?>(); set => SetValue(value); }
         public int? OriginalSaleEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? CurrencyExchangeRate { get => GetValue<decimal?>(); set => SetValue(value); }
+        public bool IsTaxInclusive { get => GetValue<bool>(); set => SetValue(value); }
+        public string Address { get => GetValue<string>(); set => SetValue(value); }
+        public string Text01 { get => GetValue<string>(); set => SetValue(value); }
+        public string Text02 { get => GetValue<string>(); set => SetValue(value); }
+        public string Text03 { get => GetValue<string>(); set => SetValue(value); }
+        public bool ChequeAlreadyPrinted { get => GetValue<bool>(); set => SetValue(value); }
+        public int DocumentActionIntended { get => GetValue<int>(); set => SetValue(value); }
         public CategoryEntity Category { get => GetRelated<CategoryEntity>(); set => SetRelated(value); }
         public EntityCollection<BusinessEventLineEntity> BusinessEventLinesUsingParent => GetCollection<BusinessEventLineEntity>();
         public EntityCollection<EventPropertyEntity> EventProperties => GetCollection<EventPropertyEntity>();
@@ -187,6 +238,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public string Description { get => GetValue<string>(); set => SetValue(value); }
         public int? SaleEventId { get => GetValue<int?>(); set => SetValue(value); }
         public int? DepositedEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? AmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitCount { get => GetValue<decimal?>(); set => SetValue(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
         public JobEntity Job { get => GetRelated<JobEntity>(); set => SetRelated(value); }
         public TaxTransactionEntity TaxTransaction { get => GetRelated<TaxTransactionEntity>(); set => SetRelated(value); }
@@ -209,6 +262,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public bool IsIndividual { get => GetValue<bool>(); set => SetValue(value); }
         public bool IsVisible { get => GetValue<bool>(); set => SetValue(value); }
         public string Notes { get => GetValue<string>(); set => SetValue(value); }
+        public int? PaymentDetailsId { get => GetValue<int?>(); set => SetValue(value); }
         public EntityCollection<CardAddressEntity> CardAddresses => GetCollection<CardAddressEntity>();
         public EntityCollection<CardBalanceAndHistoryEntity> CardBalanceAndHistories => GetCollection<CardBalanceAndHistoryEntity>();
         public EntityCollection<CardCustomFieldValueEntity> CardCustomFieldValues => GetCollection<CardCustomFieldValueEntity>();
@@ -218,6 +272,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public EntityCollection<CustomerSellingDetailEntity> CustomerSellingDetailsUsingCustomer => GetCollection<CustomerSellingDetailEntity>();
         public EntityCollection<SupplierBuyingDetailEntity> SupplierBuyingDetails => GetCollection<SupplierBuyingDetailEntity>();
         public EntityCollection<SupplierPaymentDetailEntity> SupplierPaymentDetails => GetCollection<SupplierPaymentDetailEntity>();
+        public EntityCollection<CardImageEntity> CardImages => GetCollection<CardImageEntity>();
+        public PaymentDetailEntity PaymentDetail { get => GetRelated<PaymentDetailEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathCardAddresses => EntityRelations.Path<CardEntity>("CardAddresses");
         public static IPrefetchPathElement2 PrefetchPathCardBalanceAndHistories => EntityRelations.Path<CardEntity>("CardBalanceAndHistories");
         public static IPrefetchPathElement2 PrefetchPathCardCustomFieldValues => EntityRelations.Path<CardEntity>("CardCustomFieldValues");
@@ -227,6 +283,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public static IPrefetchPathElement2 PrefetchPathCustomerSellingDetailsUsingCustomer => EntityRelations.Path<CardEntity>("CustomerSellingDetailsUsingCustomer");
         public static IPrefetchPathElement2 PrefetchPathSupplierBuyingDetails => EntityRelations.Path<CardEntity>("SupplierBuyingDetails");
         public static IPrefetchPathElement2 PrefetchPathSupplierPaymentDetails => EntityRelations.Path<CardEntity>("SupplierPaymentDetails");
+        public static IPrefetchPathElement2 PrefetchPathCardImages => EntityRelations.Path<CardEntity>("CardImages");
+        public static IPrefetchPathElement2 PrefetchPathPaymentDetail => EntityRelations.Path<CardEntity>("PaymentDetail");
     }
 
     public partial class CardAddressEntity : EntityBase2
@@ -414,6 +472,16 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public string Code { get => GetValue<string>(); set => SetValue(value); }
         public string Name { get => GetValue<string>(); set => SetValue(value); }
         public decimal ManualExchangeRate { get => GetValue<decimal>(); set => SetValue(value); }
+        public bool IsLocalCurrency { get => GetValue<bool>(); set => SetValue(value); }
+    }
+
+    public partial class CustomFormEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string FormName { get => GetValue<string>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public int? FormCategory { get => GetValue<int?>(); set => SetValue(value); }
+        public int? FormSubCategory { get => GetValue<int?>(); set => SetValue(value); }
     }
 
     public partial class CustomListEntity : EntityBase2
@@ -456,6 +524,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? CommentId { get => GetValue<int?>(); set => SetValue(value); }
         public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
         public int? TermsId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? SalesPersonId { get => GetValue<int?>(); set => SetValue(value); }
+        public int InvoiceDelivery { get => GetValue<int>(); set => SetValue(value); }
         public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
         public TaxCodeEntity TaxCodeUsingFreight { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
@@ -463,6 +533,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public PriceLevelEntity PriceLevel { get => GetRelated<PriceLevelEntity>(); set => SetRelated(value); }
         public ShippingMethodEntity ShippingMethod { get => GetRelated<ShippingMethodEntity>(); set => SetRelated(value); }
         public TermEntity Term { get => GetRelated<TermEntity>(); set => SetRelated(value); }
+        public CardEntity CardUsingSalesPerson { get => GetRelated<CardEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<CustomerSellingDetailEntity>("TaxCode");
         public static IPrefetchPathElement2 PrefetchPathTaxCodeUsingFreight => EntityRelations.Path<CustomerSellingDetailEntity>("TaxCodeUsingFreight");
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<CustomerSellingDetailEntity>("Account");
@@ -470,6 +541,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public static IPrefetchPathElement2 PrefetchPathPriceLevel => EntityRelations.Path<CustomerSellingDetailEntity>("PriceLevel");
         public static IPrefetchPathElement2 PrefetchPathShippingMethod => EntityRelations.Path<CustomerSellingDetailEntity>("ShippingMethod");
         public static IPrefetchPathElement2 PrefetchPathTerm => EntityRelations.Path<CustomerSellingDetailEntity>("Term");
+        public static IPrefetchPathElement2 PrefetchPathCardUsingSalesPerson => EntityRelations.Path<CustomerSellingDetailEntity>("CardUsingSalesPerson");
     }
 
     public partial class EmployeePayrollDetailEntity : EntityBase2
@@ -502,6 +574,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? WagesExpenseAccountId { get => GetValue<int?>(); set => SetValue(value); }
         public int? SuperannuationFundId { get => GetValue<int?>(); set => SetValue(value); }
         public int? TaxTableId { get => GetValue<int?>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
         public SuperannuationFundEntity SuperannuationFund { get => GetRelated<SuperannuationFundEntity>(); set => SetRelated(value); }
         public TaxTableEntity TaxTable { get => GetRelated<TaxTableEntity>(); set => SetRelated(value); }
@@ -524,6 +598,12 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? ValueInt { get => GetValue<int?>(); set => SetValue(value); }
     }
 
+    public partial class FormTemplateSettingEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public string TemplateName { get => GetValue<string>(); set => SetValue(value); }
+    }
+
     public partial class JobEntity : EntityBase2
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
@@ -531,6 +611,43 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public string Identifier { get => GetValue<string>(); set => SetValue(value); }
         public bool IsHeader { get => GetValue<bool>(); set => SetValue(value); }
         public string Name { get => GetValue<string>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public double PercentCompleted { get => GetValue<double>(); set => SetValue(value); }
+        public DateTime? StartDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public DateTime? EndDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public string Contact { get => GetValue<string>(); set => SetValue(value); }
+        public string Manager { get => GetValue<string>(); set => SetValue(value); }
+        public bool IsActive { get => GetValue<bool>(); set => SetValue(value); }
+        public bool IsTrackReimbursements { get => GetValue<bool>(); set => SetValue(value); }
+        public DateTime LastModified { get => GetValue<DateTime>(); set => SetValue(value); }
+        public int? ParentPtr { get => GetValue<int?>(); set => SetValue(value); }
+        public int? CustomerCardId { get => GetValue<int?>(); set => SetValue(value); }
+        public JobEntity Job { get => GetRelated<JobEntity>(); set => SetRelated(value); }
+        public CardEntity Card { get => GetRelated<CardEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathJob => EntityRelations.Path<JobEntity>("Job");
+        public static IPrefetchPathElement2 PrefetchPathCard => EntityRelations.Path<JobEntity>("Card");
+    }
+
+    public partial class JobRegisterEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public int JobId { get => GetValue<int>(); set => SetValue(value); }
+        public int AccountId { get => GetValue<int>(); set => SetValue(value); }
+        public int Year { get => GetValue<int>(); set => SetValue(value); }
+        public int Month { get => GetValue<int>(); set => SetValue(value); }
+        public decimal Cost { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Expense { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Income { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Cost13Period { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Expense13Period { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Income13Period { get => GetValue<decimal>(); set => SetValue(value); }
+        public JobEntity Job { get => GetRelated<JobEntity>(); set => SetRelated(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathJob => EntityRelations.Path<JobRegisterEntity>("Job");
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<JobRegisterEntity>("Account");
     }
 
     public partial class JournalLineEntity : EntityBase2
@@ -544,6 +661,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public bool IsCredit { get => GetValue<bool>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
         public bool Cleared { get => GetValue<bool>(); set => SetValue(value); }
+        public DateTime? ReconciledDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public decimal? UnitCount { get => GetValue<decimal?>(); set => SetValue(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
         public JobEntity Job { get => GetRelated<JobEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<JournalLineEntity>("Account");
@@ -559,8 +678,18 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public DateTime DatePosted { get => GetValue<DateTime>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
         public int? BusinessEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public string EventIdentifier { get => GetValue<string>(); set => SetValue(value); }
+        public int? GroupId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? AuditOperationType { get => GetValue<int?>(); set => SetValue(value); }
+        public DateTime LastModified { get => GetValue<DateTime>(); set => SetValue(value); }
+        public bool Is13Period { get => GetValue<bool>(); set => SetValue(value); }
         public EntityCollection<JournalLineEntity> JournalLines => GetCollection<JournalLineEntity>();
+        public BusinessEventEntity BusinessEvent { get => GetRelated<BusinessEventEntity>(); set => SetRelated(value); }
+        public JournalTransactionEntity JournalTransactionUsingGroup { get => GetRelated<JournalTransactionEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathJournalLines => EntityRelations.Path<JournalTransactionEntity>("JournalLines");
+        public static IPrefetchPathElement2 PrefetchPathBusinessEvent => EntityRelations.Path<JournalTransactionEntity>("BusinessEvent");
+        public static IPrefetchPathElement2 PrefetchPathJournalTransactionUsingGroup => EntityRelations.Path<JournalTransactionEntity>("JournalTransactionUsingGroup");
     }
 
     public partial class LocationEntity : EntityBase2
@@ -577,6 +706,21 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? AddressId { get => GetValue<int?>(); set => SetValue(value); }
         public AddressEntity Address { get => GetRelated<AddressEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathAddress => EntityRelations.Path<LocationEntity>("Address");
+    }
+
+    public partial class PaymentDetailEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int? PaymentMethodId { get => GetValue<int?>(); set => SetValue(value); }
+        public string CardNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string NameOnCard { get => GetValue<string>(); set => SetValue(value); }
+        public string Notes { get => GetValue<string>(); set => SetValue(value); }
+        public int? BankingDetailId { get => GetValue<int?>(); set => SetValue(value); }
+        public PaymentMethodEntity PaymentMethod { get => GetRelated<PaymentMethodEntity>(); set => SetRelated(value); }
+        public BankingDetailEntity BankingDetail { get => GetRelated<BankingDetailEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathPaymentMethod => EntityRelations.Path<PaymentDetailEntity>("PaymentMethod");
+        public static IPrefetchPathElement2 PrefetchPathBankingDetail => EntityRelations.Path<PaymentDetailEntity>("BankingDetail");
     }
 
     public partial class PaymentMethodEntity : EntityBase2
@@ -614,6 +758,36 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public string Name { get => GetValue<string>(); set => SetValue(value); }
         public int LevelIndex { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+    }
+
+    public partial class ProfitSplitEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int CompanyType { get => GetValue<int>(); set => SetValue(value); }
+        public int FiscalYear { get => GetValue<int>(); set => SetValue(value); }
+        public EntityCollection<ProfitSplitAllocationEntity> ProfitSplitAllocations => GetCollection<ProfitSplitAllocationEntity>();
+        public static IPrefetchPathElement2 PrefetchPathProfitSplitAllocations => EntityRelations.Path<ProfitSplitEntity>("ProfitSplitAllocations");
+    }
+
+    public partial class ProfitSplitAllocationEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int ProfitSplitId { get => GetValue<int>(); set => SetValue(value); }
+        public int LineNumber { get => GetValue<int>(); set => SetValue(value); }
+        public int AllocationType { get => GetValue<int>(); set => SetValue(value); }
+        public decimal AllocationValue { get => GetValue<decimal>(); set => SetValue(value); }
+        public int CurrentEarningsAccountId { get => GetValue<int>(); set => SetValue(value); }
+        public int RetainedEarningsAccountId { get => GetValue<int>(); set => SetValue(value); }
+        public int? PartnerAccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public AccountEntity AccountUsingCurrentEarnings { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public AccountEntity AccountUsingRetainedEarnings { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
+        public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<ProfitSplitAllocationEntity>("Account");
+        public static IPrefetchPathElement2 PrefetchPathAccountUsingCurrentEarnings => EntityRelations.Path<ProfitSplitAllocationEntity>("AccountUsingCurrentEarnings");
+        public static IPrefetchPathElement2 PrefetchPathAccountUsingRetainedEarnings => EntityRelations.Path<ProfitSplitAllocationEntity>("AccountUsingRetainedEarnings");
     }
 
     public partial class PurchaseOrderEntity : EntityBase2
@@ -709,6 +883,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
         public int? TermsId { get => GetValue<int?>(); set => SetValue(value); }
         public bool? TaxablePaymentsReporting { get => GetValue<bool?>(); set => SetValue(value); }
+        public string PaymentMemo { get => GetValue<string>(); set => SetValue(value); }
+        public int PurchaseDelivery { get => GetValue<int>(); set => SetValue(value); }
         public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
         public TaxCodeEntity TaxCodeUsingFreight { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
@@ -750,6 +926,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal Threshold { get => GetValue<decimal>(); set => SetValue(value); }
         public int PayedBehaviour { get => GetValue<int>(); set => SetValue(value); }
         public int? LinkedCardId { get => GetValue<int?>(); set => SetValue(value); }
+        public DateTime LastModified { get => GetValue<DateTime>(); set => SetValue(value); }
         public TaxCodePaidAccountEntity TaxCodePaidAccount { get => GetRelated<TaxCodePaidAccountEntity>(); set => SetRelated(value); }
         public TaxCodeCollectedAccountEntity TaxCodeCollectedAccount { get => GetRelated<TaxCodeCollectedAccountEntity>(); set => SetRelated(value); }
         public CardEntity Card { get => GetRelated<CardEntity>(); set => SetRelated(value); }

@@ -61,6 +61,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Adjustment => F();
         public static EntityField2 Activity13Period => F();
         public static EntityField2 Adjustment13Period => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 UnitCount => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(AccountRegisterEntity));
     }
 
@@ -82,6 +84,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 LastFiscalMonth => F();
         public static EntityField2 LastRolloverDate => F();
         public static EntityField2 NumberPeriods => F();
+        public static EntityField2 Uid => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(AccountingPropertyEntity));
     }
 
@@ -117,6 +120,40 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 ContactName => F();
         public static EntityField2 Salutation => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(AddressEntity));
+    }
+
+    public static class BankFeedAccountFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 AccountId => F();
+        public static EntityField2 FinancialInstitutionName => F();
+        public static EntityField2 FinancialInstitutionCode => F();
+        public static EntityField2 BankAccountName => F();
+        public static EntityField2 BankNumber => F();
+        public static EntityField2 BankAccountNumber => F();
+        public static EntityField2 BankAccountType => F();
+        public static EntityField2 RegistrationStatus => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BankFeedAccountEntity));
+    }
+
+    public static class BankFeedTransactionFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 BankFeedAccountId => F();
+        public static EntityField2 StatementDate => F();
+        public static EntityField2 Date => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 TextField => F();
+        public static EntityField2 Reference => F();
+        public static EntityField2 Amount => F();
+        public static EntityField2 IsCredit => F();
+        public static EntityField2 Status => F();
+        public static EntityField2 BusinessEventId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BankFeedTransactionEntity));
     }
 
     public static class BankingDetailFields
@@ -160,6 +197,14 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 TransactionSource => F();
         public static EntityField2 PaymentEventId => F();
         public static EntityField2 OriginalSaleEventId => F();
+        public static EntityField2 CurrencyExchangeRate => F();
+        public static EntityField2 IsTaxInclusive => F();
+        public static EntityField2 Address => F();
+        public static EntityField2 Text01 => F();
+        public static EntityField2 Text02 => F();
+        public static EntityField2 Text03 => F();
+        public static EntityField2 ChequeAlreadyPrinted => F();
+        public static EntityField2 DocumentActionIntended => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventEntity));
     }
 
@@ -176,6 +221,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Description => F();
         public static EntityField2 SaleEventId => F();
         public static EntityField2 DepositedEventId => F();
+        public static EntityField2 AmountForeign => F();
+        public static EntityField2 UnitCount => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventLineEntity));
     }
 
@@ -193,6 +240,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 IsIndividual => F();
         public static EntityField2 IsVisible => F();
         public static EntityField2 Notes => F();
+        public static EntityField2 PaymentDetailsId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CardEntity));
     }
 
@@ -373,7 +421,18 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Code => F();
         public static EntityField2 Name => F();
         public static EntityField2 ManualExchangeRate => F();
+        public static EntityField2 IsLocalCurrency => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CurrencyEntity));
+    }
+
+    public static class CustomFormFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 FormName => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 FormCategory => F();
+        public static EntityField2 FormSubCategory => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CustomFormEntity));
     }
 
     public static class CustomListFields
@@ -416,6 +475,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 CommentId => F();
         public static EntityField2 ShippingMethodId => F();
         public static EntityField2 TermsId => F();
+        public static EntityField2 SalesPersonId => F();
+        public static EntityField2 InvoiceDelivery => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CustomerSellingDetailEntity));
     }
 
@@ -449,6 +510,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 WagesExpenseAccountId => F();
         public static EntityField2 SuperannuationFundId => F();
         public static EntityField2 TaxTableId => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 ChangeCtr => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmployeePayrollDetailEntity));
     }
 
@@ -468,6 +531,13 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EventPropertyEntity));
     }
 
+    public static class FormTemplateSettingFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 TemplateName => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(FormTemplateSettingEntity));
+    }
+
     public static class JobFields
     {
         public static EntityField2 RecordId => F();
@@ -475,7 +545,37 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Identifier => F();
         public static EntityField2 IsHeader => F();
         public static EntityField2 Name => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 PercentCompleted => F();
+        public static EntityField2 StartDate => F();
+        public static EntityField2 EndDate => F();
+        public static EntityField2 Contact => F();
+        public static EntityField2 Manager => F();
+        public static EntityField2 IsActive => F();
+        public static EntityField2 IsTrackReimbursements => F();
+        public static EntityField2 LastModified => F();
+        public static EntityField2 ParentPtr => F();
+        public static EntityField2 CustomerCardId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(JobEntity));
+    }
+
+    public static class JobRegisterFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 JobId => F();
+        public static EntityField2 AccountId => F();
+        public static EntityField2 Year => F();
+        public static EntityField2 Month => F();
+        public static EntityField2 Cost => F();
+        public static EntityField2 Expense => F();
+        public static EntityField2 Income => F();
+        public static EntityField2 Cost13Period => F();
+        public static EntityField2 Expense13Period => F();
+        public static EntityField2 Income13Period => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(JobRegisterEntity));
     }
 
     public static class JournalLineFields
@@ -489,6 +589,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 IsCredit => F();
         public static EntityField2 Description => F();
         public static EntityField2 Cleared => F();
+        public static EntityField2 ReconciledDate => F();
+        public static EntityField2 UnitCount => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(JournalLineEntity));
     }
 
@@ -501,6 +603,12 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 DatePosted => F();
         public static EntityField2 Description => F();
         public static EntityField2 BusinessEventId => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 EventIdentifier => F();
+        public static EntityField2 GroupId => F();
+        public static EntityField2 AuditOperationType => F();
+        public static EntityField2 LastModified => F();
+        public static EntityField2 Is13Period => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(JournalTransactionEntity));
     }
 
@@ -517,6 +625,18 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Notes => F();
         public static EntityField2 AddressId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(LocationEntity));
+    }
+
+    public static class PaymentDetailFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 PaymentMethodId => F();
+        public static EntityField2 CardNumber => F();
+        public static EntityField2 NameOnCard => F();
+        public static EntityField2 Notes => F();
+        public static EntityField2 BankingDetailId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PaymentDetailEntity));
     }
 
     public static class PaymentMethodFields
@@ -557,7 +677,31 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 RecordId => F();
         public static EntityField2 Name => F();
         public static EntityField2 LevelIndex => F();
+        public static EntityField2 ChangeCtr => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PriceLevelEntity));
+    }
+
+    public static class ProfitSplitFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 CompanyType => F();
+        public static EntityField2 FiscalYear => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(ProfitSplitEntity));
+    }
+
+    public static class ProfitSplitAllocationFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 ProfitSplitId => F();
+        public static EntityField2 LineNumber => F();
+        public static EntityField2 AllocationType => F();
+        public static EntityField2 AllocationValue => F();
+        public static EntityField2 CurrentEarningsAccountId => F();
+        public static EntityField2 RetainedEarningsAccountId => F();
+        public static EntityField2 PartnerAccountId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(ProfitSplitAllocationEntity));
     }
 
     public static class PurchaseOrderFields
@@ -661,6 +805,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 ShippingMethodId => F();
         public static EntityField2 TermsId => F();
         public static EntityField2 TaxablePaymentsReporting => F();
+        public static EntityField2 PaymentMemo => F();
+        public static EntityField2 PurchaseDelivery => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SupplierBuyingDetailEntity));
     }
 
@@ -691,6 +837,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Threshold => F();
         public static EntityField2 PayedBehaviour => F();
         public static EntityField2 LinkedCardId => F();
+        public static EntityField2 LastModified => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TaxCodeEntity));
     }
 
@@ -761,5 +908,79 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 TaxableSaleId => F();
         public static EntityField2 BuyingDefaultExpenseAccountId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TransactableEntity));
+    }
+
+    /// <summary>The entities of the company file, one value each.</summary>
+    public enum EntityType
+    {
+        AccountEntity,
+        AccountBalanceEntity,
+        AccountBankDetailEntity,
+        AccountRegisterEntity,
+        AccountTaxCodeEntity,
+        AccountingPropertyEntity,
+        ActivityEntity,
+        AddressEntity,
+        BankFeedAccountEntity,
+        BankFeedTransactionEntity,
+        BankingDetailEntity,
+        BusinessEventEntity,
+        BusinessEventLineEntity,
+        CardEntity,
+        CardAddressEntity,
+        CardBalanceAndHistoryEntity,
+        CardCustomFieldValueEntity,
+        CardCustomListValueEntity,
+        CardImageEntity,
+        CardTagMappingEntity,
+        CategoryEntity,
+        CommentEntity,
+        CompanyDefaultAccountEntity,
+        CompanyInfoEntity,
+        CompanyPreferenceEntity,
+        CompanySendEmailProfileEntity,
+        CurrencyEntity,
+        CustomFormEntity,
+        CustomListEntity,
+        CustomListValueEntity,
+        CustomerSellingDetailEntity,
+        EmployeePayrollDetailEntity,
+        EmploymentClassificationEntity,
+        EventPropertyEntity,
+        FormTemplateSettingEntity,
+        ItemEntity,
+        JobEntity,
+        JobRegisterEntity,
+        JournalLineEntity,
+        JournalTransactionEntity,
+        LinkedPayrollCategoryEntity,
+        LocationEntity,
+        PaymentDetailEntity,
+        PaymentMethodEntity,
+        PaymentTermsEntity,
+        PayrollCategoryEntity,
+        PayrollCategoryExemptionEntity,
+        PriceLevelEntity,
+        ProfitSplitEntity,
+        ProfitSplitAllocationEntity,
+        PurchaseOrderEntity,
+        PurchaseOrderPropertyEntity,
+        ReferralSourceEntity,
+        RoleEntity,
+        SaleOrderEntity,
+        SaleQuoteEntity,
+        ShippingMethodEntity,
+        SuperannuationFundEntity,
+        SupplierBuyingDetailEntity,
+        SupplierPaymentDetailEntity,
+        TagEntity,
+        TaxCodeEntity,
+        TaxCodeCollectedAccountEntity,
+        TaxCodePaidAccountEntity,
+        TaxTableEntity,
+        TaxTransactionEntity,
+        TaxTransactionComponentEntity,
+        TermEntity,
+        TransactableEntity
     }
 }

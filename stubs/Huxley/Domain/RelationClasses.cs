@@ -10,6 +10,9 @@
 //   a Card has one CardBalanceAndHistory (CardId); a CardAddress has its Address; an AccountBankDetail has its
 //   BankingDetail; a TaxCode has one TaxCodeCollectedAccount and one TaxCodePaidAccount (TaxCodeId; AccountRecordId may be null).
 //   Version 2 reads the one CompanyPreference row and the one CompanyInfo row, and the Uid of the rows it lists.
+//   Version 2 wave 2: the category register joins each JournalLine to its Account, JournalTransaction, that transaction's
+//   BusinessEvent and the event's Category (lines without them are left out) and reads Account.Uid, Category.Uid and the
+//   lines' ChangeCtr; a reversed or changed JournalTransaction names the first of its group in GroupId (null for the first).
 using System.Linq;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
@@ -84,6 +87,25 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses
             One<TaxTransactionComponentEntity, TaxCodeEntity>          ("TaxCode", "TaxCodeId"),                                     // TaxTransactionComponent.TaxCodeId -> TaxCode.RecordId
             One<TransactableEntity, TaxCodeEntity>                     ("TaxCode", "TaxablePurchaseId"),                             // Transactable.TaxablePurchaseId -> TaxCode.RecordId
             Ref<TransactableEntity, AccountTaxCodeEntity>              ("AccountTaxCode", "BuyingDefaultExpenseAccountId", "AccountId"),// Transactable.BuyingDefaultExpenseAccountId = AccountTaxCode.AccountId
+            One<BankFeedAccountEntity, AccountEntity>                  ("Account", "AccountId"),                                     // BankFeedAccount.AccountId -> Account.RecordId
+            Many<BankFeedAccountEntity, BankFeedTransactionEntity>     ("BankFeedTransactions", "BankFeedAccountId"),                // BankFeedTransaction.BankFeedAccountId -> BankFeedAccount.RecordId
+            One<BankFeedTransactionEntity, BankFeedAccountEntity>      ("BankFeedAccount", "BankFeedAccountId"),                     // BankFeedTransaction.BankFeedAccountId -> BankFeedAccount.RecordId
+            One<BankFeedTransactionEntity, BusinessEventEntity>        ("BusinessEvent", "BusinessEventId"),                         // BankFeedTransaction.BusinessEventId -> BusinessEvent.RecordId
+            Many<CardEntity, CardImageEntity>                          ("CardImages", "CardId"),                                     // CardImage.CardId -> Card.RecordId
+            One<CardEntity, PaymentDetailEntity>                       ("PaymentDetail", "PaymentDetailsId"),                        // Card.PaymentDetailsId -> PaymentDetail.RecordId
+            One<CustomerSellingDetailEntity, CardEntity>               ("CardUsingSalesPerson", "SalesPersonId"),                    // CustomerSellingDetail.SalesPersonId -> Card.RecordId
+            One<JobEntity, JobEntity>                                  ("Job", "ParentPtr"),                                         // Job.ParentPtr -> Job.RecordId
+            One<JobEntity, CardEntity>                                 ("Card", "CustomerCardId"),                                   // Job.CustomerCardId -> Card.RecordId
+            One<JobRegisterEntity, JobEntity>                          ("Job", "JobId"),                                             // JobRegister.JobId -> Job.RecordId
+            One<JobRegisterEntity, AccountEntity>                      ("Account", "AccountId"),                                     // JobRegister.AccountId -> Account.RecordId
+            One<JournalTransactionEntity, BusinessEventEntity>         ("BusinessEvent", "BusinessEventId"),                         // JournalTransaction.BusinessEventId -> BusinessEvent.RecordId
+            One<JournalTransactionEntity, JournalTransactionEntity>    ("JournalTransactionUsingGroup", "GroupId"),                  // JournalTransaction.GroupId -> JournalTransaction.RecordId
+            One<PaymentDetailEntity, PaymentMethodEntity>              ("PaymentMethod", "PaymentMethodId"),                         // PaymentDetail.PaymentMethodId -> PaymentMethod.RecordId
+            One<PaymentDetailEntity, BankingDetailEntity>              ("BankingDetail", "BankingDetailId"),                         // PaymentDetail.BankingDetailId -> BankingDetail.RecordId
+            Many<ProfitSplitEntity, ProfitSplitAllocationEntity>       ("ProfitSplitAllocations", "ProfitSplitId"),                  // ProfitSplitAllocation.ProfitSplitId -> ProfitSplit.RecordId
+            One<ProfitSplitAllocationEntity, AccountEntity>            ("Account", "PartnerAccountId"),                              // ProfitSplitAllocation.PartnerAccountId -> Account.RecordId
+            One<ProfitSplitAllocationEntity, AccountEntity>            ("AccountUsingCurrentEarnings", "CurrentEarningsAccountId"),  // ProfitSplitAllocation.CurrentEarningsAccountId -> Account.RecordId
+            One<ProfitSplitAllocationEntity, AccountEntity>            ("AccountUsingRetainedEarnings", "RetainedEarningsAccountId"),// ProfitSplitAllocation.RetainedEarningsAccountId -> Account.RecordId
         };
 
         /// <summary>A new prefetch path element for the navigator of the entity.</summary>

@@ -68,6 +68,9 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
             return this;
         }
 
+        /// <summary>The name the field's value goes by in a query's result (as As()).</summary>
+        public EntityField2 SetFieldAlias(string alias) => As(alias);
+
         public EntityField2 SetObjectAlias(string objectAlias)
         {
             ObjectAlias = objectAlias;
@@ -92,6 +95,11 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         public static Predicate operator <=(EntityField2 field, object value) => Compare(field, ComparisonOperator.LessEqual, value);
         public static Predicate operator >=(EntityField2 field, object value) => Compare(field, ComparisonOperator.GreaterEqual, value);
 
+        public static ArithmeticExpression operator +(EntityField2 left, object right) => new ArithmeticExpression(left, ArithmeticOperator.Add, right);
+        public static ArithmeticExpression operator -(EntityField2 left, object right) => new ArithmeticExpression(left, ArithmeticOperator.Subtract, right);
+        public static ArithmeticExpression operator *(EntityField2 left, object right) => new ArithmeticExpression(left, ArithmeticOperator.Multiply, right);
+        public static ArithmeticExpression operator /(EntityField2 left, object right) => new ArithmeticExpression(left, ArithmeticOperator.Divide, right);
+
         private static Predicate Compare(EntityField2 field, ComparisonOperator op, object value)
         {
             if ((value == null || value is DBNull) && (op == ComparisonOperator.Equal || op == ComparisonOperator.NotEqual))
@@ -105,13 +113,73 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
         object IEvaluable.Evaluate(QueryRow row)
         {
-            return ExpressionToApply != null
-                ? row.Evaluate(ExpressionToApply)
-                : row.Source(ObjectAlias ?? ContainingObjectName)?.GetCurrentFieldValue(Name);
+            if (ExpressionToApply != null)
+                return row.Evaluate(ExpressionToApply);
+            var entity = row.Source(ObjectAlias ?? ContainingObjectName);
+            if (entity == null)
+                return null;
+            // A row that holds no value for a field that cannot be null reads as the type's default, as its column would.
+            var value = entity.GetCurrentFieldValue(Name);
+            return value == null && DataType.IsValueType && Nullable.GetUnderlyingType(DataType) == null ? Activator.CreateInstance(DataType) : value;
         }
 
         IEnumerable<EntityField2> IEvaluable.Fields
             => ExpressionToApply != null ? QueryRow.FieldsOf(ExpressionToApply) : new[] { this };
+    }
+
+    public enum ArithmeticOperator
+    {
+        Add,
+        Subtract,
+        Multiply,
+        Divide
+    }
+
+    /// <summary>Two values (fields, expressions or constants) added, subtracted, multiplied or divided; null when either is null.</summary>
+    public sealed class ArithmeticExpression : IExpression, IEvaluable
+    {
+        private readonly object _left;
+        private readonly object _right;
+
+        public ArithmeticExpression(object left, ArithmeticOperator op, object right)
+        {
+            _left = left;
+            Operator = op;
+            _right = right;
+        }
+
+        public ArithmeticOperator Operator { get; }
+
+        public static ArithmeticExpression operator +(ArithmeticExpression left, object right) => new ArithmeticExpression(left, ArithmeticOperator.Add, right);
+        public static ArithmeticExpression operator -(ArithmeticExpression left, object right) => new ArithmeticExpression(left, ArithmeticOperator.Subtract, right);
+        public static ArithmeticExpression operator *(ArithmeticExpression left, object right) => new ArithmeticExpression(left, ArithmeticOperator.Multiply, right);
+        public static ArithmeticExpression operator /(ArithmeticExpression left, object right) => new ArithmeticExpression(left, ArithmeticOperator.Divide, right);
+
+        object IEvaluable.Evaluate(QueryRow row)
+            => Compute(Operator, _left is IExpression l ? row.Evaluate(l) : _left, _right is IExpression r ? row.Evaluate(r) : _right);
+
+        IEnumerable<EntityField2> IEvaluable.Fields
+            => new[] { _left, _right }.OfType<IExpression>().SelectMany(QueryRow.FieldsOf);
+
+        /// <summary>Numbers as decimals; '+' of text joins the text.</summary>
+        internal static object Compute(ArithmeticOperator op, object leftValue, object rightValue)
+        {
+            var a = ValueComparer.Normalize(leftValue);
+            var b = ValueComparer.Normalize(rightValue);
+            if (a == null || b == null)
+                return null;
+            if (op == ArithmeticOperator.Add && (a is string || b is string))
+                return Convert.ToString(a, System.Globalization.CultureInfo.InvariantCulture) + Convert.ToString(b, System.Globalization.CultureInfo.InvariantCulture);
+            var x = Convert.ToDecimal(a, System.Globalization.CultureInfo.InvariantCulture);
+            var y = Convert.ToDecimal(b, System.Globalization.CultureInfo.InvariantCulture);
+            switch (op)
+            {
+                case ArithmeticOperator.Add: return x + y;
+                case ArithmeticOperator.Subtract: return x - y;
+                case ArithmeticOperator.Multiply: return x * y;
+                default: return y == 0 ? throw new DivideByZeroException("Division by zero in a query expression") : x / y;
+            }
+        }
     }
 
     public interface ISortClause

@@ -12,6 +12,10 @@ namespace SD.LLBLGen.Pro.QuerySpec.Adapter
         public static List<TElement> FetchQuery<TElement>(this IDataAccessAdapter adapter, DynamicQuery<TElement> query)
             => QueryEngine.Fetch(Base(adapter), query);
 
+        /// <summary>The rows of the dynamic query: the values it selects, in the order selected.</summary>
+        public static List<object[]> FetchQuery(this DynamicQuery query, IDataAccessAdapter adapter)
+            => QueryEngine.Fetch(Base(adapter), query);
+
         /// <summary>The entities of the entity query, with their prefetch paths filled.</summary>
         public static EntityCollection<TEntity> FetchQuery<TEntity>(this IDataAccessAdapter adapter, EntityQuery<TEntity> query) where TEntity : EntityBase2
             => QueryEngine.Fetch(Base(adapter), query);

@@ -1,5 +1,5 @@
-// Stand-in for LLBLGen Pro QuerySpec's Functions, ConvertFunctions, InPredicateProducers, SortClauseProducers and function expressions.
-// Constants, a value as text and '+' of values, and IN over one field or pairs of fields, computed per row; row counts over rows.
+// Stand-in for LLBLGen Pro QuerySpec's Functions, ConvertFunctions, InPredicateProducers, IsNullPredicateProducers, SortClauseProducers, JoinOperandExtensionMethods and function expressions.
+// Constants, a value as text, IIF and '+' of values, and IN over one field or pairs of fields, computed per row; row counts over rows.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,6 +15,24 @@ namespace SD.LLBLGen.Pro.QuerySpec
 
         /// <summary>The number of rows (COUNT(*)); a query that selects it returns one row for all its rows.</summary>
         public static AggregateExpression CountRow() => new AggregateExpression(AggregateFunction.CountRow, null);
+
+        /// <summary>The first value when the predicate holds for the row, else the second (CASE WHEN ... THEN ... ELSE ... END).</summary>
+        public static FunctionMappingExpression IIF(IPredicate condition, object trueValue, object falseValue)
+            => new FunctionMappingExpression(Predicate.Of(condition), Value(trueValue), Value(falseValue));
+
+        private static IExpression Value(object value) => value as IExpression ?? Constant(value);
+    }
+
+    /// <summary>IS NULL tests, for callers that import them statically.</summary>
+    public static class IsNullPredicateProducers
+    {
+        public static IPredicate IsNull(IEntityFieldCore field) => new FieldCompareNullPredicate(field);
+    }
+
+    public static class JoinOperandExtensionMethods
+    {
+        /// <summary>The join operand the function makes of this one (to add joins in a chain).</summary>
+        public static IJoinOperand Call(this IJoinOperand operand, Func<IJoinOperand, IJoinOperand> function) => function(operand);
     }
 
     public static class SortClauseProducers
@@ -68,12 +86,14 @@ namespace SD.LLBLGen.Pro.QuerySpec.Expressions
         {
             Constant,
             ToText,
-            Add
+            Add,
+            IIF
         }
 
         private readonly Function _function;
         private readonly object _constant;
         private readonly IExpression[] _arguments;
+        private readonly Predicate _condition;
 
         internal FunctionMappingExpression(object constant)
         {
@@ -88,13 +108,22 @@ namespace SD.LLBLGen.Pro.QuerySpec.Expressions
             _arguments = arguments;
         }
 
+        internal FunctionMappingExpression(Predicate condition, IExpression whenTrue, IExpression whenFalse)
+        {
+            _function = Function.IIF;
+            _condition = condition;
+            _arguments = new[] { whenTrue, whenFalse };
+        }
+
         public FunctionMappingExpression Add(IExpression other) => new FunctionMappingExpression(Function.Add, this, other);
 
         object IEvaluable.Evaluate(QueryRow row)
         {
-            var values = _arguments.Select(row.Evaluate).ToArray();
             if (_function == Function.Constant)
                 return _constant;
+            if (_function == Function.IIF)
+                return row.Evaluate(_arguments[_condition.Matches(row) == true ? 0 : 1]);
+            var values = _arguments.Select(row.Evaluate).ToArray();
             // As in SQL, a function of null is null.
             if (values.Any(v => ValueComparer.Normalize(v) == null))
                 return null;
@@ -105,7 +134,8 @@ namespace SD.LLBLGen.Pro.QuerySpec.Expressions
             return left is decimal x && right is decimal y ? x + y : (object)(Text(values[0]) + Text(values[1]));
         }
 
-        IEnumerable<EntityField2> IEvaluable.Fields => _arguments.SelectMany(QueryRow.FieldsOf);
+        IEnumerable<EntityField2> IEvaluable.Fields
+            => _arguments.SelectMany(QueryRow.FieldsOf).Concat(_condition?.Fields ?? Enumerable.Empty<EntityField2>());
 
         private static string Text(object value)
             => value is Enum e ? Convert.ToInt64(e, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture);

@@ -30,9 +30,11 @@ namespace SD.LLBLGen.Pro.QuerySpec
         internal int? RowsToTake { get; set; }
         internal bool IsDistinct { get; set; }
         internal JoinOperand Source { get; set; }
+        internal List<IExpression> Grouping { get; } = new List<IExpression>();
 
         internal void CopyFrom(QueryCore other)
         {
+            Grouping.AddRange(other.Grouping);
             Filter = other.Filter;
             Sorting.AddRange(other.Sorting);
             RowsToSkip = other.RowsToSkip;
@@ -64,6 +66,13 @@ namespace SD.LLBLGen.Pro.QuerySpec
         public TSelf OrderBy(params ISortClause[] sortClauses)
         {
             Sorting.AddRange(sortClauses.Cast<SortClause>());
+            return (TSelf)this;
+        }
+
+        /// <summary>One row per distinct value of the expressions; aggregates in the projection read each group's rows.</summary>
+        public TSelf GroupBy(params IExpression[] expressions)
+        {
+            Grouping.AddRange(expressions);
             return (TSelf)this;
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for LLBLGen Pro's query execution, in memory.
-// Join, filter, order, aggregate or distinct, and page the rows the adapter reads, then select fields and follow prefetch paths, or project.
+// Join, filter, order, group or aggregate or distinct, and page the rows the adapter reads, then select fields and follow prefetch paths, or project.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,12 +55,31 @@ namespace SD.LLBLGen.Pro.QuerySpec
         private static IEnumerable<QueryRow> Projected(DataAccessAdapterBase adapter, QueryCore query, IReadOnlyList<IExpression> projected)
         {
             var rows = Filtered(adapter, query, query.Source ?? ImpliedSource(query, projected), null);
-            if (projected.Any(f => f is AggregateExpression))
+            if (query.Grouping.Count > 0)
+                rows = Ordered(query, rows.GroupBy(r => string.Join("\u001f", query.Grouping.Select(g => GroupKey(r.Evaluate(g)))))
+                    .Select(g => QueryRow.Aggregate(g.ToList(), adapter)).ToList());
+            else if (projected.Any(IsAggregate))
                 rows = new[] { QueryRow.Aggregate(rows.ToList(), adapter) };
             else if (query.IsDistinct)
                 rows = rows.GroupBy(r => string.Join("\u001f", projected.Select(f => ValueComparer.Key(r.Evaluate(f)) ?? "\0"))).Select(g => g.First());
             return Page(query, rows);
         }
+
+        private static string GroupKey(object value)
+        {
+            switch (ValueComparer.Key(value))
+            {
+                case null: return "\0";
+                case decimal d: return d.ToString("G29", System.Globalization.CultureInfo.InvariantCulture);
+                case DateTime t: return t.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
+                case object k: return Convert.ToString(k, System.Globalization.CultureInfo.InvariantCulture);
+            }
+        }
+
+        /// <summary>An expression that aggregates rows: CountRow(), an aggregating DbFunctionCall, or a field made of one.</summary>
+        private static bool IsAggregate(IExpression expression)
+            => expression is AggregateExpression || (expression is DbFunctionCall call && call.IsAggregate)
+               || (expression is EntityField2 field && field.ExpressionToApply != null && IsAggregate(field.ExpressionToApply));
 
         /// <summary>The joined rows that pass the filter, in the query's order.</summary>
         private static IEnumerable<QueryRow> Filtered(DataAccessAdapterBase adapter, QueryCore query, JoinOperand source, IJoinOperand target)
@@ -81,6 +100,12 @@ namespace SD.LLBLGen.Pro.QuerySpec
             if (query.Filter != null)
                 rows = rows.Where(r => query.Filter.Matches(r) == true);
 
+            // A grouped query is ordered after grouping (see Projected), as ORDER BY follows GROUP BY.
+            return query.Grouping.Count > 0 ? rows : Ordered(query, rows);
+        }
+
+        private static IEnumerable<QueryRow> Ordered(QueryCore query, IEnumerable<QueryRow> rows)
+        {
             IOrderedEnumerable<QueryRow> ordered = null;
             foreach (var sort in query.Sorting)
             {

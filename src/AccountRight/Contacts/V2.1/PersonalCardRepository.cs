@@ -1,6 +1,5 @@
 using System;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Contacts;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.DuplicateDetection;
 using VALNEVIK.AccountRight.API.Core.Exceptions;
@@ -11,6 +10,7 @@ using VALNEVIK.Huxley.Services.API.Entities;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+    using Version2 = VALNEVIK.AccountRight.API.Version2;
     /// <summary>
     /// The Personal repository class.
     /// </summary>

@@ -2,6 +2,7 @@ using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Exceptions;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.Services.API.Entities;
@@ -9,6 +10,7 @@ using System;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+    using Contracts = VALNEVIK.AccountRight.API.Version2.Contracts;
     /// <summary>
     /// Containts the Adapter Layer command functions for the Repository.
     /// </summary>

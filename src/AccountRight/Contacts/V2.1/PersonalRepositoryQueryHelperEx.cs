@@ -11,6 +11,7 @@ using System.Linq.Expressions;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+    using Version2 = VALNEVIK.AccountRight.API.Version2;
     /// <summary>
     /// Containts the Adapter Layer query functions for the Repository.
     /// </summary>

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Version1.Relationships;
-using VALNEVIK.AccountRight.API.Adapter.Version1.Relationships.Simple;
 using VALNEVIK.AccountRight.API.Core.Utilities.Costants;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Customise.Helpers;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;

@@ -1,12 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
+using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Core.Interfaces.DTOs;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Entities;
 
-namespace VALNEVIK.AccountRight.API.Adapter.Version2.Lookups
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-	public class CurrencyLookup
+	public partial class CurrencyLookup
 	{
 		private readonly ApiCompanyFile _accountRightCompanyFile;
 

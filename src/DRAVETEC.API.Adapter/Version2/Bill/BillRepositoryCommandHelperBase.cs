@@ -17,7 +17,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using Huxley.Utilities;
     using Huxley.VersionIndependent.Utilities;
     using VALNEVIK.AccountRight.API.Adapter.Common;
-    using VALNEVIK.AccountRight.API.Adapter.Version2.Estimate;
     using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
     using VALNEVIK.AccountRight.API.Adapter.Version2.MultiCurrency;
     using VALNEVIK.AccountRight.API.Adapter.Version2.Validation;

@@ -11,7 +11,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using SD.LLBLGen.Pro.ORMSupportClasses;
     using GeneralJournal = VALNEVIK.AccountRight.API.Version2.Contracts.GeneralJournal;
 
-    internal class GeneralJournalRepositoryQueryHelperEx : QueryHelperEx<GeneralJournal>
+    internal partial class GeneralJournalRepositoryQueryHelperEx : QueryHelperEx<GeneralJournal>
     {
         protected Dictionary<int, CurrencyLink> CurrencyLinks { get; private set; }
 

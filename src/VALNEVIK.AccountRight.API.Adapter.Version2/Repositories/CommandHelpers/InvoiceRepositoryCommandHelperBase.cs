@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
-using VALNEVIK.AccountRight.API.Adapter.Common.Processes;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Validation;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;

@@ -10,6 +10,27 @@ namespace VALNEVIK.AccountRight.API.Core.Domain.Validation
     public static class JSonPath
     {
         /// <summary>
+        /// Joins a path and a path below it with a dot, as PathFor joins names; an empty part is left out.
+        /// </summary>
+        public static string PathCombine(this string path, string subPath)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return subPath ?? string.Empty;
+            }
+
+            return string.IsNullOrEmpty(subPath) ? path : path + "." + subPath;
+        }
+
+        /// <summary>
+        /// The path of the property that the expression reads, for a property of any type (value types are boxed, which the walk skips).
+        /// </summary>
+        public static string PathFor<T>(Expression<Func<T, object>> expression)
+        {
+            return PathFor<T, object>(expression);
+        }
+
+        /// <summary>
         /// The path of the property that the expression reads, its names joined by dots: a => a.ParentAccount.UID gives "ParentAccount.UID".
         /// </summary>
         public static string PathFor<T, TProperty>(Expression<Func<T, TProperty>> expression)

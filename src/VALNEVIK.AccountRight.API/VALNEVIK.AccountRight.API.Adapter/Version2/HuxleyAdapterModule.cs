@@ -30,16 +30,16 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         protected void RegisterRepositories(ContainerBuilder builder)
         {
-            // not built yet builder.RegisterType<AccountRegisterRepository>().As<IReadableRepository<IApiCompanyFile, AccountRegister, string>>();
+            builder.RegisterType<AccountRegisterRepository>().As<IReadableRepository<IApiCompanyFile, AccountRegister, string>>();
             builder.RegisterType<AccountRepository>().As<IRepository4<IApiCompanyFile, Account, string>>();
-            // not built yet builder.RegisterType<AccountingPropertiesRepository>().As<IReadableRepository<IApiCompanyFile, AccountingProperties, string>>();
+            builder.RegisterType<AccountingPropertiesRepository>().As<IReadableRepository<IApiCompanyFile, AccountingProperties, string>>();
             // not built yet builder.RegisterType<BillItemRepository>().As<IRepository3<IApiCompanyFile, BillItem, string>>();
             // not built yet builder.RegisterType<BillMiscellaneousRepository>().As<IRepository3<IApiCompanyFile, BillMiscellaneous, string>>();
             // not built yet builder.RegisterType<BillProfessionalRepository>().As<IRepository3<IApiCompanyFile, BillProfessional, string>>();
             // not built yet builder.RegisterType<BillRepository>().As<IReadableRepository<IApiCompanyFile, Bill, string>>();
             // not built yet builder.RegisterType<BillServiceRepository>().As<IRepository3<IApiCompanyFile, BillService, string>>();
             // not built yet builder.RegisterType<BillReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, BillReverseInfo, string>>();
-            // not built yet builder.RegisterType<CategoryRegisterRepository>().As<IReadableRepository<IApiCompanyFile, CategoryRegister, string>>();
+            builder.RegisterType<CategoryRegisterRepository>().As<IReadableRepository<IApiCompanyFile, CategoryRegister, string>>();
             builder.RegisterType<CategoryRepository>().As<IRepository4<IApiCompanyFile, Category, string>>();
             builder.RegisterType<CompanyFileLicenceRepository>().As<ICompanyFileLicenceRepository<IApiCompanyFile>>();
             builder.RegisterType<CompanyPreferencesRepository>().As<IReadableRepository<IApiCompanyFile, CompanyPreferences, string>>();
@@ -63,9 +63,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<InvoiceTimeBillingRepository>().As<IRepository4<IApiCompanyFile, InvoiceTimeBilling, string>>();
             // not built yet builder.RegisterType<ItemPhotoRepository>().As<IRepository4<IApiCompanyFile, ItemPhoto, string>>();
             // not built yet builder.RegisterType<ItemRepository>().As<IRepository4<IApiCompanyFile, Item, string>>();
-            // not built yet builder.RegisterType<JobRegisterRepository>().As<IReadableRepository<IApiCompanyFile, JobRegister, string>>();
+            builder.RegisterType<JobRegisterRepository>().As<IReadableRepository<IApiCompanyFile, JobRegister, string>>();
             // not built yet builder.RegisterType<JobRepository>().As<IRepository4<IApiCompanyFile, Job, string>>();
-            // not built yet builder.RegisterType<JournalTransactionRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransaction, string>>();
+            builder.RegisterType<JournalTransactionRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransaction, string>>();
             // not built yet builder.RegisterType<LinkedAccountsRepository>().As<IRepository4<IApiCompanyFile, LinkedAccount, string>>();
             // not built yet builder.RegisterType<PersonalCardRepository>().As<IRepository4<IApiCompanyFile, PersonalCard, string>>();
             // not built yet builder.RegisterType<SupplierPaymentRepository>().As<IRepository4<IApiCompanyFile, SupplierPayment, string>>();
@@ -156,9 +156,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<TimesheetRepository>().As<IOperationRepository<IApiCompanyFile, Timesheet, Timesheet>>();
 
 
-            // not built yet builder.RegisterType<StatementRepository>().As<IReadableRepository<IApiCompanyFile, Statement, string>>();
+            builder.RegisterType<StatementRepository>().As<IReadableRepository<IApiCompanyFile, Statement, string>>();
 
-            // not built yet builder.RegisterType<StatementRepository>().As<IReadableRepository<IApiCompanyFile, Statement, string>>();
+            builder.RegisterType<StatementRepository>().As<IReadableRepository<IApiCompanyFile, Statement, string>>();
 
             // not built yet builder.RegisterType<EmployeePayrollAdviceRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePayrollAdvice, string>>();
 
@@ -192,7 +192,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // Aggregate
             // not built yet builder.RegisterType<AccountBudgetRepository>().As<IOperationRepository<IApiCompanyFile, AccountBudget, AccountBudget>>();
             // not built yet builder.RegisterType<JobBudgetRepository>().As<IRepository4<IApiCompanyFile, JobBudget, string>>();
-            // not built yet builder.RegisterType<BankAccountRepository>().As<IReadableRepository<IApiCompanyFile, BankingAccount, string>>();
+            builder.RegisterType<BankAccountRepository>().As<IReadableRepository<IApiCompanyFile, BankingAccount, string>>();
             // not built yet builder.RegisterType<ProfitLossDistributionRepository>().As<IReadableRepository<IApiCompanyFile, ProfitLossDistribution, string>>();
 
             // not built yet builder.RegisterType<QuoteRepository>().As<IReadableRepository<IApiCompanyFile, Quote, string>>();
@@ -230,7 +230,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<BankReconciliationReportRepository>().As<IReadableRepository<IApiCompanyFile, BankReconciliationReport, string>>();
             // not built yet builder.RegisterType<PartnerRegistrationRepository>().As<IOperationRepository<IApiCompanyFile, PartnerRegistration, PartnerRegistrationResponse>>();
             // not built yet builder.RegisterType<PartnerRegistrationCommandHelper>().As<IOperationHelper<PartnerRegistration, PartnerRegistrationResponse>>();
-            // not built yet builder.RegisterType<PriceLevelDetailRepository>().As<IReadableRepository<IApiCompanyFile, PriceLevelDetail, string>>();
+            builder.RegisterType<PriceLevelDetailRepository>().As<IReadableRepository<IApiCompanyFile, PriceLevelDetail, string>>();
 
         }
 

@@ -6,10 +6,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using Common;
     using Core.Utilities.Extensions;
     using Dto;
-    using Domain.LLBLGen.HelperClasses;
+    using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
     using SD.LLBLGen.Pro.ORMSupportClasses;
     using SD.LLBLGen.Pro.QuerySpec;
-    using Version2.Contracts;
+    using VALNEVIK.AccountRight.API.Version2.Contracts;
 
     /// <summary>
     /// Query helper class to support querying on JobRegister resources

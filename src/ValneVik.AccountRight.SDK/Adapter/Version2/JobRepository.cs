@@ -6,10 +6,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using Core.Interfaces;
     using Core.Interfaces.Services;
     using Core.Utilities.Exceptions;
-    using Domain;
-    using Domain.LLBLGen.DaoClasses;
-    using Domain.LLBLGen.FactoryClasses;
-    using Domain.LLBLGen.RelationClasses;
+    using VALNEVIK.AccountRight.API.Version2.Contracts;
     using Huxley.API.Entities;
     using Huxley.API.Services.Entities;
     using SD.LLBLGen.Pro.ORMSupportClasses;

@@ -3,7 +3,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Contracts;
+    using VALNEVIK.AccountRight.API.Version2.Contracts;
     using Common;
     using Core;
     using Core.Base;

@@ -11,6 +11,9 @@ namespace VALNEVIK.Huxley.API.Core
         bool SqlExpressAllowed { get; }
 
         TimeSpan LoginSessionExpiryInterval { get; }
+
+        /// <summary>True when a query's OData paging and filtering go into the company file query itself.</summary>
+        bool ApplyODataPagingOnDbLevel { get; }
     }
 
     public interface IApplication

@@ -1,6 +1,7 @@
 // Stand-in for Huxley's card business objects: a card (contact) and its customer, supplier, employee and personal kinds.
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities
@@ -34,14 +35,33 @@ namespace VALNEVIK.Huxley.API.Entities
         ICollection<int> CustomListValues { get; }
     }
 
+    /// <summary>A card's photo (its CardImage row).</summary>
+    public interface ICardImage
+    {
+        /// <summary>Record id of the card.</summary>
+        int CardId { get; }
+
+        /// <summary>The picture; null for a new image not yet given one.</summary>
+        System.Drawing.Image Image { get; set; }
+    }
+
     public interface ICustomer : ICard
     {
         ICustomerSellingDetails SellingDetails { get; }
+
+        /// <summary>How the customer pays: also an ICardPaymentDetails and an IBankPaymentDetails.</summary>
+        IPaymentDetails PaymentDetails { get; }
     }
 
     public interface ISupplier : ICard
     {
         ISupplierBuyingDetails BuyingDetails { get; }
+
+        /// <summary>The bank account the supplier is paid to.</summary>
+        ISupplierPaymentDetails PaymentDetails { get; }
+
+        /// <summary>How the supplier refunds: also an ICardPaymentDetails and an IBankPaymentDetails.</summary>
+        IPaymentDetails RefundDetails { get; }
 
         /// <summary>The supplier as a card.</summary>
         ICard Card { get; }
@@ -82,6 +102,22 @@ namespace VALNEVIK.Huxley.API.Entities
         string PrintedForm { get; set; }
 
         string TaxIdNumber { get; set; }
+
+        DocumentAction InvoiceDelivery { get; set; }
+
+        /// <summary>Account record id; null for none.</summary>
+        int? IncomeAccountId { get; set; }
+
+        /// <summary>Comment record id; null for none.</summary>
+        int? SaleCommentId { get; set; }
+
+        /// <summary>ShippingMethod record id; null for none.</summary>
+        int? ShippingMethodId { get; set; }
+
+        /// <summary>Card record id of the employee who sells to the customer; null for none.</summary>
+        int? SalesPersonId { get; set; }
+
+        ICreditTerms CreditTerms { get; }
     }
 
     public interface ISupplierBuyingDetails
@@ -109,5 +145,28 @@ namespace VALNEVIK.Huxley.API.Entities
         string PrintedForm { get; set; }
 
         string TaxIdNumber { get; set; }
+
+        /// <summary>True when payments to the supplier are reported as taxable payments.</summary>
+        bool TaxablePaymentsReporting { get; set; }
+
+        DocumentAction PurchaseDelivery { get; set; }
+
+        Money CostPerHour { get; }
+
+        /// <summary>Account record id; null for none.</summary>
+        int? ExpenseAccountId { get; set; }
+
+        /// <summary>ShippingMethod record id; null for none.</summary>
+        int? ShippingMethodId { get; set; }
+
+        /// <summary>Comment record id; null for none.</summary>
+        int? PurchaseCommentId { get; set; }
+
+        ICreditTerms CreditTerms { get; }
+    }
+
+    public interface ISupplierPaymentDetails
+    {
+        IBankDetails BankDetails { get; }
     }
 }

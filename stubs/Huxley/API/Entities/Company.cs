@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities
 {
@@ -61,5 +62,17 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICompanySettings
     {
+    }
+
+    /// <summary>The company settings the adapter reads (CompanySettingsService).</summary>
+    public interface IIntCompanySettings
+    {
+        ICurrencyFormat LocalCurrencyFormat { get; }
+
+        /// <summary>The sale layout new customers get.</summary>
+        FormLayout DefaultSaleLayout { get; }
+
+        /// <summary>True when the file's form templates leave out the AccountRight Live (ARL) forms.</summary>
+        bool ExcludeARLForms { get; }
     }
 }

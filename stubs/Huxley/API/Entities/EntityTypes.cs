@@ -14,7 +14,13 @@ namespace VALNEVIK.Huxley.API.Entities
         IndividualCustomer = Customer,
         CompanyCustomer = Customer,
         IndividualSupplier = Supplier,
-        CompanySupplier = Supplier
+        CompanySupplier = Supplier,
+        // The kinds of card a link asks for: a job's customer, a tax code's supplier, an electronic payment's supplier,
+        // a sale's salesperson.
+        CustomerPurchasesAndJob = Customer,
+        Tax = Supplier,
+        eSupplier = Supplier,
+        Salesperson = Employee
     }
 
     public enum AllocationType

@@ -2,11 +2,13 @@
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities
 {
-    public interface IGeneralAccountingEvent : IAggregateRoot
+    /// <summary>A general journal; a foreign currency journal has ForeignCurrencyId, its code and exchange rate set.</summary>
+    public interface IGeneralAccountingEvent : IAggregateRoot, IForeignCurrencyDetails
     {
         /// <summary>The journal number (BusinessEvent.Description); a blank one gets the next free number.</summary>
         string EventId { get; set; }
@@ -23,7 +25,7 @@ namespace VALNEVIK.Huxley.API.Entities
         IList<IGeneralAccountingEventLine> Lines { get; }
     }
 
-    public interface IGeneralAccountingEventLine : IBusinessObject
+    public interface IGeneralAccountingEventLine : IBusinessObjectLine
     {
         /// <summary>The tax exclusive amount.</summary>
         Money Amount { get; }
@@ -37,6 +39,11 @@ namespace VALNEVIK.Huxley.API.Entities
 
         /// <summary>Job record id; null for none.</summary>
         int? JobId { get; set; }
+
+        /// <summary>The amount in the journal's foreign currency; null for a local currency journal.</summary>
+        decimal? AmountForeign { get; set; }
+
+        decimal? UnitCount { get; set; }
 
         /// <summary>The tax of the line; null for a line without a tax code.</summary>
         ITaxTransaction TaxTransaction { get; }

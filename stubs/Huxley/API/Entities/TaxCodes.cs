@@ -7,12 +7,19 @@ namespace VALNEVIK.Huxley.API.Entities
 {
     /// <summary>
     /// A tax code type number (TaxCode.TaxCodeType); any enumeration value of a tax code type converts to it.
-    /// 1 is a sales tax such as GST, 4 a tax on sales only (sales tax), 7 is a withholding (PAYG) tax, whose amounts are
-    /// stored negative.
+    /// 1 is a sales tax such as GST, 2 a consolidated code (its tax is the sum of other codes' taxes), 4 a tax on sales
+    /// only (sales tax), 7 is a withholding (PAYG) tax, whose amounts are stored negative.
     /// </summary>
     public struct TaxCodeType : IEquatable<TaxCodeType>
     {
         public static readonly TaxCodeType Sale = new TaxCodeType(1);
+
+        public static readonly TaxCodeType GST = new TaxCodeType(1);
+
+        /// <summary>A tax on purchases and sales: the GST kind of code.</summary>
+        public static readonly TaxCodeType TaxableOnPurchasesAndSales = new TaxCodeType(1);
+
+        public static readonly TaxCodeType ConsolidatedTax = new TaxCodeType(2);
 
         public static readonly TaxCodeType TaxOnSales = new TaxCodeType(4);
 
@@ -62,6 +69,9 @@ namespace VALNEVIK.Huxley.API.Entities
         int? PaidAccountId { get; set; }
 
         decimal Threshold { get; set; }
+
+        /// <summary>Record id of the card (a supplier) the tax is paid to; null for none.</summary>
+        int? LinkedCardId { get; set; }
     }
 
     /// <summary>How a tax transaction component's tax is paid (TaxTransactionComponent.PayedBehaviour).</summary>

@@ -90,6 +90,37 @@ namespace VALNEVIK.Huxley.API.Enums
         Miscellaneous = 5
     }
 
+    /// <summary>
+    /// What the security audit recorded for a journal transaction (JournalTransaction.AuditOperationType). Insert is
+    /// Inserted; Update is the update recorded when a reversal entry is first made (read back as an insert); InsertReversal
+    /// and Reversal are reversal entries.
+    /// </summary>
+    public enum SecurityAuditJournalTransactionOperationType
+    {
+        Inserted = 1,
+        Insert = Inserted,
+        Updated = 2,
+        Deleted = 3,
+        Imported = 4,
+        NoDataTransferred = 5,
+        AttachmentInserted = 6,
+        Update = 7,
+        InsertReversal = 8,
+        Reversal = 9
+    }
+
+    /// <summary>Screens that make events (recorded as an event's CreatedByScreen property).</summary>
+    public enum Screen
+    {
+        AccountsRecievableInvoice = 5
+    }
+
+    /// <summary>Kinds of screen that make events (recorded as an event's CreatedByScreen property).</summary>
+    public enum ScreenType
+    {
+        APIReceiveSalesPayment = 24
+    }
+
     /// <summary>What is to be done with a document (a sale or purchase form).</summary>
     public enum DocumentAction
     {
@@ -118,13 +149,27 @@ namespace VALNEVIK.Huxley.API.Enums
     }
 
     /// <summary>The kind of a business event (BusinessEvent.Type); the numbers the adapter's queries use (spend money 4,
-    /// receive money 5, sale 6), the rest the stand-in's own.</summary>
+    /// receive money 5, sale 6), the general journal's 2 (as the Version 1 queries read it), the rest the stand-in's own.</summary>
     public enum BusinessEventOfType
     {
+        None = 0,
+        GeneralJournal = 2,
         ReceivePayment = 3,
         Spend = 4,
         Receipt = 5,
         Invoice = 6,
-        CustomerRefund = 8
+        CustomerRefund = 8,
+        CustomerStatement = 9,
+        Order = 10,
+        CreditNote = 11,
+        Quote = 12,
+        ProFormaInvoice = 13,
+        Receivable = 14,
+        PickList = 15,
+        CashDiscount = 16,
+        Purchase_Bill = 17,
+        Purchase_Order = 18,
+        Purchase_DebitNote = 19,
+        Payable = 20
     }
 }

@@ -5,11 +5,12 @@ using System.Linq;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.ValueObjects;
+using VALNEVIK.Huxley.Services.API.Entities;
 using CardType = VALNEVIK.Huxley.API.Enums.CardType;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Entities
 {
-    internal abstract class CardObject : BusinessObjectBase, ICard
+    internal abstract class CardObject : BusinessObjectBase, ISAPICard
     {
         public const int AddressCount = 5;
 
@@ -66,6 +67,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         }
 
         public ICustomerSellingDetails SellingDetails { get; } = new SellingDetailsObject();
+
+        public IPaymentDetails PaymentDetails { get; } = new PaymentDetailsObject();
     }
 
     internal sealed class SupplierObject : CardObject, ISupplier
@@ -75,6 +78,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         }
 
         public ISupplierBuyingDetails BuyingDetails { get; } = new BuyingDetailsObject();
+
+        public ISupplierPaymentDetails PaymentDetails { get; } = new SupplierPaymentDetailsObject();
+
+        public IPaymentDetails RefundDetails { get; } = new PaymentDetailsObject();
 
         public ICard Card => this;
     }
@@ -118,6 +125,18 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public string PrintedForm { get; set; }
 
         public string TaxIdNumber { get; set; }
+
+        public DocumentAction InvoiceDelivery { get; set; } = DocumentAction.Print;
+
+        public int? IncomeAccountId { get; set; }
+
+        public int? SaleCommentId { get; set; }
+
+        public int? ShippingMethodId { get; set; }
+
+        public int? SalesPersonId { get; set; }
+
+        public ICreditTerms CreditTerms { get; } = new CreditTermsObject();
     }
 
     internal sealed class BuyingDetailsObject : ISupplierBuyingDetails
@@ -143,6 +162,68 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public string PrintedForm { get; set; }
 
         public string TaxIdNumber { get; set; }
+
+        public bool TaxablePaymentsReporting { get; set; }
+
+        public DocumentAction PurchaseDelivery { get; set; } = DocumentAction.Print;
+
+        public Money CostPerHour { get; } = new Money();
+
+        public int? ExpenseAccountId { get; set; }
+
+        public int? ShippingMethodId { get; set; }
+
+        public int? PurchaseCommentId { get; set; }
+
+        public ICreditTerms CreditTerms { get; } = new CreditTermsObject();
+    }
+
+    internal sealed class CardImageObject : ICardImage
+    {
+        public CardImageObject(int cardId)
+        {
+            CardId = cardId;
+        }
+
+        public int CardId { get; }
+
+        public System.Drawing.Image Image { get; set; }
+    }
+
+    internal sealed class CreditTermsObject : ICreditTerms
+    {
+        public TermsPaymentType PaymentType { get; set; }
+
+        public int NumberOfDaysForBalanceDue { get; set; }
+
+        public int NumberOfDaysForDiscount { get; set; }
+
+        public decimal DiscountForEarlyPayment { get; set; }
+
+        public decimal ChargeForLatePayment { get; set; }
+    }
+
+    /// <summary>Payment details of a card: its payment method, credit card and bank account.</summary>
+    internal sealed class PaymentDetailsObject : ICardPaymentDetails, IBankPaymentDetails
+    {
+        public int? PaymentMethodId { get; set; }
+
+        public string Notes { get; set; }
+
+        public string CardNumber { get; set; }
+
+        public string CardName { get; set; }
+
+        public string BankNumber { get; set; }
+
+        public string AccountNumber { get; set; }
+
+        public string AccountName { get; set; }
+    }
+
+    internal sealed class SupplierPaymentDetailsObject : ISupplierPaymentDetails
+    {
+        public IBankDetails BankDetails { get; } = new BankDetailsObject();
     }
 
     internal sealed class AddressObject : IAddress

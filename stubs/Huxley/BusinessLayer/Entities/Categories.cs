@@ -30,5 +30,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public int? PaidAccountId { get; set; }
 
         public decimal Threshold { get; set; }
+
+        public int? LinkedCardId { get; set; }
     }
 }

@@ -18,6 +18,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
 
         public int? CategoryId { get; set; }
 
+        public int? ForeignCurrencyId { get; set; }
+
+        public string ForeignCurrencyCode { get; set; }
+
+        public decimal? CurrencyExchangeRate { get; set; }
+
         public IList<IGeneralAccountingEventLine> Lines { get; } = new List<IGeneralAccountingEventLine>();
     }
 
@@ -32,6 +38,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public int? AccountId { get; set; }
 
         public int? JobId { get; set; }
+
+        public decimal? AmountForeign { get; set; }
+
+        public decimal? UnitCount { get; set; }
 
         public ITaxTransaction TaxTransaction { get; set; }
     }

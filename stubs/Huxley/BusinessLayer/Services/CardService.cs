@@ -6,16 +6,32 @@
 //   Address               {RecordId, ChangeCtr, Street, City, State, PostalCode, Country, Phone01..03, Fax, Email,
 //                          WebAddress, ContactName, Salutation}
 //   CustomerSellingDetail {RecordId, CustomerId, Abnnumber, Abnbranch, BillingRate, CreditLimit, IsOnHold, Memo, VolumeDiscount,
-//                          UseCustomerTaxCode, InvoiceLayoutType, PrintedForm, TaxIdNumber, TaxCodeId, FreightTaxCodeId}
+//                          UseCustomerTaxCode, InvoiceLayoutType, PrintedForm, TaxIdNumber, TaxCodeId, FreightTaxCodeId,
+//                          InvoiceDelivery, IncomeAccountId, CommentId, ShippingMethodId, SalesPersonId (an employee's Card.RecordId),
+//                          TermsId}
 //   SupplierBuyingDetail  {RecordId, SupplierId, Abnnumber, Abnbranch, BillingRate, CreditLimit, VolumeDiscount, UseSupplierTaxCode,
-//                          Memo, PurchaseLayoutType, PrintedForm, TaxIdNumber, TaxCodeId, FreightTaxCodeId, CostPerHour, IsReportable}
+//                          Memo, PurchaseLayoutType, PrintedForm, TaxIdNumber, TaxCodeId, FreightTaxCodeId, CostPerHour,
+//                          IsReportable and TaxablePaymentsReporting (both the same), PurchaseDelivery, ExpenseAccountId, CommentId,
+//                          ShippingMethodId, TermsId}
+//   Term                  {RecordId, PaymentType, NumberOfDaysForBalanceDue, NumberOfDaysForDiscount, DiscountForEarlyPayment,
+//                          ChargeForLatePayment}                                (one per selling or buying detail row)
+//   PaymentDetail         {RecordId, ChangeCtr, PaymentMethodId, CardNumber, NameOnCard, Notes, BankingDetailId}
+//                          (a customer's payment details or a supplier's refund details, by Card.PaymentDetailsId)
+//   BankingDetail         {RecordId, ChangeCtr, AccountName, AccountNumber, BankNumber, Detail1, Detail2, Detail3}
+//   SupplierPaymentDetail {RecordId, SupplierId, BankingDetailsId}              (the bank account a supplier is paid to)
 //   EmployeePayrollDetail {RecordId, EmployeeId}                                  (made once for a new employee)
 //   CardCustomListValue   {RecordId, CardRecordId, CustomListValueId}             per custom list value chosen for the card
+//   CardImage             {RecordId, ChangeCtr, CardId, ImageBinary (the picture's bytes in its own format, base64)}
+//                          (the card's photo; SetCardImage saves it, RemoveCardImage deletes it)
 // Fields of those rows that the card object does not hold (price level, income account, ...) are kept as they are.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
@@ -68,6 +84,61 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
 
         public IPersonal GetNewPersonal() => new PersonalObject();
 
+        public ICardImage GetCardImage(int cardId)
+        {
+            lock (Store.SyncRoot)
+            {
+                var bytes = Rows.Where(Store, "CardImage", "CardId", cardId).FirstOrDefault()?.GetBytes("ImageBinary");
+                if (bytes == null)
+                    return null;
+                using (var stream = new MemoryStream(bytes))
+                    return new CardImageObject(cardId) { Image = new Bitmap(System.Drawing.Image.FromStream(stream)) };
+            }
+        }
+
+        public ICardImage GetNewCardImage(int cardId) => new CardImageObject(cardId);
+
+        public void SetCardImage(ICardImage cardImage)
+        {
+            if (cardImage?.Image == null)
+                throw new ArgumentException("The card image has no picture.", nameof(cardImage));
+            lock (Store.SyncRoot)
+            {
+                if (FindRow(cardImage.CardId) == null)
+                    throw new HuxleyDataException(ExceptionCode.huxleyError_RecordNotFound, $"There is no card {cardImage.CardId}.");
+                byte[] bytes;
+                using (var stream = new MemoryStream())
+                {
+                    var format = cardImage.Image.RawFormat.Guid == ImageFormat.MemoryBmp.Guid ? ImageFormat.Png : cardImage.Image.RawFormat;
+                    cardImage.Image.Save(stream, format);
+                    bytes = stream.ToArray();
+                }
+                var row = Rows.Where(Store, "CardImage", "CardId", cardImage.CardId).FirstOrDefault();
+                if (row == null)
+                {
+                    row = Rows.New(Store, "CardImage");
+                    row.Set("CardId", cardImage.CardId);
+                }
+                else
+                {
+                    row.Set("ChangeCtr", ChangeCounters.Next());
+                }
+                row.Set("ImageBinary", bytes);
+                Store.Save();
+            }
+        }
+
+        public void RemoveCardImage(ICardImage cardImage)
+        {
+            if (cardImage == null)
+                throw new ArgumentNullException(nameof(cardImage));
+            lock (Store.SyncRoot)
+            {
+                Rows.DeleteWhere(Store, "CardImage", "CardId", cardImage.CardId);
+                Store.Save();
+            }
+        }
+
         protected override CardObject Load(JObject row)
         {
             var cardType = (CardType)(row.GetInt("CardType") ?? (int)CardType.Personal);
@@ -99,9 +170,13 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             {
                 case CustomerObject customer:
                     LoadSellingDetails(customer.SellingDetails, Rows.Where(Store, "CustomerSellingDetail", "CustomerId", card.Id).FirstOrDefault());
+                    LoadPaymentDetails(customer.PaymentDetails, row);
                     break;
                 case SupplierObject supplier:
                     LoadBuyingDetails(supplier.BuyingDetails, Rows.Where(Store, "SupplierBuyingDetail", "SupplierId", card.Id).FirstOrDefault());
+                    LoadPaymentDetails(supplier.RefundDetails, row);
+                    LoadBankDetails(supplier.PaymentDetails.BankDetails,
+                        Rows.ById(Store, "BankingDetail", Rows.Where(Store, "SupplierPaymentDetail", "SupplierId", card.Id).FirstOrDefault()?.GetInt("BankingDetailsId")));
                     break;
             }
             return card;
@@ -126,12 +201,26 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             switch (card)
             {
                 case CustomerObject customer:
-                    CheckTaxCode(customer.SellingDetails.TaxCodeId, "TaxCodeId", errors);
-                    CheckTaxCode(customer.SellingDetails.FreightTaxCodeId, "FreightTaxCodeId", errors);
+                    var selling = customer.SellingDetails;
+                    CheckTaxCode(selling.TaxCodeId, "TaxCodeId", errors);
+                    CheckTaxCode(selling.FreightTaxCodeId, "FreightTaxCodeId", errors);
+                    CheckReference("Account", selling.IncomeAccountId, nameof(ICustomerSellingDetails.IncomeAccountId), errors);
+                    CheckReference("Comment", selling.SaleCommentId, nameof(ICustomerSellingDetails.SaleCommentId), errors);
+                    CheckReference("ShippingMethod", selling.ShippingMethodId, nameof(ICustomerSellingDetails.ShippingMethodId), errors);
+                    CheckReference("PaymentMethod", customer.PaymentDetails.PaymentMethodId, nameof(IPaymentDetails.PaymentMethodId), errors);
+                    if (selling.SalesPersonId != null && Rows.ById(Store, "Card", selling.SalesPersonId)?.GetInt("CardType") != (int)CardType.Employee)
+                        errors.Add(ValidationCodes.ReferenceNotFound, nameof(ICustomerSellingDetails.SalesPersonId), $"There is no employee {selling.SalesPersonId}.");
+                    CheckTerms(selling.CreditTerms, errors);
                     break;
                 case SupplierObject supplier:
-                    CheckTaxCode(supplier.BuyingDetails.TaxCodeId, "TaxCodeId", errors);
-                    CheckTaxCode(supplier.BuyingDetails.FreightTaxCodeId, "FreightTaxCodeId", errors);
+                    var buying = supplier.BuyingDetails;
+                    CheckTaxCode(buying.TaxCodeId, "TaxCodeId", errors);
+                    CheckTaxCode(buying.FreightTaxCodeId, "FreightTaxCodeId", errors);
+                    CheckReference("Account", buying.ExpenseAccountId, nameof(ISupplierBuyingDetails.ExpenseAccountId), errors);
+                    CheckReference("Comment", buying.PurchaseCommentId, nameof(ISupplierBuyingDetails.PurchaseCommentId), errors);
+                    CheckReference("ShippingMethod", buying.ShippingMethodId, nameof(ISupplierBuyingDetails.ShippingMethodId), errors);
+                    CheckReference("PaymentMethod", supplier.RefundDetails.PaymentMethodId, nameof(IPaymentDetails.PaymentMethodId), errors);
+                    CheckTerms(buying.CreditTerms, errors);
                     break;
             }
         }
@@ -161,10 +250,18 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             switch (card)
             {
                 case CustomerObject customer:
-                    WriteSellingDetails(customer.SellingDetails, DetailRow("CustomerSellingDetail", "CustomerId", id));
+                    var sellingRow = DetailRow("CustomerSellingDetail", "CustomerId", id);
+                    WriteSellingDetails(customer.SellingDetails, sellingRow);
+                    WriteTerms(customer.SellingDetails.CreditTerms, sellingRow);
+                    WritePaymentDetails(customer.PaymentDetails, row);
                     break;
                 case SupplierObject supplier:
-                    WriteBuyingDetails(supplier.BuyingDetails, DetailRow("SupplierBuyingDetail", "SupplierId", id));
+                    var buyingRow = DetailRow("SupplierBuyingDetail", "SupplierId", id);
+                    WriteBuyingDetails(supplier.BuyingDetails, buyingRow);
+                    WriteTerms(supplier.BuyingDetails.CreditTerms, buyingRow);
+                    WritePaymentDetails(supplier.RefundDetails, row);
+                    var supplierPayment = DetailRow("SupplierPaymentDetail", "SupplierId", id);
+                    supplierPayment.Set("BankingDetailsId", WriteBankDetails(supplier.PaymentDetails.BankDetails, supplierPayment.GetInt("BankingDetailsId")));
                     break;
                 case EmployeeObject _:
                     DetailRow("EmployeePayrollDetail", "EmployeeId", id);
@@ -192,6 +289,20 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             Rows.DeleteWhere(Store, "CardTagMapping", "CardRecordId", id);
             Rows.DeleteWhere(Store, "CardCustomFieldValue", "CardRecordId", id);
             Rows.DeleteWhere(Store, "CardCustomListValue", "CardRecordId", id);
+            Rows.DeleteWhere(Store, "CardImage", "CardId", id);
+            foreach (var detail in Rows.Where(Store, "CustomerSellingDetail", "CustomerId", id).Concat(Rows.Where(Store, "SupplierBuyingDetail", "SupplierId", id)).ToList())
+                DeleteById("Term", detail.GetInt("TermsId"));
+            var paymentDetail = Rows.ById(Store, "PaymentDetail", row.GetInt("PaymentDetailsId"));
+            if (paymentDetail != null)
+            {
+                DeleteById("BankingDetail", paymentDetail.GetInt("BankingDetailId"));
+                Store.Delete("PaymentDetail", paymentDetail);
+            }
+            foreach (var supplierPayment in Rows.Where(Store, "SupplierPaymentDetail", "SupplierId", id).ToList())
+            {
+                DeleteById("BankingDetail", supplierPayment.GetInt("BankingDetailsId"));
+                Store.Delete("SupplierPaymentDetail", supplierPayment);
+            }
             Rows.DeleteWhere(Store, "CustomerSellingDetail", "CustomerId", id);
             Rows.DeleteWhere(Store, "SupplierBuyingDetail", "SupplierId", id);
             Rows.DeleteWhere(Store, "EmployeePayrollDetail", "EmployeeId", id);
@@ -201,6 +312,130 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         {
             if (taxCodeId != 0 && Rows.ById(Store, "TaxCode", taxCodeId) == null)
                 errors.Add(ValidationCodes.ReferenceNotFound, propertyName, $"There is no tax code {taxCodeId}.");
+        }
+
+        private void CheckReference(string entity, int? recordId, string propertyName, ValidationErrors errors)
+        {
+            if (recordId != null && Rows.ById(Store, entity, recordId) == null)
+                errors.Add(ValidationCodes.ReferenceNotFound, propertyName, $"There is no {entity} {recordId}.");
+        }
+
+        private static void CheckTerms(ICreditTerms terms, ValidationErrors errors)
+        {
+            if (terms.PaymentType.Value < 0 || terms.PaymentType.Value > 5)
+                errors.Add(ValidationCodes.ValueOutOfRange, nameof(ICreditTerms.PaymentType), $"There is no payment type {terms.PaymentType}.");
+            if (terms.NumberOfDaysForBalanceDue < 0 || terms.NumberOfDaysForDiscount < 0)
+                errors.Add(ValidationCodes.ValueOutOfRange, nameof(ICreditTerms.NumberOfDaysForBalanceDue), "A number of days cannot be negative.");
+            if (terms.DiscountForEarlyPayment < 0 || terms.DiscountForEarlyPayment > 100 || terms.ChargeForLatePayment < 0 || terms.ChargeForLatePayment > 100)
+                errors.Add(ValidationCodes.ValueOutOfRange, nameof(ICreditTerms.DiscountForEarlyPayment), "A discount or charge must be between 0 and 100 percent.");
+        }
+
+        private void DeleteById(string entity, int? recordId)
+        {
+            var row = Rows.ById(Store, entity, recordId);
+            if (row != null)
+                Store.Delete(entity, row);
+        }
+
+        private void LoadTerms(ICreditTerms terms, int? termsId)
+        {
+            var row = Rows.ById(Store, "Term", termsId);
+            if (row == null)
+                return;
+            terms.PaymentType = row.GetInt("PaymentType") ?? 0;
+            terms.NumberOfDaysForBalanceDue = row.GetInt("NumberOfDaysForBalanceDue") ?? 0;
+            terms.NumberOfDaysForDiscount = row.GetInt("NumberOfDaysForDiscount") ?? 0;
+            terms.DiscountForEarlyPayment = row.GetDecimal("DiscountForEarlyPayment");
+            terms.ChargeForLatePayment = row.GetDecimal("ChargeForLatePayment");
+        }
+
+        /// <summary>Writes the terms onto the Term row of the detail row (TermsId), made when there is none.</summary>
+        private void WriteTerms(ICreditTerms terms, JObject detailRow)
+        {
+            var row = Rows.ById(Store, "Term", detailRow.GetInt("TermsId"));
+            if (row == null)
+            {
+                row = Rows.New(Store, "Term", false);
+                detailRow.Set("TermsId", row.GetInt("RecordId"));
+            }
+            row.Set("PaymentType", terms.PaymentType.Value);
+            row.Set("NumberOfDaysForBalanceDue", terms.NumberOfDaysForBalanceDue);
+            row.Set("NumberOfDaysForDiscount", terms.NumberOfDaysForDiscount);
+            row.Set("DiscountForEarlyPayment", terms.DiscountForEarlyPayment);
+            row.Set("ChargeForLatePayment", terms.ChargeForLatePayment);
+        }
+
+        private void LoadPaymentDetails(IPaymentDetails details, JObject cardRow)
+        {
+            var row = Rows.ById(Store, "PaymentDetail", cardRow.GetInt("PaymentDetailsId"));
+            if (row == null)
+                return;
+            details.PaymentMethodId = row.GetInt("PaymentMethodId");
+            details.Notes = row.GetString("Notes");
+            var payment = (PaymentDetailsObject)details;
+            payment.CardNumber = row.GetString("CardNumber");
+            payment.CardName = row.GetString("NameOnCard");
+            var bank = Rows.ById(Store, "BankingDetail", row.GetInt("BankingDetailId"));
+            payment.BankNumber = bank?.GetString("BankNumber");
+            payment.AccountNumber = bank?.GetString("AccountNumber");
+            payment.AccountName = bank?.GetString("AccountName");
+        }
+
+        /// <summary>Writes the payment details onto the card's PaymentDetail row (Card.PaymentDetailsId) and its BankingDetail row.</summary>
+        private void WritePaymentDetails(IPaymentDetails details, JObject cardRow)
+        {
+            var payment = (PaymentDetailsObject)details;
+            var row = Rows.ById(Store, "PaymentDetail", cardRow.GetInt("PaymentDetailsId"));
+            if (row == null)
+            {
+                row = Rows.New(Store, "PaymentDetail");
+                cardRow.Set("PaymentDetailsId", row.GetInt("RecordId"));
+            }
+            else
+            {
+                row.Set("ChangeCtr", ChangeCounters.Next());
+            }
+            row.Set("PaymentMethodId", payment.PaymentMethodId);
+            row.Set("CardNumber", payment.CardNumber);
+            row.Set("NameOnCard", payment.CardName);
+            row.Set("Notes", payment.Notes);
+            var bank = new BankDetailsObject { BankNumber = payment.BankNumber, AccountNumber = payment.AccountNumber, AccountName = payment.AccountName };
+            row.Set("BankingDetailId", WriteBankDetails(bank, row.GetInt("BankingDetailId"), keepDetails: true));
+        }
+
+        private static void LoadBankDetails(IBankDetails details, JObject row)
+        {
+            if (row == null)
+                return;
+            details.BankNumber = row.GetString("BankNumber");
+            details.AccountNumber = row.GetString("AccountNumber");
+            details.AccountName = row.GetString("AccountName");
+            details.ABAAccountNumber = row.GetString("AbaaccountNumber");
+            details.Detail1 = row.GetString("Detail1");
+            details.Detail2 = row.GetString("Detail2");
+            details.Detail3 = row.GetString("Detail3");
+        }
+
+        /// <summary>Writes the bank details onto the BankingDetail row with the record id (made when there is none); its record id.
+        /// keepDetails leaves the row's statement details (Detail1 to 3, ABA number) as they are.</summary>
+        private int WriteBankDetails(IBankDetails details, int? bankingDetailId, bool keepDetails = false)
+        {
+            var row = Rows.ById(Store, "BankingDetail", bankingDetailId);
+            if (row == null)
+                row = Rows.New(Store, "BankingDetail");
+            else
+                row.Set("ChangeCtr", ChangeCounters.Next());
+            row.Set("BankNumber", details.BankNumber);
+            row.Set("AccountNumber", details.AccountNumber);
+            row.Set("AccountName", details.AccountName);
+            if (!keepDetails)
+            {
+                row.Set("AbaaccountNumber", details.ABAAccountNumber);
+                row.Set("Detail1", details.Detail1);
+                row.Set("Detail2", details.Detail2);
+                row.Set("Detail3", details.Detail3);
+            }
+            return row.GetInt("RecordId").Value;
         }
 
         /// <summary>The card's row of the detail entity, made when there is none.</summary>
@@ -267,7 +502,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             }
         }
 
-        private static void LoadSellingDetails(ICustomerSellingDetails details, JObject row)
+        private void LoadSellingDetails(ICustomerSellingDetails details, JObject row)
         {
             if (row == null)
                 return;
@@ -284,6 +519,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             details.BillingRate.Value = row.GetDecimal("BillingRate");
             details.PrintedForm = row.GetString("PrintedForm");
             details.TaxIdNumber = row.GetString("TaxIdNumber");
+            details.InvoiceDelivery = (DocumentAction)(row.GetInt("InvoiceDelivery") ?? (int)DocumentAction.Print);
+            details.IncomeAccountId = row.GetInt("IncomeAccountId");
+            details.SaleCommentId = row.GetInt("CommentId");
+            details.ShippingMethodId = row.GetInt("ShippingMethodId");
+            details.SalesPersonId = row.GetInt("SalesPersonId");
+            LoadTerms(details.CreditTerms, row.GetInt("TermsId"));
         }
 
         private static void WriteSellingDetails(ICustomerSellingDetails details, JObject row)
@@ -301,9 +542,14 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             row.Set("TaxIdNumber", details.TaxIdNumber);
             row.Set("TaxCodeId", details.TaxCodeId == 0 ? (int?)null : details.TaxCodeId);
             row.Set("FreightTaxCodeId", details.FreightTaxCodeId == 0 ? (int?)null : details.FreightTaxCodeId);
+            row.Set("InvoiceDelivery", (int)details.InvoiceDelivery);
+            row.Set("IncomeAccountId", details.IncomeAccountId);
+            row.Set("CommentId", details.SaleCommentId);
+            row.Set("ShippingMethodId", details.ShippingMethodId);
+            row.Set("SalesPersonId", details.SalesPersonId);
         }
 
-        private static void LoadBuyingDetails(ISupplierBuyingDetails details, JObject row)
+        private void LoadBuyingDetails(ISupplierBuyingDetails details, JObject row)
         {
             if (row == null)
                 return;
@@ -319,6 +565,13 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             details.BillingRate.Value = row.GetDecimal("BillingRate");
             details.PrintedForm = row.GetString("PrintedForm");
             details.TaxIdNumber = row.GetString("TaxIdNumber");
+            details.TaxablePaymentsReporting = row["TaxablePaymentsReporting"] != null ? row.GetBool("TaxablePaymentsReporting") : row.GetBool("IsReportable");
+            details.PurchaseDelivery = (DocumentAction)(row.GetInt("PurchaseDelivery") ?? (int)DocumentAction.Print);
+            details.CostPerHour.Value = row.GetDecimal("CostPerHour");
+            details.ExpenseAccountId = row.GetInt("ExpenseAccountId");
+            details.PurchaseCommentId = row.GetInt("CommentId");
+            details.ShippingMethodId = row.GetInt("ShippingMethodId");
+            LoadTerms(details.CreditTerms, row.GetInt("TermsId"));
         }
 
         private static void WriteBuyingDetails(ISupplierBuyingDetails details, JObject row)
@@ -335,10 +588,13 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             row.Set("TaxIdNumber", details.TaxIdNumber);
             row.Set("TaxCodeId", details.TaxCodeId == 0 ? (int?)null : details.TaxCodeId);
             row.Set("FreightTaxCodeId", details.FreightTaxCodeId == 0 ? (int?)null : details.FreightTaxCodeId);
-            if (row["CostPerHour"] == null)
-                row.Set("CostPerHour", 0m);
-            if (row["IsReportable"] == null)
-                row.Set("IsReportable", false);
+            row.Set("CostPerHour", details.CostPerHour.Value);
+            row.Set("IsReportable", details.TaxablePaymentsReporting);
+            row.Set("TaxablePaymentsReporting", details.TaxablePaymentsReporting);
+            row.Set("PurchaseDelivery", (int)details.PurchaseDelivery);
+            row.Set("ExpenseAccountId", details.ExpenseAccountId);
+            row.Set("CommentId", details.PurchaseCommentId);
+            row.Set("ShippingMethodId", details.ShippingMethodId);
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for Huxley's company services: role entitlements, login sessions, company preferences and settings, read
 // from the company file's rows (see CompanyFile.cs for the row layouts). The preferences are the CompanyPreference row
-//   {RecordId, ChangeCtr, UseMultiCurrency, UseAlphaAccountIdentifier, ...} (the adapter's queries read its other fields).
+//   {RecordId, ChangeCtr, UseMultiCurrency, UseAlphaAccountIdentifier, ChangeableTransactions (false: transactions must be
+//   reversed, not changed), ...} (the adapter's queries read its other fields).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,7 +85,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     Id = row?.GetInt("RecordId") ?? 0,
                     ChangeCtr = row?.GetBytes("ChangeCtr"),
                     UseMultiCurrency = row?.GetBool("UseMultiCurrency") ?? false,
-                    UseAlphaAccountIdentifier = row?.GetBool("UseAlphaAccountIdentifier") ?? false
+                    UseAlphaAccountIdentifier = row?.GetBool("UseAlphaAccountIdentifier") ?? false,
+                    ChangeableTransactions = row?.GetBool("ChangeableTransactions") ?? false
                 };
             }
         }
@@ -98,6 +100,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             public bool UseMultiCurrency { get; set; }
 
             public bool UseAlphaAccountIdentifier { get; set; }
+
+            public bool ChangeableTransactions { get; set; }
         }
     }
 
@@ -110,7 +114,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             _companyFile = companyFile;
         }
 
-        /// <summary>The local currency is the Currency row marked IsLocalCurrency; without one, the region's currency.</summary>
+        /// <summary>
+        /// The local currency is the Currency row marked IsLocalCurrency; without one, the region's currency. The other
+        /// settings are the CompanySetting row's (none: sale layout 0, ARL forms included).
+        /// </summary>
         public ICompanySettings GetSettings()
         {
             lock (_companyFile.Store.SyncRoot)
@@ -118,18 +125,25 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 var code = CurrencyService.CodeOf(_companyFile.Store.Rows("Currency").FirstOrDefault(r => r.GetBool("IsLocalCurrency")));
                 if (string.IsNullOrWhiteSpace(code))
                     code = _companyFile.ProductProfile.ComplianceRegion == ComplianceRegion.NZ ? CurrencyCodes.NewZealand : CurrencyCodes.Australia;
-                return new CompanySettings(new CurrencyFormat(code));
+                var row = _companyFile.Store.Rows("CompanySetting").FirstOrDefault();
+                return new CompanySettings(new CurrencyFormat(code), row?.GetInt("DefaultSaleLayout") ?? 0, row?.GetBool("ExcludeARLForms") ?? false);
             }
         }
 
         private sealed class CompanySettings : ICompanySettings, IIntCompanySettings
         {
-            public CompanySettings(ICurrencyFormat localCurrencyFormat)
+            public CompanySettings(ICurrencyFormat localCurrencyFormat, FormLayout defaultSaleLayout, bool excludeArlForms)
             {
                 LocalCurrencyFormat = localCurrencyFormat;
+                DefaultSaleLayout = defaultSaleLayout;
+                ExcludeARLForms = excludeArlForms;
             }
 
             public ICurrencyFormat LocalCurrencyFormat { get; }
+
+            public FormLayout DefaultSaleLayout { get; }
+
+            public bool ExcludeARLForms { get; }
         }
 
         private sealed class CurrencyFormat : ICurrencyFormat

@@ -1,7 +1,8 @@
 // Stand-in for Huxley's general accounting service (general journals). Rows written per journal:
 //   BusinessEvent           {RecordId, Uid, ChangeCtr, Type: 2, Description (the journal number), DateOccurred, Memo,
-//                            DateOccurredIs13Period, CategoryId}
-//   BusinessEventLine       {RecordId, ChangeCtr, ParentId, AccountId, JobId, IsCredit, Amount (tax exclusive), Description}
+//                            DateOccurredIs13Period, CategoryId, ForeignCurrencyId, CurrencyExchangeRate}
+//   BusinessEventLine       {RecordId, ChangeCtr, ParentId, AccountId, JobId, IsCredit, Amount (tax exclusive), Description,
+//                            AmountForeign, UnitCount}
 //   TaxTransaction          {RecordId, BusinessEventLineId, TaxCodeId, IsCollected}         (per line with a tax code)
 //   TaxTransactionComponent {RecordId, TaxTransactionId, TaxCodeId, Amount}                 (the line's tax)
 //   JournalTransaction      {RecordId, ChangeCtr, JournalType: 1 (general), DateOccurred, DatePosted, Description (memo),
@@ -9,6 +10,8 @@
 //   JournalLine             {RecordId, ChangeCtr, JournalTransactionRecordId, AccountRecordId, JobId, Amount, IsCredit,
 //                            Description, Cleared: false}  (one per line, and one per tax amount to the tax code's
 //                            collected or paid account when it has one)
+// A foreign currency journal (ForeignCurrencyId set) has each line's local Amount computed as its AmountForeign times the
+// exchange rate, rounded to cents; its currency code is read from the Currency row.
 // Tax is the line's amount times the code's rate, rounded to cents; a withholding (PAYG) tax is stored negative. The
 // journal must balance: debits and their tax equal credits and their tax.
 using System;
@@ -81,6 +84,13 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             generalJournal.Memo = row.GetString("Memo");
             generalJournal.DateOccurredIs13Period = row.GetBool("DateOccurredIs13Period");
             generalJournal.CategoryId = row.GetInt("CategoryId");
+            generalJournal.ForeignCurrencyId = row.GetInt("ForeignCurrencyId");
+            generalJournal.CurrencyExchangeRate = NullableDecimal(row, "CurrencyExchangeRate");
+            if (generalJournal.ForeignCurrencyId != null)
+            {
+                var currency = Rows.ById(Store, "Currency", generalJournal.ForeignCurrencyId);
+                generalJournal.ForeignCurrencyCode = currency?.GetString("Code") ?? currency?.GetString("CurrencyCode");
+            }
 
             foreach (var lineRow in Rows.Where(Store, "BusinessEventLine", "ParentId", generalJournal.Id))
             {
@@ -91,7 +101,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     IsCredit = lineRow.GetBool("IsCredit"),
                     Description = lineRow.GetString("Description"),
                     AccountId = lineRow.GetInt("AccountId"),
-                    JobId = lineRow.GetInt("JobId")
+                    JobId = lineRow.GetInt("JobId"),
+                    AmountForeign = NullableDecimal(lineRow, "AmountForeign"),
+                    UnitCount = NullableDecimal(lineRow, "UnitCount")
                 };
                 line.Amount.Value = lineRow.GetDecimal("Amount");
 
@@ -118,6 +130,16 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             if (!string.IsNullOrWhiteSpace(generalJournal.EventId)
                 && ObjectRows.Any(r => r.GetInt("RecordId") != generalJournal.Id && string.Equals(r.GetString("Description"), generalJournal.EventId, StringComparison.OrdinalIgnoreCase)))
                 errors.Add(ValidationCodes.DuplicateValue, nameof(IGeneralAccountingEvent.EventId), $"Another general journal has the number {generalJournal.EventId}.");
+            if (generalJournal.ForeignCurrencyId != null)
+            {
+                if (Rows.ById(Store, "Currency", generalJournal.ForeignCurrencyId) == null)
+                    errors.Add(ValidationCodes.ReferenceNotFound, nameof(IGeneralAccountingEvent.ForeignCurrencyId), $"There is no currency {generalJournal.ForeignCurrencyId}.");
+                else if (generalJournal.CurrencyExchangeRate == null || generalJournal.CurrencyExchangeRate <= 0m)
+                    errors.Add(ValidationCodes.ValueOutOfRange, nameof(IGeneralAccountingEvent.CurrencyExchangeRate), "A foreign currency journal needs a positive exchange rate.");
+                else
+                    foreach (var line in generalJournal.Lines.Where(l => l.AmountForeign != null))
+                        line.Amount.Value = Round(line.AmountForeign.Value * generalJournal.CurrencyExchangeRate.Value);
+            }
             if (generalJournal.CategoryId != null && Rows.ById(Store, "Category", generalJournal.CategoryId) == null)
                 errors.Add(ValidationCodes.ReferenceNotFound, nameof(IGeneralAccountingEvent.CategoryId), $"There is no category {generalJournal.CategoryId}.");
 
@@ -153,6 +175,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             row.Set("Memo", generalJournal.Memo);
             row.Set("DateOccurredIs13Period", generalJournal.DateOccurredIs13Period);
             row.Set("CategoryId", generalJournal.CategoryId);
+            row.Set("ForeignCurrencyId", generalJournal.ForeignCurrencyId);
+            row.Set("CurrencyExchangeRate", generalJournal.ForeignCurrencyId == null ? null : generalJournal.CurrencyExchangeRate);
 
             var nextLineId = Math.Max(Store.NextId("BusinessEventLine"), generalJournal.Lines.Select(l => l.Id + 1).DefaultIfEmpty(1).Max());
             DeleteLines(id);
@@ -169,6 +193,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 lineRow.Set("IsCredit", line.IsCredit);
                 lineRow.Set("Amount", line.Amount.Value);
                 lineRow.Set("Description", line.Description);
+                lineRow.Set("AmountForeign", generalJournal.ForeignCurrencyId == null ? null : line.AmountForeign);
+                lineRow.Set("UnitCount", line.UnitCount);
                 Store.Insert("BusinessEventLine", lineRow);
                 lineRows.Add((line, lineRow));
 
@@ -206,6 +232,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             return generalAccountingEvent.Lines[lineIndex] as GeneralAccountingEventLineObject
                    ?? throw new ArgumentException("The line was not made by this service.", nameof(lineIndex));
         }
+
+        private static decimal? NullableDecimal(JObject row, string field)
+            => row[field] == null || row[field].Type == JTokenType.Null ? (decimal?)null : row.GetDecimal(field);
 
         private static decimal Round(decimal amount) => Math.Round(amount, 2, MidpointRounding.AwayFromZero);
 

@@ -159,7 +159,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 var uid = obj.UID.GetValueOrDefault();
                 if (uid == Guid.Empty || Store.Rows(EntityName).Any(r => r.GetGuid("Uid") == uid))
                     uid = Guid.NewGuid();
-                var row = Rows.New(Store, EntityName);
+                var row = NewRow(obj);
                 row.Set("Uid", uid);
                 row.Set("LastModified", DateTime.Now);
                 Write(obj, row, true);
@@ -217,6 +217,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             obj.ChangeCtr = row.GetBytes("ChangeCtr");
             return obj;
         }
+
+        /// <summary>The main row a new object is saved to: a new row with the next RecordId and a change counter.</summary>
+        protected virtual JObject NewRow(TObject obj) => Rows.New(Store, EntityName);
 
         protected abstract TObject Load(JObject row);
 

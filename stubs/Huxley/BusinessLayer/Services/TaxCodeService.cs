@@ -1,5 +1,5 @@
 // Stand-in for Huxley's tax code service. Rows written per tax code:
-//   TaxCode                 {RecordId, Uid, ChangeCtr, Code, Description, TaxCodeType, Rate, Threshold}
+//   TaxCode                 {RecordId, Uid, ChangeCtr, LastModified, Code, Description, TaxCodeType, Rate, Threshold, LinkedCardId}
 //   TaxCodeCollectedAccount {RecordId, ChangeCtr, TaxCodeId, AccountRecordId}   (always; AccountRecordId null for none)
 //   TaxCodePaidAccount      {RecordId, ChangeCtr, TaxCodeId, AccountRecordId}   (always; AccountRecordId null for none)
 using System;
@@ -36,6 +36,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             taxCode.CodeType = row.GetInt("TaxCodeType") ?? 0;
             taxCode.Rate = row.GetDouble("Rate");
             taxCode.Threshold = row.GetDecimal("Threshold");
+            taxCode.LinkedCardId = row.GetInt("LinkedCardId");
             taxCode.CollectedAccountId = Rows.Where(Store, "TaxCodeCollectedAccount", "TaxCodeId", id).FirstOrDefault()?.GetInt("AccountRecordId");
             taxCode.PaidAccountId = Rows.Where(Store, "TaxCodePaidAccount", "TaxCodeId", id).FirstOrDefault()?.GetInt("AccountRecordId");
             return taxCode;
@@ -54,6 +55,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 errors.Add(ValidationCodes.ValueOutOfRange, nameof(ITaxCode.Rate), "The rate must be between 0 and 100 percent.");
             CheckAccount(taxCode.CollectedAccountId, nameof(ITaxCode.CollectedAccountId), errors);
             CheckAccount(taxCode.PaidAccountId, nameof(ITaxCode.PaidAccountId), errors);
+            if (taxCode.LinkedCardId != null && Rows.ById(Store, "Card", taxCode.LinkedCardId) == null)
+                errors.Add(ValidationCodes.ReferenceNotFound, nameof(ITaxCode.LinkedCardId), $"There is no card {taxCode.LinkedCardId}.");
         }
 
         protected override void Write(TaxCodeObject taxCode, JObject row, bool isNew)
@@ -64,6 +67,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             row.Set("TaxCodeType", taxCode.CodeType.Value);
             row.Set("Rate", taxCode.Rate);
             row.Set("Threshold", taxCode.Threshold);
+            row.Set("LinkedCardId", taxCode.LinkedCardId);
             WriteLinkedAccount("TaxCodeCollectedAccount", id, taxCode.CollectedAccountId);
             WriteLinkedAccount("TaxCodePaidAccount", id, taxCode.PaidAccountId);
         }

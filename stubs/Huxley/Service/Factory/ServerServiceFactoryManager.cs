@@ -6,6 +6,8 @@ using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.Features;
+using VALNEVIK.Huxley.API.Services.PayrollAU;
+using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer;
 using VALNEVIK.Huxley.BusinessLayer.Services;
 
@@ -21,11 +23,18 @@ namespace VALNEVIK.Huxley.Service.Factory
         private static readonly Dictionary<Type, Func<CompanyFile, object>> Factories = new Dictionary<Type, Func<CompanyFile, object>>
         {
             [typeof(ICardService)] = cf => new CardService(cf),
+            [typeof(IJobService)] = cf => new JobService(cf),
             [typeof(ICategoryService)] = cf => new CategoryService(cf),
             [typeof(ITaxCodeService)] = cf => new TaxCodeService(cf),
             [typeof(IAccountService)] = cf => new AccountService(cf),
             [typeof(IGeneralAccountingService)] = cf => new GeneralAccountingService(cf),
             [typeof(IGeneralAccountingServiceLocalTax)] = cf => new GeneralAccountingService(cf),
+            [typeof(ICashPaymentService)] = cf => new CashPaymentService(cf),
+            [typeof(ICashPaymentServiceLocalTax)] = cf => new CashPaymentService(cf),
+            [typeof(ICashReceiptService)] = cf => new CashReceiptService(cf),
+            [typeof(ICashReceiptServiceLocalTax)] = cf => new CashReceiptService(cf),
+            [typeof(ISpendMoneyContainerService)] = cf => new SpendMoneyContainerService(cf),
+            [typeof(IRecordJournalContainerService)] = cf => new RecordJournalContainerService(cf),
             [typeof(IRoleService)] = cf => new RoleService(cf),
             [typeof(IUserService)] = cf => new UserService(cf),
             [typeof(ICompanyPreferencesService)] = cf => new CompanyPreferencesService(cf),
@@ -35,6 +44,8 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(ICustomListService)] = cf => new CustomListService(cf),
             [typeof(ICustomListValueService)] = cf => new CustomListValueService(cf),
             [typeof(ICommentService)] = cf => new CommentService(cf),
+            [typeof(IEmployeePayrollDetailsService)] = cf => new EmployeePayrollDetailsService(cf),
+            [typeof(IPaymentMethodService)] = cf => new PaymentMethodService(cf),
             [typeof(IReferralSourceService)] = cf => new ReferralSourceService(cf),
             [typeof(IShippingMethodService)] = cf => new ShippingMethodService(cf),
             [typeof(ILocationService)] = cf => new LocationService(cf),

@@ -40,9 +40,16 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         Guid? LoginSessionId { get; }
     }
 
+    /// <summary>A tax code with its UID (set before the first save to choose the new tax code's UID).</summary>
     public interface ISAPITaxCode : ITaxCode
     {
-        Guid? UID { get; }
+        Guid? UID { get; set; }
+    }
+
+    /// <summary>A card with its UID (set before the first save to choose the new card's UID).</summary>
+    public interface ISAPICard : ICard
+    {
+        Guid? UID { get; set; }
     }
 
     /// <summary>An account with its UID (set before the first save to choose the new account's UID).</summary>
@@ -63,10 +70,7 @@ namespace VALNEVIK.Huxley.Services.API.Entities
 
     public interface ISAPICompanyPreferences : ICompanyPreferences
     {
-    }
-
-    public interface IIntCompanySettings
-    {
-        ICurrencyFormat LocalCurrencyFormat { get; }
+        /// <summary>True when saved transactions may be changed (false: they must be reversed).</summary>
+        bool ChangeableTransactions { get; }
     }
 }

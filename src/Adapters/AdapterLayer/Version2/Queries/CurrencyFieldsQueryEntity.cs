@@ -1,4 +1,4 @@
-namespace VALNEVIK.AccountRight.API.Adapter.Version2.Queries
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
     public class CurrencyFieldsQueryEntity
     {

@@ -1,6 +1,5 @@
 using System;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Maps;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Domain.Validation;
@@ -14,6 +13,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 	using Huxley.API.Enums;
 	using Huxley.API.Services.Entities;
 	using Huxley.API.ValueObjects;
+	using CardType = VALNEVIK.Huxley.API.Entities.CardType;
 	using System.Linq;
 
 	public class CustomerRepository :

@@ -6,6 +6,7 @@ using VALNEVIK.AccountRight.API.Core.Domain.Validation;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.Services.API.Entities;
+using TaxCodeType = VALNEVIK.Huxley.API.Entities.TaxCodeType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Validation
 {

@@ -87,7 +87,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
         }
     }
 
-    internal static class ContactRepositoryCommandHelperExtensions
+    internal static partial class ContactRepositoryCommandHelperExtensions
     {
         private static global::VALNEVIK.Huxley.API.ValueObjects.IAddress MapAddress(Address address, global::VALNEVIK.Huxley.API.ValueObjects.IAddress huxleyAddress)
         {

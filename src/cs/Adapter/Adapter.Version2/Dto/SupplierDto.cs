@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using VALNEVIK.AccountRight.API.Adapter.Reflection;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Systems;

@@ -6,9 +6,7 @@ using System.Web.Http.OData.Query;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Reflection;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Subclasses;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
@@ -21,11 +19,11 @@ using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Queries;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Enums;
+using ComplianceRegion = VALNEVIK.Huxley.API.Configuration.ComplianceRegion;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    internal class SupplierRepositoryQueryHelperEx
+    internal partial class SupplierRepositoryQueryHelperEx
         : ContactRepositoryQueryHelperBaseEx<Supplier, SupplierDto>
     {
         private Dictionary<int, TaxCodeLinkAndType> _taxCodes;

@@ -1,5 +1,5 @@
 // Stand-in for Huxley's business object service: create, load, save and delete one kind of business object, and the
-// company preferences service.
+// company preferences and settings services.
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
 
@@ -30,5 +30,11 @@ namespace VALNEVIK.Huxley.API.Services.Core
     public interface ICompanyPreferencesService
     {
         ICompanyPreferences GetPreferences();
+    }
+
+    public interface ICompanySettingsService
+    {
+        /// <summary>The settings; also an IIntCompanySettings.</summary>
+        ICompanySettings GetSettings();
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Huxley's entity services: cards, categories, tax codes, accounts, currencies, custom fields and lists,
-// comments, referral sources, shipping methods, locations, roles, users, settings.
+// Stand-in for Huxley's entity services: cards, jobs, categories, tax codes, accounts, currencies, custom fields and lists,
+// comments, referral sources, shipping methods, payment methods, locations, roles, users.
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
@@ -16,6 +16,21 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         IEmployee GetNewEmployee();
 
         IPersonal GetNewPersonal();
+
+        /// <summary>The photo of the card; null when it has none.</summary>
+        ICardImage GetCardImage(int cardId);
+
+        /// <summary>A new, unsaved photo of the card.</summary>
+        ICardImage GetNewCardImage(int cardId);
+
+        /// <summary>Saves the photo of its card (adds it or replaces the card's photo).</summary>
+        void SetCardImage(ICardImage cardImage);
+
+        void RemoveCardImage(ICardImage cardImage);
+    }
+
+    public interface IJobService : IBusinessObjectService<IJob>
+    {
     }
 
     public interface ICategoryService : IBusinessObjectService<ICategory>
@@ -42,11 +57,6 @@ namespace VALNEVIK.Huxley.API.Services.Entities
         ILoginSession GetLoginSession(Guid sessionId, string userName);
     }
 
-    public interface ICompanySettingsService
-    {
-        ICompanySettings GetSettings();
-    }
-
     public interface ICurrencyService : IBusinessObjectService<ICurrency>
     {
     }
@@ -68,6 +78,12 @@ namespace VALNEVIK.Huxley.API.Services.Entities
 
         /// <summary>A new, unsaved value of the custom list.</summary>
         ICustomListValue GetNewCustomListValue(int customListId);
+    }
+
+    public interface IPaymentMethodService
+    {
+        /// <summary>The PaymentMethod rows.</summary>
+        IEnumerable<IPaymentMethod> GetAllPaymentMethods();
     }
 
     public interface IReferralSourceService : IBusinessObjectService<IReferralSource>

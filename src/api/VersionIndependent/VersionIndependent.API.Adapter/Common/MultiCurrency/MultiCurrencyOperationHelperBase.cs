@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using IAccountRight.Huxley.AuthorizationManager;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Version2.Contracts.Interfaces;
 using VALNEVIK.Huxley.API.Services.Core;
-using Operationall.OperationalService;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common.MultiCurrency
 {

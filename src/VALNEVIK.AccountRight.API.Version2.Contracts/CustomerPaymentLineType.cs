@@ -1,0 +1,12 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    /// <summary>
+    /// What a customer payment line pays: an invoice, an order, or an invoice since purged.
+    /// </summary>
+    public enum CustomerPaymentLineType
+    {
+        Invoice,
+        Order,
+        PurgedInvoice
+    }
+}

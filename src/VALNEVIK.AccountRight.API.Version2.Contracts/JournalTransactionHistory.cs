@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using VALNEVIK.AccountRight.API.Core.Base;
+using VALNEVIK.AccountRight.API.Core.Domain;
+
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    /// <summary>
+    /// A journal transaction as the company file's audit trail records it: inserted, updated or deleted, grouped by the transaction's own UID.
+    /// </summary>
+    public class JournalTransactionHistory : BaseEntity2, IEntityUid
+    {
+        public Guid UID { get; set; }
+
+        public long RowVersion { get; set; }
+
+        public string DisplayID { get; set; }
+
+        public JournalType JournalType { get; set; }
+
+        public SourceTransaction SourceTransaction { get; set; }
+
+        public DateTime? DateOccurred { get; set; }
+
+        public DateTime? DatePosted { get; set; }
+
+        public string Description { get; set; }
+
+        public IList<JournalTransactionLine> Lines { get; set; }
+
+        public JournalTransactionOperationType OperationType { get; set; }
+
+        public Guid GroupUID { get; set; }
+    }
+}

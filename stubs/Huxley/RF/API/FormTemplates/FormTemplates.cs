@@ -1,0 +1,122 @@
+// Stand-in for Huxley's form template catalogue (VALNEVIK.Huxley.RF): the form categories and sub-categories, the base
+// (system) form templates, each a FormTemplateType member marked with its FormType, and form template definitions.
+// A custom form (a CustomForm row) names its base template by its FormSubCategory, which is the FormTemplateType's number.
+using System;
+using System.Linq;
+
+namespace VALNEVIK.Huxley.RF.API.FormTemplates
+{
+    public enum FormCategories
+    {
+        None = 0,
+        CustomerForm = 1,
+        SupplierForm = 2,
+        GeneralLedgerForm = 3
+    }
+
+    public enum FormSubCategories
+    {
+        None = 0,
+        CustomerInvoiceForm = 1,
+        CustomerStatementForm = 2,
+        SupplierRemittanceAdvice = 3,
+        SupplierMonthlyEbanking = 4,
+        SupplierMonthlyEbankingDetail = 5,
+        GeneralLedgerCustomReports = 6,
+        GeneralLedgerDrillDown = 7
+    }
+
+    /// <summary>Marks a FormTemplateType member as a base form template of the category and sub-category, with its name.</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class FormTypeAttribute : Attribute
+    {
+        public FormTypeAttribute(FormCategories category, FormSubCategories subCategory, string name)
+        {
+            Category = category;
+            SubCategory = subCategory;
+            Name = name;
+        }
+
+        public FormCategories Category { get; }
+
+        public FormSubCategories SubCategory { get; }
+
+        public string Name { get; }
+    }
+
+    /// <summary>The base form templates; a member's number is its sub-category's.</summary>
+    public enum FormTemplateType
+    {
+        None = 0,
+
+        [FormType(FormCategories.CustomerForm, FormSubCategories.CustomerInvoiceForm, "Invoice")]
+        CustomerInvoice = 1,
+
+        [FormType(FormCategories.CustomerForm, FormSubCategories.CustomerStatementForm, "Statement")]
+        CustomerStatement = 2,
+
+        [FormType(FormCategories.SupplierForm, FormSubCategories.SupplierRemittanceAdvice, "Remittance Advice")]
+        SupplierRemittanceAdvice = 3,
+
+        [FormType(FormCategories.SupplierForm, FormSubCategories.SupplierMonthlyEbanking, "Monthly e-Banking")]
+        SupplierMonthlyEbanking = 4,
+
+        [FormType(FormCategories.SupplierForm, FormSubCategories.SupplierMonthlyEbankingDetail, "Monthly e-Banking Detail")]
+        SupplierMonthlyEbankingDetail = 5,
+
+        [FormType(FormCategories.GeneralLedgerForm, FormSubCategories.GeneralLedgerCustomReports, "Custom Report")]
+        GeneralLedgerCustomReport = 6,
+
+        [FormType(FormCategories.GeneralLedgerForm, FormSubCategories.GeneralLedgerDrillDown, "Drill Down")]
+        GeneralLedgerDrillDown = 7
+    }
+
+    /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>
+    public class FormTemplateInfo
+    {
+        public FormTemplateInfo(FormTemplateType formType)
+        {
+            FormType = formType;
+            var attribute = typeof(FormTemplateType).GetField(formType.ToString())?
+                .GetCustomAttributes(typeof(FormTypeAttribute), false).Cast<FormTypeAttribute>().FirstOrDefault();
+            Category = attribute?.Category ?? FormCategories.None;
+            SubCategory = attribute?.SubCategory ?? (FormSubCategories)(int)formType;
+            Name = attribute?.Name;
+        }
+
+        public FormTemplateType FormType { get; }
+
+        public FormCategories Category { get; }
+
+        public FormSubCategories SubCategory { get; }
+
+        /// <summary>The base template's name; null for a type that is not a base template.</summary>
+        public string Name { get; }
+    }
+
+    /// <summary>A form template: a base template (from its type only) or a custom form based on one.</summary>
+    public class FormTemplateDefinition
+    {
+        public FormTemplateDefinition(FormTemplateType formType)
+        {
+            TemplateInfo = new FormTemplateInfo(formType);
+            FormTemplateName = TemplateInfo.Name ?? formType.ToString();
+            IsBaseTemplate = true;
+        }
+
+        public FormTemplateDefinition(FormTemplateType formType, string formTemplateName, string description)
+        {
+            TemplateInfo = new FormTemplateInfo(formType);
+            FormTemplateName = formTemplateName;
+            Description = description;
+        }
+
+        public FormTemplateInfo TemplateInfo { get; }
+
+        public string FormTemplateName { get; }
+
+        public string Description { get; }
+
+        public bool IsBaseTemplate { get; }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for Huxley's rounding utility: amounts are rounded half away from zero, as money is.
+using System;
+
+namespace VALNEVIK.Huxley.Utilities
+{
+    public static class RoundingUtility
+    {
+        public static decimal Round(decimal value, int decimals) => Math.Round(value, decimals, MidpointRounding.AwayFromZero);
+    }
+}
