@@ -1,0 +1,39 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+using Xunit;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
+{
+    public class RegisterRepositoryTests
+    {
+        [Fact]
+        public void ReadsAccountRegistersAndAccountingProperties()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var register = file.Readable<AccountRegister>().GetRange(file.CompanyFile).Single(r => r.Account.DisplayID == "4-4100");
+                Assert.Equal(-1200, register.Activity);
+                Assert.Equal(2027, register.Year);
+                Assert.Equal(2027, file.Readable<AccountingProperties>().GetRange(file.CompanyFile).Single().CurrentFinancialYear);
+            }
+        }
+
+        [Fact]
+        public void ReadsJournalTransactionsWithTheirSourceAndAccounts()
+        {
+            using (var file = new CompanyFileFixture(data =>
+            {
+                data["BusinessEvent"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000001', Type: 2, Description: 'GJ000001', DateOccurred: '2026-08-03'}]");
+                data["JournalTransaction"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000002', JournalType: 1, DateOccurred: '2026-08-03', DatePosted: '2026-08-03', Description: 'Stationery', BusinessEventId: 1}]");
+                data["JournalLine"] = JArray.Parse("[{RecordId: 1, JournalTransactionRecordId: 1, AccountRecordId: 10, Amount: 100, IsCredit: false}, {RecordId: 2, JournalTransactionRecordId: 1, AccountRecordId: 2, Amount: 100, IsCredit: true}]");
+            }, version: 2))
+            {
+                var transaction = file.Readable<JournalTransaction>().Get(file.CompanyFile, "0a1b2c3d-0000-4000-8000-000000000002");
+                Assert.Equal("0a1b2c3d-0000-4000-8000-000000000001", transaction.SourceTransaction.UID.ToString());
+                Assert.Equal(new[] { "6-6100", "1-1100" }, transaction.Lines.Select(l => l.Account.DisplayID).ToArray());
+                Assert.Null(file.Readable<JournalTransaction>().Get(file.CompanyFile, "0a1b2c3d-0000-4000-8000-000000000009"));
+            }
+        }
+    }
+}
