@@ -17,7 +17,6 @@ using VALNEVIK.Huxley.API.Enums.Employment;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
-using VALNEVIK.Huxley.Domain.LLBLGen.SqlSelects;
 using VALNEVIK.Huxley.Services.API.Entities;
 using System;
 using SD.LLBLGen.Pro.ORMSupportClasses;

@@ -3,7 +3,6 @@ using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Systems;
-using VALNEVIK.Huxley.Domain.LLBLGen.DatabaseSpecific;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
