@@ -19,15 +19,40 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             }
         }
 
+        /// <summary>A posted general journal of the Administration category: 100 to Office Supplies from the Cheque Account.</summary>
+        private static void AddJournal(JObject data)
+        {
+            data["BusinessEvent"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000001', Type: 2, Description: 'GJ000001', DateOccurred: '2026-08-03', CategoryId: 2}]");
+            data["JournalTransaction"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000002', JournalType: 1, DateOccurred: '2026-08-03', DatePosted: '2026-08-03', Description: 'Stationery', BusinessEventId: 1}]");
+            data["JournalLine"] = JArray.Parse("[{RecordId: 1, JournalTransactionRecordId: 1, AccountRecordId: 10, Amount: 100, IsCredit: false}, {RecordId: 2, JournalTransactionRecordId: 1, AccountRecordId: 2, Amount: 100, IsCredit: true}]");
+        }
+
+        [Fact]
+        public void ReadsCategoryRegistersFromTheJournalsOfACategory()
+        {
+            using (var file = new CompanyFileFixture(AddJournal, version: 2))
+            {
+                var register = file.Readable<CategoryRegister>().GetRange(file.CompanyFile).Single(r => r.Account.DisplayID == "6-6100");
+                Assert.Equal("ADMIN", register.Category.DisplayID);
+                Assert.Equal(100, register.Activity);
+                Assert.Equal(8, register.Month);
+            }
+        }
+
+        [Fact]
+        public void ReadsPriceLevelsByTheirIndex()
+        {
+            using (var file = new CompanyFileFixture(data => data["PriceLevel"] = JArray.Parse("[{RecordId: 1, LevelIndex: 1, Name: 'Base'}, {RecordId: 2, LevelIndex: 2, Name: 'Trade'}]"), version: 2))
+            {
+                var levels = file.Readable<PriceLevelDetail>().GetRange(file.CompanyFile).ToList();
+                Assert.Equal(new[] { "PriceLevelA:Base", "PriceLevelB:Trade" }, levels.Select(l => l.Name + ":" + l.Value).ToArray());
+            }
+        }
+
         [Fact]
         public void ReadsJournalTransactionsWithTheirSourceAndAccounts()
         {
-            using (var file = new CompanyFileFixture(data =>
-            {
-                data["BusinessEvent"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000001', Type: 2, Description: 'GJ000001', DateOccurred: '2026-08-03'}]");
-                data["JournalTransaction"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000002', JournalType: 1, DateOccurred: '2026-08-03', DatePosted: '2026-08-03', Description: 'Stationery', BusinessEventId: 1}]");
-                data["JournalLine"] = JArray.Parse("[{RecordId: 1, JournalTransactionRecordId: 1, AccountRecordId: 10, Amount: 100, IsCredit: false}, {RecordId: 2, JournalTransactionRecordId: 1, AccountRecordId: 2, Amount: 100, IsCredit: true}]");
-            }, version: 2))
+            using (var file = new CompanyFileFixture(AddJournal, version: 2))
             {
                 var transaction = file.Readable<JournalTransaction>().Get(file.CompanyFile, "0a1b2c3d-0000-4000-8000-000000000002");
                 Assert.Equal("0a1b2c3d-0000-4000-8000-000000000001", transaction.SourceTransaction.UID.ToString());

@@ -1,7 +1,5 @@
 using System;
 using VALNEVIK.AccountRight.API.Core.Domain;
-using VALNEVIK.AccountRight.API.Core.Domain.DocumentModels;
-using VALNEVIK.AccountRight.API.Core.Domain.Entities;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Enums;

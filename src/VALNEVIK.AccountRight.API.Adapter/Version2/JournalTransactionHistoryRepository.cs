@@ -1,8 +1,5 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Core.Domain.DocumentModels;
-using VALNEVIK.AccountRight.API.Core.Interfaces.Services.AccountRight;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
-using VALNEVIK.AccountRight.API.Core.Utilities.Security;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Enums;

@@ -2,10 +2,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
     using Common;
     using Core;
-    using Core.Converters;
     using Core.Interfaces;
-    using Core.Interfaces.Services;
-    using Core.Utilities.Exceptions;
     using VALNEVIK.AccountRight.API.Version2.Contracts;
     using Huxley.API.Entities;
     using Huxley.API.Services.Entities;

@@ -7,10 +7,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using Common;
     using Core;
     using Core.Base;
-    using Core.Converters;
     using Core.Interfaces;
-    using Core.Interfaces.Services;
-    using Core.Utilities.Exceptions;
     using Core.Utilities.Extensions;
     using Huxley.API.Entities;
     using Huxley.API.Services.Entities;
