@@ -40,6 +40,30 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         }
 
         [Fact]
+        public void ReadsJobRegistersWithTheirJobAndAccount()
+        {
+            using (var file = new CompanyFileFixture(data => data["JobRegister"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000011', JobId: 1, AccountId: 8, Year: 2027, Month: 8, Income: 500, Cost: 0, Expense: 120}]"), version: 2))
+            {
+                var register = file.Readable<JobRegister>().GetRange(file.CompanyFile).Single();
+                Assert.Equal("J100", register.Job.Number);
+                Assert.Equal("4-4100", register.Account.DisplayID);
+                Assert.Equal(620, register.Activity);
+            }
+        }
+
+        [Fact]
+        public void ReadsBankAccountsWithoutShowingTheirNumbers()
+        {
+            using (var file = new CompanyFileFixture(data => data["BankFeedAccount"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000021', AccountId: 2, BankAccountName: 'Cheque', BankAccountNumber: '12345678', BankNumber: '062-000', BankAccountType: 1, FinancialInstitutionName: 'Commonwealth Bank', RegistrationStatus: 1}]"), version: 2))
+            {
+                var account = file.Readable<BankingAccount>().GetRange(file.CompanyFile).Single();
+                Assert.Equal("1-1100", account.Account.DisplayID);
+                Assert.Equal("Commonwealth Bank", account.FinancialInstitution);
+                Assert.DoesNotContain("12345678", account.BankAccountNumber);
+            }
+        }
+
+        [Fact]
         public void ReadsPriceLevelsByTheirIndex()
         {
             using (var file = new CompanyFileFixture(data => data["PriceLevel"] = JArray.Parse("[{RecordId: 1, LevelIndex: 1, Name: 'Base'}, {RecordId: 2, LevelIndex: 2, Name: 'Trade'}]"), version: 2))

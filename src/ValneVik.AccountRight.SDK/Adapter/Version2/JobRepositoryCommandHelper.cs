@@ -12,6 +12,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using Huxley.API.Entities;
     using Huxley.API.Services.Entities;
     using Validation;
+    using JSonPath = VALNEVIK.AccountRight.API.Core.Domain.Validation.JSonPath;
 
     public class JobRepositoryCommandHelper : CommandHelperBase4<IJob, Job, IJobService, ICommandContext>
     {

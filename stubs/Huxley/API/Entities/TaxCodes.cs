@@ -25,6 +25,9 @@ namespace VALNEVIK.Huxley.API.Entities
 
         public static readonly TaxCodeType PaygTax = new TaxCodeType(7);
 
+        /// <summary>A combined sales tax code (GST, HST, QST or PST).</summary>
+        public static readonly TaxCodeType GST_HST_QST_PST = new TaxCodeType(5);
+
         public TaxCodeType(int value)
         {
             Value = value;
