@@ -5,6 +5,8 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
     /// </summary>
     public enum Classification
     {
-
+        Asset = 1,
+        Liability = 2,
+        Equity = 3
     }
 }

@@ -43,6 +43,40 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         }
 
         [Fact]
+        public void CreatesReadsUpdatesAndDeletesAJob()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var repository = file.Repository4<Job>();
+                var created = repository.SaveByUid(file.CompanyFile, new Job { Number = "J200", Name = "Refit", IsHeader = false, IsActive = true }, true);
+                Assert.Equal("Refit", repository.Get(file.CompanyFile, created.UID.ToString()).Name);
+
+                created.Name = "Shop refit";
+                repository.SaveByUid(file.CompanyFile, created, true);
+                Assert.Equal("Shop refit", repository.Get(file.CompanyFile, created.UID.ToString()).Name);
+
+                repository.Delete(file.CompanyFile, new OperationContext(), created.UID.ToString());
+                Assert.Equal(new[] { "J100" }, repository.GetRange(file.CompanyFile).Select(j => j.Number).ToArray());
+            }
+        }
+
+        [Fact]
+        public void UpdatesATaxCodesRateAndKeepsItsAccounts()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var repository = file.Repository4<TaxCode>();
+                var gst = repository.GetRange(file.CompanyFile).Single(t => t.Code == "GST");
+                gst.Rate = 12.5m;
+                repository.SaveByUid(file.CompanyFile, gst, true);
+
+                var read = repository.Get(file.CompanyFile, gst.UID.ToString());
+                Assert.Equal(12.5m, read.Rate);
+                Assert.Equal("2-2310", read.TaxCollectedAccount.DisplayID);
+            }
+        }
+
+        [Fact]
         public void ReadsCurrenciesAndTheSingleLocalCurrency()
         {
             using (var file = new CompanyFileFixture(version: 2))

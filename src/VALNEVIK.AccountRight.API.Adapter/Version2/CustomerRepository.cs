@@ -1,14 +1,8 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
 using VALNEVIK.AccountRight.API.Core;
-using VALNEVIK.AccountRight.API.Core.Domain.ApplicationSettings;
-using VALNEVIK.AccountRight.API.Core.Domain.Common.Exceptions;
-using VALNEVIK.AccountRight.API.Core.Domain.Common.Trace;
-using VALNEVIK.AccountRight.API.Core.Interfaces.ApplicationSettings;
-using VALNEVIK.AccountRight.API.Core.Interfaces.Common.Trace;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
-using VALNEVIK.AccountRight.API.Version2.Contracts.Common;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using System;
 using VALNEVIK.Huxley.API.ValueObjects;

@@ -15,7 +15,6 @@ using SD.LLBLGen.Pro.ORMSupportClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using AccountEntity = VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses.AccountEntity;
-using CardLinkVO = VALNEVIK.Huxley.BusinessLayer.ValueObjects.CardLinkVO;
 using CommentEntity = VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses.CommentEntity;
 using AddressDto = VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses.AddressEntity;
 using TaxCodeEntity = VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses.TaxCodeEntity;

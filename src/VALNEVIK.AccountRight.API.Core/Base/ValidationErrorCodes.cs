@@ -127,6 +127,9 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         SurchargeAmountExceedsAM = 4396,
         TaxCode_is_not_acceptable = 4397,
         TransactionDateConflictWithBankLockDate = 4398,
-        TransactionNotEditable = 4399
+        TransactionNotEditable = 4399,
+        XBRLValueNotFoundInSourceSystem = 4420,
+        HeaderAccountsAreNotAllowed = 4421,
+        BalanceSheetAccountsAreNotAllowed = 4422
     }
 }

@@ -1,6 +1,5 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Core.Domain;
-using VALNEVIK.AccountRight.API.Core.Exceptions;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.API.Entities;

@@ -1,7 +1,7 @@
 using System;
 using VALNEVIK.Huxley.API;
 
-namespace VALNEVIK.AccountRight.API.Adapter.Version1.Extensions
+namespace VALNEVIK.AccountRight.API.Adapter.Common
 {
     public static class JournalTypeExtensions
     {

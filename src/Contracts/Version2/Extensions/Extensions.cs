@@ -19,6 +19,7 @@ using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Utilities;
 using AllocationType = VALNEVIK.AccountRight.API.Version2.Contracts.AllocationType;
 using ContactType = VALNEVIK.AccountRight.API.Version2.Contracts.ContactType;
+using InvoiceLayoutType = VALNEVIK.AccountRight.API.Version2.Contracts.InvoiceLayoutType;
 using DocumentAction = VALNEVIK.AccountRight.API.Version2.Contracts.DocumentAction;
 using PurchaseOrderStatus = VALNEVIK.AccountRight.API.Version2.Contracts.PurchaseOrderStatus;
 

@@ -64,13 +64,13 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<ItemPhotoRepository>().As<IRepository4<IApiCompanyFile, ItemPhoto, string>>();
             // not built yet builder.RegisterType<ItemRepository>().As<IRepository4<IApiCompanyFile, Item, string>>();
             builder.RegisterType<JobRegisterRepository>().As<IReadableRepository<IApiCompanyFile, JobRegister, string>>();
-            // not built yet builder.RegisterType<JobRepository>().As<IRepository4<IApiCompanyFile, Job, string>>();
+            builder.RegisterType<JobRepository>().As<IRepository4<IApiCompanyFile, Job, string>>();
             builder.RegisterType<JournalTransactionRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransaction, string>>();
             // not built yet builder.RegisterType<LinkedAccountsRepository>().As<IRepository4<IApiCompanyFile, LinkedAccount, string>>();
             // not built yet builder.RegisterType<PersonalCardRepository>().As<IRepository4<IApiCompanyFile, PersonalCard, string>>();
             // not built yet builder.RegisterType<SupplierPaymentRepository>().As<IRepository4<IApiCompanyFile, SupplierPayment, string>>();
             // not built yet builder.RegisterType<SupplierRepository>().As<IRepository4<IApiCompanyFile, Supplier, string>>();
-            // not built yet builder.RegisterType<TaxCodeRepository>().As<IRepository4<IApiCompanyFile, TaxCode, string>>();
+            builder.RegisterType<TaxCodeRepository>().As<IRepository4<IApiCompanyFile, TaxCode, string>>();
             builder.RegisterType<LocationRepository>().As<IReadableRepository<IApiCompanyFile, Location, string>>();
             builder.RegisterType<CustomListRepository>().As<IReadableRepository<IApiCompanyFile, CustomList, string>>();
 

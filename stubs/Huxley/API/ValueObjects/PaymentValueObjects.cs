@@ -48,10 +48,10 @@ namespace VALNEVIK.Huxley.API.ValueObjects
         int NumberOfDaysForDiscount { get; set; }
 
         /// <summary>Percent discount for early payment.</summary>
-        decimal DiscountForEarlyPayment { get; set; }
+        double DiscountForEarlyPayment { get; set; }
 
         /// <summary>Percent monthly charge for late payment.</summary>
-        decimal ChargeForLatePayment { get; set; }
+        double ChargeForLatePayment { get; set; }
     }
 
     /// <summary>How a card pays or is paid (a PaymentDetail row).</summary>

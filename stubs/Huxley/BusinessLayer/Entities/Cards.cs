@@ -198,9 +198,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
 
         public int NumberOfDaysForDiscount { get; set; }
 
-        public decimal DiscountForEarlyPayment { get; set; }
+        public double DiscountForEarlyPayment { get; set; }
 
-        public decimal ChargeForLatePayment { get; set; }
+        public double ChargeForLatePayment { get; set; }
     }
 
     /// <summary>Payment details of a card: its payment method, credit card and bank account.</summary>

@@ -345,8 +345,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             terms.PaymentType = row.GetInt("PaymentType") ?? 0;
             terms.NumberOfDaysForBalanceDue = row.GetInt("NumberOfDaysForBalanceDue") ?? 0;
             terms.NumberOfDaysForDiscount = row.GetInt("NumberOfDaysForDiscount") ?? 0;
-            terms.DiscountForEarlyPayment = row.GetDecimal("DiscountForEarlyPayment");
-            terms.ChargeForLatePayment = row.GetDecimal("ChargeForLatePayment");
+            terms.DiscountForEarlyPayment = (double)row.GetDecimal("DiscountForEarlyPayment");
+            terms.ChargeForLatePayment = (double)row.GetDecimal("ChargeForLatePayment");
         }
 
         /// <summary>Writes the terms onto the Term row of the detail row (TermsId), made when there is none.</summary>

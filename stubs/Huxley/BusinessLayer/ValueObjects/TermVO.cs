@@ -30,6 +30,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.ValueObjects
             }
         }
 
+        /// <summary>As GetTermsDate for a payment type given as the terms' value.</summary>
+        public static DateTime GetTermsDate(VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType paymentType, int days, DateTime date)
+            => GetTermsDate(paymentType.Value, days, date);
+
         /// <summary>As GetTermsDate for a payment type given as any enumeration of the company file's codes.</summary>
         public static DateTime GetTermsDate(Enum paymentType, int days, DateTime date)
             => GetTermsDate(paymentType == null ? 0 : Convert.ToInt32(paymentType), days, date);

@@ -173,7 +173,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 				customer.SellingDetails.CreditTerms.DiscountForEarlyPayment = apiEntity.SellingDetails.Terms.DiscountForEarlyPayment;
 				customer.SellingDetails.CreditTerms.NumberOfDaysForBalanceDue = apiEntity.SellingDetails.Terms.BalanceDueDate;
 				customer.SellingDetails.CreditTerms.NumberOfDaysForDiscount = apiEntity.SellingDetails.Terms.DiscountDate;
-				customer.SellingDetails.VolumeDiscountRate = apiEntity.SellingDetails.Terms.VolumeDiscount;
+				customer.SellingDetails.VolumeDiscountRate = (decimal)apiEntity.SellingDetails.Terms.VolumeDiscount;
 			}
 
 			if (apiEntity.PaymentDetails != null)

@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.Huxley.API.Entities;
-using VALNEVIK.Huxley.API.Systems;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 

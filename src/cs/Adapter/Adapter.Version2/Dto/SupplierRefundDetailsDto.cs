@@ -2,7 +2,6 @@ using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
-using VALNEVIK.Huxley.API.Systems;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

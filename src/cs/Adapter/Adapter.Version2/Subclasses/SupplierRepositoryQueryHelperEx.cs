@@ -10,15 +10,12 @@ using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
-using VALNEVIK.Huxley.API.Systems;
-using VALNEVIK.Huxley.API.Services.Security;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.BusinessLayer.ValueObjects;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.API.Entities;
-using VALNEVIK.Huxley.API.Services.Queries;
 using ComplianceRegion = VALNEVIK.Huxley.API.Configuration.ComplianceRegion;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2

@@ -169,7 +169,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             if (apiBuyingDetails.Terms != null)
             {
-                huxleyBuyingDetails.VolumeDiscountRate = apiBuyingDetails.Terms.VolumeDiscount;
+                huxleyBuyingDetails.VolumeDiscountRate = (decimal)apiBuyingDetails.Terms.VolumeDiscount;
                 huxleyBuyingDetails.CreditTerms.PaymentType = apiBuyingDetails.Terms.PaymentIsDue;
                 huxleyBuyingDetails.CreditTerms.NumberOfDaysForDiscount = apiBuyingDetails.Terms.DiscountDate;
                 huxleyBuyingDetails.CreditTerms.NumberOfDaysForBalanceDue = apiBuyingDetails.Terms.BalanceDueDate;
