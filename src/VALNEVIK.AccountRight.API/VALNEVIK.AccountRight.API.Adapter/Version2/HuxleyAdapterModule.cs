@@ -52,7 +52,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<CustomerPaymentRepository>().As<IRepository4<IApiCompanyFile, CustomerPayment, string>>();
             // not built yet builder.RegisterType<CustomerRepository>().As<IRepository4<IApiCompanyFile, Customer, string>>();
             // not built yet builder.RegisterType<DebitSettlementRepository>().As<IRepository4<IApiCompanyFile, DebitSettlement, string>>();
-            // not built yet builder.RegisterType<EmployeeRepository>().As<IRepository4<IApiCompanyFile, Employee, string>>();
+            builder.RegisterType<EmployeeRepository>().As<IRepository4<IApiCompanyFile, Employee, string>>();
             // not built yet builder.RegisterType<GeneralJournalRepository>().As<IRepository4<IApiCompanyFile, GeneralJournal, string>>();
             // not built yet builder.RegisterType<InvoiceItemRepository>().As<IRepository4<IApiCompanyFile, InvoiceItem, string>>();
             // not built yet builder.RegisterType<InvoiceMetaRepository>().As<IReadableRepository<IApiCompanyFile, InvoiceWithGenericLines<InvoiceLineGeneric>, string>>();
@@ -67,7 +67,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<JobRepository>().As<IRepository4<IApiCompanyFile, Job, string>>();
             builder.RegisterType<JournalTransactionRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransaction, string>>();
             // not built yet builder.RegisterType<LinkedAccountsRepository>().As<IRepository4<IApiCompanyFile, LinkedAccount, string>>();
-            // not built yet builder.RegisterType<PersonalCardRepository>().As<IRepository4<IApiCompanyFile, PersonalCard, string>>();
+            builder.RegisterType<PersonalCardRepository>().As<IRepository4<IApiCompanyFile, PersonalCard, string>>();
             // not built yet builder.RegisterType<SupplierPaymentRepository>().As<IRepository4<IApiCompanyFile, SupplierPayment, string>>();
             // not built yet builder.RegisterType<SupplierRepository>().As<IRepository4<IApiCompanyFile, Supplier, string>>();
             builder.RegisterType<TaxCodeRepository>().As<IRepository4<IApiCompanyFile, TaxCode, string>>();
