@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
@@ -34,6 +35,23 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 var created = repository.SaveByUid(file.CompanyFile, new Employee { DisplayID = "EMP002", IsIndividual = true, LastName = "Lee", FirstName = "Sam", IsActive = true }, true);
                 Assert.Equal("Sam", repository.Get(file.CompanyFile, created.UID.ToString()).FirstName);
                 Assert.Equal(2, repository.GetRange(file.CompanyFile).Count());
+            }
+        }
+
+        [Fact]
+        public void SetsReadsAndRemovesAContactPhoto()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var customer = file.Readable<Contact>().GetRange(file.CompanyFile).Single(c => c.DisplayID == "CUS001");
+                var photos = file.Repository4<ContactPhoto>();
+                // A one-pixel PNG image.
+                var image = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC");
+                photos.SaveByUid(file.CompanyFile, new ContactPhoto { UID = customer.UID, Data = image }, false);
+                Assert.NotEmpty(photos.Get(file.CompanyFile, customer.UID.ToString()).Data);
+
+                photos.Delete(file.CompanyFile, new OperationContext(), customer.UID.ToString());
+                Assert.Null(photos.Get(file.CompanyFile, customer.UID.ToString()));
             }
         }
     }

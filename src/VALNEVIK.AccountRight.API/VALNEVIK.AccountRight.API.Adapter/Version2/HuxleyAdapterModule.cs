@@ -44,7 +44,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<CompanyFileLicenceRepository>().As<ICompanyFileLicenceRepository<IApiCompanyFile>>();
             builder.RegisterType<CompanyPreferencesRepository>().As<IReadableRepository<IApiCompanyFile, CompanyPreferences, string>>();
             builder.RegisterType<CompanyRepository>().As<IReadableRepository<IApiCompanyFile, Company, string>>();
-            // not built yet builder.RegisterType<ContactPhotoRepository>().As<IRepository4<IApiCompanyFile, ContactPhoto, string>>();
+            builder.RegisterType<ContactPhotoRepository>().As<IRepository4<IApiCompanyFile, ContactPhoto, string>>();
             builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
             builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
             // not built yet builder.RegisterType<CreditSettlementRepository>().As<IRepository4<IApiCompanyFile, CreditSettlement, string>>();
@@ -171,7 +171,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<OrderTimeBillingRepository>().As<IRepository4<IApiCompanyFile, OrderTimeBilling, string>>();
 
 
-            // not built yet builder.RegisterType<FormTemplateRepository>().As<IReadableRepository<IApiCompanyFile, FormTemplate, string>>();
+            builder.RegisterType<FormTemplateRepository>().As<IReadableRepository<IApiCompanyFile, FormTemplate, string>>();
             
             // not built yet builder.RegisterType<PurchaseOrderRepository>().As<IReadableRepository<IApiCompanyFile, PurchaseOrder, string>>();
             // not built yet builder.RegisterType<PurchaseOrderServiceRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderService, string>>();
