@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using VALNEVIK.AccountRight.API.Core.Domain;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using Xunit;
@@ -23,7 +25,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         private static void AddJournal(JObject data)
         {
             data["BusinessEvent"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000001', Type: 2, Description: 'GJ000001', DateOccurred: '2026-08-03', CategoryId: 2}]");
-            data["JournalTransaction"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000002', JournalType: 1, DateOccurred: '2026-08-03', DatePosted: '2026-08-03', Description: 'Stationery', BusinessEventId: 1}]");
+            data["JournalTransaction"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000002', JournalType: 1, DateOccurred: '2026-08-03', DatePosted: '2026-08-03', Description: 'Stationery', BusinessEventId: 1, AuditOperationType: 1}]");
             data["JournalLine"] = JArray.Parse("[{RecordId: 1, JournalTransactionRecordId: 1, AccountRecordId: 10, Amount: 100, IsCredit: false}, {RecordId: 2, JournalTransactionRecordId: 1, AccountRecordId: 2, Amount: 100, IsCredit: true}]");
         }
 
@@ -70,6 +72,19 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             {
                 var levels = file.Readable<PriceLevelDetail>().GetRange(file.CompanyFile).ToList();
                 Assert.Equal(new[] { "PriceLevelA:Base", "PriceLevelB:Trade" }, levels.Select(l => l.Name + ":" + l.Value).ToArray());
+            }
+        }
+
+        [Fact]
+        public void ReadsJournalTransactionHistoryOnlyAPageAtATime()
+        {
+            using (var file = new CompanyFileFixture(AddJournal, version: 2))
+            {
+                var repository = file.Readable<JournalTransactionHistory>();
+                var options = new ApiODataQueryOptions<JournalTransactionHistory>("$top=5");
+                var history = options.ApplyTo(repository.GetRange(file.CompanyFile, options)).Cast<JournalTransactionHistory>().Single();
+                Assert.Equal(200, history.Lines.Sum(l => l.Amount));
+                Assert.Throws<Microsoft.Data.OData.ODataException>(() => repository.GetRange(file.CompanyFile).ToList());
             }
         }
 

@@ -29,11 +29,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             EntityField2 datePostedExpression = GetDatePostedEntityField();
 
             PropertyMapCache[GetFullODataPropertyPathName((JournalTransactionHistory i) => i.UID)] = new PropertyMapEntry(JournalTransactionFields.Uid);
-            PropertyMapCache[GetFullODataPropertyPathName((JournalTransactionHistory i) => i.DateOccurred)] = new PropertyMapEntry(JournalTransactionFields.DateOccurred, filterOnly: true);
-            PropertyMapCache[GetFullODataPropertyPathName((JournalTransactionHistory i) => i.DatePosted)] = new PropertyMapEntry(datePostedExpression, filterOnly: true);
+            PropertyMapCache[GetFullODataPropertyPathName((JournalTransactionHistory i) => i.DateOccurred)] = new PropertyMapEntry(JournalTransactionFields.DateOccurred, allowSorting: false);
+            PropertyMapCache[GetFullODataPropertyPathName((JournalTransactionHistory i) => i.DatePosted)] = new PropertyMapEntry(datePostedExpression, allowSorting: false);
             PropertyMapCache[GetFullODataPropertyPathName((JournalTransactionHistory i) => i.JournalType)] = new PropertyMapEntry(JournalTransactionFields.JournalType, o => ((JournalType)Converters.StringToEnum<JournalType>().Invoke(o)).MapToHuxley());
             PropertyMapCache[GetFullODataPropertyPathName((JournalTransactionHistory i) => i.GroupUID)] = new PropertyMapEntry(JournalTransactionFields.Uid.SetObjectAlias(SelfJoinTableAlias));
-            PropertyMapCache[GetFullODataPropertyPathName((JournalTransactionHistory i) => i.SourceTransaction.UID)] = new PropertyMapEntry(BusinessEventFields.Uid.SetFieldAlias(SourceTransactionUidColumnAlias), customSortExpression: true);
+            PropertyMapCache[GetFullODataPropertyPathName((JournalTransactionHistory i) => i.SourceTransaction.UID)] = new PropertyMapEntry(BusinessEventFields.Uid.SetFieldAlias(SourceTransactionUidColumnAlias), allowSorting: true);
             PropertyMapCache[GetFullODataPropertyPathName((JournalTransactionHistory i) => i.OperationType)] = new PropertyMapEntry(operationTypeExpression, o => ((JournalTransactionOperationType)Converters.StringToEnum<JournalTransactionOperationType>().Invoke(o)).MapToHuxley());
         }
 

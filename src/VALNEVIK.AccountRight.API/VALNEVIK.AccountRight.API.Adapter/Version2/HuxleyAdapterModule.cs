@@ -140,7 +140,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             
             // not built yet builder.RegisterType<BalanceSheetSummaryRepository>().As<IReadableRepository<IApiCompanyFile, BalanceSheetSummary, string>>();
             // not built yet builder.RegisterType<ProfitAndLossSummaryRepository>().As<IReadableRepository<IApiCompanyFile, ProfitAndLossSummary, string>>();
-            // not built yet builder.RegisterType<JournalTransactionHistoryRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransactionHistory, string>>();
+            builder.RegisterType<JournalTransactionHistoryRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransactionHistory, string>>();
             // not built yet builder.RegisterType<ActivityRepository>().As<IRepository3<IApiCompanyFile, Activity, string>>();
             // not built yet builder.RegisterType<ActivitySlipRepository>().As<IRepository4<IApiCompanyFile, ActivitySlip, string>>();
             // not built yet builder.RegisterType<PayrollSuperannuationFundRepository>().As<IRepository4<IApiCompanyFile, PayrollSuperannuationFund, string>>();
