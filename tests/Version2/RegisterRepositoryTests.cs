@@ -42,6 +42,26 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         }
 
         [Fact]
+        public void ReadsTheProfitAndLossDistributionWithItsEquityAccounts()
+        {
+            using (var file = new CompanyFileFixture(data =>
+            {
+                var accounts = (JArray)data["Account"];
+                accounts.Add(JObject.Parse("{RecordId: 11, Uid: '0a1b2c3d-0000-4000-8000-0000000000e1', AcctType: 3, AccountNumber: 3000, AccountName: 'Equity', IsHeader: true, Identifier: '3-3000'}"));
+                accounts.Add(JObject.Parse("{RecordId: 12, Uid: '0a1b2c3d-0000-4000-8000-0000000000e2', AcctType: 3, AccountNumber: 3800, AccountName: 'Current Year Earnings', ParentPtr: 11, Identifier: '3-3800'}"));
+                accounts.Add(JObject.Parse("{RecordId: 13, Uid: '0a1b2c3d-0000-4000-8000-0000000000e3', AcctType: 3, AccountNumber: 3900, AccountName: 'Retained Earnings', ParentPtr: 11, Identifier: '3-3900'}"));
+                data["ProfitSplit"] = JArray.Parse("[{RecordId: 1, CompanyType: 1, FiscalYear: 2027}]");
+                data["ProfitSplitAllocation"] = JArray.Parse("[{RecordId: 1, ProfitSplitId: 1, PartnerAccountId: 11, CurrentEarningsAccountId: 12, RetainedEarningsAccountId: 13, AllocationType: 1, AllocationValue: 100, LineNumber: 1}]");
+            }, version: 2))
+            {
+                var allocation = file.Readable<ProfitLossDistribution>().GetRange(file.CompanyFile).Single().ProfitLossDistributionAccounts.Single();
+                Assert.Equal("3-3800", allocation.CurrentEarningsAccount.DisplayID);
+                Assert.Equal("3-3900", allocation.RetainedEarningsAccount.DisplayID);
+                Assert.Equal(100, allocation.Value);
+            }
+        }
+
+        [Fact]
         public void ReadsJobRegistersWithTheirJobAndAccount()
         {
             using (var file = new CompanyFileFixture(data => data["JobRegister"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000011', JobId: 1, AccountId: 8, Year: 2027, Month: 8, Income: 500, Cost: 0, Expense: 120}]"), version: 2))

@@ -1,5 +1,4 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Core.Exceptions;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;

@@ -4,13 +4,11 @@ using System.Linq;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.AccountRegister;
 using VALNEVIK.AccountRight.API.Core.Domain;
-using VALNEVIK.AccountRight.API.Core.Exceptions;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
-using VALNEVIK.Huxley.Report.API.Entities;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 

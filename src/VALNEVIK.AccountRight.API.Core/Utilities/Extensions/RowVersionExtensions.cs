@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace VALNEVIK.AccountRight.API.Core.Utilities.Extensions
 {
     /// <summary>
@@ -33,6 +36,14 @@ namespace VALNEVIK.AccountRight.API.Core.Utilities.Extensions
             }
 
             return bytes;
+        }
+
+        /// <summary>
+        /// One row version for a resource read from several rows: it changes whenever any of their row versions changes.
+        /// </summary>
+        public static long CreateAggregateRowVersion(this IEnumerable<byte[]> rowVersions)
+        {
+            return rowVersions.Aggregate(0L, (sum, rowVersion) => unchecked(sum + rowVersion.ToLong()));
         }
     }
 }

@@ -193,7 +193,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<AccountBudgetRepository>().As<IOperationRepository<IApiCompanyFile, AccountBudget, AccountBudget>>();
             // not built yet builder.RegisterType<JobBudgetRepository>().As<IRepository4<IApiCompanyFile, JobBudget, string>>();
             builder.RegisterType<BankAccountRepository>().As<IReadableRepository<IApiCompanyFile, BankingAccount, string>>();
-            // not built yet builder.RegisterType<ProfitLossDistributionRepository>().As<IReadableRepository<IApiCompanyFile, ProfitLossDistribution, string>>();
+            builder.RegisterType<ProfitLossDistributionRepository>().As<IReadableRepository<IApiCompanyFile, ProfitLossDistribution, string>>();
 
             // not built yet builder.RegisterType<QuoteRepository>().As<IReadableRepository<IApiCompanyFile, Quote, string>>();
             // not built yet builder.RegisterType<QuoteItemRepository>().As<IRepository4<IApiCompanyFile, QuoteItem, string>>();
