@@ -86,6 +86,22 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         }
 
         [Fact]
+        public void ReadsBankStatementLinesOfTheFeedAccounts()
+        {
+            using (var file = new CompanyFileFixture(data =>
+            {
+                data["BankFeedAccount"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000021', AccountId: 2, BankAccountType: 1, RegistrationStatus: 1}]");
+                data["BankFeedTransaction"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000031', BankFeedAccountId: 1, Amount: 45.5, IsCredit: false, Date: '2026-08-05', StatementDate: '2026-08-06', Description: 'Coffee beans', Reference: 'REF1', Status: 1}]");
+            }, version: 2))
+            {
+                var line = file.Readable<Statement>().GetRange(file.CompanyFile).Single();
+                Assert.Equal("1-1100", line.Account.DisplayID);
+                Assert.Equal(45.5m, line.Amount);
+                Assert.Equal("Coffee beans", line.Description);
+            }
+        }
+
+        [Fact]
         public void ReadsPriceLevelsByTheirIndex()
         {
             using (var file = new CompanyFileFixture(data => data["PriceLevel"] = JArray.Parse("[{RecordId: 1, LevelIndex: 1, Name: 'Base'}, {RecordId: 2, LevelIndex: 2, Name: 'Trade'}]"), version: 2))
