@@ -41,6 +41,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                     {
                         AccountIndex = CompanyDefaultAccountFields.AccountIndex.ToValue<int>(),
                         AccountRecordId = CompanyDefaultAccountFields.AccountRecordId.ToValue<int?>(),
+                        Uid = CompanyDefaultAccountFields.Uid.ToValue<Guid?>(),
                         ChangeCtr = CompanyDefaultAccountFields.ChangeCtr.ToValue<byte[]>()
                     });
                 query.AndWhere(filterPredicate);
@@ -50,6 +51,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             return rows.Select(r => new LinkedAccount
             {
+                UID = r.Uid.GetValueOrDefault(),
                 Description = Enum.IsDefined(typeof(DefaultAccountSettingType), r.AccountIndex)
                     ? ((DefaultAccountSettingType)r.AccountIndex).ToString()
                     : string.Empty,
@@ -60,17 +62,16 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             }).ToList();
         }
 
-        /// <summary>
-        /// Linked accounts have no UID of their own: they are named by their kind (see <see cref="GetByDescription"/>).
-        /// </summary>
         protected override IPredicate GetSingleEntityPredicate(Guid id)
         {
-            throw new NotSupportedException("Linked accounts have no UID; read them by their kind.");
+            return CompanyDefaultAccountFields.Uid == id;
         }
 
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            throw new NotSupportedException("Linked accounts have no UID; read them by their kind.");
+            return new QueryFactory().Create()
+                .Select(() => new QueryEntity { RecordId = CompanyDefaultAccountFields.RecordId.ToValue<int?>() })
+                .Where(CompanyDefaultAccountFields.Uid == Guid.Parse(surrogateKey));
         }
 
         private class LinkedAccountDto
@@ -78,6 +79,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             public int AccountIndex { get; set; }
 
             public int? AccountRecordId { get; set; }
+
+            public Guid? Uid { get; set; }
 
             public byte[] ChangeCtr { get; set; }
         }

@@ -364,6 +364,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int AccountIndex { get => GetValue<int>(); set => SetValue(value); }
         public bool IsNeeded { get => GetValue<bool>(); set => SetValue(value); }
         public int? AccountRecordId { get => GetValue<int?>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<CompanyDefaultAccountEntity>("Account");
     }

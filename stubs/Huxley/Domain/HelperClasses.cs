@@ -323,6 +323,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 AccountIndex => F();
         public static EntityField2 IsNeeded => F();
         public static EntityField2 AccountRecordId => F();
+        public static EntityField2 Uid => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CompanyDefaultAccountEntity));
     }
 

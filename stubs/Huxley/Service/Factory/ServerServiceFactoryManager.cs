@@ -25,6 +25,7 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(ICardService)] = cf => new CardService(cf),
             [typeof(IJobService)] = cf => new JobService(cf),
             [typeof(ICategoryService)] = cf => new CategoryService(cf),
+            [typeof(ILinkedAccountService)] = cf => new LinkedAccountService(cf),
             [typeof(ITaxCodeService)] = cf => new TaxCodeService(cf),
             [typeof(IAccountService)] = cf => new AccountService(cf),
             [typeof(IGeneralAccountingService)] = cf => new GeneralAccountingService(cf),
