@@ -360,15 +360,6 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         }
 
         private void AddJournalLine(int transactionId, int? accountId, int? jobId, decimal amount, bool isCredit, string description)
-        {
-            var journalLine = Rows.New(Store, "JournalLine");
-            journalLine.Set("JournalTransactionRecordId", transactionId);
-            journalLine.Set("AccountRecordId", accountId);
-            journalLine.Set("JobId", jobId);
-            journalLine.Set("Amount", amount);
-            journalLine.Set("IsCredit", isCredit);
-            journalLine.Set("Description", description);
-            journalLine.Set("Cleared", false);
-        }
+            => EventRows.AddJournalLine(Store, transactionId, accountId, jobId, amount, isCredit, description);
     }
 }
