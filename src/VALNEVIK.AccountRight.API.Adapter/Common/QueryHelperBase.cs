@@ -17,6 +17,15 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
     internal static class Extensions
     {
         /// <summary>
+        /// The query for the primary key of the entity that the predicate selects.
+        /// </summary>
+        public static DynamicQuery<QueryEntity> PrimaryKeyQuery<THuxleyLLBLEntity>(IPredicate selectedItem) where THuxleyLLBLEntity : EntityBase2
+        {
+            var primaryKey = Activator.CreateInstance<THuxleyLLBLEntity>().PrimaryKeyFields[0];
+            return new QueryFactory().Create().Select(() => new QueryEntity { RecordId = primaryKey.ToValue<int?>() }).Where(selectedItem);
+        }
+
+        /// <summary>
         /// Returns the single entity, raising a validation error naming the property if more than one is found.
         /// </summary>
         public static T GetSingleEntity<T>(this IEnumerable<T> result, string propertyName)
@@ -42,8 +51,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
     {
         public virtual DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            var primaryKey = Activator.CreateInstance<THuxleyLLBLEntity>().PrimaryKeyFields[0];
-            return new QueryFactory().Create().Select(() => new QueryEntity { RecordId = primaryKey.ToValue<int?>() }).Where(GetSelectedItemPredicate(surrogateKey));
+            return Extensions.PrimaryKeyQuery<THuxleyLLBLEntity>(GetSelectedItemPredicate(surrogateKey));
         }
         public abstract Func<THuxleyLLBLEntity, ApiCompanyFile, TApiEntity> MapHuxleyLLBLEntityToApiEntity { get; }
         public abstract EntityQuery<THuxleyLLBLEntity> GetApiEntityQuery();

@@ -7,7 +7,6 @@ using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Utilities.Diagnostics;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Utilities;
-using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Utilities.Reflection;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
@@ -20,8 +19,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
     {
         public virtual DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            var primaryKey = Activator.CreateInstance<THuxleyLLBLEntity>().PrimaryKeyFields[0];
-            return new QueryFactory().Create().Select(() => new QueryEntity { RecordId = primaryKey.ToValue<int?>() }).Where(GetSelectedItemPredicate(surrogateKey));
+            return Extensions.PrimaryKeyQuery<THuxleyLLBLEntity>(GetSelectedItemPredicate(surrogateKey));
         }
         protected abstract Guid GetEntityIdentifier(THuxleyLLBLEntity huxleyEntity);
         public abstract Func<THuxleyLLBLEntity, ApiCompanyFile, TApiEntity> MapHuxleyLLBLEntityToApiEntity { get; }
