@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
@@ -98,6 +99,35 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Equal(new[] { "CUS001", "SUP001" }, contacts.GetRange(file.CompanyFile).Select(c => c.DisplayID).ToArray());
                 file.WithRequestContext(contacts, "sme-contacts-customer");
                 Assert.Equal(new[] { "CUS001" }, contacts.GetRange(file.CompanyFile).Select(c => c.DisplayID).ToArray());
+            }
+        }
+
+        [Fact]
+        public void CreatesReadsUpdatesAndDeletesAGeneralJournalAndPostsItsTransaction()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var accounts = file.Repository4<Account>().GetRange(file.CompanyFile).ToDictionary(a => a.DisplayID, a => a.UID);
+                var taxCodes = file.Repository4<TaxCode>().GetRange(file.CompanyFile).ToDictionary(t => t.Code, t => t.UID);
+                var repository = file.Repository4<GeneralJournal>();
+                var created = repository.SaveByUid(file.CompanyFile, new GeneralJournal
+                {
+                    DisplayID = "GJ000001", DateOccurred = new DateTime(2026, 8, 3), Memo = "Stationery",
+                    Lines = new List<GeneralJournalLine>
+                    {
+                        new GeneralJournalLine { Account = new AccountLink { UID = accounts["6-6100"] }, Amount = 100, TaxCode = new TaxCodeLink { UID = taxCodes["GST"] } },
+                        new GeneralJournalLine { Account = new AccountLink { UID = accounts["1-1100"] }, Amount = 110, IsCredit = true, TaxCode = new TaxCodeLink { UID = taxCodes["N-T"] } }
+                    }
+                }, true);
+                Assert.Equal(10, created.Lines.Single(l => !l.IsCredit).TaxAmount);
+
+                created.Memo = "Stationery and ink";
+                repository.SaveByUid(file.CompanyFile, created, true);
+                Assert.Equal("Stationery and ink", repository.Get(file.CompanyFile, created.UID.ToString()).Memo);
+                Assert.Equal(220, file.Readable<JournalTransaction>().GetRange(file.CompanyFile).Single().Lines.Sum(l => l.Amount));
+
+                repository.Delete(file.CompanyFile, new OperationContext(), created.UID.ToString());
+                Assert.Empty(repository.GetRange(file.CompanyFile));
             }
         }
     }

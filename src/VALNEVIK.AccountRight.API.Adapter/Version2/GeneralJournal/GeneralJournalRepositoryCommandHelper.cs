@@ -195,8 +195,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             if (IsForeignTransaction(apiEntity.ForeignCurrency))
             {
                 results = results
-                    .Concat(GeneralJournalLineValidator.ValidateForeignLines(apiEntity.Lines))
-                    .Concat(apiEntity.Lines.SelectMany((line, index) => GeneralJournalLineValidator.ValidateForeignLine(line, index)));
+                    .Concat(GeneralJournalLineValidator.ValidateForeignLines(apiEntity.Lines));
             }
 
             return results.ToArray();

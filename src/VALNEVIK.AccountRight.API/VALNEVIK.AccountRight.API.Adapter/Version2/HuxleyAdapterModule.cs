@@ -53,7 +53,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<CustomerRepository>().As<IRepository4<IApiCompanyFile, Customer, string>>();
             // not built yet builder.RegisterType<DebitSettlementRepository>().As<IRepository4<IApiCompanyFile, DebitSettlement, string>>();
             builder.RegisterType<EmployeeRepository>().As<IRepository4<IApiCompanyFile, Employee, string>>();
-            // not built yet builder.RegisterType<GeneralJournalRepository>().As<IRepository4<IApiCompanyFile, GeneralJournal, string>>();
+            builder.RegisterType<GeneralJournalRepository>().As<IRepository4<IApiCompanyFile, GeneralJournal, string>>();
             // not built yet builder.RegisterType<InvoiceItemRepository>().As<IRepository4<IApiCompanyFile, InvoiceItem, string>>();
             // not built yet builder.RegisterType<InvoiceMetaRepository>().As<IReadableRepository<IApiCompanyFile, InvoiceWithGenericLines<InvoiceLineGeneric>, string>>();
             // not built yet builder.RegisterType<InvoiceMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, InvoiceMiscellaneous, string>>();
