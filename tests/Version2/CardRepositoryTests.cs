@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using Xunit;
@@ -52,6 +53,42 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
 
                 photos.Delete(file.CompanyFile, new OperationContext(), customer.UID.ToString());
                 Assert.Null(photos.Get(file.CompanyFile, customer.UID.ToString()));
+            }
+        }
+
+        [Fact]
+        public void ReadsPastDueAmountsFromTheOverdueUnpaidInvoicesAndBills()
+        {
+            using (var file = new CompanyFileFixture(data => data["BusinessEvent"] = JArray.Parse(
+                "[{RecordId: 1, Type: 6, CardId: 1, DateOccurred: '2026-01-05', TermsId: 1, CachedAmount: 1200, CachedTaxAmount: 120, AppliedAmount: 0, AllocatedAmount: 0}," +
+                $"{{RecordId: 2, Type: 6, CardId: 1, DateOccurred: '{DateTime.Today:yyyy-MM-dd}', TermsId: 1, CachedAmount: 500, CachedTaxAmount: 50, AppliedAmount: 0, AllocatedAmount: 0}}," +
+                " {RecordId: 3, Type: 6, CardId: 1, DateOccurred: '2026-01-06', TermsId: 1, CachedAmount: 100, CachedTaxAmount: 10, AppliedAmount: 110, AllocatedAmount: 0}," +
+                " {RecordId: 4, Type: 7, CardId: 2, DateOccurred: '2026-02-01', TermsId: 2, CachedAmount: 200, CachedTaxAmount: 20, AppliedAmount: 20, AllocatedAmount: 0}]"), version: 2))
+            {
+                var customer = file.Repository4<Customer>().GetRange(file.CompanyFile).Single();
+                Assert.Equal(1320, customer.SellingDetails.Credit.PastDue);
+                Assert.Equal(30, customer.SellingDetails.Terms.BalanceDueDate);
+                Assert.Equal(200, file.Repository4<Supplier>().GetRange(file.CompanyFile).Single().BuyingDetails.Credit.PastDue);
+            }
+        }
+
+        [Fact]
+        public void CreatesUpdatesAndDeletesACustomerAndASupplier()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var customers = file.Repository4<Customer>();
+                var customer = customers.SaveByUid(file.CompanyFile, new Customer { DisplayID = "CUS002", CompanyName = "Bay Bakery", IsActive = true, SellingDetails = new CustomerSellingDetails { Credit = new CustomerCredit { Limit = 800 } } }, true);
+                customer.SellingDetails.Credit.Limit = 900;
+                customers.SaveByUid(file.CompanyFile, customer, true);
+                Assert.Equal(900, customers.Get(file.CompanyFile, customer.UID.ToString()).SellingDetails.Credit.Limit);
+                customers.Delete(file.CompanyFile, new OperationContext(), customer.UID.ToString());
+                Assert.Equal(new[] { "CUS001" }, customers.GetRange(file.CompanyFile).Select(c => c.DisplayID).ToArray());
+
+                var suppliers = file.Repository4<Supplier>();
+                var supplier = suppliers.SaveByUid(file.CompanyFile, new Supplier { DisplayID = "SUP002", CompanyName = "Ink Co", IsActive = true, BuyingDetails = new SupplierBuyingDetails { Credit = new SupplierCredit { Limit = 300 } } }, true);
+                Assert.Equal(300, suppliers.Get(file.CompanyFile, supplier.UID.ToString()).BuyingDetails.Credit.Limit);
+                Assert.Equal(2, suppliers.GetRange(file.CompanyFile).Count());
             }
         }
     }

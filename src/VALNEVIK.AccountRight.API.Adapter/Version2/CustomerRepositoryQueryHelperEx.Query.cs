@@ -2,7 +2,10 @@ using System;
 using System.Linq.Expressions;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
+using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
+using VALNEVIK.Huxley.API.Enums;
+using TermsPaymentType = VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
@@ -54,6 +57,21 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 Method = PaymentMethodFields.Description.ToValue<string>(),
                 PaymentDetailNotes = PaymentDetailFields.Notes.ToValue<string>()
             };
+        }
+
+        /// <summary>
+        /// The filtered customers' invoices that still have a balance due.
+        /// </summary>
+        private DynamicQuery<CustomerInvoiceDto> GetUnpaidCustomerInvoices(IPredicate filterPredicate)
+        {
+            return UnpaidEventsQuery(filterPredicate, BusinessEventOfType.Invoice, () => new CustomerInvoiceDto
+            {
+                CustomerId = CardFields.RecordId.ToValue<int>(),
+                CurrentBalance = BalanceDue.ToValue<decimal?>(),
+                PaymentType = TermFields.PaymentType.ToValue<TermsPaymentType?>(),
+                NumberOfDaysForBalanceDue = TermFields.NumberOfDaysForBalanceDue.ToValue<int?>(),
+                DateOccurred = BusinessEventFields.DateOccurred.ToValue<DateTime>()
+            });
         }
     }
 }

@@ -195,6 +195,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public string Memo { get => GetValue<string>(); set => SetValue(value); }
         public int? CategoryId { get => GetValue<int?>(); set => SetValue(value); }
         public int? CardId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? TermsId { get => GetValue<int?>(); set => SetValue(value); }
         public int? ForeignCurrencyId { get => GetValue<int?>(); set => SetValue(value); }
         public decimal? CachedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? CachedTaxAmount { get => GetValue<decimal?>(); set => SetValue(value); }

@@ -182,6 +182,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 DateOccurredIs13Period => F();
         public static EntityField2 Memo => F();
         public static EntityField2 CategoryId => F();
+        public static EntityField2 TermsId => F();
         public static EntityField2 CardId => F();
         public static EntityField2 ForeignCurrencyId => F();
         public static EntityField2 CachedAmount => F();

@@ -35,6 +35,9 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
                 return text == "1" || bool.Parse(text);
             if (target == typeof(DateTime) && value is string dateText)
                 return DateTime.Parse(dateText, inv, DateTimeStyles.RoundtripKind);
+            // a value object made from its code, such as the terms' payment type
+            if (value is IConvertible && !typeof(IConvertible).IsAssignableFrom(target) && target.GetConstructor(new[] { typeof(int) }) != null)
+                return Activator.CreateInstance(target, System.Convert.ToInt32(value, inv));
             if (value is IConvertible)
                 return System.Convert.ChangeType(value is Enum ? System.Convert.ToInt64(value, inv) : value, target, inv);
             throw Unconvertible(value, type);

@@ -6,6 +6,7 @@ using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
+using VALNEVIK.Huxley.API.Enums;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
@@ -126,6 +127,31 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                     FieldIndex = CardCustomFieldValueFields.FieldIndex.ToValue<int>()
                 })
                 .Where(FilterAllowedCardTypes());
+            query.AndWhere(filterPredicate);
+            return query;
+        }
+
+        /// <summary>
+        /// What a sale or purchase still owes, worked out as the invoice and bill queries work it out.
+        /// </summary>
+        protected static readonly EntityField2 BalanceDue = new EntityField2("BalanceDue", new DbFunctionCall("({0} + {1}) - ({2} - {3})",
+            BusinessEventFields.CachedAmount, BusinessEventFields.CachedTaxAmount, BusinessEventFields.AppliedAmount, BusinessEventFields.AllocatedAmount));
+
+        /// <summary>
+        /// The filtered cards' business events of the type that still have a balance due, joined to the terms that give
+        /// their due date.
+        /// </summary>
+        protected DynamicQuery<TEvent> UnpaidEventsQuery<TEvent>(IPredicate filterPredicate, BusinessEventOfType type, Expression<Func<TEvent>> projection)
+        {
+            var factory = new QueryFactory();
+            var query = factory.Create()
+                .From(factory.Card
+                    .InnerJoin(factory.BusinessEvent).On(BusinessEventFields.CardId == CardFields.RecordId)
+                    .LeftJoin(factory.Term).On(BusinessEventFields.TermsId == TermFields.RecordId))
+                .Select(projection)
+                .Where(FilterAllowedCardTypes())
+                .AndWhere(BusinessEventFields.Type == (int)type)
+                .AndWhere(BalanceDue != 0);
             query.AndWhere(filterPredicate);
             return query;
         }

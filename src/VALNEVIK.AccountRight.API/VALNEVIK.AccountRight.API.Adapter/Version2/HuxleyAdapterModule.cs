@@ -50,7 +50,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<CreditSettlementRepository>().As<IRepository4<IApiCompanyFile, CreditSettlement, string>>();
             builder.RegisterType<CurrencyRepository>().As<IRepository4<IApiCompanyFile, Currency, string>>();
             // not built yet builder.RegisterType<CustomerPaymentRepository>().As<IRepository4<IApiCompanyFile, CustomerPayment, string>>();
-            // not built yet builder.RegisterType<CustomerRepository>().As<IRepository4<IApiCompanyFile, Customer, string>>();
+            builder.RegisterType<CustomerRepository>().As<IRepository4<IApiCompanyFile, Customer, string>>();
             // not built yet builder.RegisterType<DebitSettlementRepository>().As<IRepository4<IApiCompanyFile, DebitSettlement, string>>();
             builder.RegisterType<EmployeeRepository>().As<IRepository4<IApiCompanyFile, Employee, string>>();
             builder.RegisterType<GeneralJournalRepository>().As<IRepository4<IApiCompanyFile, GeneralJournal, string>>();
@@ -69,7 +69,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<LinkedAccountsRepository>().As<IRepository4<IApiCompanyFile, LinkedAccount, string>>();
             builder.RegisterType<PersonalCardRepository>().As<IRepository4<IApiCompanyFile, PersonalCard, string>>();
             // not built yet builder.RegisterType<SupplierPaymentRepository>().As<IRepository4<IApiCompanyFile, SupplierPayment, string>>();
-            // not built yet builder.RegisterType<SupplierRepository>().As<IRepository4<IApiCompanyFile, Supplier, string>>();
+            builder.RegisterType<SupplierRepository>().As<IRepository4<IApiCompanyFile, Supplier, string>>();
             builder.RegisterType<TaxCodeRepository>().As<IRepository4<IApiCompanyFile, TaxCode, string>>();
             builder.RegisterType<LocationRepository>().As<IReadableRepository<IApiCompanyFile, Location, string>>();
             builder.RegisterType<CustomListRepository>().As<IReadableRepository<IApiCompanyFile, CustomList, string>>();

@@ -167,7 +167,7 @@ namespace VALNEVIK.Huxley.API.Enums
         Receivable = 14,
         PickList = 15,
         CashDiscount = 16,
-        Purchase_Bill = 17,
+        Purchase_Bill = 7,
         Purchase_Order = 18,
         Purchase_DebitNote = 19,
         Payable = 20

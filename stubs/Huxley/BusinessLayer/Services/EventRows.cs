@@ -7,6 +7,8 @@
 //   JournalTransaction      {RecordId, ChangeCtr, JournalType, DateOccurred, DatePosted, Description, BusinessEventId}
 //   JournalLine             {RecordId, ChangeCtr, JournalTransactionRecordId, AccountRecordId, JobId, Amount, IsCredit,
 //                            Description, Cleared: false}
+//   BusinessEvent of an invoice (Type 6) or a bill (Type 7): {RecordId, Uid, Type, CardId, DateOccurred, TermsId,
+//                            CachedAmount, CachedTaxAmount, AppliedAmount, AllocatedAmount} (read for the cards' past due)
 // Tax is the amount times the code's rate, rounded to cents; a withholding (PAYG) tax is negative.
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,10 @@
 using System;
 using System.Linq.Expressions;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
+using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
+using VALNEVIK.Huxley.API.Enums;
+using TermsPaymentType = VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
@@ -60,6 +63,21 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                     }
                 }
             };
+        }
+
+        /// <summary>
+        /// The filtered suppliers' bills that still have a balance due.
+        /// </summary>
+        private DynamicQuery<SupplierPurchaseDto> GetUnpaidSupplierPurchases(IPredicate filterPredicate)
+        {
+            return UnpaidEventsQuery(filterPredicate, BusinessEventOfType.Purchase_Bill, () => new SupplierPurchaseDto
+            {
+                SupplierId = CardFields.RecordId.ToValue<int>(),
+                CurrentBalance = BalanceDue.ToValue<decimal?>(),
+                PaymentType = TermFields.PaymentType.ToValue<TermsPaymentType?>(),
+                NumberOfDaysForBalanceDue = TermFields.NumberOfDaysForBalanceDue.ToValue<int?>(),
+                DateOccurred = BusinessEventFields.DateOccurred.ToValue<DateTime>()
+            });
         }
     }
 }
