@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
@@ -30,7 +31,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         }
 
         [Fact]
-        public void CreatesAnAccountUnderItsHeaderAndRefusesOneWithoutAType()
+        public void CreatesUpdatesAndDeletesAnAccountUnderItsHeaderAndRefusesOneWithoutAType()
         {
             using (var file = new CompanyFileFixture(version: 2))
             {
@@ -38,6 +39,12 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 var created = repository.SaveByUid(file.CompanyFile, new Account { Number = 6200, Name = "Rent", Type = (AccountType)14, IsActive = true }, true);
                 Assert.Equal("6-6200", created.DisplayID);
                 Assert.Equal("6-6000", created.ParentAccount.DisplayID);
+
+                created.Name = "Office rent";
+                repository.SaveByUid(file.CompanyFile, created, true);
+                Assert.Equal("Office rent", repository.Get(file.CompanyFile, created.UID.ToString()).Name);
+                repository.Delete(file.CompanyFile, new OperationContext(), created.UID.ToString());
+                Assert.DoesNotContain(repository.GetRange(file.CompanyFile), a => a.DisplayID == "6-6200");
 
                 Assert.Throws<ValidationException>(() => repository.SaveByUid(file.CompanyFile, new Account { Number = 6300, Name = "Power" }, true));
             }
@@ -85,6 +92,19 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 var currency = file.Repository4<Currency>().GetRange(file.CompanyFile).Single();
                 Assert.Equal("AUD", currency.Code);
                 Assert.Equal(1m, currency.CurrencyRate);
+            }
+        }
+
+        [Fact]
+        public void UpdatesAForeignCurrencysExchangeRate()
+        {
+            using (var file = new CompanyFileFixture(data => ((JArray)data["Currency"]).Add(JObject.Parse("{RecordId: 2, Uid: '0a1b2c3d-0000-4000-8000-0000000000c2', Code: 'NZD', Name: 'New Zealand Dollar', ManualExchangeRate: 1.1, IsLocalCurrency: false}")), version: 2))
+            {
+                var repository = file.Repository4<Currency>();
+                var nzd = repository.Get(file.CompanyFile, "0a1b2c3d-0000-4000-8000-0000000000c2");
+                nzd.CurrencyRate = 1.08m;
+                repository.SaveByUid(file.CompanyFile, nzd, true);
+                Assert.Equal(1.08m, repository.Get(file.CompanyFile, nzd.UID.ToString()).CurrencyRate);
             }
         }
 
