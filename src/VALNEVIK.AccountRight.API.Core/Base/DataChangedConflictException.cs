@@ -8,6 +8,11 @@ namespace VALNEVIK.AccountRight.API.Core.Base
     /// </summary>
     public class DataChangedConflictException : Exception, IDataChangedConflictException
     {
+        public DataChangedConflictException()
+            : this("The data was changed since it was read.")
+        {
+        }
+
         public DataChangedConflictException(string message)
             : base(message)
         {

@@ -85,6 +85,16 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? TaxTableId { get => GetValue<int?>(); set => SetValue(value); }
     }
 
+    public partial class AccountBudgetEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int AccountId { get => GetValue<int>(); set => SetValue(value); }
+        public int Year { get => GetValue<int>(); set => SetValue(value); }
+        public int Month { get => GetValue<int>(); set => SetValue(value); }
+        public decimal Amount { get => GetValue<decimal>(); set => SetValue(value); }
+    }
+
     public partial class AccountingPropertyEntity : EntityBase2
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
@@ -629,6 +639,16 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public CardEntity Card { get => GetRelated<CardEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathJob => EntityRelations.Path<JobEntity>("Job");
         public static IPrefetchPathElement2 PrefetchPathCard => EntityRelations.Path<JobEntity>("Card");
+    }
+
+    public partial class JobBudgetEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public int JobId { get => GetValue<int>(); set => SetValue(value); }
+        public int AccountId { get => GetValue<int>(); set => SetValue(value); }
+        public decimal Budget { get => GetValue<decimal>(); set => SetValue(value); }
     }
 
     public partial class JobRegisterEntity : EntityBase2

@@ -11,6 +11,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<AccountBankDetailEntity> AccountBankDetail => Query<AccountBankDetailEntity>();
         public EntityQuery<AccountRegisterEntity> AccountRegister => Query<AccountRegisterEntity>();
         public EntityQuery<AccountTaxCodeEntity> AccountTaxCode => Query<AccountTaxCodeEntity>();
+        public EntityQuery<AccountBudgetEntity> AccountBudget => Query<AccountBudgetEntity>();
         public EntityQuery<AccountingPropertyEntity> AccountingProperty => Query<AccountingPropertyEntity>();
         public EntityQuery<ActivityEntity> Activity => Query<ActivityEntity>();
         public EntityQuery<AddressEntity> Address => Query<AddressEntity>();
@@ -43,6 +44,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<FormTemplateSettingEntity> FormTemplateSetting => Query<FormTemplateSettingEntity>();
         public EntityQuery<ItemEntity> Item => Query<ItemEntity>();
         public EntityQuery<JobEntity> Job => Query<JobEntity>();
+        public EntityQuery<JobBudgetEntity> JobBudget => Query<JobBudgetEntity>();
         public EntityQuery<JobRegisterEntity> JobRegister => Query<JobRegisterEntity>();
         public EntityQuery<JournalLineEntity> JournalLine => Query<JournalLineEntity>();
         public EntityQuery<JournalTransactionEntity> JournalTransaction => Query<JournalTransactionEntity>();

@@ -75,6 +75,17 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(AccountTaxCodeEntity));
     }
 
+    public static class AccountBudgetFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 AccountId => F();
+        public static EntityField2 Year => F();
+        public static EntityField2 Month => F();
+        public static EntityField2 Amount => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(AccountBudgetEntity));
+    }
+
     public static class AccountingPropertyFields
     {
         public static EntityField2 RecordId => F();
@@ -562,6 +573,17 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(JobEntity));
     }
 
+    public static class JobBudgetFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 JobId => F();
+        public static EntityField2 AccountId => F();
+        public static EntityField2 Budget => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(JobBudgetEntity));
+    }
+
     public static class JobRegisterFields
     {
         public static EntityField2 RecordId => F();
@@ -920,6 +942,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         AccountBankDetailEntity,
         AccountRegisterEntity,
         AccountTaxCodeEntity,
+        AccountBudgetEntity,
         AccountingPropertyEntity,
         ActivityEntity,
         AddressEntity,
@@ -952,6 +975,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         FormTemplateSettingEntity,
         ItemEntity,
         JobEntity,
+        JobBudgetEntity,
         JobRegisterEntity,
         JournalLineEntity,
         JournalTransactionEntity,

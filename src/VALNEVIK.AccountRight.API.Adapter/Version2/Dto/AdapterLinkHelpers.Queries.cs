@@ -61,7 +61,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Dto
                 .Where(ItemFields.RecordId.In(ids));
         }
 
-        private static DynamicQuery<AccountLinkQueryDto> AccountLinkQuery()
+        internal static DynamicQuery<AccountLinkQueryDto> AccountLinkQuery()
         {
             return new QueryFactory().Create()
                 .Select(() => new AccountLinkQueryDto

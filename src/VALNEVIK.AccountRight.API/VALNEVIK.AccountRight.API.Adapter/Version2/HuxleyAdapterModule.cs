@@ -191,7 +191,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             // Aggregate
             // not built yet builder.RegisterType<AccountBudgetRepository>().As<IOperationRepository<IApiCompanyFile, AccountBudget, AccountBudget>>();
-            // not built yet builder.RegisterType<JobBudgetRepository>().As<IRepository4<IApiCompanyFile, JobBudget, string>>();
+            builder.RegisterType<JobBudgetRepository>().As<IRepository4<IApiCompanyFile, JobBudget, string>>();
             builder.RegisterType<BankAccountRepository>().As<IReadableRepository<IApiCompanyFile, BankingAccount, string>>();
             builder.RegisterType<ProfitLossDistributionRepository>().As<IReadableRepository<IApiCompanyFile, ProfitLossDistribution, string>>();
 

@@ -24,6 +24,8 @@ namespace VALNEVIK.Huxley.Service.Factory
         {
             [typeof(ICardService)] = cf => new CardService(cf),
             [typeof(IJobService)] = cf => new JobService(cf),
+            [typeof(IJobBudgetService)] = cf => new JobBudgetService(cf),
+            [typeof(IAccountBudgetService)] = cf => new AccountBudgetService(cf),
             [typeof(ICategoryService)] = cf => new CategoryService(cf),
             [typeof(ILinkedAccountService)] = cf => new LinkedAccountService(cf),
             [typeof(ITaxCodeService)] = cf => new TaxCodeService(cf),
