@@ -73,6 +73,7 @@ namespace VALNEVIK.AccountRight.API.Example
             var repository = container.Resolve(service);
             (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext());
 
+            var isOperation = service.GetGenericTypeDefinition() == typeof(IOperationRepository<,,>);
             var verb = action.Length > 1 ? action[0] : "list";
             if ((verb == "save" || verb == "delete") && container.Resolve<ICompanyFileLicenceRepository<IApiCompanyFile>>().IsReadOnly(companyFile))
             {
@@ -82,7 +83,9 @@ namespace VALNEVIK.AccountRight.API.Example
             switch (verb)
             {
                 case "get":
-                    return Invoke(service, repository, "Get", companyFile, action[1]);
+                    return isOperation
+                        ? Invoke(service, repository, "Get", companyFile, action[1], null)
+                        : Invoke(service, repository, "Get", companyFile, action[1]);
                 case "save":
                     var instance = JsonConvert.DeserializeObject(File.ReadAllText(action[1]), contractType);
                     return version == "2"
@@ -97,7 +100,9 @@ namespace VALNEVIK.AccountRight.API.Example
                 default:
                     // The API service hands the request's OData query to the repository, then applies it to what comes back.
                     var options = action.Length == 1 ? QueryOptions(version, contractType, action[0]) : null;
-                    var range = (IQueryable)Invoke(service, repository, "GetRange", companyFile, options);
+                    var range = (IQueryable)(isOperation
+                        ? Invoke(service, repository, "GetRange", companyFile, null, options)
+                        : Invoke(service, repository, "GetRange", companyFile, options));
                     return (options?.ApplyTo(range) ?? range).Cast<object>().ToList();
             }
         }
@@ -108,7 +113,7 @@ namespace VALNEVIK.AccountRight.API.Example
 
         private static object Invoke(Type service, object repository, string name, params object[] arguments)
         {
-            var method = new[] { service }.Concat(service.GetInterfaces())
+            var method = new[] { service }.Concat(repository.GetType().GetInterfaces())
                 .SelectMany(i => i.GetMethods())
                 .First(m => m.Name == name && m.GetParameters().Length == arguments.Length);
             return method.Invoke(repository, arguments);

@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
+using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using Xunit;
 
@@ -173,6 +174,30 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
 
                 repository.Delete(file.CompanyFile, new OperationContext(), job.UID.ToString());
                 Assert.Empty(repository.GetRange(file.CompanyFile));
+            }
+        }
+
+        [Fact]
+        public void SetsAndReadsTheAccountBudgetsOfAFinancialYearAndRefusesAMonthOutsideIt()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var sales = file.Repository4<Account>().GetRange(file.CompanyFile).Single(a => a.DisplayID == "4-4100");
+                var repository = (IOperationRepositoryEx<IApiCompanyFile, AccountBudget, AccountBudget>)file.Resolve<IOperationRepository<IApiCompanyFile, AccountBudget, AccountBudget>>();
+                AccountBudget Budget(int year, int month) => new AccountBudget
+                {
+                    FinancialYear = 2027,
+                    Budgets = new List<AccountMonthlyBudget> { new AccountMonthlyBudget { Account = new AccountLink { UID = sales.UID }, MonthlyBudgets = new List<MonthlyBudget> { new MonthlyBudget { Year = year, Month = month, Amount = 1000 } } } }
+                };
+
+                var saved = repository.Update(file.CompanyFile, Budget(2026, 7), new OperationContext());
+                Assert.Equal(6, saved.LastMonthInFinancialYear);
+                var monthly = repository.Get(file.CompanyFile, "2027").Budgets.Single(b => b.Account.DisplayID == "4-4100").MonthlyBudgets;
+                Assert.Equal(12, monthly.Count);
+                Assert.Equal(1000, monthly.First().Amount);
+                Assert.Equal(new[] { 2027 }, repository.GetRange(file.CompanyFile, null).Select(b => b.FinancialYear).ToArray());
+
+                Assert.Throws<ValidationException>(() => repository.Update(file.CompanyFile, Budget(2027, 7), new OperationContext()));
             }
         }
     }

@@ -130,6 +130,7 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         TransactionNotEditable = 4399,
         XBRLValueNotFoundInSourceSystem = 4420,
         HeaderAccountsAreNotAllowed = 4421,
-        BalanceSheetAccountsAreNotAllowed = 4422
+        BalanceSheetAccountsAreNotAllowed = 4422,
+        FiscalYearVoid = 4423
     }
 }

@@ -184,13 +184,13 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<EmployeeStandardPayRepository>().As<IRepository3<IApiCompanyFile, EmployeeStandardPay, string>>();
             
             // Reads
-            // not built yet builder.RegisterType<AccountBudgetRepositoryQueryHelper>().As<IAccountBudgetRepositoryQueryHelper>();
+            builder.RegisterType<AccountBudgetRepositoryQueryHelper>().As<IAccountBudgetRepositoryQueryHelper>();
 
             // Writes
-            // not built yet builder.RegisterType<AccountBudgetRepositoryCommandHelper>().As<IAccountBudgetRepositoryCommandHelper>();
+            builder.RegisterType<AccountBudgetRepositoryCommandHelper>().As<IAccountBudgetRepositoryCommandHelper>();
 
             // Aggregate
-            // not built yet builder.RegisterType<AccountBudgetRepository>().As<IOperationRepository<IApiCompanyFile, AccountBudget, AccountBudget>>();
+            builder.RegisterType<AccountBudgetRepository>().As<IOperationRepository<IApiCompanyFile, AccountBudget, AccountBudget>>();
             builder.RegisterType<JobBudgetRepository>().As<IRepository4<IApiCompanyFile, JobBudget, string>>();
             builder.RegisterType<BankAccountRepository>().As<IReadableRepository<IApiCompanyFile, BankingAccount, string>>();
             builder.RegisterType<ProfitLossDistributionRepository>().As<IReadableRepository<IApiCompanyFile, ProfitLossDistribution, string>>();

@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain.Validation;
-using System.Web.Http.OData.Extensions;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
