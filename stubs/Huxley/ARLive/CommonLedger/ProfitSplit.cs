@@ -1,12 +1,16 @@
-// Stand-in for AccountRight Live's common ledger profit split: moves a share of equity account balances to other
-// equity accounts, by the company file's ProfitSplit rows (plain names of the stand-in's own):
-//   "ProfitSplit": {"FromAccountRecordId": 12, "ToAccountRecordId": 14, "Percentage": 50}
-// The amount moved is the percentage of the from-account's balance, rounded to cents; header accounts above either
-// account follow. A file without ProfitSplit rows splits nothing.
+// Stand-in for AccountRight Live's common ledger profit split: moves the current year's earnings to the accounts of the
+// partners, by the company file's profit split of the current fiscal year (AccountingProperty.CurrentFiscalYear):
+//   ProfitSplit           {RecordId, CompanyType (0 none, 1 custom, 2 full path), FiscalYear}
+//   ProfitSplitAllocation {RecordId, ProfitSplitId, PartnerAccountId, CurrentEarningsAccountId, RetainedEarningsAccountId,
+//                          AllocationType (1 percentage, 2 fixed amount), AllocationValue, LineNumber}
+// Each allocation moves its share of the balance of the linked current earnings account (CompanyDefaultAccount
+// CurrentEarningsAccount), rounded to cents, to its current earnings account; header accounts above either account
+// follow. A file without a profit split for the year splits nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.ProfitSplit;
 using VALNEVIK.Huxley.BusinessLayer;
 using VALNEVIK.Huxley.Utilities.Extensions;
@@ -31,20 +35,32 @@ namespace VALNEVIK.ARLive.CommonLedger
             var accounts = equityAccounts?.ToDictionary(a => a.AccountRecordId) ?? throw new ArgumentNullException(nameof(equityAccounts));
             var store = CompanyFile.Of(companyFile).Store;
 
-            List<(int From, int To, decimal Percentage)> splits;
+            int? earningsAccountId;
+            List<(int To, ProfitSplitAllocationType Type, decimal Value)> splits;
             lock (store.SyncRoot)
             {
-                splits = store.Rows("ProfitSplit")
-                    .Select(r => (From: r.GetInt("FromAccountRecordId") ?? 0, To: r.GetInt("ToAccountRecordId") ?? 0, Percentage: r.GetDecimal("Percentage")))
+                var fiscalYear = store.Rows("AccountingProperty").Select(r => r.GetInt("CurrentFiscalYear")).FirstOrDefault();
+                var split = store.Rows("ProfitSplit").FirstOrDefault(r => r.GetInt("FiscalYear") == fiscalYear && r.GetInt("CompanyType") != (int)ProfitSplitCompanyType.None);
+                earningsAccountId = store.Rows("CompanyDefaultAccount")
+                    .FirstOrDefault(r => r.GetInt("AccountIndex") == (int)DefaultAccountSettingType.CurrentEarningsAccount)?.GetInt("AccountRecordId");
+                splits = store.Rows("ProfitSplitAllocation")
+                    .Where(r => split != null && r.GetInt("ProfitSplitId") == split.GetInt("RecordId"))
+                    .OrderBy(r => r.GetInt("LineNumber"))
+                    .Select(r => (To: r.GetInt("CurrentEarningsAccountId") ?? 0, Type: (ProfitSplitAllocationType)(r.GetInt("AllocationType") ?? 0), Value: r.GetDecimal("AllocationValue")))
                     .ToList();
             }
 
+            if (earningsAccountId == null || !accounts.TryGetValue(earningsAccountId.Value, out var from))
+                return false;
+            var earnings = from.CurrentBalance;
             var changed = false;
             foreach (var split in splits)
             {
-                if (!accounts.TryGetValue(split.From, out var from) || !accounts.TryGetValue(split.To, out var to))
+                if (!accounts.TryGetValue(split.To, out var to) || to == from)
                     continue;
-                var amount = Math.Round(from.CurrentBalance * split.Percentage / 100m, 2, MidpointRounding.AwayFromZero);
+                var amount = split.Type == ProfitSplitAllocationType.FixedAmount
+                    ? split.Value
+                    : Math.Round(earnings * split.Value / 100m, 2, MidpointRounding.AwayFromZero);
                 if (amount == 0m)
                     continue;
                 Move(accounts, from, -amount);
