@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using Xunit;
@@ -89,6 +90,24 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 var supplier = suppliers.SaveByUid(file.CompanyFile, new Supplier { DisplayID = "SUP002", CompanyName = "Ink Co", IsActive = true, BuyingDetails = new SupplierBuyingDetails { Credit = new SupplierCredit { Limit = 300 } } }, true);
                 Assert.Equal(300, suppliers.Get(file.CompanyFile, supplier.UID.ToString()).BuyingDetails.Credit.Limit);
                 Assert.Equal(2, suppliers.GetRange(file.CompanyFile).Count());
+            }
+        }
+
+        [Fact]
+        public void LinksACustomersSalespersonOnlyToAnEmployeeCard()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var employee = file.Repository4<Employee>().GetRange(file.CompanyFile).Single();
+                var customers = file.Repository4<Customer>();
+                var customer = customers.GetRange(file.CompanyFile).Single();
+
+                customer.SellingDetails.SalesPerson = new EmployeeLink { UID = customer.UID };
+                Assert.Throws<ValidationException>(() => customers.SaveByUid(file.CompanyFile, customer, true));
+
+                customer.SellingDetails.SalesPerson = new EmployeeLink { UID = employee.UID };
+                customers.SaveByUid(file.CompanyFile, customer, true);
+                Assert.Equal(employee.DisplayID, customers.Get(file.CompanyFile, customer.UID.ToString()).SellingDetails.SalesPerson.DisplayID);
             }
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using VALNEVIK.AccountRight.API.Core;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
@@ -124,6 +125,25 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         }
 
         [Fact]
+        public void FiltersAndPagesContactsInTheQueryAndLeavesAnUnsortableOrderToTheService()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var contacts = file.Readable<Contact>();
+                var filtered = contacts.GetRange(file.CompanyFile, new ApiODataQueryOptions<Contact>("$filter=startswith(DisplayID, 'SUP') or CompanyName eq 'Nobody'"));
+                Assert.Equal(new[] { "SUP001" }, filtered.Select(c => c.DisplayID).ToArray());
+
+                var page = new ApiODataQueryOptions<Contact>("$skip=1&$top=1");
+                Assert.Equal(new[] { "SUP001" }, contacts.GetRange(file.CompanyFile, page).Select(c => c.DisplayID).ToArray());
+                Assert.True(page.PagingAppliedDirectly);
+
+                var unsortable = new ApiODataQueryOptions<Contact>("$orderby=DisplayID desc&$top=1");
+                Assert.Equal(2, contacts.GetRange(file.CompanyFile, unsortable).Count());
+                Assert.False(unsortable.PagingAppliedDirectly);
+            }
+        }
+
+        [Fact]
         public void CreatesReadsUpdatesAndDeletesAGeneralJournalAndPostsItsTransaction()
         {
             using (var file = new CompanyFileFixture(version: 2))
@@ -223,6 +243,31 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Equal(250, balances["3-3800"]);
                 Assert.Equal(600, balances["3-3810"]);
                 Assert.Equal(150, balances["3-3820"]);
+            }
+        }
+
+        [Fact]
+        public void RefusesAForeignCurrencyGeneralJournalLineWithoutItsForeignAmount()
+        {
+            using (var file = new CompanyFileFixture(data =>
+            {
+                data["CompanyPreference"][0]["UseMultiCurrency"] = true;
+                ((JArray)data["Currency"]).Add(JObject.Parse("{RecordId: 2, Uid: '0a1b2c3d-0000-4000-8000-0000000000c2', Code: 'NZD', Name: 'New Zealand Dollar', ManualExchangeRate: 1.1, IsLocalCurrency: false}"));
+            }, version: 2))
+            {
+                var accounts = file.Repository4<Account>().GetRange(file.CompanyFile).ToDictionary(a => a.DisplayID, a => new AccountLink { UID = a.UID });
+                var journal = new GeneralJournal
+                {
+                    DisplayID = "GJ000002", DateOccurred = new DateTime(2026, 8, 3), CurrencyExchangeRate = 1.1m,
+                    ForeignCurrency = new CurrencyLink { UID = Guid.Parse("0a1b2c3d-0000-4000-8000-0000000000c2"), Code = "NZD" },
+                    Lines = new List<GeneralJournalLine>
+                    {
+                        new GeneralJournalLine { Account = accounts["6-6100"], Amount = 100, AmountForeign = 110 },
+                        new GeneralJournalLine { Account = accounts["1-1100"], Amount = 100, IsCredit = true }
+                    }
+                };
+                var error = Assert.Throws<ValidationException>(() => file.Repository4<GeneralJournal>().SaveByUid(file.CompanyFile, journal, true));
+                Assert.Contains("Lines[1].AmountForeign", error.Message);
             }
         }
     }
