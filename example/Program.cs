@@ -118,6 +118,8 @@ namespace VALNEVIK.AccountRight.API.Example
         private class RequestContext : IApiRequestContext
         {
             public string[] ScopesList => new[] { "CompanyFile" };
+
+            public Guid CorrelationId { get; } = Guid.NewGuid();
         }
 
         private class StandardErrorLogWriter : IApiRequestLogWriter

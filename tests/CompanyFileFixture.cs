@@ -66,6 +66,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
         private sealed class RequestContext : IApiRequestContext
         {
             public string[] ScopesList { get; set; }
+
+            public Guid CorrelationId { get; } = Guid.NewGuid();
         }
 
         private sealed class NullLogWriter : IApiRequestLogWriter

@@ -130,6 +130,9 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         TransactionNotEditable = 4399,
         XBRLValueNotFoundInSourceSystem = 4420,
         HeaderAccountsAreNotAllowed = 4421,
-        BalanceSheetAccountsAreNotAllowed = 4422
+        BalanceSheetAccountsAreNotAllowed = 4422,
+        InvalidTemplateName = 4423,
+        TemplateNotFound = 4424,
+        CustomTemplateNotFound = 4425
     }
 }

@@ -9,6 +9,7 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces
         VALNEVIK_000003 = 3004,
         DoesNotExistInTargetCompanyFile = 3005,
         TransactionNotFound = 3006,
-        BillPurchaseNotFound = 3007
+        BillPurchaseNotFound = 3007,
+        NotFoundByIds = 3008
     }
 }

@@ -30,6 +30,15 @@ namespace VALNEVIK.Huxley.API
         public ExceptionCode ExceptionCode { get; }
     }
 
+    /// <summary>Raised by a Huxley service that cannot do what it is asked (the forms service: code 50045 for an unknown template).</summary>
+    public class HuxleyServiceException : HuxleyException
+    {
+        public HuxleyServiceException(ExceptionCode exceptionCode, string message)
+            : base(exceptionCode, message)
+        {
+        }
+    }
+
     /// <summary>Raised when the company file data cannot be read or written as asked.</summary>
     public class HuxleyDataException : HuxleyException
     {

@@ -4,8 +4,8 @@
 //   "User":            {"UserId": 1, "Name": "Administrator", "Password": "", "RoleIds": [1], "MyDotUserName": null}
 //                      (user names compare ignoring case, passwords exactly; a missing password is "")
 //   "RoleEntitlement": {"RoleId": 1, "SystemEntitlement": "Sales", "IsReadOnly": false}
-//   "FileProfile":     {"ComplianceRegion": "AU", "FeatureSetMask": 0, "ProductCode": "AccRLiveStandard"}
-//                      (one row; no row: AU, mask 0, no product code)
+//   "FileProfile":     {"ComplianceRegion": "AU", "FeatureSetMask": 0, "ProductCode": "AccRLiveStandard", "DataFileId": "<guid>"}
+//                      (one row; no row: AU, mask 0, no product code; no DataFileId: the company file's id is empty)
 //   "Licence":         {"SerialNumber": "...", "NextCheckDate": "2026-01-01"} (one row; the licence is never valid)
 //   "CompanyPreference": {"UseMultiCurrency": false, "UseAlphaAccountIdentifier": false, ...} (one row; see CompanyServices.cs)
 //   "Currency":        {"Code": "AUD", "IsLocalCurrency": true, ...}     (see CurrencyService.cs; "CurrencyCode" is read as Code)
@@ -62,7 +62,12 @@ namespace VALNEVIK.Huxley.BusinessLayer
             _fileProfile = fileProfile ?? new Repositories.FileProfileRepository().GetCompanyFileProfile(Store);
             ProductProfile = new ProductProfile(_fileProfile.ComplianceRegion, ReadProductCode(Store));
             Licence = new CompanyFileLicence(Store);
+            lock (Store.SyncRoot)
+                Id = Store.Rows("FileProfile").FirstOrDefault()?.GetGuid("DataFileId") ?? Guid.Empty;
+            DataAccessLayer.Data.TlsDbConnectionCache.SetConnection(connection);
         }
+
+        public Guid Id { get; }
 
         public IApplication Application { get; }
 

@@ -19,6 +19,8 @@ namespace VALNEVIK.Huxley.CloudContext
             throw new NotSupportedException(Unavailable);
         }
 
+        public Guid Id => throw new NotSupportedException(Unavailable);
+
         public IApplication Application => throw new NotSupportedException(Unavailable);
 
         public IConnection Connection => throw new NotSupportedException(Unavailable);

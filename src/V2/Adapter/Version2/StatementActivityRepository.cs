@@ -9,7 +9,8 @@ using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
-using VALNEVIK.AccountRight.API.Adapter.Helpers;
+using InvoiceLayoutType = VALNEVIK.AccountRight.API.Version2.Contracts.InvoiceLayoutType;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

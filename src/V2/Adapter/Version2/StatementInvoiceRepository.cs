@@ -7,9 +7,10 @@ using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
+using InvoiceLayoutType = VALNEVIK.AccountRight.API.Version2.Contracts.InvoiceLayoutType;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 using System.Collections.Specialized;
 using System.Net.Http;
-using VALNEVIK.AccountRight.API.Adapter.Helpers;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -5,11 +5,6 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Accounting;
-using VALNEVIK.Huxley.Domain.LLBLGen.CommandImplementations.Vresources.Quote;
-using VALNEVIK.Huxley.Domain.LLBLGen.DaoClasses;
-using VALNEVIK.Huxley.Domain.LLBLGen.InterfaceImplementations.Documents.Invoice;
-using VALNEVIK.Huxley.Domain.LLBLGen.InterfaceImplementations.Vresources.Quote;
-using VALNEVIK.Huxley.Domain.LLBLGen.InterfaceImplementations.Vresources.SalesFidelity;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -10,12 +10,10 @@ using VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
 using SD.LLBLGen.Pro.QuerySpec.Adapter;
-using StatementAccountNumberDto = VALNEVIK.AccountRight.API.Core.Interfaces.DTOs.StatementAccountNumberDto;
-using WebSecurityRangeHelper = VALNEVIK.AccountRight.API.Core.Interfaces.WebSecurityRangeHelper;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    internal class StatementRepositoryQueryHelperEx<TEntity> : ICustomerFormQueryHelper<TEntity>
+    internal partial class StatementRepositoryQueryHelperEx<TEntity> : ICustomerFormQueryHelper<TEntity>
         where TEntity : class, IEntityUid
     {
         public StatementRepositoryQueryHelperEx(IApiRequestLogWriter logWriter)

@@ -9,5 +9,10 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces.DTOs
         /// The keys of the scopes that the request's subscription grants; null or empty when it names none.
         /// </summary>
         string[] ScopesList { get; }
+
+        /// <summary>
+        /// The id that the request's log entries and the services it calls share.
+        /// </summary>
+        System.Guid CorrelationId { get; }
     }
 }

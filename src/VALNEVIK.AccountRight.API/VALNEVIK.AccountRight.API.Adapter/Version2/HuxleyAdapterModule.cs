@@ -202,8 +202,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<QuoteProfessionalRepository>().As<IRepository4<IApiCompanyFile, QuoteProfessional, string>>();
             // not built yet builder.RegisterType<QuoteTimeBillingRepository>().As<IRepository4<IApiCompanyFile, QuoteTimeBilling, string>>();
 
-            // not built yet builder.RegisterType<StatementInvoiceRepository>().As<IRepository4<IApiCompanyFile, StatementInvoice, string>>();
-            // not built yet builder.RegisterType<StatementActivityRepository>().As<IRepository4<IApiCompanyFile, StatementActivity, string>>();
+            builder.RegisterType<StatementInvoiceRepository>().As<IRepository4<IApiCompanyFile, StatementInvoice, string>>();
+            builder.RegisterType<StatementActivityRepository>().As<IRepository4<IApiCompanyFile, StatementActivity, string>>();
 
             // not built yet builder.RegisterType<UserRepository>().As<IRepository3<IApiCompanyFile, User, string>>();
             // not built yet builder.RegisterType<SystemUserRepository>().As<IRepository3<IApiCompanyFile, SystemUser, string>>();

@@ -52,6 +52,9 @@ namespace VALNEVIK.Huxley.API.Core
 
     public interface ICompanyFile : IDisposable
     {
+        /// <summary>The company file's id (its data file GUID).</summary>
+        Guid Id { get; }
+
         IApplication Application { get; }
 
         IConnection Connection { get; }

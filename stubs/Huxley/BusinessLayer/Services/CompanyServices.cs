@@ -16,6 +16,39 @@ using VALNEVIK.Huxley.Utilities.Extensions;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
+    /// <summary>The company's details: the CompanyInfo row {RecordId, ChangeCtr, CompanyName, ...}.</summary>
+    internal sealed class CompanyService : ICompanyService
+    {
+        private readonly CompanyFile _companyFile;
+
+        public CompanyService(CompanyFile companyFile)
+        {
+            _companyFile = companyFile;
+        }
+
+        public ICompany GetCompanyById(int id)
+        {
+            lock (_companyFile.Store.SyncRoot)
+            {
+                var row = Rows.ById(_companyFile.Store, "CompanyInfo", id);
+                return row == null ? null : new Company(id, row.GetBytes("ChangeCtr"));
+            }
+        }
+
+        private sealed class Company : ICompany
+        {
+            public Company(int id, byte[] changeCtr)
+            {
+                Id = id;
+                ChangeCtr = changeCtr;
+            }
+
+            public int Id { get; }
+
+            public byte[] ChangeCtr { get; set; }
+        }
+    }
+
     internal sealed class RoleService : IRoleService
     {
         private readonly CompanyFile _companyFile;

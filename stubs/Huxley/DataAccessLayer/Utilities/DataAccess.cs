@@ -1,5 +1,6 @@
 // Stand-in for Huxley's data access utilities: where a local company file is (a JSON file named as the data source),
 // the connection to it, and its connection string (the file's full path, which LLBLGen's DataAccessAdapter opens).
+// Database names without the serial number (NameFilter).
 using System;
 using System.IO;
 using VALNEVIK.Huxley.API.Core;
@@ -110,5 +111,15 @@ namespace VALNEVIK.Huxley.DataAccessLayer.Utilities
             /// <summary>The connection string of a JSON company file is its full path.</summary>
             public string GetConnectionString() => Path.GetFullPath(_fullDatabaseName);
         }
+    }
+}
+
+namespace VALNEVIK.Huxley.DataAccessLayer.Utilities
+{
+    /// <summary>Database names without the licence serial number a database name may end with ("name_123456789").</summary>
+    public static class NameFilter
+    {
+        public static string StripSerialNumber(string databaseName)
+            => System.Text.RegularExpressions.Regex.Replace(databaseName, @"_\d{6,}$", string.Empty);
     }
 }

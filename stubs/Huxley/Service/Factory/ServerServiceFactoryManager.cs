@@ -6,10 +6,12 @@ using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.Features;
+using VALNEVIK.Huxley.API.Services.Forms;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer;
 using VALNEVIK.Huxley.BusinessLayer.Services;
+using VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory;
 
 namespace VALNEVIK.Huxley.Service.Factory
 {
@@ -52,6 +54,9 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(ILocationService)] = cf => new LocationService(cf),
             [typeof(IFeatureToggleContainerService)] = cf => new FeatureToggleContainerService(cf),
             [typeof(ICompanyPropertyService)] = cf => new CompanyPropertyService(cf),
+            [typeof(ICompanyService)] = cf => new CompanyService(cf),
+            [typeof(IFormService)] = cf => new FormService(cf),
+            [typeof(IFormDataModelFactoryService)] = cf => new FormDataModelFactoryService(cf),
         };
 
         private ServerServiceFactoryManager()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
-using VALNEVIK.Huxley.Reporting.Presentation;
 using VALNEVIK.Huxley.RF.API.Core.ViewModels;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Statements;
 

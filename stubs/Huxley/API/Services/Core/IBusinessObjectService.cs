@@ -1,5 +1,5 @@
 // Stand-in for Huxley's business object service: create, load, save and delete one kind of business object, and the
-// company preferences and settings services.
+// company preferences and settings services (services a forms data context creates are IServiceBase).
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
 
@@ -27,12 +27,17 @@ namespace VALNEVIK.Huxley.API.Services.Core
         void DeleteItem(int id, bool warningsAsErrors = false);
     }
 
-    public interface ICompanyPreferencesService
+    /// <summary>A business service that a forms data context creates.</summary>
+    public interface IServiceBase
+    {
+    }
+
+    public interface ICompanyPreferencesService : IServiceBase
     {
         ICompanyPreferences GetPreferences();
     }
 
-    public interface ICompanySettingsService
+    public interface ICompanySettingsService : IServiceBase
     {
         /// <summary>The settings; also an IIntCompanySettings.</summary>
         ICompanySettings GetSettings();

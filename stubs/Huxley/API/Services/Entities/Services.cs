@@ -1,5 +1,5 @@
 // Stand-in for Huxley's entity services: cards, jobs, categories, tax codes, accounts, currencies, custom fields and lists,
-// comments, referral sources, shipping methods, payment methods, locations, roles, users.
+// comments, referral sources, shipping methods, payment methods, locations, roles, users, the company's details.
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
@@ -7,6 +7,12 @@ using VALNEVIK.Huxley.API.Services.Core;
 
 namespace VALNEVIK.Huxley.API.Services.Entities
 {
+    public interface ICompanyService : IServiceBase
+    {
+        /// <summary>The company's details (the CompanyInfo row with the record id); null when there is none.</summary>
+        ICompany GetCompanyById(int id);
+    }
+
     public interface ICardService : IBusinessObjectService<ICard>
     {
         ICustomer GetNewCustomer();

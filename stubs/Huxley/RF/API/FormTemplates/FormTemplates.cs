@@ -1,6 +1,7 @@
 // Stand-in for Huxley's form template catalogue (VALNEVIK.Huxley.RF): the form categories and sub-categories, the base
 // (system) form templates, each a FormTemplateType member marked with its FormType, and form template definitions.
 // A custom form (a CustomForm row) names its base template by its FormSubCategory, which is the FormTemplateType's number.
+// Some categories and sub-categories go by two names (the forms engine's and the API's); both name the same number.
 using System;
 using System.Linq;
 
@@ -11,7 +12,11 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         None = 0,
         CustomerForm = 1,
         SupplierForm = 2,
-        GeneralLedgerForm = 3
+        GeneralLedgerForm = 3,
+        SALES = 4,
+        STATEMENTS = 5,
+        statements = STATEMENTS,
+        PURCHASES = 6
     }
 
     public enum FormSubCategories
@@ -23,7 +28,11 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         SupplierMonthlyEbanking = 4,
         SupplierMonthlyEbankingDetail = 5,
         GeneralLedgerCustomReports = 6,
-        GeneralLedgerDrillDown = 7
+        GeneralLedgerDrillDown = 7,
+        INVOICE_STATEMENTS = 8,
+        SalesStatementInvoice = INVOICE_STATEMENTS,
+        ACTIVITY_STATEMENTS = 9,
+        SalesStatementActivity = ACTIVITY_STATEMENTS
     }
 
     /// <summary>Marks a FormTemplateType member as a base form template of the category and sub-category, with its name.</summary>
@@ -68,7 +77,16 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         GeneralLedgerCustomReport = 6,
 
         [FormType(FormCategories.GeneralLedgerForm, FormSubCategories.GeneralLedgerDrillDown, "Drill Down")]
-        GeneralLedgerDrillDown = 7
+        GeneralLedgerDrillDown = 7,
+
+        [FormType(FormCategories.STATEMENTS, FormSubCategories.INVOICE_STATEMENTS, "Unpaid Invoices with Mailing Label")]
+        CFStatementInvoiceUnpaidMailingLabel = 8,
+
+        [FormType(FormCategories.STATEMENTS, FormSubCategories.ACTIVITY_STATEMENTS, "All Account Transactions")]
+        CFStatementActivityAllAccountTransactions = 9,
+
+        /// <summary>The payment details page appended to a form; not a template of its own.</summary>
+        PaymentDetails = 10
     }
 
     /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>
@@ -118,5 +136,10 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         public string Description { get; }
 
         public bool IsBaseTemplate { get; }
+
+        public FormTemplateType TemplateType => TemplateInfo.FormType;
+
+        /// <summary>The id of the company file the definition was read for.</summary>
+        public Guid? CorrelationKey { get; set; }
     }
 }

@@ -12,7 +12,6 @@ using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using VALNEVIK.AccountRight.API.Core;
 using VALNEVIK.AccountRight.API.Core.Base;
-using VALNEVIK.AccountRight.API.Core.Configuration;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2;
@@ -20,7 +19,6 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.DataAccessLayer.Data;
 using VALNEVIK.Huxley.DataAccessLayer.Utilities;
-using VALNEVIK.Huxley.Presentation.API;
 using VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory;
 using VALNEVIK.Huxley.RF.API.Core.ViewModels;
 using VALNEVIK.Huxley.RF.API.Core.Views;
@@ -30,6 +28,7 @@ using VALNEVIK.Huxley.RF.Core.Presentation.Documents;
 using VALNEVIK.Huxley.RF.Data.Models.FormsDataModels.Base;
 using FormCategories = VALNEVIK.Huxley.RF.API.FormTemplates.FormCategories;
 using FormSubCategories = VALNEVIK.Huxley.RF.API.FormTemplates.FormSubCategories;
+using ValidationResult = VALNEVIK.AccountRight.API.Core.Base.ValidationResult;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -1,0 +1,118 @@
+// Stand-in for the company file reads of Huxley's forms engine: its custom forms and the data of customer statements.
+//   CustomForm    {RecordId, FormName, Description, FormCategory, FormSubCategory (the FormTemplateType it is based on)}
+//   Card          {RecordId, Uid, CardType (15: customer), IsIndividual, CompanyName, Name (last name), Name2 (first name)}
+//   BusinessEvent of an invoice (Type 6): {RecordId, Uid, Type, CardId, DateOccurred, CachedAmount, CachedTaxAmount,
+//                 AppliedAmount, AllocatedAmount}; its total is CachedAmount + CachedTaxAmount, its balance due the total
+//                 less (AppliedAmount - AllocatedAmount), as the adapter's contact queries work it out.
+// An invoice statement lists the customer's invoices with a balance due (with "include invoices up to the statement
+// date": those dated up to ToDate); an activity statement lists the invoices dated FromDate to ToDate, after an opening
+// balance of what the invoices dated before FromDate still owe. The amount due is what the listed (and opening) invoices
+// still owe; finance charges are not worked out by the stand-in.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using VALNEVIK.Huxley.API;
+using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory;
+using VALNEVIK.Huxley.RF.API.FormTemplates;
+using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Statements;
+using VALNEVIK.Huxley.RF.Data.Models.FormsDataModels.Statements;
+using VALNEVIK.Huxley.Utilities.Extensions;
+
+namespace VALNEVIK.Huxley.BusinessLayer.Services
+{
+    internal sealed class FormDataModelFactoryService : IFormDataModelFactoryService
+    {
+        private const int InvoiceType = 6;
+
+        private readonly CompanyFile _companyFile;
+
+        public FormDataModelFactoryService(CompanyFile companyFile)
+        {
+            _companyFile = companyFile;
+        }
+
+        public IEnumerable<ICustomForm> GetCustomForms()
+        {
+            lock (_companyFile.Store.SyncRoot)
+                return _companyFile.Store.Rows("CustomForm").Select(r => (ICustomForm)new CustomForm(r)).ToList();
+        }
+
+        public object GetStatementData(FormSubCategories subCategory, FormStatementParams statementParams)
+        {
+            lock (_companyFile.Store.SyncRoot)
+            {
+                var card = Rows.ById(_companyFile.Store, "Card", statementParams.RecordId);
+                if (card == null || card.GetInt("CardType") != (int)CardType.Customer)
+                    throw new HuxleyDataException(ExceptionCode.huxleyError_RecordNotFound, $"There is no customer card {statementParams.RecordId}.");
+
+                var invoices = Rows.Where(_companyFile.Store, "BusinessEvent", "CardId", statementParams.RecordId)
+                    .Where(r => r.GetInt("Type") == InvoiceType)
+                    .Select(Line)
+                    .OrderBy(l => l.Date).ThenBy(l => l.RecordId)
+                    .ToList();
+
+                var statement = new StatementFormModel
+                {
+                    Uid = card.GetGuid("Uid") ?? Guid.Empty,
+                    CardRecordId = statementParams.RecordId,
+                    CustomerName = card.GetBool("IsIndividual") ? $"{card.GetString("Name2")} {card.GetString("Name")}".Trim() : card.GetString("CompanyName"),
+                    ToDate = statementParams.ToDate
+                };
+
+                IEnumerable<StatementFormLine> listed;
+                if (subCategory == FormSubCategories.ACTIVITY_STATEMENTS)
+                {
+                    statement.FromDate = statementParams.FromDate;
+                    statement.OpeningBalance = invoices.Where(l => l.Date < statementParams.FromDate).Sum(l => l.BalanceDue);
+                    listed = invoices.Where(l => l.Date >= statementParams.FromDate && l.Date <= statementParams.ToDate);
+                }
+                else
+                {
+                    listed = invoices.Where(l => l.BalanceDue != 0 && (!statementParams.IncludeInvoicesUpToStatementDate || l.Date <= statementParams.ToDate));
+                }
+
+                foreach (var line in listed)
+                    statement.Lines.Add(line);
+                statement.AmountDue = statement.OpeningBalance + statement.Lines.Sum(l => l.BalanceDue);
+                return statement;
+            }
+        }
+
+        private static StatementFormLine Line(JObject row)
+        {
+            var total = row.GetDecimal("CachedAmount") + row.GetDecimal("CachedTaxAmount");
+            return new StatementFormLine
+            {
+                RecordId = row.GetInt("RecordId") ?? 0,
+                Uid = row.GetGuid("Uid"),
+                Date = row.GetDate("DateOccurred"),
+                Amount = total,
+                BalanceDue = total - (row.GetDecimal("AppliedAmount") - row.GetDecimal("AllocatedAmount"))
+            };
+        }
+
+        private sealed class CustomForm : ICustomForm
+        {
+            public CustomForm(JObject row)
+            {
+                Id = row.GetInt("RecordId") ?? 0;
+                FormName = row.GetString("FormName");
+                Description = row.GetString("Description");
+                FormCategory = row.GetInt("FormCategory");
+                FormSubCategory = row.GetInt("FormSubCategory");
+            }
+
+            public int Id { get; }
+
+            public string FormName { get; }
+
+            public string Description { get; }
+
+            public int? FormCategory { get; }
+
+            public int? FormSubCategory { get; }
+        }
+    }
+}
