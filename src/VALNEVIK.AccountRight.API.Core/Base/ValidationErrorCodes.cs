@@ -131,6 +131,9 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         XBRLValueNotFoundInSourceSystem = 4420,
         HeaderAccountsAreNotAllowed = 4421,
         BalanceSheetAccountsAreNotAllowed = 4422,
-        FiscalYearVoid = 4423
+        FiscalYearVoid = 4423,
+        InvalidTemplateName = 4424,
+        TemplateNotFound = 4425,
+        CustomTemplateNotFound = 4426
     }
 }

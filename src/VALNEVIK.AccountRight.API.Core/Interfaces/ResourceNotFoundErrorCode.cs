@@ -10,6 +10,7 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces
         DoesNotExistInTargetCompanyFile = 3005,
         TransactionNotFound = 3006,
         BillPurchaseNotFound = 3007,
-        JobRecordNotFound = 3008
+        JobRecordNotFound = 3008,
+        NotFoundByIds = 3009
     }
 }
