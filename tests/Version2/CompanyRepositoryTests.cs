@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
@@ -43,6 +44,18 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
 
                 var options = new ApiODataQueryOptions<CustomList>("$filter=ListName eq 'Other'");
                 Assert.Empty(options.ApplyTo(repository.GetRange(file.CompanyFile, options)).Cast<CustomList>());
+            }
+        }
+
+        [Fact]
+        public void ReadsTheSystemFormTemplatesAndTheOnlineTemplatesOfTheFile()
+        {
+            using (var file = new CompanyFileFixture(data => data["FormTemplateSetting"] = JArray.Parse("[{RecordId: 1, TemplateName: 'Plain statement'}]"), version: 2))
+            {
+                var templates = file.Readable<FormTemplate>().GetRange(file.CompanyFile).ToList();
+                Assert.Contains(templates, t => t.Name == "Invoice" && t.IsSystem);
+                Assert.Equal(new[] { FormTemplateType.Statement, FormTemplateType.Statement, FormTemplateType.Remit, FormTemplateType.Remit },
+                    templates.Where(t => t.Name == "Plain statement").Select(t => t.Type).ToArray());
             }
         }
     }
