@@ -173,22 +173,23 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         }
 
         [Fact]
-        public void SetsReadsAndDeletesAJobBudgetAndRefusesABalanceSheetAccount()
+        public void UpdatesAndDeletesAJobBudgetAndRefusesAStaleOneOrABalanceSheetAccount()
         {
             using (var file = new CompanyFileFixture(version: 2))
             {
                 var job = file.Repository4<Job>().GetRange(file.CompanyFile).Single();
                 var accounts = file.Repository4<Account>().GetRange(file.CompanyFile).ToDictionary(a => a.DisplayID, a => new AccountLink { UID = a.UID });
                 var repository = file.Repository4<JobBudget>();
-                var budget = new JobBudget { Job = new JobLink { UID = job.UID }, Budgets = new List<JobAccountBudget> { new JobAccountBudget { Account = accounts["4-4100"], Amount = 5000 } } };
+                var budget = repository.Get(file.CompanyFile, job.UID.ToString());
+                Assert.Equal(5000, budget.Budgets.Single(b => b.Account.DisplayID == "4-4100").Amount);
+
+                var stale = budget.RowVersion;
+                budget.Budgets = new List<JobAccountBudget> { new JobAccountBudget { Account = accounts["6-6100"], Amount = 750 } };
                 var saved = repository.SaveByUid(file.CompanyFile, budget, true);
-                Assert.Equal(job.UID, saved.UID);
-                Assert.Equal(5000, saved.Budgets.Single().Amount);
+                Assert.Equal("6-6100", saved.Budgets.Single().Account.DisplayID);
 
-                saved.Budgets = new List<JobAccountBudget> { new JobAccountBudget { Account = accounts["6-6100"], Amount = 750 } };
-                repository.SaveByUid(file.CompanyFile, saved, true);
-                Assert.Equal("6-6100", repository.Get(file.CompanyFile, job.UID.ToString()).Budgets.Single().Account.DisplayID);
-
+                budget.RowVersion = stale;
+                Assert.Throws<DataChangedConflictException>(() => repository.SaveByUid(file.CompanyFile, budget, true));
                 saved.Budgets = new List<JobAccountBudget> { new JobAccountBudget { Account = accounts["1-1100"], Amount = 1 } };
                 Assert.Throws<ValidationException>(() => repository.SaveByUid(file.CompanyFile, saved, true));
 

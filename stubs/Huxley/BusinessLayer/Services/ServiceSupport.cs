@@ -209,12 +209,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
 
         protected JObject FindRow(int id) => ObjectRows.FirstOrDefault(r => r.GetInt("RecordId") == id);
 
-        /// <summary>Sets the object's record id, UID and change counter from its main row.</summary>
+        /// <summary>Sets the object's record id, UID and change counter (zero when the row has none) from its main row.</summary>
         protected static TObject Identify(TObject obj, JObject row)
         {
             obj.Id = row.GetInt("RecordId") ?? 0;
             obj.UID = row.GetGuid("Uid");
-            obj.ChangeCtr = row.GetBytes("ChangeCtr");
+            obj.ChangeCtr = row.GetBytes("ChangeCtr") ?? new byte[8];
             return obj;
         }
 
