@@ -3,7 +3,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
@@ -19,9 +19,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return new QueryFactory().Create()
-                .Select(() => new QueryEntity { RecordId = PayrollCategoryFields.RecordId.ToValue<int?>() })
-                .Where(PayrollCategoryFields.Uid == Guid.Parse(surrogateKey));
+            return Common.Extensions.PrimaryKeyQuery<PayrollCategoryEntity>(PayrollCategoryFields.Uid == Guid.Parse(surrogateKey));
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
@@ -12,9 +13,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     {
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return new QueryFactory().Create()
-                .Select(() => new QueryEntity { RecordId = JobFields.RecordId.ToValue<int?>() })
-                .Where(JobFields.Uid == Guid.Parse(surrogateKey));
+            return Common.Extensions.PrimaryKeyQuery<JobEntity>(JobFields.Uid == Guid.Parse(surrogateKey));
         }
 
         private const string AliasJobParent = "JobParent";

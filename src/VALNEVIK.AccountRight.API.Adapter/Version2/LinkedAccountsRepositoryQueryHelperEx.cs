@@ -6,6 +6,7 @@ using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
@@ -69,9 +70,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return new QueryFactory().Create()
-                .Select(() => new QueryEntity { RecordId = CompanyDefaultAccountFields.RecordId.ToValue<int?>() })
-                .Where(CompanyDefaultAccountFields.Uid == Guid.Parse(surrogateKey));
+            return Common.Extensions.PrimaryKeyQuery<CompanyDefaultAccountEntity>(CompanyDefaultAccountFields.Uid == Guid.Parse(surrogateKey));
         }
 
         private class LinkedAccountDto

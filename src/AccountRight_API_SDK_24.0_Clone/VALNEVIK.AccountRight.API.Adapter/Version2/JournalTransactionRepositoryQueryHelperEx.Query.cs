@@ -4,6 +4,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
@@ -15,9 +16,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     {
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return new QueryFactory().Create()
-                .Select(() => new QueryEntity { RecordId = JournalTransactionFields.RecordId.ToValue<int?>() })
-                .Where(JournalTransactionFields.Uid == Guid.Parse(surrogateKey));
+            return Common.Extensions.PrimaryKeyQuery<JournalTransactionEntity>(JournalTransactionFields.Uid == Guid.Parse(surrogateKey));
         }
 
         /// <summary>

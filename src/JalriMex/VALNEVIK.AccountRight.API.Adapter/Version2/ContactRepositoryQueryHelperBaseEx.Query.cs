@@ -2,6 +2,7 @@ using System;
 using System.Linq.Expressions;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
@@ -14,9 +15,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     {
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return new QueryFactory().Create()
-                .Select(() => new QueryEntity { RecordId = CardFields.RecordId.ToValue<int?>() })
-                .Where(CardFields.Uid == Guid.Parse(surrogateKey));
+            return Common.Extensions.PrimaryKeyQuery<CardEntity>(CardFields.Uid == Guid.Parse(surrogateKey));
         }
 
         /// <summary>

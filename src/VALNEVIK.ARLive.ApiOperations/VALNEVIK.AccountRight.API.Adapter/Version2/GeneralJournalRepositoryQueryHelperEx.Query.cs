@@ -5,7 +5,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using System.Linq;
 
     using VALNEVIK.AccountRight.API.Adapter.Common;
-    using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
+    using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
+using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
     using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 
     using SD.LLBLGen.Pro.ORMSupportClasses;
@@ -54,9 +55,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return new QueryFactory().Create()
-                .Select(() => new QueryEntity { RecordId = BusinessEventFields.RecordId.ToValue<int?>() })
-                .Where(BusinessEventFields.Uid == Guid.Parse(surrogateKey) & BusinessEventFields.Type == GeneralJournalEventType);
+            return Common.Extensions.PrimaryKeyQuery<BusinessEventEntity>(BusinessEventFields.Uid == Guid.Parse(surrogateKey) & BusinessEventFields.Type == GeneralJournalEventType);
         }
 
         private static DynamicQuery<GeneralJournalDto> GeneralJournalsQuery(IPredicate filterPredicate)

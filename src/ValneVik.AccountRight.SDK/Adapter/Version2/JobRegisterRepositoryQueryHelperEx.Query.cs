@@ -1,5 +1,6 @@
 using System;
 using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
@@ -11,9 +12,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     {
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return new QueryFactory().Create()
-                .Select(() => new QueryEntity { RecordId = JobRegisterFields.RecordId.ToValue<int?>() })
-                .Where(JobRegisterFields.Uid == Guid.Parse(surrogateKey));
+            return Common.Extensions.PrimaryKeyQuery<JobRegisterEntity>(JobRegisterFields.Uid == Guid.Parse(surrogateKey));
         }
 
         /// <summary>

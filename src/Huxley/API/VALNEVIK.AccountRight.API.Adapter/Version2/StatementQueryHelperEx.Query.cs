@@ -2,6 +2,7 @@ using System;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.BankFeeds;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
@@ -13,9 +14,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     {
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return new QueryFactory().Create()
-                .Select(() => new QueryEntity { RecordId = BankFeedTransactionFields.RecordId.ToValue<int?>() })
-                .Where(BankFeedTransactionFields.Uid == Guid.Parse(surrogateKey));
+            return Common.Extensions.PrimaryKeyQuery<BankFeedTransactionEntity>(BankFeedTransactionFields.Uid == Guid.Parse(surrogateKey));
         }
 
         /// <summary>
