@@ -71,6 +71,18 @@ namespace VALNEVIK.Huxley.Data
                 .Max() + 1;
         }
 
+        /// <summary>A copy of all the rows, to put back with Restore.</summary>
+        public JObject Snapshot() => (JObject)_root.DeepClone();
+
+        /// <summary>Puts back the rows of a snapshot and writes them to the file.</summary>
+        public void Restore(JObject snapshot)
+        {
+            _root.RemoveAll();
+            foreach (var table in snapshot.Properties())
+                _root[table.Name] = table.Value.DeepClone();
+            Save();
+        }
+
         /// <summary>Writes the rows back to the file.</summary>
         public void Save()
         {

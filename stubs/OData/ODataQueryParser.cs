@@ -92,7 +92,7 @@ namespace System.Web.Http.OData.Query
                 {
                     var direction = clause.Direction == U.OrderByDirection.Descending ? OrderByDirection.Descending : OrderByDirection.Ascending;
                     var expression = Translate(clause.Expression);
-                    nodes.Add(clause.Expression is U.SingleValuePropertyAccessNode property && property.Source is U.ResourceRangeVariableReferenceNode
+                    nodes.Add(clause.Expression is U.SingleValuePropertyAccessNode property
                         ? new OrderByPropertyNode(property.Property, direction, expression)
                         : new OrderByExpressionNode(direction, expression));
                 }

@@ -1,4 +1,4 @@
-// Stand-in for ODataLib v3's semantic tree of a $filter (Microsoft.Data.OData.Query and .SemanticAst), built from Microsoft.OData.Core 7's parse.
+// Stand-in for ODataLib v3's semantic tree of a $filter and an $orderby (Microsoft.Data.OData.Query and .SemanticAst), built from Microsoft.OData.Core 7's parse.
 using System.Collections.Generic;
 using System.Reflection;
 using Microsoft.OData.Edm;
@@ -48,6 +48,16 @@ namespace Microsoft.Data.OData.Query.SemanticAst
     public sealed class FilterClause
     {
         internal FilterClause(SingleValueNode expression)
+        {
+            Expression = expression;
+        }
+
+        public SingleValueNode Expression { get; }
+    }
+
+    public sealed class OrderByClause
+    {
+        internal OrderByClause(SingleValueNode expression)
         {
             Expression = expression;
         }

@@ -113,19 +113,22 @@ namespace System.Web.Http.OData.Query
         internal SingleValueNode Expression { get; }
     }
 
-    // Ordering by one property of the resource itself.
+    // Ordering by a property, of the resource or of a nested object (Property is the last one of the path).
     public class OrderByPropertyNode : OrderByNode
     {
         internal OrderByPropertyNode(IEdmProperty property, OrderByDirection direction, SingleValueNode expression)
             : base(direction, expression)
         {
             Property = property;
+            OrderByClause = new OrderByClause(expression);
         }
 
         public IEdmProperty Property { get; }
+
+        public OrderByClause OrderByClause { get; }
     }
 
-    // Ordering by anything else (a property of a nested object, a function of a property).
+    // Ordering by anything else (a function of a property).
     internal sealed class OrderByExpressionNode : OrderByNode
     {
         internal OrderByExpressionNode(OrderByDirection direction, SingleValueNode expression)

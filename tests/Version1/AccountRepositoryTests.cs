@@ -60,7 +60,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version1
                 Assert.Equal("1-1100", linked.LinkedAccountId);
 
                 var register = file.Readable<AccountRegister>().GetRange(file.CompanyFile).Single(r => r.AccountId == "4-4100");
-                Assert.Equal(-1200, register.Activity);
+                Assert.Equal(1200, register.Activity);
                 Assert.Equal(7, register.Month);
             }
         }

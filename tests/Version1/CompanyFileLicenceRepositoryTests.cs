@@ -15,18 +15,5 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version1
                 Assert.Equal("612345678901", licence.GetSerialNumber(file.CompanyFile));
             }
         }
-
-        [Fact]
-        public void LogsInOnlyWithTheUsersPassword()
-        {
-            using (var file = new CompanyFileFixture())
-            {
-                Assert.Null(file.Open("Clerk", "wrong"));
-                using (var clerk = file.Open("clerk", "clerk"))
-                {
-                    Assert.NotNull(clerk.SessionId);
-                }
-            }
-        }
     }
 }

@@ -37,6 +37,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version1
                 var transaction = file.Readable<JournalTransaction>().GetRange(file.CompanyFile).Single();
                 Assert.Equal(220, transaction.Lines.Sum(l => l.Amount));
                 Assert.Contains(transaction.Lines, l => l.AccountId == "2-2330" && l.Amount == 10);
+                Assert.Equal(4890, file.Repository<Account>().Get(file.CompanyFile, "1-1100").CurrentAccountBalance);
 
                 repository.Delete(file.CompanyFile, "GJ000001");
                 Assert.Empty(repository.GetRange(file.CompanyFile));

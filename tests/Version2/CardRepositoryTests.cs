@@ -88,7 +88,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
 
                 var suppliers = file.Repository4<Supplier>();
                 var supplier = suppliers.SaveByUid(file.CompanyFile, new Supplier { DisplayID = "SUP002", CompanyName = "Ink Co", IsActive = true, BuyingDetails = new SupplierBuyingDetails { Credit = new SupplierCredit { Limit = 300 } } }, true);
-                Assert.Equal(300, suppliers.Get(file.CompanyFile, supplier.UID.ToString()).BuyingDetails.Credit.Limit);
+                var read = suppliers.Get(file.CompanyFile, supplier.UID.ToString());
+                Assert.Equal(300, read.BuyingDetails.Credit.Limit);
+                read.CompanyName = "Ink & Toner Co";
+                Assert.Null(suppliers.SaveByUid(file.CompanyFile, read, true).PaymentDetails?.Refund);
                 Assert.Equal(2, suppliers.GetRange(file.CompanyFile).Count());
             }
         }

@@ -41,6 +41,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 var region = repository.GetRange(file.CompanyFile).Single();
                 Assert.Equal("Region", region.ListName);
                 Assert.Equal(new[] { "North", "South" }, region.Values.Select(v => v.Value).ToArray());
+                Assert.Equal("Region", repository.Get(file.CompanyFile, region.UID.ToString()).ListName);
+                Assert.Null(repository.Get(file.CompanyFile, System.Guid.NewGuid().ToString()));
 
                 var options = new ApiODataQueryOptions<CustomList>("$filter=ListName eq 'Other'");
                 Assert.Empty(options.ApplyTo(repository.GetRange(file.CompanyFile, options)).Cast<CustomList>());

@@ -132,6 +132,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 var contacts = file.Readable<Contact>();
                 var filtered = contacts.GetRange(file.CompanyFile, new ApiODataQueryOptions<Contact>("$filter=startswith(DisplayID, 'SUP') or CompanyName eq 'Nobody'"));
                 Assert.Equal(new[] { "SUP001" }, filtered.Select(c => c.DisplayID).ToArray());
+                Assert.Equal(new[] { "CUS001" }, contacts.GetRange(file.CompanyFile, new ApiODataQueryOptions<Contact>("$filter=CurrentBalance gt 1000")).Select(c => c.DisplayID).ToArray());
 
                 var page = new ApiODataQueryOptions<Contact>("$skip=1&$top=1");
                 Assert.Equal(new[] { "SUP001" }, contacts.GetRange(file.CompanyFile, page).Select(c => c.DisplayID).ToArray());
@@ -165,10 +166,17 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 created.Memo = "Stationery and ink";
                 repository.SaveByUid(file.CompanyFile, created, true);
                 Assert.Equal("Stationery and ink", repository.Get(file.CompanyFile, created.UID.ToString()).Memo);
-                Assert.Equal(220, file.Readable<JournalTransaction>().GetRange(file.CompanyFile).Single().Lines.Sum(l => l.Amount));
+                var posted = file.Readable<JournalTransaction>().GetRange(file.CompanyFile).Single();
+                Assert.Equal(220, posted.Lines.Sum(l => l.Amount));
+                Assert.Equal(SourceTransactionType.GeneralJournal, posted.SourceTransaction.TransactionType);
+                var history = file.Readable<JournalTransactionHistory>().GetRange(file.CompanyFile, new ApiODataQueryOptions<JournalTransactionHistory>("$top=5")).Single();
+                Assert.Equal(new object[] { posted.UID, "GJ000001", JournalTransactionOperationType.Inserted }, new object[] { history.UID, history.DisplayID, history.OperationType });
+                Assert.Equal(4890, file.Repository4<Account>().Get(file.CompanyFile, accounts["1-1100"].ToString()).CurrentBalance);
+                Assert.Equal(-110, file.Readable<AccountRegister>().GetRange(file.CompanyFile).Single(r => r.Account.DisplayID == "1-1100" && r.Month == 8).Activity);
 
                 repository.Delete(file.CompanyFile, new OperationContext(), created.UID.ToString());
                 Assert.Empty(repository.GetRange(file.CompanyFile));
+                Assert.Equal(5000, file.Repository4<Account>().Get(file.CompanyFile, accounts["1-1100"].ToString()).CurrentBalance);
             }
         }
 

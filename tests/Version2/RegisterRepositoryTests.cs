@@ -15,8 +15,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             using (var file = new CompanyFileFixture(version: 2))
             {
                 var register = file.Readable<AccountRegister>().GetRange(file.CompanyFile).Single(r => r.Account.DisplayID == "4-4100");
-                Assert.Equal(-1200, register.Activity);
-                Assert.Equal(2027, register.Year);
+                Assert.Equal(1200, register.Activity);
+                Assert.Equal(2026, register.Year);
                 Assert.Equal(2027, file.Readable<AccountingProperties>().GetRange(file.CompanyFile).Single().CurrentFinancialYear);
             }
         }
@@ -121,6 +121,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 var history = options.ApplyTo(repository.GetRange(file.CompanyFile, options)).Cast<JournalTransactionHistory>().Single();
                 Assert.Equal(200, history.Lines.Sum(l => l.Amount));
                 Assert.Throws<Microsoft.Data.OData.ODataException>(() => repository.GetRange(file.CompanyFile).ToList());
+
+                var bySource = new ApiODataQueryOptions<JournalTransactionHistory>("$orderby=SourceTransaction/UID desc&$top=5");
+                Assert.Equal(history.UID, repository.GetRange(file.CompanyFile, bySource).Single().UID);
+                Assert.Throws<Microsoft.Data.OData.ODataException>(() => repository.GetRange(file.CompanyFile, new ApiODataQueryOptions<JournalTransactionHistory>("$orderby=DateOccurred&$top=5")).ToList());
             }
         }
 

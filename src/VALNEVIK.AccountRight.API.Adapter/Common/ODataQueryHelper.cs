@@ -146,7 +146,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
                 return new SortProps(true);
             }
 
-            var oDataPropertyName = headOrderNode.Property.Name;
+            var oDataPropertyName = ODataFilterPredicateBuilder.BuildPropertyName((Microsoft.Data.OData.Query.SemanticAst.SingleValuePropertyAccessNode)headOrderNode.OrderByClause.Expression);
             PropertyMapCache.TryGetEntry(oDataPropertyName, out var propertyMappingValue);
 
             if (propertyMappingValue == null || !propertyMappingValue.AllowSorting)

@@ -8,6 +8,7 @@ using SD.LLBLGen.Pro.QuerySpec;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 
@@ -40,10 +41,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 list = repository.FetchQuery<CustomListsDto>(CustomListsQuery(filterPredicate)).ToList();
             }
 
-            return from d in list.GroupBy(d => new { d.RecordId, d.IsSystem, d.ListIndex, d.ListName, d.ListType })
+            return from d in list.GroupBy(d => new { d.RecordId, d.Uid, d.IsSystem, d.ListIndex, d.ListName, d.ListType })
                    select
                    new CustomList()
                    {
+                       UID = d.Key.Uid,
                        ListId = d.Key.RecordId,
                        IsSystem = d.Key.IsSystem,
                        ListIndex = d.Key.ListIndex,
@@ -63,13 +65,15 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         protected override IPredicate GetSingleEntityPredicate(Guid id)
         {
-            return null;
+            return CustomListFields.Uid == id;
         }
     }
 
     public class CustomListsDto
     {
         public int RecordId { get; set; }
+
+        public Guid Uid { get; set; }
 
         public bool IsSystem { get; set; }
 
@@ -87,9 +91,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     {
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return new QueryFactory().Create()
-                .Select(() => new QueryEntity { RecordId = CustomListFields.RecordId.ToValue<int?>() })
-                .Where(CustomListFields.RecordId == surrogateKey);
+            return Common.Extensions.PrimaryKeyQuery<CustomListEntity>(CustomListFields.Uid == Guid.Parse(surrogateKey));
         }
 
         private DynamicQuery<CustomListsDto> CustomListsQuery(IPredicate filterPredicate)
@@ -100,6 +102,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 .Select(() => new CustomListsDto
                 {
                     RecordId = CustomListFields.RecordId.ToValue<int>(),
+                    Uid = CustomListFields.Uid.ToValue<Guid>(),
                     IsSystem = CustomListFields.IsSystem.ToValue<bool>(),
                     ListIndex = CustomListFields.ListIndex.ToValue<int>(),
                     ListName = CustomListFields.ListName.ToValue<string>(),

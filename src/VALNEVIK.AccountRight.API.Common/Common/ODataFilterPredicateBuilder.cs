@@ -183,7 +183,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
             return predicate;
         }
 
-        private static string BuildPropertyName(SingleValuePropertyAccessNode node)
+        internal static string BuildPropertyName(SingleValuePropertyAccessNode node)
         {
             if (node.Source is SingleValuePropertyAccessNode)
             {

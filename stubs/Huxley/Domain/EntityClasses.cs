@@ -503,6 +503,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int ListIndex { get => GetValue<int>(); set => SetValue(value); }
         public string ListName { get => GetValue<string>(); set => SetValue(value); }
         public bool IsSystem { get => GetValue<bool>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
     }
 
     public partial class CustomListValueEntity : EntityBase2

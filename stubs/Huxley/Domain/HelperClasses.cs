@@ -455,6 +455,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 ListIndex => F();
         public static EntityField2 ListName => F();
         public static EntityField2 IsSystem => F();
+        public static EntityField2 Uid => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CustomListEntity));
     }
 
@@ -932,6 +933,12 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 TaxableSaleId => F();
         public static EntityField2 BuyingDefaultExpenseAccountId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TransactableEntity));
+    }
+
+    /// <summary>The kind of a row where a general journal's row type is tested (BusinessEvent.Type of a general journal).</summary>
+    public enum UniDataEntityTypeEnum
+    {
+        BusinessEvent = 2
     }
 
     /// <summary>The entities of the company file, one value each.</summary>

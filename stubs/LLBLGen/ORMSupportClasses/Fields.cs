@@ -245,9 +245,10 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         public static QueryRow Aggregate(IReadOnlyList<QueryRow> rows, DataAccessAdapterBase adapter)
             => new QueryRow(rows.Count > 0 ? rows[0]._sources : new KeyValuePair<string, EntityBase2>[0], adapter, rows);
 
+        /// <summary>The row of the source; of a source joined twice without an alias, the later join's (so each join's On() reads its own row).</summary>
         public EntityBase2 Source(string key)
         {
-            foreach (var source in _sources)
+            foreach (var source in _sources.Reverse())
                 if (string.Equals(source.Key, key, StringComparison.OrdinalIgnoreCase))
                     return source.Value;
             throw new InvalidOperationException(

@@ -15,11 +15,6 @@ using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 
     internal partial class GeneralJournalRepositoryQueryHelperEx
     {
-        /// <summary>
-        /// BusinessEvent.Type of a general journal.
-        /// </summary>
-        private const int GeneralJournalEventType = 2;
-
         private const string AliasTransactionTaxCode = "TTC";
         private const string AliasComponentTaxCode = "CTC";
 
@@ -55,7 +50,7 @@ using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return Common.Extensions.PrimaryKeyQuery<BusinessEventEntity>(BusinessEventFields.Uid == Guid.Parse(surrogateKey) & BusinessEventFields.Type == GeneralJournalEventType);
+            return Common.Extensions.PrimaryKeyQuery<BusinessEventEntity>(BusinessEventFields.Uid == Guid.Parse(surrogateKey) & BusinessEventFields.Type == UniDataEntityTypeEnum.BusinessEvent);
         }
 
         private static DynamicQuery<GeneralJournalDto> GeneralJournalsQuery(IPredicate filterPredicate)
@@ -104,7 +99,7 @@ using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
                     TaxTransactionComponentPayedBehaviour = TaxCodeFields.PayedBehaviour.SetObjectAlias(AliasComponentTaxCode).ToValue<int?>(),
                     TaxTransactionComponentTaxCodeType = TaxCodeFields.TaxCodeType.SetObjectAlias(AliasComponentTaxCode).ToValue<int?>()
                 })
-                .Where(BusinessEventFields.Type == GeneralJournalEventType);
+                .Where(BusinessEventFields.Type == UniDataEntityTypeEnum.BusinessEvent);
             query.AndWhere(filterPredicate);
             return query;
         }

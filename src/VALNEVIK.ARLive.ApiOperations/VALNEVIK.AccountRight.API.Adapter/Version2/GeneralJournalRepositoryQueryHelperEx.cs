@@ -41,7 +41,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         protected override IPredicate GetSingleEntityPredicate(Guid id)
         {
-            return BusinessEventFields.Uid == id & BusinessEventFields.Type == GeneralJournalEventType;
+            return BusinessEventFields.Uid == id & BusinessEventFields.Type == UniDataEntityTypeEnum.BusinessEvent;
         }
     }
 }

@@ -168,8 +168,16 @@ namespace VALNEVIK.Huxley.API.Enums
         PickList = 15,
         CashDiscount = 16,
         Purchase_Bill = 7,
+        Bill = Purchase_Bill,
+        Refund = CustomerRefund,
+        PaySupplier = 17,
         Purchase_Order = 18,
         Purchase_DebitNote = 19,
-        Payable = 20
+        Payable = 20,
+        SupplierRefund = 21,
+        CustomerCredit = 22,
+        InventoryAdjustment = 23,
+        InventoryTransfer = 24,
+        TransferMoney = 25
     }
 }

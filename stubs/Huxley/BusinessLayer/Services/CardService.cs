@@ -16,7 +16,8 @@
 //   Term                  {RecordId, PaymentType, NumberOfDaysForBalanceDue, NumberOfDaysForDiscount, DiscountForEarlyPayment,
 //                          ChargeForLatePayment}                                (one per selling or buying detail row)
 //   PaymentDetail         {RecordId, ChangeCtr, PaymentMethodId, CardNumber, NameOnCard, Notes, BankingDetailId}
-//                          (a customer's payment details or a supplier's refund details, by Card.PaymentDetailsId)
+//                          (a customer's payment details or a supplier's refund details, by Card.PaymentDetailsId;
+//                          a supplier's only once they name a payment method)
 //   BankingDetail         {RecordId, ChangeCtr, AccountName, AccountNumber, BankNumber, Detail1, Detail2, Detail3}
 //   SupplierPaymentDetail {RecordId, SupplierId, BankingDetailsId}              (the bank account a supplier is paid to)
 //   EmployeePayrollDetail {RecordId, EmployeeId}                                  (made once for a new employee)
@@ -259,7 +260,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     var buyingRow = DetailRow("SupplierBuyingDetail", "SupplierId", id);
                     WriteBuyingDetails(supplier.BuyingDetails, buyingRow);
                     WriteTerms(supplier.BuyingDetails.CreditTerms, buyingRow);
-                    WritePaymentDetails(supplier.RefundDetails, row);
+                    if (supplier.RefundDetails.PaymentMethodId != null)
+                        WritePaymentDetails(supplier.RefundDetails, row);
                     var supplierPayment = DetailRow("SupplierPaymentDetail", "SupplierId", id);
                     supplierPayment.Set("BankingDetailsId", WriteBankDetails(supplier.PaymentDetails.BankDetails, supplierPayment.GetInt("BankingDetailsId")));
                     break;

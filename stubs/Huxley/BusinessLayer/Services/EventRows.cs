@@ -4,9 +4,16 @@
 //                            Description, UnitCount}
 //   TaxTransaction          {RecordId, BusinessEventLineId, TaxCodeId, IsCollected}         (per line with a tax code)
 //   TaxTransactionComponent {RecordId, TaxTransactionId, TaxCodeId, Amount}                 (the line's tax)
-//   JournalTransaction      {RecordId, ChangeCtr, JournalType, DateOccurred, DatePosted, Description, BusinessEventId}
+//   JournalTransaction      {RecordId, Uid, ChangeCtr, JournalType, DateOccurred, DatePosted, LastModified, Description,
+//                            BusinessEventId, EventIdentifier (the event's number), Is13Period, AuditOperationType: 1 (insert)}
 //   JournalLine             {RecordId, ChangeCtr, JournalTransactionRecordId, AccountRecordId, JobId, Amount, IsCredit,
 //                            Description, Cleared: false}
+//   AccountBalance          {RecordId, AccountRecordId, CurrentBalance}
+//   AccountRegister         {RecordId, Uid, ChangeCtr, AccountId, Year, Month (calendar), Activity, Adjustment,
+//                            Activity13Period, Adjustment13Period}
+// A journal line moves its account's balance and its register row of the month: a debit adds to an asset, cost of sales,
+// expense or other expense account and takes from the others, a credit the other way (the signs of the category register);
+// deleting a journal transaction moves them back.
 //   BusinessEvent of an invoice (Type 6) or a bill (Type 7): {RecordId, Uid, Type, CardId, DateOccurred, TermsId,
 //                            CachedAmount, CachedTaxAmount, AppliedAmount, AllocatedAmount} (read for the cards' past due)
 // Tax is the amount times the code's rate, rounded to cents; a withholding (PAYG) tax is negative.
@@ -16,6 +23,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Entities;
+using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.Data;
 using VALNEVIK.Huxley.Utilities.Extensions;
@@ -95,20 +103,30 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         {
             foreach (var transaction in Rows.Where(store, "JournalTransaction", "BusinessEventId", eventId).ToList())
             {
-                Rows.DeleteWhere(store, "JournalLine", "JournalTransactionRecordId", transaction.GetInt("RecordId").Value);
+                foreach (var journalLine in Rows.Where(store, "JournalLine", "JournalTransactionRecordId", transaction.GetInt("RecordId").Value).ToList())
+                {
+                    Book(store, transaction, journalLine.GetInt("AccountRecordId"), journalLine.GetDecimal("Amount"), !journalLine.GetBool("IsCredit"));
+                    store.Delete("JournalLine", journalLine);
+                }
                 store.Delete("JournalTransaction", transaction);
             }
         }
 
-        /// <summary>A new journal transaction of the event; its record id.</summary>
+        /// <summary>A new journal transaction of the event, numbered as the event; its record id.</summary>
         public static int NewJournalTransaction(CompanyFileStore store, SourceJournalType journalType, DateTime dateOccurred, string description, int eventId)
         {
+            var businessEvent = Rows.ById(store, "BusinessEvent", eventId);
             var transaction = Rows.New(store, "JournalTransaction");
+            transaction.Set("Uid", Guid.NewGuid());
             transaction.Set("JournalType", (int)journalType);
             transaction.Set("DateOccurred", dateOccurred);
             transaction.Set("DatePosted", DateTime.Now);
+            transaction.Set("LastModified", DateTime.Now);
             transaction.Set("Description", description);
             transaction.Set("BusinessEventId", eventId);
+            transaction.Set("EventIdentifier", businessEvent?.GetString("Description"));
+            transaction.Set("Is13Period", businessEvent?.GetBool("DateOccurredIs13Period") ?? false);
+            transaction.Set("AuditOperationType", (int)SecurityAuditJournalTransactionOperationType.Insert);
             return transaction.GetInt("RecordId").Value;
         }
 
@@ -127,6 +145,39 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             journalLine.Set("IsCredit", isCredit);
             journalLine.Set("Description", description);
             journalLine.Set("Cleared", false);
+            Book(store, Rows.ById(store, "JournalTransaction", transactionId), accountId, amount, isCredit);
+        }
+
+        /// <summary>Moves the account's balance and its register row of the transaction's month by a debit or credit.</summary>
+        private static void Book(CompanyFileStore store, JObject transaction, int? accountId, decimal amount, bool isCredit)
+        {
+            var account = Rows.ById(store, "Account", accountId);
+            if (account == null)
+                return;
+            var debitAdds = new[] { AccountType.Asset, AccountType.CostOfSales, AccountType.Expense, AccountType.OtherExpense }.Contains((AccountType)(account.GetInt("AcctType") ?? 0));
+            var change = debitAdds == isCredit ? -amount : amount;
+
+            var balance = Rows.Where(store, "AccountBalance", "AccountRecordId", accountId.Value).FirstOrDefault();
+            if (balance == null)
+            {
+                balance = Rows.New(store, "AccountBalance", false);
+                balance.Set("AccountRecordId", accountId);
+            }
+            balance.Set("CurrentBalance", balance.GetDecimal("CurrentBalance") + change);
+
+            var date = transaction.GetDate("DateOccurred").Value;
+            var register = Rows.Where(store, "AccountRegister", "AccountId", accountId.Value).FirstOrDefault(r => r.GetInt("Year") == date.Year && r.GetInt("Month") == date.Month);
+            if (register == null)
+            {
+                register = Rows.New(store, "AccountRegister");
+                register.Set("Uid", Guid.NewGuid());
+                register.Set("AccountId", accountId);
+                register.Set("Year", date.Year);
+                register.Set("Month", date.Month);
+            }
+            var activity = transaction.GetBool("Is13Period") ? "Activity13Period" : "Activity";
+            register.Set(activity, register.GetDecimal(activity) + change);
+            register.Set("ChangeCtr", ChangeCounters.Next());
         }
 
         /// <summary>The account a tax code's tax collected (or paid) goes to; null for none.</summary>

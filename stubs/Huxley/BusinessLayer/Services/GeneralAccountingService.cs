@@ -5,8 +5,8 @@
 //                            AmountForeign, UnitCount}
 //   TaxTransaction          {RecordId, BusinessEventLineId, TaxCodeId, IsCollected}         (per line with a tax code)
 //   TaxTransactionComponent {RecordId, TaxTransactionId, TaxCodeId, Amount}                 (the line's tax)
-//   JournalTransaction      {RecordId, ChangeCtr, JournalType: 1 (general), DateOccurred, DatePosted, Description (memo),
-//                            BusinessEventId}                                                (the journal as posted)
+//   JournalTransaction      {..., JournalType: 1 (general), Description (memo), BusinessEventId}  (the journal as posted,
+//                            which moves the accounts' balances and registers: see EventRows.cs)
 //   JournalLine             {RecordId, ChangeCtr, JournalTransactionRecordId, AccountRecordId, JobId, Amount, IsCredit,
 //                            Description, Cleared: false}  (one per line, and one per tax amount to the tax code's
 //                            collected or paid account when it has one)
@@ -179,8 +179,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             row.Set("CurrencyExchangeRate", generalJournal.ForeignCurrencyId == null ? null : generalJournal.CurrencyExchangeRate);
 
             var nextLineId = Math.Max(Store.NextId("BusinessEventLine"), generalJournal.Lines.Select(l => l.Id + 1).DefaultIfEmpty(1).Max());
-            DeleteLines(id);
-            DeleteJournalTransactions(id);
+            EventRows.DeleteLines(Store, id);
+            EventRows.DeleteJournalTransactions(Store, id);
 
             var lineRows = new List<(IGeneralAccountingEventLine Line, JObject Row)>();
             foreach (var line in generalJournal.Lines)
@@ -219,8 +219,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         protected override void DeleteRows(JObject row)
         {
             var id = row.GetInt("RecordId").Value;
-            DeleteLines(id);
-            DeleteJournalTransactions(id);
+            EventRows.DeleteLines(Store, id);
+            EventRows.DeleteJournalTransactions(Store, id);
         }
 
         private static GeneralAccountingEventLineObject LineAt(IGeneralAccountingEvent generalAccountingEvent, int lineIndex)
@@ -312,38 +312,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             return "GJ" + (last + 1).ToString("D6", CultureInfo.InvariantCulture);
         }
 
-        private void DeleteLines(int eventId)
-        {
-            foreach (var lineRow in Rows.Where(Store, "BusinessEventLine", "ParentId", eventId).ToList())
-            {
-                foreach (var taxRow in Rows.Where(Store, "TaxTransaction", "BusinessEventLineId", lineRow.GetInt("RecordId").Value).ToList())
-                {
-                    Rows.DeleteWhere(Store, "TaxTransactionComponent", "TaxTransactionId", taxRow.GetInt("RecordId").Value);
-                    Store.Delete("TaxTransaction", taxRow);
-                }
-                Store.Delete("BusinessEventLine", lineRow);
-            }
-        }
-
-        private void DeleteJournalTransactions(int eventId)
-        {
-            foreach (var transaction in Rows.Where(Store, "JournalTransaction", "BusinessEventId", eventId).ToList())
-            {
-                Rows.DeleteWhere(Store, "JournalLine", "JournalTransactionRecordId", transaction.GetInt("RecordId").Value);
-                Store.Delete("JournalTransaction", transaction);
-            }
-        }
-
         /// <summary>Posts the journal: a journal transaction with a line per journal line and per tax amount.</summary>
         private void Post(GeneralAccountingEventObject generalJournal, int eventId, IEnumerable<(IGeneralAccountingEventLine Line, JObject Row)> lines)
         {
-            var transaction = Rows.New(Store, "JournalTransaction");
-            var transactionId = transaction.GetInt("RecordId").Value;
-            transaction.Set("JournalType", (int)SourceJournalType.General);
-            transaction.Set("DateOccurred", generalJournal.DateOccurred);
-            transaction.Set("DatePosted", DateTime.Now);
-            transaction.Set("Description", generalJournal.Memo);
-            transaction.Set("BusinessEventId", eventId);
+            var transactionId = EventRows.NewJournalTransaction(Store, SourceJournalType.General, generalJournal.DateOccurred, generalJournal.Memo, eventId);
 
             foreach (var (line, _) in lines)
             {

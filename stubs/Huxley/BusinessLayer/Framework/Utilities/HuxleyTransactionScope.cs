@@ -1,8 +1,7 @@
-// Stand-in for Huxley's transaction scope over a company file connection. The company file's rows are written to the
-// file as each service saves, so a scope cannot undo them: a scope left without Complete after rows changed raises
-// an error saying so rather than pretending to roll back.
+// Stand-in for Huxley's transaction scope over a company file connection: it keeps the company file's rows as they
+// were when it began, and a scope left without Complete puts them back (rolls back).
 using System;
-using System.IO;
+using Newtonsoft.Json.Linq;
 using VALNEVIK.Huxley.Data;
 using VALNEVIK.Huxley.Services.API.Core;
 
@@ -11,7 +10,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Utilities
     public sealed class HuxleyTransactionScope : IDisposable
     {
         private readonly CompanyFileStore _store;
-        private readonly string _before;
+        private readonly JObject _before;
         private bool _completed;
         private bool _disposed;
 
@@ -22,10 +21,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Utilities
             using (var companyFileConnection = connection.GetNewConnection())
                 _store = companyFileConnection.Store;
             lock (_store.SyncRoot)
-            {
-                _store.Save();
-                _before = File.ReadAllText(_store.FilePath);
-            }
+                _before = _store.Snapshot();
         }
 
         /// <summary>Marks the work of the scope as done.</summary>
@@ -39,11 +35,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Framework.Utilities
             if (_completed)
                 return;
             lock (_store.SyncRoot)
-            {
-                _store.Save();
-                if (File.ReadAllText(_store.FilePath) != _before)
-                    throw new NotSupportedException("The company file's rows changed in a transaction scope that did not complete; the stand-in cannot undo them.");
-            }
+                _store.Restore(_before);
         }
     }
 }
