@@ -1,7 +1,7 @@
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
-    /// The type of a tax code, carried as the company file's code (TaxCode.TaxCodeType); CZZZNone when there is none, TaxOnSales a tax on sales only.
+    /// The type of a tax code, carried as the company file's code (TaxCode.TaxCodeType); CZZZNone when there is none, TaxOnSales a tax on sales only; Import1 and Import2 are import tax types.
     /// </summary>
     public enum TaxCodeType
     {
@@ -11,6 +11,8 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         Tax = 3,
         TaxOnSales = 4,
         GST_HST_QST_PST = 5,
-        WithHoldingTax = 7
+        WithHoldingTax = 7,
+        Import1 = 9,
+        Import2 = 10
     }
 }
