@@ -68,7 +68,8 @@ namespace VALNEVIK.AccountRight.API.Example
             var service = container.ComponentRegistry.Registrations
                 .SelectMany(r => r.Services.OfType<TypedService>())
                 .Select(s => s.ServiceType)
-                .FirstOrDefault(t => t.IsGenericType && t.GetGenericArguments().Length == 3 && t.GetGenericArguments()[1] == contractType)
+                .FirstOrDefault(t => t.IsGenericType && t.GetGenericArguments().Length == 3
+                                     && (t.GetGenericArguments()[1] == contractType || t.GetGenericArguments()[1].IsGenericType && t.GetGenericArguments()[1].GetGenericTypeDefinition() == contractType))
                 ?? throw new ArgumentException($"No repository is registered for {contract}");
             var repository = container.Resolve(service);
             (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext());

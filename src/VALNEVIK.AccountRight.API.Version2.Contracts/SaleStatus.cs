@@ -1,10 +1,12 @@
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
-    /// The status of a sale (invoice), carried as the company file's code.
+    /// The status of a sale (invoice) by its balance due: none left, some left, or overpaid.
     /// </summary>
     public enum SaleStatus
     {
-
+        Open,
+        Closed,
+        Credit
     }
 }

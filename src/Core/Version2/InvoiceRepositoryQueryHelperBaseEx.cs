@@ -20,7 +20,7 @@ using System.Linq.Expressions;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    internal abstract class InvoiceRepositoryQueryHelperBaseEx<TInvoice, TInvoiceLine> : QueryHelperEx<TInvoice>
+    internal abstract partial class InvoiceRepositoryQueryHelperBaseEx<TInvoice, TInvoiceLine> : QueryHelperEx<TInvoice>
         where TInvoice : Invoice, new()
         where TInvoiceLine : InvoiceLine, new()
     {

@@ -24,7 +24,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             get { return null; }
         }
     }
-    internal abstract class InvoiceWithLinesRepositoryQueryHelperEx<TInvoice, TLine> : InvoiceRepositoryQueryHelperBaseEx<TInvoice, TLine>
+    internal abstract partial class InvoiceWithLinesRepositoryQueryHelperEx<TInvoice, TLine> : InvoiceRepositoryQueryHelperBaseEx<TInvoice, TLine>
         , ICustomerFormQueryHelper<TInvoice> where TInvoice : InvoiceWithLines<TLine>, new() where
         TLine : InvoiceLine, new()
     {

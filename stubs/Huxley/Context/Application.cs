@@ -33,6 +33,9 @@ namespace VALNEVIK.Huxley.Context
         }
 
         /// <summary>Compares the features the company file needs (its FileProfile's FeatureSetMask) with the application's.</summary>
+        /// <summary>The stand-in's own version.</summary>
+        public Version Version => typeof(Application).Assembly.GetName().Version;
+
         public CompanyFileUsabilityResult CompanyFileCanBeUsed(ICompanyFile companyFile, int applicationFeatureSetMask)
         {
             var local = BusinessLayer.CompanyFile.Of(companyFile);

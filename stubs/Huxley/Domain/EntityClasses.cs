@@ -228,6 +228,16 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public string Text03 { get => GetValue<string>(); set => SetValue(value); }
         public bool ChequeAlreadyPrinted { get => GetValue<bool>(); set => SetValue(value); }
         public int DocumentActionIntended { get => GetValue<int>(); set => SetValue(value); }
+        public string ReferenceForCard { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime? PromisedDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public int DeliveryIntention { get => GetValue<int>(); set => SetValue(value); }
+        public string Comment { get => GetValue<string>(); set => SetValue(value); }
+        public int? SalesPersonId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ReferralSourceId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? OnlinePaymentMethod { get => GetValue<int?>(); set => SetValue(value); }
+        public int? SourceSaleOrderId { get => GetValue<int?>(); set => SetValue(value); }
+        public DateTime LastModified { get => GetValue<DateTime>(); set => SetValue(value); }
         public CategoryEntity Category { get => GetRelated<CategoryEntity>(); set => SetRelated(value); }
         public EntityCollection<BusinessEventLineEntity> BusinessEventLinesUsingParent => GetCollection<BusinessEventLineEntity>();
         public EntityCollection<EventPropertyEntity> EventProperties => GetCollection<EventPropertyEntity>();
@@ -251,6 +261,18 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? DepositedEventId { get => GetValue<int?>(); set => SetValue(value); }
         public decimal? AmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? UnitCount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int LineNumber { get => GetValue<int>(); set => SetValue(value); }
+        public int? ItemId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? LocationId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? UnitAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountInclusive { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountInclusiveForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? ShipQuantity { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? DiscountPercent { get => GetValue<decimal?>(); set => SetValue(value); }
+        public DateTime? Date { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public int? ActivityId { get => GetValue<int?>(); set => SetValue(value); }
+        public string UnitOfMeasure { get => GetValue<string>(); set => SetValue(value); }
         public AccountEntity Account { get => GetRelated<AccountEntity>(); set => SetRelated(value); }
         public JobEntity Job { get => GetRelated<JobEntity>(); set => SetRelated(value); }
         public TaxTransactionEntity TaxTransaction { get => GetRelated<TaxTransactionEntity>(); set => SetRelated(value); }
@@ -394,6 +416,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public string CompanyNumber { get => GetValue<string>(); set => SetValue(value); }
         public string TaxNumber { get => GetValue<string>(); set => SetValue(value); }
         public string MpspayeeNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string TradingName { get => GetValue<string>(); set => SetValue(value); }
+        public string ClientCode { get => GetValue<string>(); set => SetValue(value); }
     }
 
     public partial class CompanyPreferenceEntity : EntityBase2
@@ -615,6 +639,28 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public string TemplateName { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class InvoicePaymentScheduleEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int BusinessEventId { get => GetValue<int>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime? DueDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public int InstallmentNumber { get => GetValue<int>(); set => SetValue(value); }
+        public int PaymentType { get => GetValue<int>(); set => SetValue(value); }
+        public decimal ReceivableAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal ReceivedAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public int Status { get => GetValue<int>(); set => SetValue(value); }
+    }
+
+    public partial class InventoryTransactionEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int BusinessEventLineId { get => GetValue<int>(); set => SetValue(value); }
+        public int ItemId { get => GetValue<int>(); set => SetValue(value); }
+        public double Quantity { get => GetValue<double>(); set => SetValue(value); }
+        public decimal UnitCost { get => GetValue<decimal>(); set => SetValue(value); }
     }
 
     public partial class JobEntity : EntityBase2
@@ -1003,6 +1049,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int TaxTransactionId { get => GetValue<int>(); set => SetValue(value); }
         public int? TaxCodeId { get => GetValue<int?>(); set => SetValue(value); }
         public decimal Amount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal? AmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
         public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<TaxTransactionComponentEntity>("TaxCode");
     }

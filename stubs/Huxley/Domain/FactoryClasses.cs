@@ -42,6 +42,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<EmploymentClassificationEntity> EmploymentClassification => Query<EmploymentClassificationEntity>();
         public EntityQuery<EventPropertyEntity> EventProperty => Query<EventPropertyEntity>();
         public EntityQuery<FormTemplateSettingEntity> FormTemplateSetting => Query<FormTemplateSettingEntity>();
+        public EntityQuery<InventoryTransactionEntity> InventoryTransaction => Query<InventoryTransactionEntity>();
+        public EntityQuery<InvoicePaymentScheduleEntity> InvoicePaymentSchedule => Query<InvoicePaymentScheduleEntity>();
         public EntityQuery<ItemEntity> Item => Query<ItemEntity>();
         public EntityQuery<JobEntity> Job => Query<JobEntity>();
         public EntityQuery<JobBudgetEntity> JobBudget => Query<JobBudgetEntity>();

@@ -217,6 +217,16 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Text03 => F();
         public static EntityField2 ChequeAlreadyPrinted => F();
         public static EntityField2 DocumentActionIntended => F();
+        public static EntityField2 ReferenceForCard => F();
+        public static EntityField2 PromisedDate => F();
+        public static EntityField2 DeliveryIntention => F();
+        public static EntityField2 Comment => F();
+        public static EntityField2 SalesPersonId => F();
+        public static EntityField2 ReferralSourceId => F();
+        public static EntityField2 ShippingMethodId => F();
+        public static EntityField2 OnlinePaymentMethod => F();
+        public static EntityField2 SourceSaleOrderId => F();
+        public static EntityField2 LastModified => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventEntity));
     }
 
@@ -235,6 +245,18 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 DepositedEventId => F();
         public static EntityField2 AmountForeign => F();
         public static EntityField2 UnitCount => F();
+        public static EntityField2 LineNumber => F();
+        public static EntityField2 ItemId => F();
+        public static EntityField2 LocationId => F();
+        public static EntityField2 UnitAmount => F();
+        public static EntityField2 UnitAmountForeign => F();
+        public static EntityField2 UnitAmountInclusive => F();
+        public static EntityField2 UnitAmountInclusiveForeign => F();
+        public static EntityField2 ShipQuantity => F();
+        public static EntityField2 DiscountPercent => F();
+        public static EntityField2 Date => F();
+        public static EntityField2 ActivityId => F();
+        public static EntityField2 UnitOfMeasure => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventLineEntity));
     }
 
@@ -353,6 +375,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 CompanyNumber => F();
         public static EntityField2 TaxNumber => F();
         public static EntityField2 MpspayeeNumber => F();
+        public static EntityField2 TradingName => F();
+        public static EntityField2 ClientCode => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(CompanyInfoEntity));
     }
 
@@ -550,6 +574,30 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 RecordId => F();
         public static EntityField2 TemplateName => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(FormTemplateSettingEntity));
+    }
+
+    public static class InvoicePaymentScheduleFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 BusinessEventId => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 DueDate => F();
+        public static EntityField2 InstallmentNumber => F();
+        public static EntityField2 PaymentType => F();
+        public static EntityField2 ReceivableAmount => F();
+        public static EntityField2 ReceivedAmount => F();
+        public static EntityField2 Status => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(InvoicePaymentScheduleEntity));
+    }
+
+    public static class InventoryTransactionFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 BusinessEventLineId => F();
+        public static EntityField2 ItemId => F();
+        public static EntityField2 Quantity => F();
+        public static EntityField2 UnitCost => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(InventoryTransactionEntity));
     }
 
     public static class JobFields
@@ -907,6 +955,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 TaxTransactionId => F();
         public static EntityField2 TaxCodeId => F();
         public static EntityField2 Amount => F();
+        public static EntityField2 AmountForeign => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TaxTransactionComponentEntity));
     }
 
@@ -980,6 +1029,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         EmploymentClassificationEntity,
         EventPropertyEntity,
         FormTemplateSettingEntity,
+        InventoryTransactionEntity,
+        InvoicePaymentScheduleEntity,
         ItemEntity,
         JobEntity,
         JobBudgetEntity,

@@ -12,6 +12,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public string ItemNumber { get => GetValue<string>(); set => SetValue(value); }
         public string ItemName { get => GetValue<string>(); set => SetValue(value); }
+        public decimal NumberItemsPerSellingUnit { get => GetValue<decimal>(); set => SetValue(value); }
     }
 }
 
@@ -23,6 +24,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Uid => F();
         public static EntityField2 ItemNumber => F();
         public static EntityField2 ItemName => F();
+        public static EntityField2 NumberItemsPerSellingUnit => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(ItemEntity));
     }
 }

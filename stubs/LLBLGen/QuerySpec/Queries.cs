@@ -32,6 +32,12 @@ namespace SD.LLBLGen.Pro.QuerySpec
         internal JoinOperand Source { get; set; }
         internal List<IExpression> Grouping { get; } = new List<IExpression>();
 
+        /// <summary>A query read as the source of this one (a derived table): its rows are this one's.</summary>
+        internal QueryCore DerivedTable { get; set; }
+
+        /// <summary>The values a query projects (of a derived table: what its rows are made of).</summary>
+        internal virtual IReadOnlyList<IExpression> ProjectedValues => new IExpression[0];
+
         internal void CopyFrom(QueryCore other)
         {
             Grouping.AddRange(other.Grouping);
@@ -41,6 +47,7 @@ namespace SD.LLBLGen.Pro.QuerySpec
             RowsToTake = other.RowsToTake;
             IsDistinct = other.IsDistinct;
             Source = other.Source;
+            DerivedTable = other.DerivedTable;
         }
     }
 
@@ -107,6 +114,12 @@ namespace SD.LLBLGen.Pro.QuerySpec
         public TSelf From(IJoinOperand source)
         {
             Source = source as JoinOperand ?? new JoinOperand(source);
+            return (TSelf)this;
+        }
+
+        public TSelf From<TResult>(DynamicQuery<TResult> derivedTable)
+        {
+            DerivedTable = derivedTable;
             return (TSelf)this;
         }
     }
@@ -207,6 +220,7 @@ namespace SD.LLBLGen.Pro.QuerySpec
 
         internal Func<QueryRow, TResult> Projector { get; }
         internal IReadOnlyList<IExpression> ProjectedFields { get; }
+        internal override IReadOnlyList<IExpression> ProjectedValues => ProjectedFields;
     }
 
     public enum JoinHint

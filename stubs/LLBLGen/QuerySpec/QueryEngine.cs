@@ -54,7 +54,9 @@ namespace SD.LLBLGen.Pro.QuerySpec
         /// </summary>
         private static IEnumerable<QueryRow> Projected(DataAccessAdapterBase adapter, QueryCore query, IReadOnlyList<IExpression> projected)
         {
-            var rows = Filtered(adapter, query, query.Source ?? ImpliedSource(query, projected), null);
+            var rows = query.DerivedTable != null
+                ? Ordered(query, Projected(adapter, query.DerivedTable, query.DerivedTable.ProjectedValues).Where(r => query.Filter == null || query.Filter.Matches(r) == true))
+                : Filtered(adapter, query, query.Source ?? ImpliedSource(query, projected), null);
             if (query.Grouping.Count > 0)
                 rows = Ordered(query, rows.GroupBy(r => string.Join("\u001f", query.Grouping.Select(g => GroupKey(r.Evaluate(g)))))
                     .Select(g => QueryRow.Aggregate(g.ToList(), adapter)).ToList());

@@ -36,4 +36,12 @@ namespace VALNEVIK.AccountRight.API.Adapter
         Footer = 9,
         Freight = 10
     }
+
+    /// <summary>
+    /// The type code of a sale's note line (text only), which the API leaves out of the invoice's lines.
+    /// </summary>
+    public static class LineType
+    {
+        public const int NoteLine = 11;
+    }
 }

@@ -55,10 +55,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<EmployeeRepository>().As<IRepository4<IApiCompanyFile, Employee, string>>();
             builder.RegisterType<GeneralJournalRepository>().As<IRepository4<IApiCompanyFile, GeneralJournal, string>>();
             // not built yet builder.RegisterType<InvoiceItemRepository>().As<IRepository4<IApiCompanyFile, InvoiceItem, string>>();
-            // not built yet builder.RegisterType<InvoiceMetaRepository>().As<IReadableRepository<IApiCompanyFile, InvoiceWithGenericLines<InvoiceLineGeneric>, string>>();
+            builder.RegisterType<InvoiceMetaRepository>().As<IReadableRepository<IApiCompanyFile, InvoiceWithGenericLines<InvoiceLineGeneric>, string>>();
             // not built yet builder.RegisterType<InvoiceMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, InvoiceMiscellaneous, string>>();
             // not built yet builder.RegisterType<InvoiceProfessionalRepository>().As<IRepository4<IApiCompanyFile, InvoiceProfessional, string>>();
-            // not built yet builder.RegisterType<InvoiceRepository>().As<IReadableRepository<IApiCompanyFile, Invoice, string>>();
+            builder.RegisterType<InvoiceRepository>().As<IReadableRepository<IApiCompanyFile, Invoice, string>>();
             // not built yet builder.RegisterType<InvoiceServiceRepository>().As<IRepository4<IApiCompanyFile, InvoiceService, string>>();
             // not built yet builder.RegisterType<InvoiceTimeBillingRepository>().As<IRepository4<IApiCompanyFile, InvoiceTimeBilling, string>>();
             // not built yet builder.RegisterType<ItemPhotoRepository>().As<IRepository4<IApiCompanyFile, ItemPhoto, string>>();

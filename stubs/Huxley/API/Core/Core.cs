@@ -20,6 +20,9 @@ namespace VALNEVIK.Huxley.API.Core
     {
         IHuxleyConfigurationSettings ConfigurationSettings { get; }
 
+        /// <summary>The version of the application.</summary>
+        Version Version { get; }
+
         /// <summary>A business service of the type working on the company file.</summary>
         T CreateService<T>(ICompanyFile companyFile);
 

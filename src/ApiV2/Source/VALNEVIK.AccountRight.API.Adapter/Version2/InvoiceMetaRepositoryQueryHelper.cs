@@ -1,7 +1,6 @@
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
     using VALNEVIK.AccountRight.API.Adapter.Common;
-    using VALNEVIK.AccountRight.API.Adapter.Common.Interfaces;
     using VALNEVIK.AccountRight.API.Version2.Contracts;
 
     public class InvoiceMetaQueryDto : InvoiceQueryDto
