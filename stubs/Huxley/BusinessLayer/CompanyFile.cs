@@ -104,6 +104,18 @@ namespace VALNEVIK.Huxley.BusinessLayer
         /// <summary>A company file of the stand-in is a local JSON file, never an online one.</summary>
         public bool IsOnlineFile => false;
 
+        /// <summary>A local company file has no data in the cloud.</summary>
+        public Guid? CloudDataFileGuid => null;
+
+        public ICompany Company
+        {
+            get
+            {
+                EnsureOpen();
+                return new Services.CompanyService(this).GetCompany();
+            }
+        }
+
         public IUser CurrentUser { get; private set; }
 
         public Guid? LoginSessionId { get; private set; }

@@ -35,6 +35,10 @@ namespace VALNEVIK.Huxley.CloudContext
 
         public bool IsOnlineFile => true;
 
+        public Guid? CloudDataFileGuid => throw new NotSupportedException(Unavailable);
+
+        public ICompany Company => throw new NotSupportedException(Unavailable);
+
         public bool Login(string userName, string password) => throw new NotSupportedException(Unavailable);
 
         public bool Login(string myDotUserName) => throw new NotSupportedException(Unavailable);

@@ -33,6 +33,9 @@ namespace VALNEVIK.Huxley.Context
         }
 
         /// <summary>Compares the features the company file needs (its FileProfile's FeatureSetMask) with the application's.</summary>
+        /// <summary>The stand-in's own version.</summary>
+        public Version Version => typeof(Application).Assembly.GetName().Version;
+
         public CompanyFileUsabilityResult CompanyFileCanBeUsed(ICompanyFile companyFile, int applicationFeatureSetMask)
         {
             var local = BusinessLayer.CompanyFile.Of(companyFile);
@@ -40,8 +43,8 @@ namespace VALNEVIK.Huxley.Context
         }
     }
 
-    /// <summary>The application's settings: appSettings "SqlExpressAllowed" (false), "LoginSessionExpiryMinutes" (20) and
-    /// "ApplyODataPagingOnDbLevel" (true).</summary>
+    /// <summary>The application's settings: appSettings "SqlExpressAllowed" (false), "LoginSessionExpiryMinutes" (20),
+    /// "ApplyODataPagingOnDbLevel" (true), "OnlineEmailQueueName" and "OnlineEmailQueueCredentials" (none).</summary>
     public sealed class HuxleyConfigurationSettings : IHuxleyConfigurationSettings
     {
         public HuxleyConfigurationSettings()
@@ -49,6 +52,8 @@ namespace VALNEVIK.Huxley.Context
             SqlExpressAllowed = ConfigurationHelper.GetAppSettingStatic("SqlExpressAllowed", false);
             LoginSessionExpiryInterval = TimeSpan.FromMinutes(ConfigurationHelper.GetAppSettingStatic("LoginSessionExpiryMinutes", 20));
             ApplyODataPagingOnDbLevel = ConfigurationHelper.GetAppSettingStatic("ApplyODataPagingOnDbLevel", true);
+            OnlineEmailQueueName = ConfigurationHelper.GetAppSettingStatic<string>("OnlineEmailQueueName", null);
+            OnlineEmailQueueCredentails = ConfigurationHelper.GetAppSettingStatic<string>("OnlineEmailQueueCredentials", null);
         }
 
         public bool SqlExpressAllowed { get; set; }
@@ -56,5 +61,9 @@ namespace VALNEVIK.Huxley.Context
         public TimeSpan LoginSessionExpiryInterval { get; set; }
 
         public bool ApplyODataPagingOnDbLevel { get; set; }
+
+        public string OnlineEmailQueueName { get; set; }
+
+        public string OnlineEmailQueueCredentails { get; set; }
     }
 }

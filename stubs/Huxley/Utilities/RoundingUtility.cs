@@ -6,5 +6,8 @@ namespace VALNEVIK.Huxley.Utilities
     public static class RoundingUtility
     {
         public static decimal Round(decimal value, int decimals) => Math.Round(value, decimals, MidpointRounding.AwayFromZero);
+
+        /// <summary>An amount of money rounded to cents.</summary>
+        public static decimal RoundCurrency(decimal value) => Round(value, 2);
     }
 }

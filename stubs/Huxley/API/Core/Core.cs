@@ -14,11 +14,19 @@ namespace VALNEVIK.Huxley.API.Core
 
         /// <summary>True when a query's OData paging and filtering go into the company file query itself.</summary>
         bool ApplyODataPagingOnDbLevel { get; }
+
+        /// <summary>The queue online (cloud) company files' e-mail requests go to, and its credentials.</summary>
+        string OnlineEmailQueueName { get; }
+
+        string OnlineEmailQueueCredentails { get; }
     }
 
     public interface IApplication
     {
         IHuxleyConfigurationSettings ConfigurationSettings { get; }
+
+        /// <summary>The version of the application.</summary>
+        Version Version { get; }
 
         /// <summary>A business service of the type working on the company file.</summary>
         T CreateService<T>(ICompanyFile companyFile);
@@ -70,6 +78,12 @@ namespace VALNEVIK.Huxley.API.Core
 
         /// <summary>Whether the company file is hosted online (in the cloud) rather than a local file.</summary>
         bool IsOnlineFile { get; }
+
+        /// <summary>The id of an online company file's data in the cloud; null for a local file.</summary>
+        Guid? CloudDataFileGuid { get; }
+
+        /// <summary>The company's details (the CompanyInfo row); null when the company file has none.</summary>
+        ICompany Company { get; }
 
         bool Login(string userName, string password);
 

@@ -11,8 +11,14 @@ namespace VALNEVIK.Huxley.API.Core
         /// <summary>An int: the number of the screen that made the event.</summary>
         public const string CreatedByScreen = "CreatedByScreen";
 
-        /// <summary>An int: the layout of a sale or purchase.</summary>
+        /// <summary>An int: the layout of a sale or purchase (a sale's is its InvoiceLayoutType number).</summary>
         public const string Layout = "Layout";
+
+        /// <summary>A bool: an online payment of the sale can carry a surcharge.</summary>
+        public const string CanApplySurcharge = "CanApplySurcharge";
+
+        /// <summary>A bool: the sale can be paid by BPAY.</summary>
+        public const string CanApplyBPay = "CanApplyBPay";
     }
 
     /// <summary>The value of an event property.</summary>

@@ -34,6 +34,12 @@ namespace VALNEVIK.Huxley.API.Entities
 
         /// <summary>Card record id of the payee or payer; null for none.</summary>
         int? CardId { get; set; }
+
+        /// <summary>The total of the lines, tax included (what is paid or received).</summary>
+        Money Amount { get; }
+
+        /// <summary>The tax of the lines.</summary>
+        Money EffectiveTaxAmount { get; }
     }
 
     /// <summary>Money paid from an account (spend money); its lines are the accounts the money goes to.</summary>

@@ -35,11 +35,14 @@ namespace VALNEVIK.Huxley.API.Entities
     /// <summary>The company's details (the CompanyInfo row).</summary>
     public interface ICompany : IBusinessObject
     {
+        string CompanyName { get; }
     }
 
     /// <summary>The company's preferences (the CompanyPreference row).</summary>
     public interface ICompanyPreferences : IBusinessObject
     {
+        /// <summary>Item invoices can have service lines (the hybrid layout).</summary>
+        bool UseHybridLayout { get; }
     }
 
     public interface IIntCompanyPreferences
@@ -48,6 +51,9 @@ namespace VALNEVIK.Huxley.API.Entities
 
         /// <summary>Accounts are identified by free text (DisplayID) rather than by type and number.</summary>
         bool UseAlphaAccountIdentifier { get; }
+
+        /// <summary>The subject of an emailed invoice includes its number.</summary>
+        bool IncludeInvoiceNumberInEmail { get; }
     }
 
     /// <summary>The company file's accounting properties (the AccountingProperty row).</summary>
@@ -62,6 +68,8 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface ICompanySettings
     {
+        /// <summary>True when the file's form templates leave out the AccountRight Live (ARL) forms.</summary>
+        bool ExcludeARLForms { get; }
     }
 
     /// <summary>The company settings the adapter reads (CompanySettingsService).</summary>

@@ -57,6 +57,9 @@ namespace VALNEVIK.Huxley.API.Entities
         bool IsCollected { get; }
 
         IList<ITaxTransactionComponent> Component { get; }
+
+        /// <summary>The tax of the transaction: the sum of its components' amounts.</summary>
+        Money EffectiveTaxAmount { get; }
     }
 
     public interface ITaxTransactionComponent
@@ -64,5 +67,8 @@ namespace VALNEVIK.Huxley.API.Entities
         int? TaxCodeId { get; }
 
         Money Amount { get; }
+
+        /// <summary>The tax in the foreign currency of a foreign currency sale; null otherwise.</summary>
+        decimal? AmountForeign { get; }
     }
 }

@@ -73,13 +73,6 @@ namespace VALNEVIK.Huxley.API.Enums
         KitItem = 7
     }
 
-    /// <summary>The status of a sale order.</summary>
-    public enum SaleOrderStatus
-    {
-        Open = 1,
-        Closed = 2
-    }
-
     /// <summary>The layout of an order or quote form.</summary>
     public enum LayoutType
     {
@@ -121,9 +114,16 @@ namespace VALNEVIK.Huxley.API.Enums
         APIReceiveSalesPayment = 24
     }
 
-    /// <summary>What is to be done with a document (a sale or purchase form).</summary>
+    /// <summary>The kind of document an e-mail's content is for (CustomEmailContent.EmailType).</summary>
+    public enum EmailType
+    {
+        Invoice = 1
+    }
+
+    /// <summary>What is to be done with a document (a sale or purchase form); 0: nothing.</summary>
     public enum DocumentAction
     {
+        DontCreateInvoiceDocuments = 0,
         Print = 1,
         Email = 2,
         PrintMark = 3,

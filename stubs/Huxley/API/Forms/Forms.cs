@@ -140,6 +140,21 @@ namespace VALNEVIK.Huxley.API.Services.Forms
 {
     using VALNEVIK.Huxley.API.Forms;
 
+    /// <summary>An online (SLW) form template's settings (a FormTemplateSetting row).</summary>
+    public interface IFormTemplateSettings
+    {
+        int Id { get; }
+
+        string TemplateName { get; }
+    }
+
+    /// <summary>The online form templates' settings.</summary>
+    public interface IFormTemplateSettingsService
+    {
+        /// <summary>The settings of the template with the name (trimmed, any case); null when there is none.</summary>
+        IFormTemplateSettings GetTemplateSettingsByName(string templateName);
+    }
+
     /// <summary>The forms service: renders a form with an online (SLW) form template on the server.</summary>
     public interface IFormService : IServiceBase
     {

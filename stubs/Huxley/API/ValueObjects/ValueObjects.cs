@@ -1,4 +1,6 @@
 // Stand-in for Huxley's value objects: an address, an amount of money, an Australian business number, a currency format.
+using VALNEVIK.Huxley.API.Core;
+
 namespace VALNEVIK.Huxley.API.ValueObjects
 {
     public interface IAddress
@@ -30,7 +32,7 @@ namespace VALNEVIK.Huxley.API.ValueObjects
         string ContactName { get; set; }
     }
 
-    public sealed class Money
+    public sealed class Money : IMutableAmount
     {
         public Money(decimal value = 0m)
         {

@@ -36,6 +36,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         /// <summary>How the money was moved (the payment's or receipt's event source).</summary>
         public TransactionSourceOption? Source { get; set; }
 
+        public Money Amount => new Money(TransferLines.Sum(l => l.Amount.Value + (l.TaxTransaction?.EffectiveTaxAmount.Value ?? 0m)));
+
+        public Money EffectiveTaxAmount => new Money(TransferLines.Sum(l => l.TaxTransaction?.EffectiveTaxAmount.Value ?? 0m));
+
         /// <summary>The lines, whatever their kind.</summary>
         public abstract IEnumerable<TransferEventLineObject> TransferLines { get; }
 

@@ -1,6 +1,7 @@
 // Stand-in for Huxley's general accounting event (general journal) objects: the event, its lines and their tax.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.ValueObjects;
 
@@ -59,6 +60,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public bool IsCollected { get; }
 
         public IList<ITaxTransactionComponent> Component { get; } = new List<ITaxTransactionComponent>();
+
+        public Money EffectiveTaxAmount => new Money(Component.Sum(c => c.Amount.Value));
     }
 
     internal sealed class TaxTransactionComponentObject : ITaxTransactionComponent
@@ -72,5 +75,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public int? TaxCodeId { get; }
 
         public Money Amount { get; } = new Money();
+
+        public decimal? AmountForeign { get; set; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Huxley's list business objects: a currency, a custom list value, and the described list entries
-// (comments, referral sources, shipping methods).
+// (comments, referral sources, shipping methods: ShippingMethod).
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.Services.API.Entities;
 
@@ -27,8 +27,13 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public string Value { get; set; }
     }
 
-    internal abstract class DescribedObject : BusinessObjectBase
+    /// <summary>A list entry that is a description.</summary>
+    public abstract class DescribedObject : BusinessObjectBase
     {
+        internal DescribedObject()
+        {
+        }
+
         public string Description { get; set; }
     }
 
@@ -40,7 +45,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
     {
     }
 
-    internal sealed class ShippingMethodObject : DescribedObject, IShippingMethod
+    /// <summary>A shipping method (the type the adapter recognises in validation results).</summary>
+    public sealed class ShippingMethod : DescribedObject, IShippingMethod
     {
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for Huxley's company services: role entitlements, login sessions, company preferences and settings, read
 // from the company file's rows (see CompanyFile.cs for the row layouts). The preferences are the CompanyPreference row
 //   {RecordId, ChangeCtr, UseMultiCurrency, UseAlphaAccountIdentifier, ChangeableTransactions (false: transactions must be
-//   reversed, not changed), ...} (the adapter's queries read its other fields).
+//   reversed, not changed), UseHybridLayout (item invoices can have service lines), IncludeInvoiceNumberInEmail, ...}
+//   (the adapter's queries read its other fields).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,21 +32,34 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             lock (_companyFile.Store.SyncRoot)
             {
                 var row = Rows.ById(_companyFile.Store, "CompanyInfo", id);
-                return row == null ? null : new Company(id, row.GetBytes("ChangeCtr"));
+                return row == null ? null : new Company(id, row.GetBytes("ChangeCtr"), row.GetString("CompanyName"));
+            }
+        }
+
+        /// <summary>The company's details: the company file's (first) CompanyInfo row; null when it has none.</summary>
+        public ICompany GetCompany()
+        {
+            lock (_companyFile.Store.SyncRoot)
+            {
+                var row = _companyFile.Store.Rows("CompanyInfo").FirstOrDefault();
+                return row == null ? null : new Company(row.GetInt("RecordId") ?? 0, row.GetBytes("ChangeCtr"), row.GetString("CompanyName"));
             }
         }
 
         private sealed class Company : ICompany
         {
-            public Company(int id, byte[] changeCtr)
+            public Company(int id, byte[] changeCtr, string companyName)
             {
                 Id = id;
                 ChangeCtr = changeCtr;
+                CompanyName = companyName;
             }
 
             public int Id { get; }
 
             public byte[] ChangeCtr { get; set; }
+
+            public string CompanyName { get; }
         }
     }
 
@@ -119,7 +133,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     ChangeCtr = row?.GetBytes("ChangeCtr"),
                     UseMultiCurrency = row?.GetBool("UseMultiCurrency") ?? false,
                     UseAlphaAccountIdentifier = row?.GetBool("UseAlphaAccountIdentifier") ?? false,
-                    ChangeableTransactions = row?.GetBool("ChangeableTransactions") ?? false
+                    ChangeableTransactions = row?.GetBool("ChangeableTransactions") ?? false,
+                    UseHybridLayout = row?.GetBool("UseHybridLayout") ?? false,
+                    IncludeInvoiceNumberInEmail = row?.GetBool("IncludeInvoiceNumberInEmail") ?? false
                 };
             }
         }
@@ -135,6 +151,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             public bool UseAlphaAccountIdentifier { get; set; }
 
             public bool ChangeableTransactions { get; set; }
+
+            public bool UseHybridLayout { get; set; }
+
+            public bool IncludeInvoiceNumberInEmail { get; set; }
         }
     }
 

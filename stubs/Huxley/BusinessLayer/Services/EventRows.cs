@@ -3,7 +3,8 @@
 //   BusinessEventLine       {RecordId, ChangeCtr, ParentId, Type, AccountId, JobId, IsCredit, Amount (tax exclusive),
 //                            Description, UnitCount}
 //   TaxTransaction          {RecordId, BusinessEventLineId, TaxCodeId, IsCollected}         (per line with a tax code)
-//   TaxTransactionComponent {RecordId, TaxTransactionId, TaxCodeId, Amount}                 (the line's tax)
+//   TaxTransactionComponent {RecordId, TaxTransactionId, TaxCodeId, Amount}                 (the line's tax; a foreign
+//                            currency sale's also AmountForeign, the tax in its currency)
 //   JournalTransaction      {RecordId, Uid, ChangeCtr, JournalType, DateOccurred, DatePosted, LastModified, Description,
 //                            BusinessEventId, EventIdentifier (the event's number), Is13Period, AuditOperationType: 1 (insert)}
 //   JournalLine             {RecordId, ChangeCtr, JournalTransactionRecordId, AccountRecordId, JobId, Amount, IsCredit,
@@ -64,7 +65,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 return null;
             var taxTransaction = new TaxTransactionObject(taxRow.GetInt("TaxCodeId"), taxRow.GetBool("IsCollected"));
             foreach (var componentRow in Rows.Where(store, "TaxTransactionComponent", "TaxTransactionId", taxRow.GetInt("RecordId").Value))
-                taxTransaction.Component.Add(new TaxTransactionComponentObject(componentRow.GetInt("TaxCodeId"), componentRow.GetDecimal("Amount")));
+                taxTransaction.Component.Add(new TaxTransactionComponentObject(componentRow.GetInt("TaxCodeId"), componentRow.GetDecimal("Amount"))
+                {
+                    AmountForeign = NullableDecimal(componentRow, "AmountForeign")
+                });
             return taxTransaction;
         }
 
@@ -82,6 +86,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 componentRow.Set("TaxTransactionId", taxRow.GetInt("RecordId"));
                 componentRow.Set("TaxCodeId", component.TaxCodeId);
                 componentRow.Set("Amount", component.Amount.Value);
+                if (component.AmountForeign != null)
+                    componentRow.Set("AmountForeign", component.AmountForeign);
             }
         }
 

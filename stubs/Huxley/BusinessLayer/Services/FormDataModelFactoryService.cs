@@ -1,4 +1,5 @@
-// Stand-in for the company file reads of Huxley's forms engine: its custom forms and the data of customer statements.
+// Stand-in for the company file reads of Huxley's forms engine: its custom forms, the data of customer statements and of
+// sales (invoices) to print.
 //   CustomForm    {RecordId, FormName, Description, FormCategory, FormSubCategory (the FormTemplateType it is based on)}
 //   Card          {RecordId, Uid, CardType (15: customer), IsIndividual, CompanyName, Name (last name), Name2 (first name)}
 //   BusinessEvent of an invoice (Type 6): {RecordId, Uid, Type, CardId, DateOccurred, CachedAmount, CachedTaxAmount,
@@ -8,6 +9,8 @@
 // date": those dated up to ToDate); an activity statement lists the invoices dated FromDate to ToDate, after an opening
 // balance of what the invoices dated before FromDate still owe. The amount due is what the listed (and opening) invoices
 // still owe; finance charges are not worked out by the stand-in.
+// A sale to print is its BusinessEvent row (Type 6) and its BusinessEventLine rows in LineNumber order (see
+// SaleEventServices.cs), each financial line with the tax of its TaxTransactionComponent rows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +19,9 @@ using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
+using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Statements;
+using VALNEVIK.Huxley.RF.Data.Models.FormsDataModels.Sales;
 using VALNEVIK.Huxley.RF.Data.Models.FormsDataModels.Statements;
 using VALNEVIK.Huxley.Utilities.Extensions;
 
@@ -25,6 +30,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
     internal sealed class FormDataModelFactoryService : IFormDataModelFactoryService
     {
         private const int InvoiceType = 6;
+
+        private const int HeaderLineType = 7;
 
         private readonly CompanyFile _companyFile;
 
@@ -77,6 +84,48 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     statement.Lines.Add(line);
                 statement.AmountDue = statement.OpeningBalance + statement.Lines.Sum(l => l.BalanceDue);
                 return statement;
+            }
+        }
+
+        public object GetSaleData(FormInvoiceParams invoiceParams)
+        {
+            lock (_companyFile.Store.SyncRoot)
+            {
+                var store = _companyFile.Store;
+                var sale = Rows.ById(store, "BusinessEvent", invoiceParams.RecordId);
+                if (sale == null || sale.GetInt("Type") != InvoiceType)
+                    throw new HuxleyDataException(ExceptionCode.huxleyError_RecordNotFound, $"There is no sale {invoiceParams.RecordId}.");
+
+                var card = Rows.ById(store, "Card", sale.GetInt("CardId"));
+                var subtotal = sale.GetDecimal("CachedAmount");
+                var tax = sale.GetDecimal("CachedTaxAmount");
+                var model = new SaleFormModel
+                {
+                    Uid = sale.GetGuid("Uid") ?? Guid.Empty,
+                    RecordId = invoiceParams.RecordId,
+                    Number = sale.GetString("Description"),
+                    Date = sale.GetDate("DateOccurred"),
+                    CustomerName = card == null ? null : card.GetBool("IsIndividual") ? $"{card.GetString("Name2")} {card.GetString("Name")}".Trim() : card.GetString("CompanyName"),
+                    ShipToAddress = sale.GetString("Address"),
+                    Subtotal = subtotal,
+                    Tax = tax,
+                    Total = subtotal + tax,
+                    BalanceDue = subtotal + tax - (sale.GetDecimal("AppliedAmount") - sale.GetDecimal("AllocatedAmount"))
+                };
+                foreach (var line in Rows.Where(store, "BusinessEventLine", "ParentId", invoiceParams.RecordId).OrderBy(r => r.GetInt("LineNumber") ?? int.MaxValue))
+                {
+                    var isHeader = line.GetInt("Type") == HeaderLineType;
+                    var lineTax = Rows.Where(store, "TaxTransaction", "BusinessEventLineId", line.GetInt("RecordId") ?? 0)
+                        .SelectMany(t => Rows.Where(store, "TaxTransactionComponent", "TaxTransactionId", t.GetInt("RecordId") ?? 0))
+                        .Sum(c => c.GetDecimal("Amount"));
+                    model.Lines.Add(new SaleFormLine
+                    {
+                        Description = line.GetString("Description"),
+                        Amount = isHeader ? (decimal?)null : line.GetDecimal("Amount"),
+                        Tax = isHeader ? (decimal?)null : lineTax
+                    });
+                }
+                return model;
             }
         }
 

@@ -208,7 +208,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         protected override (string Entity, string Field)[] UsedBy => new[] { ("BusinessEvent", "ReferralSourceId"), ("Card", "ReferralSourceId") };
     }
 
-    internal sealed class ShippingMethodService : DescribedListService<IShippingMethod, ShippingMethodObject>, IShippingMethodService
+    internal sealed class ShippingMethodService : DescribedListService<IShippingMethod, ShippingMethod>, IShippingMethodService
     {
         public ShippingMethodService(CompanyFile companyFile) : base(companyFile)
         {

@@ -1,6 +1,6 @@
 // Stand-in for Huxley's RF forms engine (VALNEVIK.Huxley.RF): the form templates of a category and sub-category (the
 // base templates of FormTemplateType, and the company file's custom forms based on them), the form data read for the
-// printing parameters (statements: FormDataModelFactoryService.cs), and the print view of the data, a WPF FixedDocument
+// printing parameters (statements and sales: FormDataModelFactoryService.cs), and the print view of the data, a WPF FixedDocument
 // with a plain page of the data's text (the engine's designed layouts are not rebuilt). The print view needs WPF.
 using System;
 using System.Collections.Generic;
@@ -17,6 +17,7 @@ using VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory;
 using VALNEVIK.Huxley.RF.API.Core.ViewModels;
 using VALNEVIK.Huxley.RF.API.Core.Views;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
+using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Statements;
 using VALNEVIK.Huxley.RF.API.FormTemplates.WorkspaceViewModel;
 using VALNEVIK.Huxley.RF.Core.Presentation.Documents;
@@ -60,6 +61,9 @@ namespace VALNEVIK.Huxley.RF.API.Core.ViewModels
         protected FormPrintingParams(int recordId) : base(recordId)
         {
         }
+
+        /// <summary>The number of copies to print.</summary>
+        public int NoOfCopies { get; set; } = 1;
     }
 }
 
@@ -114,6 +118,9 @@ namespace VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory
 
         /// <summary>The statement of the sub-category (invoice or activity statement) for the parameters.</summary>
         object GetStatementData(FormSubCategories subCategory, FormStatementParams statementParams);
+
+        /// <summary>The sale (invoice) of the parameters, as printed.</summary>
+        object GetSaleData(FormInvoiceParams invoiceParams);
     }
 }
 
@@ -226,9 +233,17 @@ namespace VALNEVIK.Huxley.RF.Forms.Forms
             var data = new Dictionary<FormDataParams, object>();
             foreach (var parameters in printingParams)
             {
-                if (!(parameters is FormStatementParams statementParams))
-                    throw new NotSupportedException($"The forms stand-in reads the data of statements only, not of {parameters.GetType().Name}.");
-                data[parameters] = service.GetStatementData(formDefinition.TemplateInfo.SubCategory, statementParams);
+                switch (parameters)
+                {
+                    case FormStatementParams statementParams:
+                        data[parameters] = service.GetStatementData(formDefinition.TemplateInfo.SubCategory, statementParams);
+                        break;
+                    case FormInvoiceParams invoiceParams:
+                        data[parameters] = service.GetSaleData(invoiceParams);
+                        break;
+                    default:
+                        throw new NotSupportedException($"The forms stand-in reads the data of statements and sales only, not of {parameters.GetType().Name}.");
+                }
             }
             return data;
         }

@@ -1,13 +1,16 @@
 // Stand-in for Huxley's service factory manager: the business services of a company file, by service interface.
 using System;
 using System.Collections.Generic;
+using VALNEVIK.Huxley.API.ApplicationServices.CustomEmailContent;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.EmailLimit;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.Features;
 using VALNEVIK.Huxley.API.Services.Forms;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
+using VALNEVIK.Huxley.ApplicationServices.Attachment;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer;
 using VALNEVIK.Huxley.BusinessLayer.Services;
@@ -38,6 +41,16 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(ICashPaymentServiceLocalTax)] = cf => new CashPaymentService(cf),
             [typeof(ICashReceiptService)] = cf => new CashReceiptService(cf),
             [typeof(ICashReceiptServiceLocalTax)] = cf => new CashReceiptService(cf),
+            [typeof(ISaleEventService)] = cf => new SaleEventService(cf),
+            [typeof(ISaleEventServiceLocalTax)] = cf => new SaleEventService(cf),
+            [typeof(ITaxServiceLocal)] = cf => new TaxServiceLocal(cf),
+            [typeof(ISaleOrderService)] = cf => new SaleOrderService(cf),
+            [typeof(ISaleContainerService)] = cf => new SaleContainerService(cf),
+            [typeof(IOnlinePaymentSettingsContainerService)] = cf => new OnlinePaymentSettingsContainerService(cf),
+            [typeof(IEmailLimitService)] = cf => new EmailLimitService(cf),
+            [typeof(IFormTemplateSettingsService)] = cf => new FormTemplateSettingsService(cf),
+            [typeof(ICustomEmailContentService)] = cf => new CustomEmailContentService(cf),
+            [typeof(IAttachmentService)] = cf => new AttachmentService(cf),
             [typeof(ISpendMoneyContainerService)] = cf => new SpendMoneyContainerService(cf),
             [typeof(IRecordJournalContainerService)] = cf => new RecordJournalContainerService(cf),
             [typeof(IRoleService)] = cf => new RoleService(cf),

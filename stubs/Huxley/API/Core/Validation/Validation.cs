@@ -29,7 +29,12 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         ParentAccountNotFound = 1011,
         InvalidParentAccount = 1012,
         ParentAccountCannotBeHeaderAcount = 1013,
-        AssociatedArLiveAccountNotFound = 1014
+        AssociatedArLiveAccountNotFound = 1014,
+
+        // Why e-mail cannot be sent (the e-mail limit service).
+        SendingEmailLimit = 1015,
+        SendingEmailLimited = 1016,
+        EmailLimitExceptionOccured = 1017
     }
 
     /// <summary>Validation codes the adapter recognises by number (the same numbers as the matching ValidationCodes).</summary>

@@ -1,5 +1,6 @@
 // Stand-in for Huxley's form template catalogue (VALNEVIK.Huxley.RF): the form categories and sub-categories, the base
-// (system) form templates, each a FormTemplateType member marked with its FormType, and form template definitions.
+// (system) form templates (statements, remittances and the sales forms of the invoice layouts), each a FormTemplateType
+// member marked with its FormType, and form template definitions.
 // A custom form (a CustomForm row) names its base template by its FormSubCategory, which is the FormTemplateType's number.
 // Some categories and sub-categories go by two names (the forms engine's and the API's); both name the same number.
 using System;
@@ -14,6 +15,7 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         SupplierForm = 2,
         GeneralLedgerForm = 3,
         SALES = 4,
+        sales = SALES,
         STATEMENTS = 5,
         statements = STATEMENTS,
         PURCHASES = 6
@@ -32,7 +34,13 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         INVOICE_STATEMENTS = 8,
         SalesStatementInvoice = INVOICE_STATEMENTS,
         ACTIVITY_STATEMENTS = 9,
-        SalesStatementActivity = ACTIVITY_STATEMENTS
+        SalesStatementActivity = ACTIVITY_STATEMENTS,
+
+        // The sales forms (invoices) of the layouts: service, item ("other"), professional and time billing.
+        Service = 11,
+        Other = 12,
+        Professional = 13,
+        InvoiceTimeBilling = 14
     }
 
     /// <summary>Marks a FormTemplateType member as a base form template of the category and sub-category, with its name.</summary>
@@ -86,7 +94,20 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         CFStatementActivityAllAccountTransactions = 9,
 
         /// <summary>The payment details page appended to a form; not a template of its own.</summary>
-        PaymentDetails = 10
+        PaymentDetails = 10,
+
+        [FormType(FormCategories.SALES, FormSubCategories.Service, "Service")]
+        ServiceInvoice = 11,
+
+        /// <summary>The item invoice base template (the one the form preferences use for item invoices).</summary>
+        [FormType(FormCategories.SALES, FormSubCategories.Other, "Item")]
+        ForUsePreferences = 12,
+
+        [FormType(FormCategories.SALES, FormSubCategories.Professional, "Professional")]
+        ProfessionalInvoice = 13,
+
+        [FormType(FormCategories.SALES, FormSubCategories.InvoiceTimeBilling, "Time Billing")]
+        InvoiceTimeBilling = 14
     }
 
     /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>
