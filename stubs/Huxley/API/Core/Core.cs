@@ -14,6 +14,11 @@ namespace VALNEVIK.Huxley.API.Core
 
         /// <summary>True when a query's OData paging and filtering go into the company file query itself.</summary>
         bool ApplyODataPagingOnDbLevel { get; }
+
+        /// <summary>The queue online (cloud) company files' e-mail requests go to, and its credentials.</summary>
+        string OnlineEmailQueueName { get; }
+
+        string OnlineEmailQueueCredentails { get; }
     }
 
     public interface IApplication
@@ -73,6 +78,12 @@ namespace VALNEVIK.Huxley.API.Core
 
         /// <summary>Whether the company file is hosted online (in the cloud) rather than a local file.</summary>
         bool IsOnlineFile { get; }
+
+        /// <summary>The id of an online company file's data in the cloud; null for a local file.</summary>
+        Guid? CloudDataFileGuid { get; }
+
+        /// <summary>The company's details (the CompanyInfo row); null when the company file has none.</summary>
+        ICompany Company { get; }
 
         bool Login(string userName, string password);
 
