@@ -6,14 +6,12 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using System.Linq.Expressions;
     using VALNEVIK.AccountRight.API.Adapter.Common;
     using VALNEVIK.AccountRight.API.Core.Base;
-    using VALNEVIK.AccountRight.API.Core.Domain.Extensions;
     using VALNEVIK.AccountRight.API.Core.Domain.Validation;
     using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
     using VALNEVIK.AccountRight.API.Version2.Contracts;
     using VALNEVIK.AccountRight.API.Version2.Contracts.Interfaces;
     using VALNEVIK.Huxley.API.Entities;
     using VALNEVIK.Huxley.API.Entities.Lines;
-    using VALNEVIK.Huxley.API.Entities.Setup;
     using VALNEVIK.Huxley.API.Services.Accounting;
     using InvoiceLayoutType = VALNEVIK.AccountRight.API.Version2.Contracts.InvoiceLayoutType;
 
@@ -155,7 +153,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         protected override IEnumerable<ValidationResult> ValidateSurrogateKeysExistence(IDictionary<string, IDictionary<Guid, ILookup>> surrogateKeys, IEnumerable<InvoiceServiceLine> linesMap)
         {
-            var lineValidationResult = linesMap.SelectMany((line, idx) => Validation.IsUidValid(surrogateKeys["Account"], line.Account, $"Lines[{idx}].Account.UID"));
+            var lineValidationResult = linesMap.SelectMany((line, idx) => ValidateSurrogateKey(surrogateKeys["Account"], line.Account, idx + 1));
             return base.ValidateSurrogateKeysExistence(surrogateKeys, linesMap)
                 .Concat(lineValidationResult);
         }

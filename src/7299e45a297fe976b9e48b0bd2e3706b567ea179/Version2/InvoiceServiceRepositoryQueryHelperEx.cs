@@ -5,14 +5,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using System.Data;
     using System.Linq;
     using VALNEVIK.AccountRight.API.Adapter.Common;
-    using VALNEVIK.AccountRight.API.Adapter.Utilities;
     using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
     using VALNEVIK.AccountRight.API.Core.Base;
-    using VALNEVIK.AccountRight.API.Core.Domain.Extensions;
     using VALNEVIK.AccountRight.API.Core.Domain.Validation;
     using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
     using VALNEVIK.AccountRight.API.Version2.Contracts;
-    using VALNEVIK.Huxley.API.DataAccessLayer;
     using SD.LLBLGen.Pro.ORMSupportClasses;
 
     /// <summary>

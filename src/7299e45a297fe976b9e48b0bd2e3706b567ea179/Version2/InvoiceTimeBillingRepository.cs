@@ -8,17 +8,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.AccountRight.API.Version2.Contracts.Interfaces;
     using VALNEVIK.Huxley.API.Entities;
     using VALNEVIK.Huxley.API.Services.Accounting;
-    using VALNEVIK.Huxley.DataAccessLayer.EntityClasses;
     using VALNEVIK.Huxley.RF.API.FormTemplates;
     using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters;
     using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
-    using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Reports;
-    using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Sales;
-    using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Setup;
-    using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.XpsInvoices;
-    using VALNEVIK.Huxley.RF.API.FormTemplates.Types;
-    using VALNEVIK.Huxley.RF.API.Printing;
-    using VALNEVIK.Huxley.RF.Framework.Data.Interfaces;
+    using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 
     /// <summary>
     /// Reads and Writes InvoiceTimeBilling Objects to the Repository

@@ -38,6 +38,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             return AppendODataRelatedWhereFilter(InvoiceQueries.LastPaymentDates(AppendODataRelatedJoins, filterPredicate, invoiceIdsPredicate));
         }
 
+        protected DynamicQuery<InventoryTransactionDto> InventoryTransactionQuery(IPredicate filterPredicate)
+        {
+            return AppendODataRelatedWhereFilter(InvoiceQueries.InventoryTransactions(AppendODataRelatedJoins, filterPredicate));
+        }
+
         private DynamicQuery<InvoicePaymentScheduleQueryDto> InvoicePaymentScheduleQuery(IPredicate filterPredicate, IPredicate invoiceIdsPredicate)
         {
             return AppendODataRelatedWhereFilter(InvoiceQueries.PaymentSchedules(AppendODataRelatedJoins, filterPredicate, invoiceIdsPredicate));

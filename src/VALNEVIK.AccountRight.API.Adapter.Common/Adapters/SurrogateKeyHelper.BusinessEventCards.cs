@@ -14,6 +14,14 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
 
     public partial class SurrogateKeyHelper
     {
+        /// <summary>
+        /// The items of the UIDs, as the callers of the interface read them.
+        /// </summary>
+        IDictionary<Guid, IItemLookup> ISurrogateKeyHelper.GetItemsKeysMap(ApiCompanyFile cf, params Guid[] guids)
+        {
+            return GetItemsKeysMap(cf, guids).ToDictionary(i => i.Key, i => (IItemLookup)i.Value);
+        }
+
         private class BusinessEventCardDto
         {
             public Guid EventUid { get; set; }

@@ -7,10 +7,8 @@ using VALNEVIK.AccountRight.API.Core.Domain.Validation;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.AccountRight.API.Version2.Contracts.Interfaces;
 using VALNEVIK.Huxley.API.Core;
-using VALNEVIK.Huxley.In.Aggregate;
 using VALNEVIK.Huxley.Utilities;
 using System;
-using static VALNEVIK.AccountRight.API.Adapter.Version2.Helpers.ItemLineValidationHelpers;
 
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers

@@ -4,18 +4,10 @@ using System.Linq;
 using System.Web;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Repository.Ledger;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Repository.Ledger.TransactionModels.Paychecks;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Repository.Ledger.TransactionModels.Payments;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Repository.Ledger.TransactionModels.Receipts;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Repository.Ledger.TransactionModels.Spends;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Repository.Sales;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using SD.LLBLGen.Pro.ORMSupportClasses;
-using InvoiceLineQueryDto = VALNEVIK.AccountRight.API.Adapter.Version2.Repository.Sales.InvoiceLineQueryDto;
-using CollectionExtensions = VALNEVIK.AccountRight.API.Adapter.Version2.Repository.CollectionExtensions;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

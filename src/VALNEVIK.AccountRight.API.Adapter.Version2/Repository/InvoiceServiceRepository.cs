@@ -1,23 +1,17 @@
 using System;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Repository;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Repository.Sales.Form;
 using VALNEVIK.AccountRight.API.Core.Base;
-using VALNEVIK.AccountRight.API.Core.DateResolution;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
-using VALNEVIK.Huxley.API.Entities.Lines.Helpers;
 using VALNEVIK.Huxley.API.Services.Accounting;
-using VALNEVIK.Huxley.API.Services.Accounting.Facade;
-using VALNEVIK.Huxley.API.Services.Events;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using SD.LLBLGen.Pro.ORMSupportClasses;
-using InvoiceLineQueryDto = VALNEVIK.AccountRight.API.Adapter.Version2.Repository.Sales.InvoiceLineQueryDto;
 using HuxleyInvoiceLayoutType = VALNEVIK.Huxley.API.Entities.InvoiceLayoutType;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

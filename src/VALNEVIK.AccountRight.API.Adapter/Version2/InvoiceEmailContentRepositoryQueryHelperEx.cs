@@ -8,7 +8,6 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.ApplicationServices.CustomEmailContent;
 using VALNEVIK.Huxley.API.Entities;
-using VALNEVIK.Huxley.API.Remote.V2.Queries;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
 

@@ -25,15 +25,21 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         /// </summary>
         public string TechnicalMessage { get; set; }
 
+        /// <summary>
+        /// The HTTP status the API answers the error with, when the code that raised it names one.
+        /// </summary>
+        public string Status { get; set; }
+
         public static Error CreateError(int code, string name = null, string message = null, string additionalDetails = null,
-            Severity severity = Severity.Error, string errorCode = null, string technicalMessage = null)
+            Severity severity = Severity.Error, string errorCode = null, string technicalMessage = null, string field = null, string status = null, string httpStatusCode = null)
         {
             return new Error
             {
                 ErrorCode = code,
                 Name = name,
                 Message = message,
-                AdditionalDetails = additionalDetails,
+                AdditionalDetails = additionalDetails ?? field,
+                Status = status ?? httpStatusCode,
                 Severity = severity,
                 Code = errorCode ?? code.ToString(),
                 TechnicalMessage = technicalMessage

@@ -18,7 +18,7 @@ namespace VALNEVIK.AccountRight.API.Core.Base
             Error = error;
         }
 
-        public ValidationResult(ValidationErrorCodes errorCode, string propertyName)
+        public ValidationResult(ValidationErrorCodes errorCode, string propertyName = null)
             : this(Error.CreateError((int)errorCode, ValidationErrorName, errorCode.ToString(), propertyName ?? UnknownPropertyName))
         {
         }

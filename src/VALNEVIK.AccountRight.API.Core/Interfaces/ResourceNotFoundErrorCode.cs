@@ -11,6 +11,8 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces
         TransactionNotFound = 3006,
         BillPurchaseNotFound = 3007,
         JobRecordNotFound = 3008,
-        NotFoundByIds = 3009
+        NotFoundByIds = 3009,
+        ResourceNotFound = 3010,
+        ResourceWithInvoiceNumberNotFound = 3011
     }
 }

@@ -1060,8 +1060,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public short PaymentType { get => GetValue<short>(); set => SetValue(value); }
         public int NumberOfDaysForBalanceDue { get => GetValue<int>(); set => SetValue(value); }
         public int NumberOfDaysForDiscount { get => GetValue<int>(); set => SetValue(value); }
-        public decimal DiscountForEarlyPayment { get => GetValue<decimal>(); set => SetValue(value); }
-        public decimal ChargeForLatePayment { get => GetValue<decimal>(); set => SetValue(value); }
+        public double DiscountForEarlyPayment { get => GetValue<double>(); set => SetValue(value); }
+        public double ChargeForLatePayment { get => GetValue<double>(); set => SetValue(value); }
     }
 
     public partial class TransactableEntity : EntityBase2

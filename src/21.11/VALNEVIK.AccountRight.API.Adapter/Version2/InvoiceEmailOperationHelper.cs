@@ -12,6 +12,7 @@ using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.ApplicationServices.Notification;
 using VALNEVIK.Huxley.API.Core;
+using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.EmailLimit;
 using VALNEVIK.Huxley.API.Entities.Notification;
 using VALNEVIK.Huxley.API.Enums;

@@ -22,7 +22,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
 
         IDictionary<Guid, IItemLookup> GetItemsKeysMap(ApiCompanyFile cf, bool noStockOnly, Guid[] guids);
 
-        IDictionary<Guid, ItemLookup> GetItemsKeysMap(ApiCompanyFile cf, params Guid[] guids);
+        IDictionary<Guid, IItemLookup> GetItemsKeysMap(ApiCompanyFile cf, params Guid[] guids);
 
         IDictionary<Guid, VALNEVIK.AccountRight.API.Adapter.Common.ILookup> GetJobsKeysMap(ApiCompanyFile accountRightCompanyFile, params Guid[] rgJobSurrogateKeys);
 

@@ -65,7 +65,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
 
         public bool Chargeable { get; set; }
 
-        public decimal Rate { get; set; }
+        public decimal? Rate { get; set; }
 
         public int RateToUse { get; set; }
 

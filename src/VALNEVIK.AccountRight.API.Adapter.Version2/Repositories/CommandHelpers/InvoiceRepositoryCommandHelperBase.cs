@@ -10,6 +10,7 @@ using VALNEVIK.AccountRight.API.Core.Domain.Validation;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
+using InvoiceLayoutType = VALNEVIK.AccountRight.API.Version2.Contracts.InvoiceLayoutType;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
@@ -28,10 +29,12 @@ using VALNEVIK.Huxley.Services.API.Events;
 using ScheduleStatus = VALNEVIK.AccountRight.API.Version2.Contracts.ScheduleStatus;
 using InvoicePaymentSchedule = VALNEVIK.Huxley.BusinessLayer.Entities.InvoicePaymentSchedule;
 using ShippingMethod = VALNEVIK.Huxley.BusinessLayer.Entities.ShippingMethod;
+using TermsPaymentType = VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-  public abstract class InvoiceRepositoryCommandHelperBase<TInvoice, TInvoiceLine> : CommandHelperBase4<ISaleEvent, TInvoice, ISaleEventServiceLocalTax, ICommandContext> where TInvoice : InvoiceWithLines<TInvoiceLine> where TInvoiceLine : InvoiceLine, new()
+  using CardType = VALNEVIK.Huxley.API.Entities.CardType;
+  public abstract partial class InvoiceRepositoryCommandHelperBase<TInvoice, TInvoiceLine> : CommandHelperBase4<ISaleEvent, TInvoice, ISaleEventServiceLocalTax, ICommandContext> where TInvoice : InvoiceWithLines<TInvoiceLine> where TInvoiceLine : InvoiceLine, new()
   {
     public class DependantData
     {

@@ -17,7 +17,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     public class AttachmentRepository : AccountRightRepository4<ICashPaymentEvent, IRepositoryCommandHelper4<ICashPaymentEvent, AttachmentsData, ICashPaymentService>, ICashPaymentService, BusinessEventEntity, AttachmentsData>
     {
         public AttachmentRepository(IApiRequestLogWriter requestLogWriter)
-            : this(new AttachmentRepositoryQueryHelper(requestLogWriter), new VALNEVIK.AccountRight.API.Adapter.Version2.Attachment.AttachmentRepositoryCommandHelper(requestLogWriter, new VALNEVIK.Huxley.ApplicationServices.Common.CommandContext()), requestLogWriter)
+            : this(new AttachmentRepositoryQueryHelper(requestLogWriter), new VALNEVIK.AccountRight.API.Adapter.Version2.Attachment.AttachmentRepositoryCommandHelper(requestLogWriter, new CommandContext()), requestLogWriter)
         { }
 
         internal AttachmentRepository(IRepositoryQueryHelper2<BusinessEventEntity, AttachmentsData> queryHelper, IRepositoryCommandHelper4<ICashPaymentEvent, AttachmentsData, ICashPaymentService> commandHelper, IApiRequestLogWriter requestLogWriter)

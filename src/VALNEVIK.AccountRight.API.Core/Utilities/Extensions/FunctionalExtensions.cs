@@ -81,6 +81,14 @@ namespace VALNEVIK.AccountRight.API.Core.Utilities.Extensions
             return dictionary != null && dictionary.TryGetValue(key, out var value) ? value : default(TValue);
         }
 
+        /// <summary>
+        /// The selector's result for each element of the source.
+        /// </summary>
+        public static IEnumerable<TResult> Map<T, TResult>(this IEnumerable<T> source, Func<T, TResult> selector)
+        {
+            return source.Select(selector);
+        }
+
         public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
         {
             foreach (var item in source)

@@ -54,13 +54,13 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<DebitSettlementRepository>().As<IRepository4<IApiCompanyFile, DebitSettlement, string>>();
             builder.RegisterType<EmployeeRepository>().As<IRepository4<IApiCompanyFile, Employee, string>>();
             builder.RegisterType<GeneralJournalRepository>().As<IRepository4<IApiCompanyFile, GeneralJournal, string>>();
-            // not built yet builder.RegisterType<InvoiceItemRepository>().As<IRepository4<IApiCompanyFile, InvoiceItem, string>>();
+            builder.RegisterType<InvoiceItemRepository>().As<IRepository4<IApiCompanyFile, InvoiceItem, string>>();
             builder.RegisterType<InvoiceMetaRepository>().As<IReadableRepository<IApiCompanyFile, InvoiceWithGenericLines<InvoiceLineGeneric>, string>>();
-            // not built yet builder.RegisterType<InvoiceMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, InvoiceMiscellaneous, string>>();
-            // not built yet builder.RegisterType<InvoiceProfessionalRepository>().As<IRepository4<IApiCompanyFile, InvoiceProfessional, string>>();
+            builder.RegisterType<InvoiceMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, InvoiceMiscellaneous, string>>();
+            builder.RegisterType<InvoiceProfessionalRepository>().As<IRepository4<IApiCompanyFile, InvoiceProfessional, string>>();
             builder.RegisterType<InvoiceRepository>().As<IReadableRepository<IApiCompanyFile, Invoice, string>>();
-            // not built yet builder.RegisterType<InvoiceServiceRepository>().As<IRepository4<IApiCompanyFile, InvoiceService, string>>();
-            // not built yet builder.RegisterType<InvoiceTimeBillingRepository>().As<IRepository4<IApiCompanyFile, InvoiceTimeBilling, string>>();
+            builder.RegisterType<InvoiceServiceRepository>().As<IRepository4<IApiCompanyFile, InvoiceService, string>>();
+            builder.RegisterType<InvoiceTimeBillingRepository>().As<IRepository4<IApiCompanyFile, InvoiceTimeBilling, string>>();
             // not built yet builder.RegisterType<ItemPhotoRepository>().As<IRepository4<IApiCompanyFile, ItemPhoto, string>>();
             // not built yet builder.RegisterType<ItemRepository>().As<IRepository4<IApiCompanyFile, Item, string>>();
             builder.RegisterType<JobRegisterRepository>().As<IReadableRepository<IApiCompanyFile, JobRegister, string>>();
@@ -74,8 +74,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<LocationRepository>().As<IReadableRepository<IApiCompanyFile, Location, string>>();
             builder.RegisterType<CustomListRepository>().As<IReadableRepository<IApiCompanyFile, CustomList, string>>();
 
-            // not built yet builder.RegisterType<EInvoiceEventRepository>().As<IOperationRepository<IApiCompanyFile, EInvoiceEventEntity, EInvoiceEventResponse>>();
-            // not built yet builder.RegisterType<EInvoiceEventOperationHelper>().As<IOperationHelper<EInvoiceEventEntity, EInvoiceEventResponse>>();
+            builder.RegisterType<EInvoiceEventRepository>().As<IOperationRepository<IApiCompanyFile, EInvoiceEventEntity, EInvoiceEventResponse>>();
+            builder.RegisterType<EInvoiceEventOperationHelper>().As<IOperationHelper<EInvoiceEventEntity, EInvoiceEventResponse>>();
 
             // not built yet builder.RegisterType<BankFeedsRepository>().As<IOperationRepository<IApiCompanyFile, BankFeeds, BankFeedsResponse>>();
             // not built yet builder.RegisterType<BankFeedsCommandHelper>().As<IOperationHelper<BankFeeds, BankFeedsResponse>>();
@@ -83,8 +83,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<AutoApprovalRepository>().As<IOperationRepository<IApiCompanyFile, AutoApproval, AutoApprovalResponse>>();
             // not built yet builder.RegisterType<AutoApprovalCommandHelper>().As<IOperationHelper<AutoApproval, AutoApprovalResponse>>();
 
-            // not built yet builder.RegisterType<InvoiceEmailRepository>().As<IOperationRepository<IApiCompanyFile, SaleEmail, SaleEmailResponse>>();
-            // not built yet builder.RegisterType<InvoiceEmailOperationHelper>().As<IOperationHelper<SaleEmail, SaleEmailResponse>>();
+            builder.RegisterType<InvoiceEmailRepository>().As<IOperationRepository<IApiCompanyFile, SaleEmail, SaleEmailResponse>>();
+            builder.RegisterType<InvoiceEmailOperationHelper>().As<IOperationHelper<SaleEmail, SaleEmailResponse>>();
             
             // not built yet builder.RegisterType<SupplierPaymentCalculateDiscountsRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
             // not built yet builder.RegisterType<SupplierPaymentCalculateDiscountsOperationHelper>().As<IOperationHelper<SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
@@ -92,7 +92,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<CustomerPaymentCalculateDiscountsFeesRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
             // not built yet builder.RegisterType<CustomerPaymentCalculateDiscountsFeesOperationHelper>().As<IOperationHelper<CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
 
-            // not built yet builder.RegisterType<InvoiceEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, EmailContent, string>>();
+            builder.RegisterType<InvoiceEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, EmailContent, string>>();
 
             // not built yet builder.RegisterType<QuoteEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, SaleQuoteEmailContent, string>>();
 
@@ -102,9 +102,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<CustomerPaymentSettlePaymentsRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentSettlePayments, CustomerPaymentSettlePaymentsResponse>>();
             // not built yet builder.RegisterType<CustomerPaymentSettlePaymentsOperationHelper>().As<IOperationHelper<CustomerPaymentSettlePayments, CustomerPaymentSettlePaymentsResponse>>();
 
-            // not built yet builder.RegisterType<InvoiceOnlinePaymentMethodOperationHelper>().As<IOperationHelper<InvoiceOnlinePaymentMethodUpdate, InvoiceOnlinePaymentMethodUpdateResponse>>();
+            builder.RegisterType<InvoiceOnlinePaymentMethodOperationHelper>().As<IOperationHelper<InvoiceOnlinePaymentMethodUpdate, InvoiceOnlinePaymentMethodUpdateResponse>>();
             // not built yet builder.RegisterType<CustomerPaymentRefundPaymentRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentRefundPayment, CustomerPaymentRefundPaymentResponse>>();
-            // not built yet builder.RegisterType<InvoiceOnlinePaymentMethodRepository>().As<IOperationRepository<IApiCompanyFile, InvoiceOnlinePaymentMethodUpdate, InvoiceOnlinePaymentMethodUpdateResponse>>();
+            builder.RegisterType<InvoiceOnlinePaymentMethodRepository>().As<IOperationRepository<IApiCompanyFile, InvoiceOnlinePaymentMethodUpdate, InvoiceOnlinePaymentMethodUpdateResponse>>();
             // not built yet builder.RegisterType<CustomerPaymentRefundPaymentOperationHelper>().As<IOperationHelper<CustomerPaymentRefundPayment, CustomerPaymentRefundPaymentResponse>>();
 
             // not built yet builder.RegisterType<SupplierPaymentRecordWithDiscountsAndFeesRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>> ();
@@ -113,7 +113,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<CreditRefundRepository>().As<IRepository4<IApiCompanyFile, CreditRefund, string>>();
             // not built yet builder.RegisterType<DebitRefundRepository>().As<IRepository4<IApiCompanyFile, DebitRefund, string>>();
 
-            // not built yet builder.RegisterType<AttachmentRepository>().As<IRepository4<IApiCompanyFile, AttachmentsData, string>>();
+            builder.RegisterType<AttachmentRepository>().As<IRepository4<IApiCompanyFile, AttachmentsData, string>>();
 
             // not built yet builder.RegisterType<BillAttachmentRepository>().As<IRepository4<IApiCompanyFile, BillAttachmentsData, string>>();
 

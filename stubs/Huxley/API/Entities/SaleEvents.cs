@@ -61,7 +61,7 @@ namespace VALNEVIK.Huxley.API.Entities
         int? AccountId { get; set; }
 
         /// <summary>What is to be done with the sale's document.</summary>
-        DocumentAction DocumentActionIntended { get; set; }
+        DocumentActionNumber DocumentActionIntended { get; set; }
 
         /// <summary>How the customer can pay the sale online (an OnlineOption number); null for not set.</summary>
         int? OnlinePaymentMethod { get; set; }

@@ -44,7 +44,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
 
         public int? AccountId { get; set; }
 
-        public DocumentAction DocumentActionIntended { get; set; }
+        public DocumentActionNumber DocumentActionIntended { get; set; }
 
         public int? OnlinePaymentMethod { get; set; }
 

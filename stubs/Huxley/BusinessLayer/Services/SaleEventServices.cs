@@ -186,7 +186,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             sale.Comment = row.GetString("Comment");
             sale.PromisedDate = row.GetDate("PromisedDate");
             sale.Memo = row.GetString("Memo");
-            sale.DocumentActionIntended = (DocumentAction)(row.GetInt("DeliveryIntention") ?? 0);
+            sale.DocumentActionIntended = new DocumentActionNumber(row.GetInt("DeliveryIntention") ?? 0);
             sale.CategoryId = row.GetInt("CategoryId");
             sale.SalesPersonId = row.GetInt("SalesPersonId");
             sale.ReferralSourceId = row.GetInt("ReferralSourceId");

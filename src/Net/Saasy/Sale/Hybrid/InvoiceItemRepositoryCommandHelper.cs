@@ -2,18 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Utilities;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain.Validation;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
+using InvoiceLayoutType = VALNEVIK.AccountRight.API.Version2.Contracts.InvoiceLayoutType;
 using VALNEVIK.AccountRight.API.Version2.Contracts.Interfaces;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Services;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
+using CalculateServiceModel = VALNEVIK.AccountRight.API.Adapter.Version2.Helpers.CalculateServiceModel;
+using CalculateItemModel = VALNEVIK.AccountRight.API.Adapter.Version2.Helpers.CalculateItemModel;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -3,8 +3,6 @@ using System.Windows.Xps;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
-using VALNEVIK.AccountRight.API.RepositoryInterfaces.Parameters.Common;
-using VALNEVIK.AccountRight.API.RepositoryInterfaces.Parameters.Sales;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.Domain.LLBLGen;
@@ -12,12 +10,12 @@ using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses;
-using VALNEVIK.Huxley.Report.API;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using FormInvoiceType = VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices.FormInvoiceType;
 using FormSubCategories = VALNEVIK.Huxley.RF.API.FormTemplates.FormSubCategories;
 using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
+using InvoiceLayoutType = VALNEVIK.Huxley.API.Entities.InvoiceLayoutType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
