@@ -76,7 +76,7 @@ namespace VALNEVIK.AccountRight.API.Example
 
             var isOperation = service.GetGenericTypeDefinition() == typeof(IOperationRepository<,,>);
             var verb = action.Length > 1 ? action[0] : "list";
-            if ((verb == "save" || verb == "delete") && container.Resolve<ICompanyFileLicenceRepository<IApiCompanyFile>>().IsReadOnly(companyFile))
+            if ((verb == "save" || verb == "delete" || verb == "execute") && container.Resolve<ICompanyFileLicenceRepository<IApiCompanyFile>>().IsReadOnly(companyFile))
             {
                 throw new InvalidOperationException("The company file is read-only: its licence does not allow writes");
             }
@@ -92,6 +92,8 @@ namespace VALNEVIK.AccountRight.API.Example
                     return version == "2"
                         ? Invoke(service, repository, "SaveByUid", companyFile, instance, true)
                         : Invoke(service, repository, "Save", companyFile, instance, null);
+                case "execute":
+                    return Invoke(service, repository, "Execute", companyFile, JsonConvert.DeserializeObject(File.ReadAllText(action[1]), contractType));
                 case "delete":
                     if (version == "2")
                         Invoke(service, repository, "Delete", companyFile, new OperationContext(), action[1]);

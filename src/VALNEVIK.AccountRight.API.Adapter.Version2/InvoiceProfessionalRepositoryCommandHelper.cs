@@ -98,7 +98,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             validationResults = validationResults.Concat(linesMap.SelectMany(
                 (line, i) =>
                 {
-                    return null as IEnumerable<ValidationResult>;
+                    return Enumerable.Empty<ValidationResult>();
 
                 }
             ));

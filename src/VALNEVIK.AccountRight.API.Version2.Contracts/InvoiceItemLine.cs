@@ -4,10 +4,12 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
     /// A line of an item invoice: an item line (Item, ShipQuantity) or, as HybridType says, a service line (Account, UnitCount).
+    /// HybridType and AccountSupplied follow from the links the line names; DiscountPercent is ActualDiscountPercent, which
+    /// is null when the request gives none; the service line calculation reads UnitPrice and DiscountPercent.
     /// </summary>
     public class InvoiceItemLine : InvoiceLine, ICalculateAPIServiceLineFXModel
     {
-        public HybridType HybridType { get; set; }
+        public HybridType HybridType => Item != null ? HybridType.Item : Account != null ? HybridType.Service : HybridType.Default;
 
         public ItemLink Item { get; set; }
 
@@ -15,7 +17,7 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
 
         public AccountLink Account { get; set; }
 
-        public bool AccountSupplied { get; set; }
+        public bool AccountSupplied => Account != null;
 
         public decimal ShipQuantity { get; set; }
 
@@ -27,13 +29,13 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
 
         public decimal? UnitPriceForeign { get; set; }
 
-        public decimal? APIUnitPrice { get; set; }
+        decimal? ICalculateAPIServiceLineFXModel.APIUnitPrice { get => UnitPrice; set => UnitPrice = value ?? 0; }
 
-        public decimal DiscountPercent { get; set; }
+        public decimal DiscountPercent { get => ActualDiscountPercent ?? 0; set => ActualDiscountPercent = value; }
 
         public decimal? ActualDiscountPercent { get; set; }
 
-        public decimal? APIDiscountPercent { get; set; }
+        decimal? ICalculateAPIServiceLineFXModel.APIDiscountPercent { get => ActualDiscountPercent; set => ActualDiscountPercent = value; }
 
         public decimal CostOfGoodsSold { get; set; }
     }

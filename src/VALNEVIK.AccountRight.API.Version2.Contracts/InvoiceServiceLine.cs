@@ -3,7 +3,7 @@ using VALNEVIK.AccountRight.API.Version2.Contracts.Interfaces;
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
-    /// A line of a service invoice: an account with units, unit price and discount.
+    /// A line of a service invoice: an account with units, unit price and discount, which the service line calculation reads.
     /// </summary>
     public class InvoiceServiceLine : InvoiceLine, ICalculateAPIServiceLineFXModel
     {
@@ -17,10 +17,10 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
 
         public decimal? UnitPriceForeign { get; set; }
 
-        public decimal? APIUnitPrice { get; set; }
+        decimal? ICalculateAPIServiceLineFXModel.APIUnitPrice { get => UnitPrice; set => UnitPrice = value; }
 
         public decimal? DiscountPercent { get; set; }
 
-        public decimal? APIDiscountPercent { get; set; }
+        decimal? ICalculateAPIServiceLineFXModel.APIDiscountPercent { get => DiscountPercent; set => DiscountPercent = value; }
     }
 }

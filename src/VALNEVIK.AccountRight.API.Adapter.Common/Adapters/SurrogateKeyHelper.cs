@@ -179,7 +179,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
                                    AccountTaxCodeFields.TaxCodeId == TransactableFields.TaxablePurchaseId)
                                .AddWithOr(new PredicateExpression(AccountTaxCodeFields.TaxCodeId == q.TaxCode.Where(TaxCodeFields.Code == TaxStandardRate).Select(TaxCodeFields.RecordId)))));
 
-                var cmd = f(q.Transactable)
+                var cmd = f(q.Transactable).Include(TransactableFields.Uid)
                     .From(QueryTarget.LeftJoin(q.AccountTaxCode).On(whereCls));
 
                 return adapter.FetchQueryEntity<TransactableEntity>(cmd)

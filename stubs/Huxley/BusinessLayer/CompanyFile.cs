@@ -101,11 +101,18 @@ namespace VALNEVIK.Huxley.BusinessLayer
             }
         }
 
-        /// <summary>A company file of the stand-in is a local JSON file, never an online one.</summary>
-        public bool IsOnlineFile => false;
+        /// <summary>An online company file is one whose profile names its data in the cloud.</summary>
+        public bool IsOnlineFile => CloudDataFileGuid != null;
 
-        /// <summary>A local company file has no data in the cloud.</summary>
-        public Guid? CloudDataFileGuid => null;
+        /// <summary>The file's data in the cloud (FileProfile.CloudDataFileGuid); null for a local file.</summary>
+        public Guid? CloudDataFileGuid
+        {
+            get
+            {
+                lock (Store.SyncRoot)
+                    return Store.Rows("FileProfile").FirstOrDefault()?.GetGuid("CloudDataFileGuid");
+            }
+        }
 
         public ICompany Company
         {

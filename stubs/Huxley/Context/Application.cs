@@ -44,7 +44,8 @@ namespace VALNEVIK.Huxley.Context
     }
 
     /// <summary>The application's settings: appSettings "SqlExpressAllowed" (false), "LoginSessionExpiryMinutes" (20),
-    /// "ApplyODataPagingOnDbLevel" (true), "OnlineEmailQueueName" and "OnlineEmailQueueCredentials" (none).</summary>
+    /// "ApplyODataPagingOnDbLevel" (true), "OnlineEmailQueueName" (OnlineEmail, the stand-in's in-process queue) and
+    /// "OnlineEmailQueueCredentials" (none).</summary>
     public sealed class HuxleyConfigurationSettings : IHuxleyConfigurationSettings
     {
         public HuxleyConfigurationSettings()
@@ -52,7 +53,7 @@ namespace VALNEVIK.Huxley.Context
             SqlExpressAllowed = ConfigurationHelper.GetAppSettingStatic("SqlExpressAllowed", false);
             LoginSessionExpiryInterval = TimeSpan.FromMinutes(ConfigurationHelper.GetAppSettingStatic("LoginSessionExpiryMinutes", 20));
             ApplyODataPagingOnDbLevel = ConfigurationHelper.GetAppSettingStatic("ApplyODataPagingOnDbLevel", true);
-            OnlineEmailQueueName = ConfigurationHelper.GetAppSettingStatic<string>("OnlineEmailQueueName", null);
+            OnlineEmailQueueName = ConfigurationHelper.GetAppSettingStatic("OnlineEmailQueueName", "OnlineEmail");
             OnlineEmailQueueCredentails = ConfigurationHelper.GetAppSettingStatic<string>("OnlineEmailQueueCredentials", null);
         }
 

@@ -238,6 +238,9 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         /// <summary>The rows an aggregated row stands for; null for a plain row.</summary>
         public IReadOnlyList<QueryRow> Group { get; }
 
+        /// <summary>The entities of the row, one per source (null for a left join that matched nothing).</summary>
+        public IEnumerable<EntityBase2> Sources => _sources.Select(s => s.Value);
+
         public QueryRow With(string key, EntityBase2 entity)
             => new QueryRow(_sources.Concat(new[] { new KeyValuePair<string, EntityBase2>(key, entity) }).ToArray(), Adapter, null);
 

@@ -14,7 +14,7 @@ namespace SD.LLBLGen.Pro.QuerySpec
         {
             var key = KeyOf(query);
             var rows = Filtered(adapter, query, query.Source ?? new JoinOperand(query), query);
-            var entities = rows.Select(r => r.Source(key)).Distinct(ReferenceComparer.Instance);
+            var entities = rows.Select(r => WithJoinedRelated(r.Source(key), r)).Distinct(ReferenceComparer.Instance);
             var page = Page(query, entities).Cast<TEntity>().ToList();
 
             SelectFields(page, typeof(TEntity), query.Inclusions, query.Exclusions, query.Paths.Select(p => p.Relation.StartField));
@@ -46,6 +46,19 @@ namespace SD.LLBLGen.Pro.QuerySpec
             query.Where(filter);
             var value = expression ?? field;
             return Scalar(adapter, query.Select(function == AggregateFunction.None ? value : new AggregateExpression(function, value)));
+        }
+
+        /// <summary>An entity of the query's target, with the single related entity of each other source of its row (one its
+        /// type has a navigator for) set on that navigator, as the join read it.</summary>
+        private static EntityBase2 WithJoinedRelated(EntityBase2 entity, QueryRow row)
+        {
+            foreach (var joined in row.Sources.Where(e => e != null && !ReferenceEquals(e, entity)))
+            {
+                var navigator = entity.GetType().GetProperties().SingleOrDefault(p => p.PropertyType == joined.GetType());
+                if (navigator != null)
+                    entity.AddRelated(navigator.Name, joined, false);
+            }
+            return entity;
         }
 
         /// <summary>

@@ -38,10 +38,11 @@ namespace VALNEVIK.AccountRight.API.Adapter
     }
 
     /// <summary>
-    /// The type code of a sale's note line (text only), which the API leaves out of the invoice's lines.
+    /// The type code of the note line that carries a sale's freight, which the API shows as the invoice's Freight and leaves
+    /// out of its lines.
     /// </summary>
     public static class LineType
     {
-        public const int NoteLine = 11;
+        public const int NoteLine = (int)HuxleyInvoiceLineType.Freight;
     }
 }

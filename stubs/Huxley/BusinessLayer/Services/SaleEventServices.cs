@@ -22,7 +22,8 @@
 //                      JobId, IsCredit: true, Amount (tax exclusive; a subtotal's: the financial lines' since the last
 //                      subtotal), AmountForeign, ItemId, LocationId, UnitAmount, UnitAmountForeign, UnitAmountInclusive,
 //                      UnitAmountInclusiveForeign, ShipQuantity, DiscountPercent, Date, ActivityId, UnitCount (the units,
-//                      items shipped or hours; ShipQuantity holds the same), UnitOfMeasure}
+//                      items shipped or hours; ShipQuantity holds the same), UnitOfMeasure}; an item line without an
+//                      account is posted to the item's income account (Item.IncomeAccountId)
 //   TaxTransaction, TaxTransactionComponent: the tax of each financial line with a tax code, as EventRows.WriteTax writes
 //                      it (a foreign currency sale's components also AmountForeign)
 //   JournalTransaction {JournalType: 4 (sale), Description: memo, BusinessEventId}, JournalLine: each line's amount and its
@@ -612,6 +613,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
 
         private void ValidateLine(SaleEventFinancialLineObject line, ValidationErrors errors)
         {
+            if (line.AccountId == null && line is SaleEventItemLineObject itemLine)
+                line.AccountId = Rows.ById(Store, "Item", itemLine.ItemId)?.GetInt("IncomeAccountId");
             var lineTax = EventRows.TaxTotal(line.TaxTransaction);
             if (line.AccountId == null)
             {
