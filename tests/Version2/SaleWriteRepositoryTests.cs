@@ -98,9 +98,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 var created = Save(file, new InvoiceMiscellaneous
                 {
                     Date = new DateTime(2026, 9, 1), Customer = Customer,
-                    Lines = new List<InvoiceMiscellaneousLine> { new InvoiceMiscellaneousLine { Type = InvoiceLineType.Transaction, Description = "Hire", Total = 50, Account = Sales, TaxCode = Gst } }
+                    Lines = new List<InvoiceMiscellaneousLine> { new InvoiceMiscellaneousLine { Type = InvoiceLineType.Transaction, Description = "Hire", Total = 33.33m, Account = Sales, TaxCode = Gst } }
                 });
-                Assert.Equal(55, created.TotalAmount);
+                Assert.Equal(new[] { 3.33m, 36.66m }, new[] { created.TotalTax, created.TotalAmount });
                 created.Lines.Single().Total = 60;
                 Assert.Equal(66, Save(file, created).TotalAmount);
 

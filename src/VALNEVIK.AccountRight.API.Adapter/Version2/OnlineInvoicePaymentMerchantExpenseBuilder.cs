@@ -1,7 +1,6 @@
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
-using VALNEVIK.Huxley.API.Entities.CashPayment;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Accounting;
@@ -11,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.Huxley.API.Core;
-using VALNEVIK.Huxley.API.Core.Utilitites.UnitsOfMeasure;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
