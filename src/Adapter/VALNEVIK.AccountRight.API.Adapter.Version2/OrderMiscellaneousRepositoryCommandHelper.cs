@@ -12,13 +12,11 @@ using VALNEVIK.Huxley.API.Services.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VALNEVIK.AccountRight.API.Core.Utilities.Extensions.Validation;
-using VALNEVIK.Huxley.API.Services.Dto.Parameters;
 using VALNEVIK.Huxley.CloudContext;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class OrderMiscellaneousRepositoryCommandHelper : OrderRepositoryNonMultiCurrencyCommandHelperBase<OrderMiscellaneous, OrderMiscellaneousLine>
+    public partial class OrderMiscellaneousRepositoryCommandHelper : OrderRepositoryNonMultiCurrencyCommandHelperBase<OrderMiscellaneous, OrderMiscellaneousLine>
     {
         protected override string ForeignCurrencyNotSupportedErrorMessage => "A foreign currency is not supported for an order with a miscellaneous layout.";
 

@@ -15,7 +15,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
     using SD.LLBLGen.Pro.ORMSupportClasses;
     using SD.LLBLGen.Pro.QuerySpec;
-    using SD.LLBLGen.Pro.QuerySpec.SelectExpressions.Interfaces;
 
     internal partial class QuoteTimeBillingRepositoryQueryHelperEx : QuoteRepositoryQueryHelperBaseEx<QuoteTimeBilling, TimeBillingQuoteDto, TimeBillingQuoteLineDto>
     {

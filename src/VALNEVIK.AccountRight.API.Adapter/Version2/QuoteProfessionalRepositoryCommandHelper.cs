@@ -10,7 +10,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.Huxley.API.Entities;
     using VALNEVIK.Huxley.API.Enums;
 
-    public class QuoteProfessionalRepositoryCommandHelper : QuoteRepositoryCommandHelperBase<QuoteProfessional, QuoteProfessionalLine>
+    public partial class QuoteProfessionalRepositoryCommandHelper : QuoteRepositoryCommandHelperBase<QuoteProfessional, QuoteProfessionalLine>
     {
         public QuoteProfessionalRepositoryCommandHelper(
             IApiRequestLogWriter requestLogWriter,
@@ -55,7 +55,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             base.MapApiEntityToHuxleyAggregate(apiCompanyFile, apiEntity, huxleyAggregate, args);
 
-            huxleyAggregate.Properties["Layout"] = new Huxley.API.Core.PropertyObject(LayoutType.Service.GetHashCode());
+            huxleyAggregate.Properties["Layout"] = new Huxley.API.Core.PropertyObject(LayoutType.Professional.GetHashCode());
             huxleyAggregate.DocumentActionIntended = apiEntity
                 .DeliveryStatus
                 .MapToDocumentAction();

@@ -15,12 +15,11 @@ using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
 using SD.LLBLGen.Pro.QuerySpec.Adapter;
-using IRelation = SD.LLBLGen.Pro.ORMSupportClasses.IRelation;
 using static VALNEVIK.AccountRight.API.Adapter.Version2.Dto.AdapterLinkHelpers;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    internal class QuoteProfessionalRepositoryQueryHelperEx :
+    internal partial class QuoteProfessionalRepositoryQueryHelperEx :
         QuoteRepositoryQueryHelperBaseEx<QuoteProfessional, ProfessionalQuoteDto, ProfessionalQuoteLineDto>
     {
         #region Fields
@@ -49,7 +48,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             return new PredicateExpression(
                 new FieldCompareValuePredicate(
                     Functions.Coalesce(SaleQuotePropertyFields.ValueInt.SetObjectAlias(AliasLayout), LayoutType.Item),
-                    null, ComparisonOperator.Equal, LayoutType.Service));
+                    null, ComparisonOperator.Equal, LayoutType.Professional));
         }
 
         protected override Dictionary<Int32, List<ProfessionalQuoteLineDto>> FetchQuoteLines(IPredicate filterPredicate, ApiAdapter adapter)

@@ -20,6 +20,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.Huxley.API.ValueObjects;
     using VALNEVIK.Huxley.BusinessLayer.Entities;
     using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
+    using TermsPaymentType = VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType;
 
     public class QuoteRepositoryCommandHelperBase<TEntity, TEntityLine>
         : CommandHelperBase4<ISaleQuote, TEntity, ISaleQuoteService, ICommandContext>

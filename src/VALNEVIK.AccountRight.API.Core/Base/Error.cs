@@ -30,6 +30,14 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         /// </summary>
         public string Status { get; set; }
 
+        /// <summary>
+        /// The error of a validation code, with its message and details.
+        /// </summary>
+        public static Error CreateError(ValidationErrorCodes code, string name, string message, string additionalDetails)
+        {
+            return CreateError((int)code, name, message, additionalDetails, Severity.Error, ((int)code).ToString(), null, null, null, "400");
+        }
+
         public static Error CreateError(int code, string name = null, string message = null, string additionalDetails = null,
             Severity severity = Severity.Error, string errorCode = null, string technicalMessage = null, string field = null, string status = null, string httpStatusCode = null)
         {

@@ -161,6 +161,20 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         SaleEmailSendingEmailLimited = 4450,
         TotalAmountInvalid = 4451,
         ValueRequired = 4452,
-        ActivityLinkMustBeChargeable = 4453
+        ActivityLinkMustBeChargeable = 4453,
+        TransactionInactive = 4500,
+        RequiredForeignCurrencyForField = 4501,
+        QuoteForeignCurrencyNotApplicable = 4502,
+        QuoteForeignCurrencyCannotBeUpdated = 4503,
+        QuoteInvalidCustomerFound = 4504,
+        QuoteDateCannotBeDefaultValue1900 = 4505,
+        ForeignCurrencyNotSupportedPost = 4506,
+        ForeignCurrencyNotSupportedPut = 4507,
+        DateOutsideFinancialYear = 4508,
+        CurrencyCannotBeChanged = 4509,
+        CardChangeNotAllowed = 4510,
+        AccountMustBeItemIncomeAccount = 4511,
+        LineTypeInvalid = 4512,
+        LineAmountNotAllowed = 4513
     }
 }

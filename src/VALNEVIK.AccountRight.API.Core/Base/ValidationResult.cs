@@ -12,6 +12,14 @@ namespace VALNEVIK.AccountRight.API.Core.Base
 
         private const string UnknownPropertyName = "<< Unknown Property Name >>";
 
+        /// <summary>
+        /// The same failure as another result (its error).
+        /// </summary>
+        public ValidationResult(ValidationResult result)
+            : this((result ?? throw new System.ArgumentNullException(nameof(result))).Error)
+        {
+        }
+
         public ValidationResult(Error error)
         {
             error.EnsureArgumentNotNull(nameof(error));

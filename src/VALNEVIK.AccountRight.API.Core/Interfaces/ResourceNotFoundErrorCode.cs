@@ -13,6 +13,9 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces
         JobRecordNotFound = 3008,
         NotFoundByIds = 3009,
         ResourceNotFound = 3010,
-        ResourceWithInvoiceNumberNotFound = 3011
+        ResourceWithInvoiceNumberNotFound = 3011,
+        NotFoundWithId = 3100,
+        QuoteNotFound = 3101,
+        BusinessEventNotFound = 3102
     }
 }

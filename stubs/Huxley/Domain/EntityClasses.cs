@@ -258,6 +258,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal? Amount { get => GetValue<decimal?>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
         public int? SaleEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? SaleOrderId { get => GetValue<int?>(); set => SetValue(value); }
         public int? DepositedEventId { get => GetValue<int?>(); set => SetValue(value); }
         public decimal? AmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? UnitCount { get => GetValue<decimal?>(); set => SetValue(value); }
@@ -899,21 +900,130 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public DateTime? LastModified { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime DateOccurred { get => GetValue<DateTime>(); set => SetValue(value); }
         public int CardId { get => GetValue<int>(); set => SetValue(value); }
-        public int? ForeignCurrencyId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? TermsId { get => GetValue<int?>(); set => SetValue(value); }
+        public string ReferenceForCard { get => GetValue<string>(); set => SetValue(value); }
+        public string Address { get => GetValue<string>(); set => SetValue(value); }
+        public string Comment { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime? PromisedDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public string Memo { get => GetValue<string>(); set => SetValue(value); }
+        public int? DeliveryIntention { get => GetValue<int?>(); set => SetValue(value); }
         public decimal CachedAmount { get => GetValue<decimal>(); set => SetValue(value); }
         public decimal CachedTaxAmount { get => GetValue<decimal>(); set => SetValue(value); }
         public decimal? AppliedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? AllocatedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal CachedAmountForeign { get => GetValue<decimal>(); set => SetValue(value); }
         public decimal CachedTaxAmountForeign { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal? AppliedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? AllocatedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? ForeignCurrencyId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? CurrencyExchangeRate { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? CategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? SalesPersonId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ReferralSourceId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? Status { get => GetValue<int?>(); set => SetValue(value); }
     }
 
     public partial class SaleQuoteEntity : EntityBase2
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public DateTime? LastModified { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime DateOccurred { get => GetValue<DateTime>(); set => SetValue(value); }
+        public int? CardId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? TermsId { get => GetValue<int?>(); set => SetValue(value); }
+        public string ReferenceForCard { get => GetValue<string>(); set => SetValue(value); }
+        public string Address { get => GetValue<string>(); set => SetValue(value); }
+        public string Comment { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime? PromisedDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public string Memo { get => GetValue<string>(); set => SetValue(value); }
+        public int? DeliveryIntention { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal CachedAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal CachedTaxAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal? CachedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? CachedTaxAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? ForeignCurrencyId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? CurrencyExchangeRate { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? CategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? SalesPersonId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ReferralSourceId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? Status { get => GetValue<int?>(); set => SetValue(value); }
+    }
+
+    public partial class SaleOrderLineEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int ParentSaleOrderId { get => GetValue<int>(); set => SetValue(value); }
+        public int Type { get => GetValue<int>(); set => SetValue(value); }
+        public int LineNumber { get => GetValue<int>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public int? AccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? JobId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? Amount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? AmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? ItemId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? LocationId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ActivityId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? UnitAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountInclusive { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountInclusiveForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? ShipQuantity { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? DiscountPercent { get => GetValue<decimal?>(); set => SetValue(value); }
+        public DateTime? Date { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public decimal? UnitCount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public string UnitOfMeasure { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class SaleQuoteLineEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int ParentSaleQuoteId { get => GetValue<int>(); set => SetValue(value); }
+        public int Type { get => GetValue<int>(); set => SetValue(value); }
+        public int LineNumber { get => GetValue<int>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public int? AccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? JobId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? Amount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? AmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? ItemId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? LocationId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ActivityId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? UnitAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountInclusive { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountInclusiveForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? ShipQuantity { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? DiscountPercent { get => GetValue<decimal?>(); set => SetValue(value); }
+        public DateTime? Date { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public decimal? UnitCount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public string UnitOfMeasure { get => GetValue<string>(); set => SetValue(value); }
+    }
+
+    public partial class SaleOrderPropertyEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int SaleOrderId { get => GetValue<int>(); set => SetValue(value); }
+        public string Name { get => GetValue<string>(); set => SetValue(value); }
+        public int? ValueInt { get => GetValue<int?>(); set => SetValue(value); }
+    }
+
+    public partial class SaleQuotePropertyEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int SaleQuoteId { get => GetValue<int>(); set => SetValue(value); }
+        public string Name { get => GetValue<string>(); set => SetValue(value); }
+        public int? ValueInt { get => GetValue<int?>(); set => SetValue(value); }
     }
 
     public partial class ShippingMethodEntity : EntityBase2
@@ -1035,6 +1145,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public int BusinessEventLineId { get => GetValue<int>(); set => SetValue(value); }
+        public int? SaleOrderLineId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? SaleQuoteLineId { get => GetValue<int?>(); set => SetValue(value); }
         public int? TaxCodeId { get => GetValue<int?>(); set => SetValue(value); }
         public bool IsCollected { get => GetValue<bool>(); set => SetValue(value); }
         public TaxCodeEntity TaxCode { get => GetRelated<TaxCodeEntity>(); set => SetRelated(value); }

@@ -66,6 +66,10 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<RoleEntity> Role => Query<RoleEntity>();
         public EntityQuery<SaleOrderEntity> SaleOrder => Query<SaleOrderEntity>();
         public EntityQuery<SaleQuoteEntity> SaleQuote => Query<SaleQuoteEntity>();
+        public EntityQuery<SaleOrderLineEntity> SaleOrderLine => Query<SaleOrderLineEntity>();
+        public EntityQuery<SaleQuoteLineEntity> SaleQuoteLine => Query<SaleQuoteLineEntity>();
+        public EntityQuery<SaleOrderPropertyEntity> SaleOrderProperty => Query<SaleOrderPropertyEntity>();
+        public EntityQuery<SaleQuotePropertyEntity> SaleQuoteProperty => Query<SaleQuotePropertyEntity>();
         public EntityQuery<ShippingMethodEntity> ShippingMethod => Query<ShippingMethodEntity>();
         public EntityQuery<SuperannuationFundEntity> SuperannuationFund => Query<SuperannuationFundEntity>();
         public EntityQuery<SupplierBuyingDetailEntity> SupplierBuyingDetail => Query<SupplierBuyingDetailEntity>();

@@ -242,6 +242,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Amount => F();
         public static EntityField2 Description => F();
         public static EntityField2 SaleEventId => F();
+        public static EntityField2 SaleOrderId => F();
         public static EntityField2 DepositedEventId => F();
         public static EntityField2 AmountForeign => F();
         public static EntityField2 UnitCount => F();
@@ -821,15 +822,33 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 Uid => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 LastModified => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 DateOccurred => F();
         public static EntityField2 CardId => F();
-        public static EntityField2 ForeignCurrencyId => F();
+        public static EntityField2 TermsId => F();
+        public static EntityField2 ReferenceForCard => F();
+        public static EntityField2 Address => F();
+        public static EntityField2 Comment => F();
+        public static EntityField2 PromisedDate => F();
+        public static EntityField2 Memo => F();
+        public static EntityField2 DeliveryIntention => F();
         public static EntityField2 CachedAmount => F();
         public static EntityField2 CachedTaxAmount => F();
         public static EntityField2 AppliedAmount => F();
         public static EntityField2 AllocatedAmount => F();
         public static EntityField2 CachedAmountForeign => F();
         public static EntityField2 CachedTaxAmountForeign => F();
+        public static EntityField2 AppliedAmountForeign => F();
         public static EntityField2 AllocatedAmountForeign => F();
+        public static EntityField2 ForeignCurrencyId => F();
+        public static EntityField2 CurrencyExchangeRate => F();
+        public static EntityField2 CategoryId => F();
+        public static EntityField2 SalesPersonId => F();
+        public static EntityField2 ReferralSourceId => F();
+        public static EntityField2 ShippingMethodId => F();
+        public static EntityField2 Status => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SaleOrderEntity));
     }
 
@@ -837,7 +856,102 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 Uid => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 LastModified => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 DateOccurred => F();
+        public static EntityField2 CardId => F();
+        public static EntityField2 TermsId => F();
+        public static EntityField2 ReferenceForCard => F();
+        public static EntityField2 Address => F();
+        public static EntityField2 Comment => F();
+        public static EntityField2 PromisedDate => F();
+        public static EntityField2 Memo => F();
+        public static EntityField2 DeliveryIntention => F();
+        public static EntityField2 CachedAmount => F();
+        public static EntityField2 CachedTaxAmount => F();
+        public static EntityField2 CachedAmountForeign => F();
+        public static EntityField2 CachedTaxAmountForeign => F();
+        public static EntityField2 ForeignCurrencyId => F();
+        public static EntityField2 CurrencyExchangeRate => F();
+        public static EntityField2 CategoryId => F();
+        public static EntityField2 SalesPersonId => F();
+        public static EntityField2 ReferralSourceId => F();
+        public static EntityField2 ShippingMethodId => F();
+        public static EntityField2 Status => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SaleQuoteEntity));
+    }
+
+    public static class SaleOrderLineFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 ParentSaleOrderId => F();
+        public static EntityField2 Type => F();
+        public static EntityField2 LineNumber => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 AccountId => F();
+        public static EntityField2 JobId => F();
+        public static EntityField2 Amount => F();
+        public static EntityField2 AmountForeign => F();
+        public static EntityField2 ItemId => F();
+        public static EntityField2 LocationId => F();
+        public static EntityField2 ActivityId => F();
+        public static EntityField2 UnitAmount => F();
+        public static EntityField2 UnitAmountForeign => F();
+        public static EntityField2 UnitAmountInclusive => F();
+        public static EntityField2 UnitAmountInclusiveForeign => F();
+        public static EntityField2 ShipQuantity => F();
+        public static EntityField2 DiscountPercent => F();
+        public static EntityField2 Date => F();
+        public static EntityField2 UnitCount => F();
+        public static EntityField2 UnitOfMeasure => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SaleOrderLineEntity));
+    }
+
+    public static class SaleQuoteLineFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 ParentSaleQuoteId => F();
+        public static EntityField2 Type => F();
+        public static EntityField2 LineNumber => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 AccountId => F();
+        public static EntityField2 JobId => F();
+        public static EntityField2 Amount => F();
+        public static EntityField2 AmountForeign => F();
+        public static EntityField2 ItemId => F();
+        public static EntityField2 LocationId => F();
+        public static EntityField2 ActivityId => F();
+        public static EntityField2 UnitAmount => F();
+        public static EntityField2 UnitAmountForeign => F();
+        public static EntityField2 UnitAmountInclusive => F();
+        public static EntityField2 UnitAmountInclusiveForeign => F();
+        public static EntityField2 ShipQuantity => F();
+        public static EntityField2 DiscountPercent => F();
+        public static EntityField2 Date => F();
+        public static EntityField2 UnitCount => F();
+        public static EntityField2 UnitOfMeasure => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SaleQuoteLineEntity));
+    }
+
+    public static class SaleOrderPropertyFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 SaleOrderId => F();
+        public static EntityField2 Name => F();
+        public static EntityField2 ValueInt => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SaleOrderPropertyEntity));
+    }
+
+    public static class SaleQuotePropertyFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 SaleQuoteId => F();
+        public static EntityField2 Name => F();
+        public static EntityField2 ValueInt => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SaleQuotePropertyEntity));
     }
 
     public static class ShippingMethodFields
@@ -944,6 +1058,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 BusinessEventLineId => F();
+        public static EntityField2 SaleOrderLineId => F();
+        public static EntityField2 SaleQuoteLineId => F();
         public static EntityField2 TaxCodeId => F();
         public static EntityField2 IsCollected => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TaxTransactionEntity));
@@ -1053,6 +1169,10 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         RoleEntity,
         SaleOrderEntity,
         SaleQuoteEntity,
+        SaleOrderLineEntity,
+        SaleQuoteLineEntity,
+        SaleOrderPropertyEntity,
+        SaleQuotePropertyEntity,
         ShippingMethodEntity,
         SuperannuationFundEntity,
         SupplierBuyingDetailEntity,

@@ -16,6 +16,8 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
     public interface IPredicateExpression : IPredicate
     {
+        /// <summary>Adds the predicate with AND; this expression.</summary>
+        IPredicateExpression AddWithAnd(IPredicate predicate);
     }
 
     public enum ComparisonOperator
@@ -59,6 +61,12 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
     public class FieldCompareValuePredicate : Predicate
     {
+        /// <summary>The comparison of a field or expression with a value (persistence info is not needed here).</summary>
+        public FieldCompareValuePredicate(IExpression field, IFieldPersistenceInfo persistenceInfo, ComparisonOperator comparisonOperator, object value)
+            : this(field, comparisonOperator, value)
+        {
+        }
+
         public FieldCompareValuePredicate(IExpression field, ComparisonOperator comparisonOperator, object value)
         {
             Field = field;
@@ -205,7 +213,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     }
 
     /// <summary>Predicates joined with AND and OR; AND binds tighter, as in SQL.</summary>
-    public class PredicateExpression : Predicate, IPredicateExpression
+    public class PredicateExpression : Predicate, IPredicateExpression, IEnumerable
     {
         private readonly List<KeyValuePair<PredicateExpressionOperator, Predicate>> _items = new List<KeyValuePair<PredicateExpressionOperator, Predicate>>();
 
@@ -229,6 +237,11 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         public PredicateExpression Add(IPredicate predicate) => AddWithAnd(predicate);
 
         public PredicateExpression AddWithAnd(IPredicate predicate) => Append(PredicateExpressionOperator.And, predicate);
+
+        IPredicateExpression IPredicateExpression.AddWithAnd(IPredicate predicate) => AddWithAnd(predicate);
+
+        /// <summary>The predicates (for a collection initializer of predicates joined with AND).</summary>
+        IEnumerator IEnumerable.GetEnumerator() => _items.Select(i => i.Value).GetEnumerator();
 
         public PredicateExpression AddWithOr(IPredicate predicate) => Append(PredicateExpressionOperator.Or, predicate);
 

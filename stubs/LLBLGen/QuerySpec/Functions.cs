@@ -1,4 +1,5 @@
 // Stand-in for LLBLGen Pro QuerySpec's Functions, ConvertFunctions, InPredicateProducers, IsNullPredicateProducers, SortClauseProducers, JoinOperandExtensionMethods and function expressions.
+// Coalesce is COALESCE over a field or expression and a value.
 // Constants, a value as text, IIF and '+' of values, and IN over one field or pairs of fields, computed per row; row counts over rows.
 using System;
 using System.Collections.Generic;
@@ -19,6 +20,13 @@ namespace SD.LLBLGen.Pro.QuerySpec
         /// <summary>The first value when the predicate holds for the row, else the second (CASE WHEN ... THEN ... ELSE ... END).</summary>
         public static FunctionMappingExpression IIF(IPredicate condition, object trueValue, object falseValue)
             => new FunctionMappingExpression(Predicate.Of(condition), Value(trueValue), Value(falseValue));
+
+        /// <summary>The value, or the other when the value is null (COALESCE); an enum is its number.</summary>
+        public static EntityField2 Coalesce(IExpression value, object otherwise)
+            => new EntityField2("Coalesce", new DbFunctionCall("COALESCE({0}, {1})", value, otherwise is Enum e ? Convert.ToInt64(e, CultureInfo.InvariantCulture) : otherwise));
+
+        /// <summary>The field, or the other value when the field is null (COALESCE).</summary>
+        public static EntityField2 Coalesce(this EntityField2 field, object otherwise) => Coalesce((IExpression)field, otherwise);
 
         private static IExpression Value(object value) => value as IExpression ?? Constant(value);
     }

@@ -229,8 +229,13 @@ namespace SD.LLBLGen.Pro.QuerySpec
         Left
     }
 
+    /// <summary>A source with joins (the type JoinOperand is known by where a join chain is handed on).</summary>
+    public abstract class InnerOuterJoin : IJoinOperand
+    {
+    }
+
     /// <summary>A source joined with further sources, each on its own condition.</summary>
-    public sealed class JoinOperand : IJoinOperand
+    public sealed class JoinOperand : InnerOuterJoin
     {
         internal JoinOperand(IJoinOperand left)
         {

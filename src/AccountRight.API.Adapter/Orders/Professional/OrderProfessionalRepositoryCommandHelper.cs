@@ -13,7 +13,7 @@ using VALNEVIK.Huxley.API.Core;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class OrderProfessionalRepositoryCommandHelper : OrderRepositoryNonMultiCurrencyCommandHelperBase<OrderProfessional, OrderProfessionalLine>
+    public partial class OrderProfessionalRepositoryCommandHelper : OrderRepositoryNonMultiCurrencyCommandHelperBase<OrderProfessional, OrderProfessionalLine>
     {
         protected override string ForeignCurrencyNotSupportedErrorMessage
         {

@@ -6,6 +6,8 @@ using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
+using InvoiceLayoutType = VALNEVIK.Huxley.API.Entities.InvoiceLayoutType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

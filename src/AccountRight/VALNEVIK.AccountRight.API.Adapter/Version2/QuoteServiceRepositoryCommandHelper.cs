@@ -18,7 +18,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.Huxley.API.Core;
     using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers.CalculateServiceModel;
 
-    public class QuoteServiceRepositoryCommandHelper : QuoteRepositoryCommandHelperBase<QuoteService, QuoteServiceLine>
+    public partial class QuoteServiceRepositoryCommandHelper : QuoteRepositoryCommandHelperBase<QuoteService, QuoteServiceLine>
     {
         public QuoteServiceRepositoryCommandHelper(IApiRequestLogWriter requestLogWriter, ICommandContext commandContext)
             : base(requestLogWriter, commandContext)

@@ -9,6 +9,9 @@ using VALNEVIK.AccountRight.API.Adapter.Common.MultiCurrency;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using System;
+using Contracts = VALNEVIK.AccountRight.API.Version2.Contracts;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
+using InvoiceLayoutType = VALNEVIK.Huxley.API.Entities.InvoiceLayoutType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

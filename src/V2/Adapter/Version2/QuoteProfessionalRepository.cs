@@ -7,6 +7,8 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
+using InvoiceLayoutType = VALNEVIK.Huxley.API.Entities.InvoiceLayoutType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -7,7 +7,6 @@ using System.Net.Http;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Transactions;
 using VALNEVIK.AccountRight.API.Core.Utilities;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
@@ -19,6 +18,7 @@ using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
 using SD.LLBLGen.Pro.QuerySpec.Adapter;
+using DocumentAction = VALNEVIK.Huxley.API.Enums.DocumentAction;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

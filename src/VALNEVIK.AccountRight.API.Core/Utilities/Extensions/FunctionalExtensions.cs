@@ -58,6 +58,23 @@ namespace VALNEVIK.AccountRight.API.Core.Utilities.Extensions
         }
 
         /// <summary>
+        /// The source, or the fallback's value when the source is null.
+        /// </summary>
+        public static T IfNull<T>(this T source, Func<T> fallback) where T : class
+        {
+            return source ?? fallback();
+        }
+
+        /// <summary>
+        /// Hands the source to the action when it is not null.
+        /// </summary>
+        public static void MapIfNotNull<T>(this T source, Action<T> action) where T : class
+        {
+            if (source != null)
+                action(source);
+        }
+
+        /// <summary>
         /// The item as a sequence of one.
         /// </summary>
         public static IEnumerable<T> ToEnumerable<T>(this T item)

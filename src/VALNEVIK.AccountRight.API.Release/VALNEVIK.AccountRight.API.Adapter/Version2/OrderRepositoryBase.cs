@@ -12,7 +12,7 @@ using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public abstract class OrderRepositoryBase<TApiEntity> : XpsDocumentRepositoryBase4<TApiEntity, ISaleOrderService, ISaleOrder>, IGetDocument<IApiCompanyFile>
+    public abstract partial class OrderRepositoryBase<TApiEntity> : XpsDocumentRepositoryBase4<TApiEntity, ISaleOrderService, ISaleOrder>, IGetDocument<IApiCompanyFile>
         where TApiEntity : class, IEntityUid
     {
         protected OrderRepositoryBase(IQueryHelperEx<TApiEntity> queryHelper, IRepositoryCommandHelper4<ISaleOrder, TApiEntity, ISaleOrderService> commandHelper, IApiRequestLogWriter requestLogWriter, FormInvoiceType formInvoiceType)

@@ -94,7 +94,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             builder.RegisterType<InvoiceEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, EmailContent, string>>();
 
-            // not built yet builder.RegisterType<QuoteEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, SaleQuoteEmailContent, string>>();
+            builder.RegisterType<QuoteEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, SaleQuoteEmailContent, string>>();
 
             // not built yet builder.RegisterType<CustomerPaymentRecordWithDiscountsAndFeesRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>>();
             // not built yet builder.RegisterType<CustomerPaymentRecordWithDiscountsAndFeesOperationHelper>().As<IOperationHelper<CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>>();
@@ -162,13 +162,13 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             // not built yet builder.RegisterType<EmployeePayrollAdviceRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePayrollAdvice, string>>();
 
-            // not built yet builder.RegisterType<OrderRepository>().As<IReadableRepository<IApiCompanyFile, Order, string>>();
+            builder.RegisterType<OrderRepository>().As<IReadableRepository<IApiCompanyFile, Order, string>>();
 
-            // not built yet builder.RegisterType<OrderServiceRepository>().As<IRepository4<IApiCompanyFile, OrderService, string>>();
-            // not built yet builder.RegisterType<OrderItemRepository>().As<IRepository4<IApiCompanyFile, OrderItem, string>>();
-            // not built yet builder.RegisterType<OrderMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, OrderMiscellaneous, string>>();
-            // not built yet builder.RegisterType<OrderProfessionalRepository>().As<IRepository4<IApiCompanyFile, OrderProfessional, string>>();
-            // not built yet builder.RegisterType<OrderTimeBillingRepository>().As<IRepository4<IApiCompanyFile, OrderTimeBilling, string>>();
+            builder.RegisterType<OrderServiceRepository>().As<IRepository4<IApiCompanyFile, OrderService, string>>();
+            builder.RegisterType<OrderItemRepository>().As<IRepository4<IApiCompanyFile, OrderItem, string>>();
+            builder.RegisterType<OrderMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, OrderMiscellaneous, string>>();
+            builder.RegisterType<OrderProfessionalRepository>().As<IRepository4<IApiCompanyFile, OrderProfessional, string>>();
+            builder.RegisterType<OrderTimeBillingRepository>().As<IRepository4<IApiCompanyFile, OrderTimeBilling, string>>();
 
 
             builder.RegisterType<FormTemplateRepository>().As<IReadableRepository<IApiCompanyFile, FormTemplate, string>>();
@@ -195,12 +195,12 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<BankAccountRepository>().As<IReadableRepository<IApiCompanyFile, BankingAccount, string>>();
             builder.RegisterType<ProfitLossDistributionRepository>().As<IReadableRepository<IApiCompanyFile, ProfitLossDistribution, string>>();
 
-            // not built yet builder.RegisterType<QuoteRepository>().As<IReadableRepository<IApiCompanyFile, Quote, string>>();
-            // not built yet builder.RegisterType<QuoteItemRepository>().As<IRepository4<IApiCompanyFile, QuoteItem, string>>();
-            // not built yet builder.RegisterType<QuoteMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, QuoteMiscellaneous, string>>();
-            // not built yet builder.RegisterType<QuoteServiceRepository>().As<IRepository4<IApiCompanyFile, QuoteService, string>>();
-            // not built yet builder.RegisterType<QuoteProfessionalRepository>().As<IRepository4<IApiCompanyFile, QuoteProfessional, string>>();
-            // not built yet builder.RegisterType<QuoteTimeBillingRepository>().As<IRepository4<IApiCompanyFile, QuoteTimeBilling, string>>();
+            builder.RegisterType<QuoteRepository>().As<IReadableRepository<IApiCompanyFile, Quote, string>>();
+            builder.RegisterType<QuoteItemRepository>().As<IRepository4<IApiCompanyFile, QuoteItem, string>>();
+            builder.RegisterType<QuoteMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, QuoteMiscellaneous, string>>();
+            builder.RegisterType<QuoteServiceRepository>().As<IRepository4<IApiCompanyFile, QuoteService, string>>();
+            builder.RegisterType<QuoteProfessionalRepository>().As<IRepository4<IApiCompanyFile, QuoteProfessional, string>>();
+            builder.RegisterType<QuoteTimeBillingRepository>().As<IRepository4<IApiCompanyFile, QuoteTimeBilling, string>>();
 
             builder.RegisterType<StatementInvoiceRepository>().As<IRepository4<IApiCompanyFile, StatementInvoice, string>>();
             builder.RegisterType<StatementActivityRepository>().As<IRepository4<IApiCompanyFile, StatementActivity, string>>();

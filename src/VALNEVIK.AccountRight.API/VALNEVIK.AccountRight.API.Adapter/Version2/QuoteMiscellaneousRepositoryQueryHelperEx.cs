@@ -18,8 +18,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using SD.LLBLGen.Pro.QuerySpec.Adapter;
 
     using static SD.LLBLGen.Pro.QuerySpec.Functions;
-    using static Helpers.QueryExpressions;
-    using static SD.LLBLGen.Pro.QuerySpec.SelectExpressionExtensionMethods;
     using System.Linq.Expressions;
 
     internal partial class QuoteMiscellaneousRepositoryQueryHelperEx :

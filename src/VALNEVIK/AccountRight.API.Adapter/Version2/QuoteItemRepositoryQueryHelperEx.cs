@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Helpers;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Mapping;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Enums;
-using VALNEVIK.Huxley.API.Exceptions;
 using VALNEVIK.Huxley.Utilities;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
@@ -21,7 +18,7 @@ using FactoryClasses = VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
     /// <inheritdoc />
-    internal class QuoteItemRepositoryQueryHelperEx : QuoteRepositoryQueryHelperBaseEx<QuoteItem, ItemQuoteDto, ItemQuoteLineDto>
+    internal partial class QuoteItemRepositoryQueryHelperEx : QuoteRepositoryQueryHelperBaseEx<QuoteItem, ItemQuoteDto, ItemQuoteLineDto>
     {
         // Several of the subqueries of data collected for each line are collected in bulk upfront using dictionaries
         // so only the relevant data is fetched once per query and not once per row.

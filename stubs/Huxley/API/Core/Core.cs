@@ -103,6 +103,13 @@ namespace VALNEVIK.Huxley.API.Core
         byte[] ChangeCtr { get; set; }
     }
 
+    /// <summary>A yes or no kept as a digit (0 or 1) in the company file.</summary>
+    public enum Digit2Boolean
+    {
+        False = 0,
+        True = 1
+    }
+
     public interface IAggregateRoot : IBusinessObject
     {
     }

@@ -54,6 +54,12 @@ namespace VALNEVIK.Huxley.API.Entities
 
         /// <summary>The subject of an emailed invoice includes its number.</summary>
         bool IncludeInvoiceNumberInEmail { get; }
+
+        /// <summary>The subject of an emailed quote includes its number.</summary>
+        bool IncludeInvoiceQuoteNumberInEmail { get; }
+
+        /// <summary>Item invoices (and quotes) can have service lines (the hybrid layout).</summary>
+        bool UseHybridLayout { get; }
     }
 
     /// <summary>The company file's accounting properties (the AccountingProperty row).</summary>

@@ -8,6 +8,10 @@ namespace VALNEVIK.Huxley.API.Entities
         ItemInvoice = 2,
         Professional = 3,
         ProductTimebilling = 4,
-        Miscellaneous = 5
+        Miscellaneous = 5,
+        // The same layouts as the order and quote repositories name them.
+        Item = ItemInvoice,
+        ProductInvoice = ItemInvoice,
+        TimeBilling = ProductTimebilling
     }
 }

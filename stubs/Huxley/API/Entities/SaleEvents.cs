@@ -1,5 +1,4 @@
-// Stand-in for Huxley's sale event (an invoice) business object, the e-invoice events recorded against it, and the
-// sale order an invoice can be made from.
+// Stand-in for Huxley's sale event (an invoice) business object and the e-invoice events recorded against it.
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
@@ -125,19 +124,5 @@ namespace VALNEVIK.Huxley.API.Entities
         public string ResponseCode { get; set; }
 
         public string ResponseReason { get; set; }
-    }
-
-    /// <summary>A sale order (a SaleOrder row), as far as an invoice is made from it.</summary>
-    public interface ISaleOrder : IAggregateRoot
-    {
-        SaleOrderStatus Status { get; }
-    }
-
-    /// <summary>The status of a sale order (SaleOrder.Status); an order an invoice has been made from is PairedOrderCompleted.</summary>
-    public enum SaleOrderStatus
-    {
-        Open = 1,
-        Closed = 2,
-        PairedOrderCompleted = 3
     }
 }

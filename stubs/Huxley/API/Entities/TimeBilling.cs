@@ -6,6 +6,12 @@ namespace VALNEVIK.Huxley.API.Entities.TimeBilling
     {
         NoRate = 0,
         OcsRate = 1,
-        CustomerRate = 2
+        CustomerRate = 2,
+        // The same sources as the order and quote command helpers name them.
+        None = NoRate,
+        Activity = OcsRate,
+        UseActivityRate = OcsRate,
+        Customer = CustomerRate,
+        UseCustomerRate = CustomerRate
     }
 }

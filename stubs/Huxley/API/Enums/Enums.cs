@@ -49,7 +49,8 @@ namespace VALNEVIK.Huxley.API.Enums
         Footer = 10
     }
 
-    /// <summary>The type of a line of a sale quote (SaleQuoteLine.Type).</summary>
+    /// <summary>The type of a line of a sale quote (SaleQuoteLine.Type): the sale service writes an item, service or time
+    /// billing line as Basic, a professional line as RateBasedService, a miscellaneous one as SaleAssistanceTimeExpense.</summary>
     public enum SaleQuoteLineTypes
     {
         Basic = 1,
@@ -58,10 +59,15 @@ namespace VALNEVIK.Huxley.API.Enums
         BasicFob = 4,
         BasicCustomerSpecific = 5,
         Group = 6,
-        KitItem = 7
+        KitItem = 7,
+        /// <summary>A service line marked as such; the stand-in writes service lines as Basic lines without an item.</summary>
+        ServiceLine = 12,
+        GroupHeader = 8,
+        GroupSubtotal = 9,
+        Freight = 11
     }
 
-    /// <summary>The type of a line of a sale order (SaleOrderLine.Type).</summary>
+    /// <summary>The type of a line of a sale order (SaleOrderLine.Type), written as a quote's (SaleQuoteLineTypes).</summary>
     public enum SaleOrderLineTypes
     {
         Basic = 1,
@@ -70,14 +76,24 @@ namespace VALNEVIK.Huxley.API.Enums
         BasicFob = 4,
         BasicCustomerSpecific = 5,
         Group = 6,
-        KitItem = 7
+        KitItem = 7,
+        Header = 8,
+        SubTotal = 9,
+        Total = 10,
+        Freight = 11
     }
 
-    /// <summary>The layout of an order or quote form.</summary>
+    /// <summary>The layout of an order or quote form (its Layout property); None when it has none. Automatic and Sale are
+    /// the service layout, Item the item layout.</summary>
     public enum LayoutType
     {
+        None = 0,
+        Undefined = None,
         Service = 1,
+        Automatic = Service,
+        Sale = Service,
         Itemised = 2,
+        Item = Itemised,
         Professional = 3,
         TimeBilling = 4,
         Miscellaneous = 5
@@ -117,7 +133,8 @@ namespace VALNEVIK.Huxley.API.Enums
     /// <summary>The kind of document an e-mail's content is for (CustomEmailContent.EmailType).</summary>
     public enum EmailType
     {
-        Invoice = 1
+        Invoice = 1,
+        SaleQuote = 2
     }
 
     /// <summary>What is to be done with a document (a sale or purchase form); 0: nothing.</summary>

@@ -1,5 +1,6 @@
 // Stand-in for Huxley's sale event (invoice) objects: the sale, its lines (the freight line is SaleEventFreightLine, the
-// type the adapter recognises in validation results), its payment schedule and the sale order an invoice is made from.
+// type the adapter recognises in validation results) and its payment schedule. The lines are also those of sale orders and
+// quotes (SaleOrdersAndQuotes.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -92,11 +93,13 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
     }
 
     /// <summary>Any line of a sale; LineType is its BusinessEventLine.Type.</summary>
-    public abstract class SaleEventLineObject : BusinessObjectBase, ISaleEventLineBase
+    public abstract class SaleEventLineObject : BusinessObjectBase, ISaleEventLineBase, ISaleOrderLineBase, ISaleQuoteLineBase
     {
         internal SaleEventLineObject()
         {
         }
+
+        public bool IsNew => Id == 0;
 
         public string Description { get; set; }
 
@@ -106,7 +109,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
     }
 
     /// <summary>A line with an amount, an account, a job and tax.</summary>
-    public abstract class SaleEventFinancialLineObject : SaleEventLineObject, ISaleEventFinancialLine
+    public abstract class SaleEventFinancialLineObject : SaleEventLineObject, ISaleEventFinancialLine, ISaleOrderFinancialLine, ISaleQuoteFinancialLine
     {
         internal SaleEventFinancialLineObject()
         {
@@ -126,7 +129,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         internal virtual decimal? Quantity => null;
     }
 
-    internal sealed class SaleEventServiceLineObject : SaleEventFinancialLineObject, ISaleEventLine
+    internal sealed class SaleEventServiceLineObject : SaleEventFinancialLineObject, ISaleEventLine, ISaleOrderLine, ISaleQuoteLine
     {
         internal override int LineType => SaleEventLineTypes.Service;
 
@@ -147,7 +150,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         internal override decimal? Quantity => UnitCount;
     }
 
-    internal sealed class SaleEventItemLineObject : SaleEventFinancialLineObject, ISaleEventItemLine
+    internal sealed class SaleEventItemLineObject : SaleEventFinancialLineObject, ISaleEventItemLine, ISaleOrderItemLine, ISaleQuoteItemLine
     {
         internal override int LineType => SaleEventLineTypes.Item;
 
@@ -176,17 +179,17 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         internal override decimal? Quantity => UnitCount;
     }
 
-    internal sealed class SaleEventProfessionalLineObject : SaleEventFinancialLineObject, ISaleEventProfessionalLine
+    internal sealed class SaleEventProfessionalLineObject : SaleEventFinancialLineObject, ISaleEventProfessionalLine, ISaleOrderProfessionalLine, ISaleQuoteProfessionalLine
     {
         internal override int LineType => SaleEventLineTypes.Professional;
     }
 
-    internal sealed class SaleEventMiscellaneousLineObject : SaleEventFinancialLineObject, ISaleEventMiscellaneousLine
+    internal sealed class SaleEventMiscellaneousLineObject : SaleEventFinancialLineObject, ISaleEventMiscellaneousLine, ISaleOrderMiscellaneousLine, ISaleQuoteMiscellaneousLine
     {
         internal override int LineType => SaleEventLineTypes.Miscellaneous;
     }
 
-    internal sealed class SaleEventTimeBillingLineObject : SaleEventFinancialLineObject, ISaleEventTimeBillingLine
+    internal sealed class SaleEventTimeBillingLineObject : SaleEventFinancialLineObject, ISaleEventTimeBillingLine, ISaleOrderTimeBillingLine, ISaleQuoteTimeBillingLine
     {
         internal override int LineType => SaleEventLineTypes.TimeBilling;
 
@@ -201,7 +204,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         internal override decimal? Quantity => UnitCount;
     }
 
-    public sealed class SaleEventFreightLine : SaleEventFinancialLineObject, ISaleEventFreightLine
+    public sealed class SaleEventFreightLine : SaleEventFinancialLineObject, ISaleEventFreightLine, ISaleOrderFreightLine, ISaleQuoteFreightLine
     {
         internal SaleEventFreightLine()
         {
@@ -210,12 +213,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         internal override int LineType => SaleEventLineTypes.Freight;
     }
 
-    internal sealed class SaleEventHeaderLineObject : SaleEventLineObject, ISaleEventHeaderLine
+    internal sealed class SaleEventHeaderLineObject : SaleEventLineObject, ISaleEventHeaderLine, ISaleOrderHeaderLine, ISaleQuoteHeaderLine
     {
         internal override int LineType => SaleEventLineTypes.Header;
     }
 
-    internal sealed class SaleEventSubTotalLineObject : SaleEventLineObject, ISaleEventSubTotalLine
+    internal sealed class SaleEventSubTotalLineObject : SaleEventLineObject, ISaleEventSubTotalLine, ISaleOrderSubTotalLine, ISaleQuoteSubTotalLine
     {
         internal override int LineType => SaleEventLineTypes.SubTotal;
 
@@ -252,18 +255,5 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public DateTime? DueDate { get; set; }
 
         public PaymentScheduleStatus? ScheduleStatus { get; set; }
-    }
-
-    internal sealed class SaleOrderObject : BusinessObjectBase, ISaleOrder
-    {
-        public SaleOrderStatus Status { get; set; }
-
-        public int? CardId { get; set; }
-
-        public int? ForeignCurrencyId { get; set; }
-
-        public decimal? CurrencyExchangeRate { get; set; }
-
-        public int? TermsId { get; set; }
     }
 }

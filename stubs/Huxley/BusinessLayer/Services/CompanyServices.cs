@@ -1,7 +1,8 @@
 // Stand-in for Huxley's company services: role entitlements, login sessions, company preferences and settings, read
 // from the company file's rows (see CompanyFile.cs for the row layouts). The preferences are the CompanyPreference row
 //   {RecordId, ChangeCtr, UseMultiCurrency, UseAlphaAccountIdentifier, ChangeableTransactions (false: transactions must be
-//   reversed, not changed), UseHybridLayout (item invoices can have service lines), IncludeInvoiceNumberInEmail, ...}
+//   reversed, not changed), UseHybridLayout (item invoices can have service lines), IncludeInvoiceNumberInEmail,
+//   IncludeInvoiceQuoteNumberInEmail, ...}
 //   (the adapter's queries read its other fields).
 using System;
 using System.Collections.Generic;
@@ -135,7 +136,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     UseAlphaAccountIdentifier = row?.GetBool("UseAlphaAccountIdentifier") ?? false,
                     ChangeableTransactions = row?.GetBool("ChangeableTransactions") ?? false,
                     UseHybridLayout = row?.GetBool("UseHybridLayout") ?? false,
-                    IncludeInvoiceNumberInEmail = row?.GetBool("IncludeInvoiceNumberInEmail") ?? false
+                    IncludeInvoiceNumberInEmail = row?.GetBool("IncludeInvoiceNumberInEmail") ?? false,
+                    IncludeInvoiceQuoteNumberInEmail = row?.GetBool("IncludeInvoiceQuoteNumberInEmail") ?? false
                 };
             }
         }
@@ -155,6 +157,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             public bool UseHybridLayout { get; set; }
 
             public bool IncludeInvoiceNumberInEmail { get; set; }
+
+            public bool IncludeInvoiceQuoteNumberInEmail { get; set; }
         }
     }
 

@@ -2,7 +2,8 @@
 // lines and their posting to journal transactions.
 //   BusinessEventLine       {RecordId, ChangeCtr, ParentId, Type, AccountId, JobId, IsCredit, Amount (tax exclusive),
 //                            Description, UnitCount}
-//   TaxTransaction          {RecordId, BusinessEventLineId, TaxCodeId, IsCollected}         (per line with a tax code)
+//   TaxTransaction          {RecordId, BusinessEventLineId (a sale order's or quote's line: SaleOrderLineId,
+//                            SaleQuoteLineId), TaxCodeId, IsCollected}                      (per line with a tax code)
 //   TaxTransactionComponent {RecordId, TaxTransactionId, TaxCodeId, Amount}                 (the line's tax; a foreign
 //                            currency sale's also AmountForeign, the tax in its currency)
 //   JournalTransaction      {RecordId, Uid, ChangeCtr, JournalType, DateOccurred, DatePosted, LastModified, Description,
@@ -58,9 +59,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         public static decimal? NullableDecimal(JObject row, string field)
             => row[field] == null || row[field].Type == JTokenType.Null ? (decimal?)null : row.GetDecimal(field);
 
-        public static ITaxTransaction LoadTax(CompanyFileStore store, int lineId)
+        /// <summary>The tax of a line; lineField names the line in the TaxTransaction row (a sale order's or quote's line: SaleOrderLineId, SaleQuoteLineId).</summary>
+        public static ITaxTransaction LoadTax(CompanyFileStore store, int lineId, string lineField = "BusinessEventLineId")
         {
-            var taxRow = Rows.Where(store, "TaxTransaction", "BusinessEventLineId", lineId).FirstOrDefault();
+            var taxRow = Rows.Where(store, "TaxTransaction", lineField, lineId).FirstOrDefault();
             if (taxRow == null)
                 return null;
             var taxTransaction = new TaxTransactionObject(taxRow.GetInt("TaxCodeId"), taxRow.GetBool("IsCollected"));
@@ -72,12 +74,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             return taxTransaction;
         }
 
-        public static void WriteTax(CompanyFileStore store, int lineId, ITaxTransaction taxTransaction)
+        public static void WriteTax(CompanyFileStore store, int lineId, ITaxTransaction taxTransaction, string lineField = "BusinessEventLineId")
         {
             if (taxTransaction == null)
                 return;
             var taxRow = Rows.New(store, "TaxTransaction", false);
-            taxRow.Set("BusinessEventLineId", lineId);
+            taxRow.Set(lineField, lineId);
             taxRow.Set("TaxCodeId", taxTransaction.TaxCodeId);
             taxRow.Set("IsCollected", taxTransaction.IsCollected);
             foreach (var component in taxTransaction.Component)
@@ -91,17 +93,18 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             }
         }
 
-        /// <summary>Deletes the event's lines and their tax rows.</summary>
-        public static void DeleteLines(CompanyFileStore store, int eventId)
+        /// <summary>Deletes the event's lines and their tax rows (of another kind of parent: its line entity, the line's parent
+        /// field and the field the tax rows name the line in).</summary>
+        public static void DeleteLines(CompanyFileStore store, int eventId, string lineEntity = "BusinessEventLine", string parentField = "ParentId", string taxLineField = "BusinessEventLineId")
         {
-            foreach (var lineRow in Rows.Where(store, "BusinessEventLine", "ParentId", eventId).ToList())
+            foreach (var lineRow in Rows.Where(store, lineEntity, parentField, eventId).ToList())
             {
-                foreach (var taxRow in Rows.Where(store, "TaxTransaction", "BusinessEventLineId", lineRow.GetInt("RecordId").Value).ToList())
+                foreach (var taxRow in Rows.Where(store, "TaxTransaction", taxLineField, lineRow.GetInt("RecordId").Value).ToList())
                 {
                     Rows.DeleteWhere(store, "TaxTransactionComponent", "TaxTransactionId", taxRow.GetInt("RecordId").Value);
                     store.Delete("TaxTransaction", taxRow);
                 }
-                store.Delete("BusinessEventLine", lineRow);
+                store.Delete(lineEntity, lineRow);
             }
         }
 

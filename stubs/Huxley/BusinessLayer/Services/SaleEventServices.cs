@@ -1,6 +1,5 @@
 // Stand-in for Huxley's sale event (invoice) services: the sale event service (with the tax of a line worked out
-// locally), the local tax service, the sale container service, the sale order service (read only, as far as an invoice
-// is made from an order) and the online payment settings container service. Rows read and written per sale:
+// locally), the local tax service, the sale container service and the online payment settings container service. Rows read and written per sale:
 //   BusinessEvent     {RecordId, Uid, ChangeCtr, LastModified, Type: 6, Description (the invoice number; a blank one gets
 //                      the next 8-digit number, e.g. "00000002"), DateOccurred, CardId (the customer card), TermsId (a Term
 //                      row of the sale's own), ReferenceForCard, Address (ship to), Comment, PromisedDate, Memo,
@@ -40,7 +39,7 @@
 // use as well (a card's terms, another event's) is left as it is: the sale gets a Term row of its own when saved. A sale with payments
 // (AppliedAmount not 0) cannot be deleted. A sale made from a sale order sets the order's Status (SaleOrder row) to
 // PairedOrderCompleted when first saved.
-//   SaleOrder         {RecordId, Uid, ChangeCtr, CardId, TermsId, ForeignCurrencyId, CurrencyExchangeRate, Status} (read)
+//   SaleOrder         {RecordId, CardId, TermsId, ForeignCurrencyId, CurrencyExchangeRate, Status} (read; see SaleOrderAndQuoteServices.cs)
 //   OnlinePaymentSetting {RegistrationStatus, OipMerchantDefault, OipBpayMerchantDefault, OipSurchargeToggle} (one row,
 //                      read; none: not registered)
 // The tax of a line worked out locally is the line's amount times the tax code's rate (EventRows.TaxExclusive), or the
@@ -114,23 +113,29 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         public ISaleEventSubTotalLine GetNewSubTotalLine() => new SaleEventSubTotalLineObject();
 
         public void SetTaxLocally(ISaleEvent aggregate, int lineIndex, ITaxCode taxCode, IDictionary<int, ITaxCode> taxCodes)
+            => SetTax(LineAt(aggregate?.Lines, lineIndex), aggregate.IsForeignSale, taxCode);
+
+        public void SetTaxLocally(ISaleEvent aggregate, int lineIndex, ITaxCode taxCode, decimal taxInclusiveAmount, IDictionary<int, ITaxCode> taxCodes)
+            => SetTaxInclusive(LineAt(aggregate?.Lines, lineIndex), aggregate.IsForeignSale, aggregate.CurrencyExchangeRate, taxCode, taxInclusiveAmount);
+
+        /// <summary>Sets the tax of the line from its tax exclusive amount (and, in a foreign currency, its foreign amount).</summary>
+        internal static void SetTax(SaleEventFinancialLineObject line, bool isForeign, ITaxCode taxCode)
         {
-            var line = LineAt(aggregate, lineIndex);
             if (taxCode == null)
             {
                 line.TaxTransaction = null;
                 return;
             }
             var taxTransaction = EventRows.TaxExclusive(taxCode, true, line.Amount.Value);
-            if (aggregate.IsForeignSale)
+            if (isForeign)
                 SetForeignTax(taxTransaction, EventRows.TaxTotal(EventRows.TaxExclusive(taxCode, true, line.AmountForeign ?? 0m)));
             line.TaxTransaction = taxTransaction;
         }
 
-        public void SetTaxLocally(ISaleEvent aggregate, int lineIndex, ITaxCode taxCode, decimal taxInclusiveAmount, IDictionary<int, ITaxCode> taxCodes)
+        /// <summary>Sets the tax of the line and its amounts from a tax inclusive amount (in the foreign currency when isForeign).</summary>
+        internal static void SetTaxInclusive(SaleEventFinancialLineObject line, bool isForeign, decimal? exchangeRate, ITaxCode taxCode, decimal taxInclusiveAmount)
         {
-            var line = LineAt(aggregate, lineIndex);
-            if (!aggregate.IsForeignSale)
+            if (!isForeign)
             {
                 var tax = taxCode == null ? 0m : EventRows.TaxPartOf(taxCode, taxInclusiveAmount);
                 line.Amount.Value = taxInclusiveAmount - tax;
@@ -139,7 +144,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             }
 
             // A foreign currency sale's tax inclusive amount is in its currency.
-            var rate = aggregate.CurrencyExchangeRate ?? 0m;
+            var rate = exchangeRate ?? 0m;
             var localInclusive = rate > 0m ? EventRows.Round(taxInclusiveAmount / rate) : line.Amount.Value;
             var taxForeign = taxCode == null ? 0m : EventRows.TaxPartOf(taxCode, taxInclusiveAmount);
             var taxLocal = taxCode == null ? 0m : EventRows.TaxPartOf(taxCode, localInclusive);
@@ -448,25 +453,25 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             terms.ChargeForLatePayment = (double)row.GetDecimal("ChargeForLatePayment");
         }
 
-        private static SaleEventFinancialLineObject LineAt(ISaleEvent aggregate, int lineIndex)
+        internal static SaleEventFinancialLineObject LineAt<TLine>(IList<TLine> lines, int lineIndex)
         {
-            if (aggregate == null)
-                throw new ArgumentNullException(nameof(aggregate));
-            if (lineIndex < 0 || lineIndex >= aggregate.Lines.Count)
+            if (lines == null)
+                throw new ArgumentNullException("aggregate");
+            if (lineIndex < 0 || lineIndex >= lines.Count)
                 throw new ArgumentOutOfRangeException(nameof(lineIndex), lineIndex, "The sale has no such line.");
-            return aggregate.Lines[lineIndex] as SaleEventFinancialLineObject
+            return lines[lineIndex] as SaleEventFinancialLineObject
                    ?? throw new ArgumentException("The line has no amount to work out tax on, or was not made by the sale service.", nameof(lineIndex));
         }
 
-        private static void SetForeignTax(TaxTransactionObject taxTransaction, decimal taxForeign)
+        internal static void SetForeignTax(TaxTransactionObject taxTransaction, decimal taxForeign)
         {
             foreach (var component in taxTransaction.Component.OfType<TaxTransactionComponentObject>())
                 component.AmountForeign = component.Amount.Value < 0m ? -Math.Abs(taxForeign) : taxForeign;
         }
 
-        private static decimal ForeignTaxOf(ITaxTransaction taxTransaction) => taxTransaction?.Component.Sum(c => c.AmountForeign ?? 0m) ?? 0m;
+        internal static decimal ForeignTaxOf(ITaxTransaction taxTransaction) => taxTransaction?.Component.Sum(c => c.AmountForeign ?? 0m) ?? 0m;
 
-        private static int? PropertyValue(object value)
+        internal static int? PropertyValue(object value)
         {
             switch (value)
             {
@@ -481,9 +486,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             }
         }
 
-        private SaleEventLineObject LoadLine(JObject lineRow)
+        /// <summary>The line of a row; type is its kind (a SaleEventLineTypes number), the tax rows name it in taxLineField.</summary>
+        internal SaleEventLineObject LoadLine(JObject lineRow, int? type = null, string taxLineField = "BusinessEventLineId")
         {
-            var type = lineRow.GetInt("Type") ?? 0;
+            type = type ?? lineRow.GetInt("Type") ?? 0;
             SaleEventLineObject line;
             switch (type)
             {
@@ -553,12 +559,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 financialLine.AmountForeign = EventRows.NullableDecimal(lineRow, "AmountForeign");
                 financialLine.AccountId = lineRow.GetInt("AccountId");
                 financialLine.JobId = lineRow.GetInt("JobId");
-                financialLine.TaxTransaction = EventRows.LoadTax(Store, line.Id);
+                financialLine.TaxTransaction = EventRows.LoadTax(Store, line.Id, taxLineField);
             }
             return line;
         }
 
-        private static JObject LineRow(SaleEventLineObject line, int saleId, int lineNumber, bool isForeign)
+        internal static JObject LineRow(SaleEventLineObject line, int saleId, int lineNumber, bool isForeign)
         {
             var lineRow = new JObject { ["RecordId"] = line.Id };
             lineRow.Set("ChangeCtr", line.ChangeCtr);
@@ -611,7 +617,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             return lineRow;
         }
 
-        private void ValidateLine(SaleEventFinancialLineObject line, ValidationErrors errors)
+        internal void ValidateLine(SaleEventFinancialLineObject line, ValidationErrors errors)
         {
             if (line.AccountId == null && line is SaleEventItemLineObject itemLine)
                 line.AccountId = Rows.ById(Store, "Item", itemLine.ItemId)?.GetInt("IncomeAccountId");
@@ -655,7 +661,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         }
 
         /// <summary>Writes the terms onto the sale's own Term row (TermsId), made when it has none or shares one.</summary>
-        private void WriteTerms(ICreditTerms terms, JObject saleRow)
+        internal void WriteTerms(ICreditTerms terms, JObject saleRow)
         {
             var row = Rows.ById(Store, "Term", saleRow.GetInt("TermsId"));
             if (row == null || IsTermUsedElsewhere(row.GetInt("RecordId").Value, saleRow))
@@ -671,9 +677,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         }
 
         /// <summary>True when a row other than the sale's refers to the Term row (a card's selling or buying details, another
-        /// event, a sale order).</summary>
-        private bool IsTermUsedElsewhere(int termId, JObject saleRow)
-            => new[] { "CustomerSellingDetail", "SupplierBuyingDetail", "BusinessEvent", "SaleOrder" }
+        /// event, a sale order or quote).</summary>
+        internal bool IsTermUsedElsewhere(int termId, JObject saleRow)
+            => new[] { "CustomerSellingDetail", "SupplierBuyingDetail", "BusinessEvent", "SaleOrder", "SaleQuote" }
                 .Any(entity => Rows.Where(Store, entity, "TermsId", termId).Any(r => !ReferenceEquals(r, saleRow)));
 
         /// <summary>Posts the sale: each line's amount and tax credited, the total debited to the receivables account.</summary>
@@ -715,38 +721,6 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             return isTaxExclusive && !isOriginalTaxInclusive
                 ? EventRows.TaxExclusive(taxCode, isTaxCollected, amount)
                 : EventRows.TaxOf(taxCode, isTaxCollected, EventRows.TaxPartOf(taxCode, amount));
-        }
-    }
-
-    /// <summary>The sale orders an invoice is made from (SaleOrder rows), read only.</summary>
-    internal sealed class SaleOrderService : ISaleOrderService
-    {
-        private readonly CompanyFile _companyFile;
-
-        public SaleOrderService(CompanyFile companyFile)
-        {
-            _companyFile = companyFile ?? throw new ArgumentNullException(nameof(companyFile));
-        }
-
-        public ISaleOrder GetItemById(int id)
-        {
-            lock (_companyFile.Store.SyncRoot)
-            {
-                var row = Rows.ById(_companyFile.Store, "SaleOrder", id);
-                if (row == null)
-                    return null;
-                return new SaleOrderObject
-                {
-                    Id = id,
-                    UID = row.GetGuid("Uid"),
-                    ChangeCtr = row.GetBytes("ChangeCtr") ?? new byte[8],
-                    Status = (SaleOrderStatus)(row.GetInt("Status") ?? (int)SaleOrderStatus.Open),
-                    CardId = row.GetInt("CardId"),
-                    TermsId = row.GetInt("TermsId"),
-                    ForeignCurrencyId = row.GetInt("ForeignCurrencyId"),
-                    CurrencyExchangeRate = EventRows.NullableDecimal(row, "CurrencyExchangeRate")
-                };
-            }
         }
     }
 

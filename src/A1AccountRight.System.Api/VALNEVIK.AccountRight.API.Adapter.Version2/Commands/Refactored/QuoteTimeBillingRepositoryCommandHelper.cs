@@ -7,25 +7,21 @@ using VALNEVIK.AccountRight.API.Core.Utilities;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
-using VALNEVIK.AccountRight.API.Version2.Contracts.Serialisation;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Services;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Accounting;
-using VALNEVIK.Huxley.API.Services.Common;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.API.Entities.Lines;
-using VALNEVIK.Huxley.API.Logging;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
-using VALNEVIK.Huxley.API.Exception;
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class QuoteTimeBillingRepositoryCommandHelper
+    public partial class QuoteTimeBillingRepositoryCommandHelper
 		: QuoteRepositoryCommandHelperBase<QuoteTimeBilling, QuoteTimeBillingLine>
     {
         #region Private Fields

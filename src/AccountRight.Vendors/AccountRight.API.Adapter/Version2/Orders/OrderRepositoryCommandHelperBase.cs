@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JSonPath = VALNEVIK.AccountRight.API.Core.Domain.Validation.JSonPath;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Common.Domain;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Repositories;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Validation;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
@@ -19,12 +17,14 @@ using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.ValueObjects;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Validation.Domain;
 using System.Linq.Expressions;
 using VALNEVIK.AccountRight.API.Core.Domain.Validation;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2;
+
+using CardType = VALNEVIK.Huxley.API.Entities.CardType;
+using TermsPaymentType = VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType;
 
 /// <summary>
 /// <see cref="CommandHelperBase{THuxleyAggregate,TAPIEntity,TService}"/>

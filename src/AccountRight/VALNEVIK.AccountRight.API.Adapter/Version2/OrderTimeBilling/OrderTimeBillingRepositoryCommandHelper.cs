@@ -14,7 +14,6 @@ using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Utilities;
-using TaxCode = VALNEVIK.Huxley.API.Entities.TimeBilling.TaxCode;
 using ActivityRateSource = VALNEVIK.Huxley.API.Entities.TimeBilling.ActivityRateSource;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2

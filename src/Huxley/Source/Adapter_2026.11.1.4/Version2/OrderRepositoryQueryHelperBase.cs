@@ -3,8 +3,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Collections.Generic;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Common.Filtering;
-using VALNEVIK.AccountRight.API.Adapter.Common.QueryHelpers;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
@@ -18,6 +16,7 @@ using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Utilities;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
+using EventPropertyKeys = VALNEVIK.Huxley.API.Core.EventPropertyKeys;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.MultiCurrency;
-using VALNEVIK.AccountRight.API.Adapter.Version1.Helpers;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain.Validation;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
@@ -14,12 +13,11 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Entities;
-using AccountCategory = VALNEVIK.AccountRight.API.Version2.Contracts.AccountCategory;
 using TaxCodeType = VALNEVIK.AccountRight.API.Version2.Contracts.TaxCodeType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class OrderServiceRepositoryCommandHelper :
+    public partial class OrderServiceRepositoryCommandHelper :
         OrderRepositoryMultiCurrencyCommandHelperBase<OrderService, OrderServiceLine>
     {
 

@@ -17,6 +17,7 @@ using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
 using SD.LLBLGen.Pro.QuerySpec.Adapter;
 using VALNEVIK.AccountRight.API.Adapter.Common;
+using DocumentAction = VALNEVIK.Huxley.API.Enums.DocumentAction;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -1,5 +1,4 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Version2.FormTemplates.Parameters.Invoices;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
@@ -10,6 +9,8 @@ using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using System;
 using VALNEVIK.Huxley.API.Enums;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
+using InvoiceLayoutType = VALNEVIK.Huxley.API.Entities.InvoiceLayoutType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

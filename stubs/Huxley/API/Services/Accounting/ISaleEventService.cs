@@ -1,5 +1,5 @@
 // Stand-in for Huxley's sale event (invoice) service, the tax it works out locally on a line, the tax service that works
-// out the tax of an amount, and the sale order service as far as an invoice is made from an order.
+// out the tax of an amount.
 using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities;
@@ -56,11 +56,5 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
         /// </summary>
         ITaxTransaction CreateTaxTransaction(ITaxCode taxCode, DateTime date, decimal amount, bool isTaxExclusive = false,
             bool isTaxCollected = true, IDictionary<int, ITaxCode> taxCodes = null, bool isOriginalTaxInclusive = false);
-    }
-
-    public interface ISaleOrderService
-    {
-        /// <summary>The sale order with the record id; null when there is none.</summary>
-        ISaleOrder GetItemById(int id);
     }
 }

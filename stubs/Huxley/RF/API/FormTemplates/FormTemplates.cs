@@ -18,7 +18,9 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         sales = SALES,
         STATEMENTS = 5,
         statements = STATEMENTS,
-        PURCHASES = 6
+        PURCHASES = 6,
+        /// <summary>The sales forms (invoices, orders and quotes) under the name of the debits they raise.</summary>
+        Debits = SALES
     }
 
     public enum FormSubCategories
@@ -40,7 +42,14 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         Service = 11,
         Other = 12,
         Professional = 13,
-        InvoiceTimeBilling = 14
+        InvoiceTimeBilling = 14,
+        // The same sales forms as the order and quote repositories name them.
+        ServiceForm = Service,
+        HeaderFooter = Service,
+        SalesQuote = Service,
+        ItemForm = Other,
+        Order = Professional,
+        SalesTimeBillingQuote = InvoiceTimeBilling
     }
 
     /// <summary>Marks a FormTemplateType member as a base form template of the category and sub-category, with its name.</summary>
@@ -107,7 +116,16 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         ProfessionalInvoice = 13,
 
         [FormType(FormCategories.SALES, FormSubCategories.InvoiceTimeBilling, "Time Billing")]
-        InvoiceTimeBilling = 14
+        InvoiceTimeBilling = 14,
+
+        // The same base templates as the order and quote repositories name them.
+        Service = ServiceInvoice,
+        Invoice_Service = ServiceInvoice,
+        FormServiceQuote = ServiceInvoice,
+        Item = ForUsePreferences,
+        SaleOrderProfessional = ProfessionalInvoice,
+        InvoiceTemplated = InvoiceTimeBilling,
+        FormTimeBillingQuote = InvoiceTimeBilling
     }
 
     /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>

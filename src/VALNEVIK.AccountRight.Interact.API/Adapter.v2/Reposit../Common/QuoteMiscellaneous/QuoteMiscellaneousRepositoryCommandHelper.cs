@@ -25,7 +25,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     /// <summary>
     /// The quote miscellaneous repository command helper.
     /// </summary>
-    public class QuoteMiscellaneousRepositoryCommandHelper : QuoteRepositoryCommandHelperBase<Quote, QuoteLine>
+    public partial class QuoteMiscellaneousRepositoryCommandHelper : QuoteRepositoryCommandHelperBase<Quote, QuoteLine>
     {
         #region Constructors and Destructors
 

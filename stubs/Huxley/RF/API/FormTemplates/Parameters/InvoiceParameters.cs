@@ -11,13 +11,23 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices
         Item = 2,
         Professional = 3,
         Timebilling = 4,
-        Miscellaneous = 5
+        Miscellaneous = 5,
+        /// <summary>No layout given.</summary>
+        Undefined = 0,
+        // The same layouts as the order and quote repositories name them.
+        TimeBilling = Timebilling,
+        BlankServiceOrder = Timebilling,
+        StandardInvoice = Miscellaneous
     }
 
     /// <summary>What the sale is printed as.</summary>
     public enum FormInvoiceStatus
     {
-        Invoiced = 1
+        Invoiced = 1,
+        /// <summary>An order or quote still open.</summary>
+        Open = 2,
+        /// <summary>An order or quote printed with its lines filled in.</summary>
+        Filled = 3
     }
 
     public abstract class BaseFormInvoiceParams : FormPrintingParams

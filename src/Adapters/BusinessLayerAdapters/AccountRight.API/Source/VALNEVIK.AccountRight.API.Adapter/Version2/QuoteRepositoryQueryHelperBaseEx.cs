@@ -18,6 +18,7 @@ using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
 using TermsPaymentType = VALNEVIK.AccountRight.API.Version2.Contracts.TermsPaymentType;
 using HuxleyTermsPaymentType = VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType;
+using EventPropertyKeys = VALNEVIK.Huxley.API.Core.EventPropertyKeys;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -14,7 +14,7 @@ using SD.LLBLGen.Pro.QuerySpec.Adapter;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    internal class OrderMiscellaneousRepositoryQueryHelperEx :
+    internal partial class OrderMiscellaneousRepositoryQueryHelperEx :
         OrderRepositoryQueryHelperBaseEx<OrderMiscellaneous, MiscellaneousOrderDto, MiscellaneousOrderLineDto>
     {
         private Dictionary<int, AccountLink> _accountLinks;

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.AccountRight.API.Adapter.Version2.Validation;
+using VALNEVIK.AccountRight.API.Core.Base;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    public partial class OrderServiceRepositoryCommandHelper
+    {
+        /// <summary>
+        /// A transaction line names its account; the account and job it names are the company file's.
+        /// </summary>
+        private IEnumerable<ValidationResult> ValidateLine(OrderServiceLine line, int index)
+            => line == null ? Enumerable.Empty<ValidationResult>()
+                : SaleLineValidation.ValidateAccountAndJob(line.Type == OrderLineType.Transaction, line.Account, line.Job, Data.GetAccounts.Value, Data.GetJobs.Value, index);
+    }
+}

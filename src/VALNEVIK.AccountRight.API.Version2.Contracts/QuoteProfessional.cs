@@ -1,0 +1,9 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    /// <summary>
+    /// A sale quote of the professional layout: its lines are dated charges to accounts.
+    /// </summary>
+    public class QuoteProfessional : QuoteWithLines<QuoteProfessionalLine>
+    {
+    }
+}
