@@ -286,5 +286,23 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Contains(error.ValidationResults, r => r.Error.ErrorCode == (int)ValidationErrorCodes.QuoteForeignCurrencyNotApplicable);
             }
         }
+
+        [Fact]
+        public void AForeignCurrencyServiceOrderLineGivesItsForeignTotal()
+        {
+            using (var file = new CompanyFileFixture(data =>
+            {
+                data["CompanyPreference"][0]["UseMultiCurrency"] = true;
+                ((Newtonsoft.Json.Linq.JArray)data["Currency"]).Add(Newtonsoft.Json.Linq.JObject.FromObject(new { RecordId = 2, Uid = "51c1d2e3-f4a5-4b6c-8d7e-9f0a1b2c3d4e", Code = "NZD", Name = "New Zealand Dollar", ManualExchangeRate = 0.9, IsLocalCurrency = false }));
+            }, version: 2))
+            {
+                var error = Assert.Throws<ValidationException>(() => Save(file, new OrderService
+                {
+                    Date = Date, Customer = Customer, ForeignCurrency = new CurrencyLink { UID = Guid.Parse("51c1d2e3-f4a5-4b6c-8d7e-9f0a1b2c3d4e") }, CurrencyExchangeRate = 0.9m,
+                    Lines = new[] { new OrderServiceLine { Type = OrderLineType.Transaction, Total = 100, Account = Sales, TaxCode = Gst } }
+                }));
+                Assert.Contains(error.ValidationResults, r => r.Error.ErrorCode == (int)ValidationErrorCodes.RequiredForeignCurrencyForField);
+            }
+        }
     }
 }
