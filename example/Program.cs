@@ -72,7 +72,8 @@ namespace VALNEVIK.AccountRight.API.Example
                                      && (t.GetGenericArguments()[1] == contractType || t.GetGenericArguments()[1].IsGenericType && t.GetGenericArguments()[1].GetGenericTypeDefinition() == contractType))
                 ?? throw new ArgumentException($"No repository is registered for {contract}");
             var repository = container.Resolve(service);
-            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext());
+            // The request's URI carries the query, report parameters included (such as asOfDate).
+            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext { OriginalRequestUri = action.Length == 1 ? new Uri($"http://localhost/{contract}?{action[0]}") : null });
 
             var isOperation = service.GetGenericTypeDefinition() == typeof(IOperationRepository<,,>);
             var verb = action.Length > 1 ? action[0] : "list";
@@ -128,6 +129,8 @@ namespace VALNEVIK.AccountRight.API.Example
             public string[] ScopesList => new[] { "CompanyFile" };
 
             public Guid CorrelationId { get; } = Guid.NewGuid();
+
+            public Uri OriginalRequestUri { get; set; }
         }
 
         private class StandardErrorLogWriter : IApiRequestLogWriter

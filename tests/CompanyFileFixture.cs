@@ -53,6 +53,13 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
             return repository;
         }
 
+        /// <summary>Hands the repository a request of the URI (its query string holds the request's parameters).</summary>
+        public T WithRequestUri<T>(T repository, string uri)
+        {
+            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext { ScopesList = new[] { "CompanyFile" }, OriginalRequestUri = new Uri(uri) });
+            return repository;
+        }
+
         /// <summary>The rows of an entity as the company file holds them on disk.</summary>
         public JArray Rows(string entity) => (JArray)JObject.Parse(File.ReadAllText(FilePath))[entity] ?? new JArray();
 
@@ -68,6 +75,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
             public string[] ScopesList { get; set; }
 
             public Guid CorrelationId { get; } = Guid.NewGuid();
+
+            public Uri OriginalRequestUri { get; set; }
         }
 
         private sealed class NullLogWriter : IApiRequestLogWriter

@@ -4,6 +4,8 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
     {
         AU,
         NZ,
-        New_Zealand = NZ
+        New_Zealand = NZ,
+        Australia = AU,
+        NewZealand = NZ
     }
 }

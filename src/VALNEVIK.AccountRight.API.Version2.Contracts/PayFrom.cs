@@ -6,6 +6,12 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
     public enum PayFrom
     {
         Account = 0,
-        ElectronicPayment = 1
+        ElectronicPayment = 1,
+
+        /// <summary>The name the spend money read gives to Account.</summary>
+        DefaultAccount = Account,
+
+        /// <summary>The name the spend money read gives to ElectronicPayment.</summary>
+        ElectronicPayments = ElectronicPayment
     }
 }

@@ -48,5 +48,11 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         public decimal? CurrencyExchangeRate { get; set; }
 
         public IList<SpendMoneyTxnLine> Lines { get; set; }
+
+        public decimal TotalTax { get; set; }
+
+        public decimal AmountPaid { get; set; }
+
+        public ComplianceRegion ComplianceRegion { get; set; }
     }
 }

@@ -8,11 +8,8 @@ using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using System;
-using Huxley.Context;
-using VALNEVIK.AccountRight.API.Adapter.Common.Utils;
 using VALNEVIK.AccountRight.API.Core.Utilities;
 using VALNEVIK.Huxley.API;
-using VALNEVIK.Huxley.Domain.LLBLGen.Support;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

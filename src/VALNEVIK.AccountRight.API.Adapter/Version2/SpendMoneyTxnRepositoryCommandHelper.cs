@@ -22,7 +22,6 @@ using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
-using VALNEVIK.Huxley.Services.API.Accounting;
 using VALNEVIK.Huxley.Services.API.Entities;
 using Contracts = VALNEVIK.AccountRight.API.Version2.Contracts;
 using TaxCalculationType = VALNEVIK.AccountRight.API.Version2.Contracts.TaxCalculationType;
@@ -198,7 +197,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             huxleyAggregate.Memo = apiEntity.Memo;
             huxleyAggregate.ChequeAlreadyPrinted = apiEntity.ChequePrinted;
 
-            huxleyAggregate.DocumentActionIntended = apiEntity.DeliveryStatus;
+            huxleyAggregate.DocumentActionIntended = apiEntity.DeliveryStatus.MapToDocumentAction();
 
             huxleyAggregate.Properties[EventPropertyKeys.IsTaxInclusiveOnScreen] =
                     new PropertyObject(apiEntity.IsTaxInclusive);

@@ -46,6 +46,24 @@ namespace VALNEVIK.AccountRight.API.Core.Base
             };
         }
 
+        // The two below take the code as a long, so that a call the overload above fits keeps binding to it.
+
+        /// <summary>
+        /// An error of the code with its message, the property at fault and a link to the code's help (its number).
+        /// </summary>
+        public static Error CreateError(long code, string message, string field, string helpLink)
+        {
+            return CreateError((int)code, message: message, field: field, errorCode: helpLink);
+        }
+
+        /// <summary>
+        /// An error of the number with its message, the property at fault, the code as the caller names it and the HTTP status.
+        /// </summary>
+        public static Error CreateError(long number, string message, string propertyName, string code, string httpStatus)
+        {
+            return CreateError((int)number, message: message, field: propertyName, errorCode: code, httpStatusCode: httpStatus);
+        }
+
         public override string ToString()
         {
             var text = $"{ErrorCode} {Name}: {Message}";

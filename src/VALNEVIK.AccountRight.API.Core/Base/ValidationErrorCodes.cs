@@ -161,6 +161,20 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         SaleEmailSendingEmailLimited = 4450,
         TotalAmountInvalid = 4451,
         ValueRequired = 4452,
-        ActivityLinkMustBeChargeable = 4453
+        ActivityLinkMustBeChargeable = 4453,
+
+        // Banking: spend, receive and transfer money, bank feeds and the bank reconciliation report.
+        AccountUidInvalid = 4800,
+        RequiredQueryParameterNotProvided = 4801,
+        InvalidDateFormat = 4802,
+        TransferMoneyFromAndToAccountsMustDiffer = 4803,
+        TransferMoneyAccountInvalid = 4804,
+        TransactionsNotChangeable = 4805,
+        ReceiptDuplicate = 4806,
+        ExporterRelatedFieldsNotAllowed = 4807,
+        ExporterRelatedFieldsNotUpdatable = 4808,
+        InvalidCompanyFilePath = 4809,
+        InvalidInstitutionName = 4810,
+        LineAccountAndJobRepeated = 4811
     }
 }

@@ -8,7 +8,8 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 namespace VALNEVIK.AccountRight.API.Core.Base
 {
     /// <summary>
-    /// Raised when a request fails validation; carries every validation result.
+    /// Raised when a request fails validation; carries every validation result but the suppressed ones
+    /// (ValidationResult.Suppressed: a translator's way of saying that another result reports the same fault).
     /// </summary>
     public class ValidationException : Exception, IValidationException
     {
@@ -20,7 +21,7 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         public ValidationException(IEnumerable<ValidationResult> validationResults)
             : base(BuildMessage(validationResults))
         {
-            ValidationResults = validationResults.ToArray();
+            ValidationResults = validationResults.Where(r => r != ValidationResult.Suppressed).ToArray();
         }
 
         public IEnumerable<ValidationResult> ValidationResults { get; }
@@ -30,7 +31,7 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         private static string BuildMessage(IEnumerable<ValidationResult> validationResults)
         {
             validationResults.EnsureArgumentNotNull(nameof(validationResults));
-            return "Validation failed: " + string.Join("; ", validationResults.Select(r => r.ToString()));
+            return "Validation failed: " + string.Join("; ", validationResults.Where(r => r != ValidationResult.Suppressed).Select(r => r.ToString()));
         }
     }
 }

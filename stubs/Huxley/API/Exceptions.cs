@@ -57,6 +57,30 @@ namespace VALNEVIK.Huxley.API
         }
     }
 
+    /// <summary>Raised when a record that was just saved or asked for cannot be found.</summary>
+    public class HuxleyDataNotFoundException : HuxleyDataException
+    {
+        public HuxleyDataNotFoundException()
+            : base(ExceptionCode.huxleyError_RecordNotFound, "The record was not found.")
+        {
+        }
+    }
+
+    /// <summary>Raised by an application service that could not finish (the bank feeds auto approval of a feed).</summary>
+    public class HuxleyApplicationException : HuxleyException
+    {
+        public HuxleyApplicationException(ExceptionCode exceptionCode, string message)
+            : base(exceptionCode, message)
+        {
+        }
+    }
+
+    /// <summary>The validation codes the adapter compares by name.</summary>
+    public static class HuxleyErrorCodes
+    {
+        public const Core.Validation.ValidationCodes Duplicate = Core.Validation.ValidationCodes.DuplicateValue;
+    }
+
     public class HuxleySecurityException : HuxleyException
     {
         public HuxleySecurityException(string message)

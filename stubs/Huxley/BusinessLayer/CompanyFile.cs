@@ -277,6 +277,7 @@ namespace VALNEVIK.Huxley.BusinessLayer
                 var row = store.Rows("Licence").FirstOrDefault();
                 SerialNumber = row?.GetString("SerialNumber") ?? string.Empty;
                 NextCheckDate = row?.GetDate("NextCheckDate") ?? DateTime.MinValue;
+                DataFileGuid = store.Rows("FileProfile").FirstOrDefault()?.GetGuid("DataFileId");
             }
         }
 
@@ -285,6 +286,8 @@ namespace VALNEVIK.Huxley.BusinessLayer
         public DateTime NextCheckDate { get; }
 
         public string SerialNumber { get; }
+
+        public Guid? DataFileGuid { get; }
     }
 
     /// <summary>The login sessions of this process, by session id.</summary>

@@ -173,6 +173,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public bool IsCredit { get => GetValue<bool>(); set => SetValue(value); }
         public int Status { get => GetValue<int>(); set => SetValue(value); }
         public int? BusinessEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? MatchingType { get => GetValue<int?>(); set => SetValue(value); }
         public BankFeedAccountEntity BankFeedAccount { get => GetRelated<BankFeedAccountEntity>(); set => SetRelated(value); }
         public BusinessEventEntity BusinessEvent { get => GetRelated<BusinessEventEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathBankFeedAccount => EntityRelations.Path<BankFeedTransactionEntity>("BankFeedAccount");
@@ -236,6 +237,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? ReferralSourceId { get => GetValue<int?>(); set => SetValue(value); }
         public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
         public int? OnlinePaymentMethod { get => GetValue<int?>(); set => SetValue(value); }
+        public int? PaymentMethodId { get => GetValue<int?>(); set => SetValue(value); }
         public int? SourceSaleOrderId { get => GetValue<int?>(); set => SetValue(value); }
         public DateTime LastModified { get => GetValue<DateTime>(); set => SetValue(value); }
         public CategoryEntity Category { get => GetRelated<CategoryEntity>(); set => SetRelated(value); }

@@ -164,6 +164,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 IsCredit => F();
         public static EntityField2 Status => F();
         public static EntityField2 BusinessEventId => F();
+        public static EntityField2 MatchingType => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BankFeedTransactionEntity));
     }
 
@@ -227,6 +228,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 OnlinePaymentMethod => F();
         public static EntityField2 SourceSaleOrderId => F();
         public static EntityField2 LastModified => F();
+        public static EntityField2 PaymentMethodId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventEntity));
     }
 

@@ -6,7 +6,7 @@ using VALNEVIK.Huxley.API.Entities;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class ReceiveMoneyTxnDataContext : IReceiveMoneyTxnDataContext
+    public partial class ReceiveMoneyTxnDataContext : IReceiveMoneyTxnDataContext
     {
         public Func<Guid, int?> GetAccountId { get; private set; }
         public Func<int?> GetCardId { get; private set; }

@@ -6,6 +6,7 @@ using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.ApplicationServices.Container;
 using VALNEVIK.Huxley.API.BankFeeds;
+using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
 using System;
 using System.Collections.Generic;

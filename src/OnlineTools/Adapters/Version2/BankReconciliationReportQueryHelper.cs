@@ -8,7 +8,6 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using System;
 using VALNEVIK.Huxley.API.Entities;
-using VALNEVIK.Huxley.ApplicationServices.ImportExport;
 using VALNEVIK.Huxley.Presentation.API;
 using VALNEVIK.Huxley.Presentation.API.Reporting.Reports.Banking;
 using System.Linq;

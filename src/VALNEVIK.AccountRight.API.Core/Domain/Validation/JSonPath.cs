@@ -23,6 +23,14 @@ namespace VALNEVIK.AccountRight.API.Core.Domain.Validation
         }
 
         /// <summary>
+        /// The path of the property of the resource that the expression reads (the resource only names the type).
+        /// </summary>
+        public static string PathFor<T, TProperty>(this T resource, Expression<Func<T, TProperty>> expression)
+        {
+            return PathFor(expression);
+        }
+
+        /// <summary>
         /// The path of the property that the expression reads, for a property of any type (value types are boxed, which the walk skips).
         /// </summary>
         public static string PathFor<T>(Expression<Func<T, object>> expression)

@@ -14,5 +14,10 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces.DTOs
         /// The id that the request's log entries and the services it calls share.
         /// </summary>
         System.Guid CorrelationId { get; }
+
+        /// <summary>
+        /// The request's URI as the caller sent it, with its query string (report parameters such as asOfDate).
+        /// </summary>
+        System.Uri OriginalRequestUri { get; }
     }
 }

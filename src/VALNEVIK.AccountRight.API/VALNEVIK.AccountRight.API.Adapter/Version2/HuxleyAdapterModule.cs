@@ -77,11 +77,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<EInvoiceEventRepository>().As<IOperationRepository<IApiCompanyFile, EInvoiceEventEntity, EInvoiceEventResponse>>();
             builder.RegisterType<EInvoiceEventOperationHelper>().As<IOperationHelper<EInvoiceEventEntity, EInvoiceEventResponse>>();
 
-            // not built yet builder.RegisterType<BankFeedsRepository>().As<IOperationRepository<IApiCompanyFile, BankFeeds, BankFeedsResponse>>();
-            // not built yet builder.RegisterType<BankFeedsCommandHelper>().As<IOperationHelper<BankFeeds, BankFeedsResponse>>();
+            builder.RegisterType<BankFeedsRepository>().As<IOperationRepository<IApiCompanyFile, BankFeeds, BankFeedsResponse>>();
+            builder.RegisterType<BankFeedsCommandHelper>().As<IOperationHelper<BankFeeds, BankFeedsResponse>>();
 
-            // not built yet builder.RegisterType<AutoApprovalRepository>().As<IOperationRepository<IApiCompanyFile, AutoApproval, AutoApprovalResponse>>();
-            // not built yet builder.RegisterType<AutoApprovalCommandHelper>().As<IOperationHelper<AutoApproval, AutoApprovalResponse>>();
+            builder.RegisterType<AutoApprovalRepository>().As<IOperationRepository<IApiCompanyFile, AutoApproval, AutoApprovalResponse>>();
+            builder.RegisterType<AutoApprovalCommandHelper>().As<IOperationHelper<AutoApproval, AutoApprovalResponse>>();
 
             builder.RegisterType<InvoiceEmailRepository>().As<IOperationRepository<IApiCompanyFile, SaleEmail, SaleEmailResponse>>();
             builder.RegisterType<InvoiceEmailOperationHelper>().As<IOperationHelper<SaleEmail, SaleEmailResponse>>();
@@ -117,13 +117,13 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             // not built yet builder.RegisterType<BillAttachmentRepository>().As<IRepository4<IApiCompanyFile, BillAttachmentsData, string>>();
 
-            // not built yet builder.RegisterType<SpendMoneyTxnRepository>().As<IRepository3<IApiCompanyFile, SpendMoneyTxn, string>>();
+            builder.RegisterType<SpendMoneyTxnRepository>().As<IRepository3<IApiCompanyFile, SpendMoneyTxn, string>>();
                        
             // not built yet builder.RegisterType<ItemPriceMatrixRepository>().As<IRepository4<IApiCompanyFile, ItemPriceMatrix, string>>();
-            // not built yet builder.RegisterType<ReceiveMoneyTxnRepository>().As<IRepository3<IApiCompanyFile, ReceiveMoneyTxn, string>>();
+            builder.RegisterType<ReceiveMoneyTxnRepository>().As<IRepository3<IApiCompanyFile, ReceiveMoneyTxn, string>>();
             // not built yet builder.RegisterType<InventoryAdjustmentRepository>().As<IRepository4<IApiCompanyFile, InventoryAdjustment, string>>();
             // not built yet builder.RegisterType<InventoryBuildRepository>().As<IRepository4<IApiCompanyFile, InventoryBuild, string>>();
-            // not built yet builder.RegisterType<TransferMoneyTxnRepository>().As<IRepository4<IApiCompanyFile, TransferMoneyTxn, string>>();
+            builder.RegisterType<TransferMoneyTxnRepository>().As<IRepository4<IApiCompanyFile, TransferMoneyTxn, string>>();
             
             // not built yet builder.RegisterType<PayrollCategoryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategory, string>>();
             // not built yet builder.RegisterType<PayrollCategoryWageRepository>().As<IRepository3<IApiCompanyFile, PayrollCategoryWage, string>>();
@@ -226,8 +226,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryETPAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryETPAmended, string>>();
             // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryLHAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryLHAmended, string>>();
             // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryFBTAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryFBTAmended, string>>();
-            // not built yet builder.RegisterType<TransactionCodingSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TransactionCodingSummaryMonth, string>>();
-            // not built yet builder.RegisterType<BankReconciliationReportRepository>().As<IReadableRepository<IApiCompanyFile, BankReconciliationReport, string>>();
+            builder.RegisterType<TransactionCodingSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TransactionCodingSummaryMonth, string>>();
+            builder.RegisterType<BankReconciliationReportRepository>().As<IReadableRepository<IApiCompanyFile, BankReconciliationReport, string>>();
             // not built yet builder.RegisterType<PartnerRegistrationRepository>().As<IOperationRepository<IApiCompanyFile, PartnerRegistration, PartnerRegistrationResponse>>();
             // not built yet builder.RegisterType<PartnerRegistrationCommandHelper>().As<IOperationHelper<PartnerRegistration, PartnerRegistrationResponse>>();
             builder.RegisterType<PriceLevelDetailRepository>().As<IReadableRepository<IApiCompanyFile, PriceLevelDetail, string>>();

@@ -5,6 +5,7 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.ValueObjects;
+using VALNEVIK.Huxley.BusinessLayer.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities
 {
@@ -68,6 +69,12 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ICashReceiptEvent : IBaseTransferEvent
     {
         TransactionSourceOption? CashReceiptEventSource { get; set; }
+
+        /// <summary>How the money was received: the payment method; null for none.</summary>
+        PaymentDetailsVO PaymentBankingDetails { get; set; }
+
+        /// <summary>True when the company file accounts on an accrual basis (its preferences' AccrualSwitchedOn; true when unset).</summary>
+        bool AccrualSwitchedOn { get; }
 
         IList<ICashReceiptEventLine> Lines { get; }
     }

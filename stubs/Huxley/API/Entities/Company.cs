@@ -36,6 +36,9 @@ namespace VALNEVIK.Huxley.API.Entities
     public interface ICompany : IBusinessObject
     {
         string CompanyName { get; }
+
+        /// <summary>The company's address, its lines separated by CR LF.</summary>
+        string Address { get; }
     }
 
     /// <summary>The company's preferences (the CompanyPreference row).</summary>
@@ -56,16 +59,6 @@ namespace VALNEVIK.Huxley.API.Entities
         bool IncludeInvoiceNumberInEmail { get; }
     }
 
-    /// <summary>The company file's accounting properties (the AccountingProperty row).</summary>
-    public interface IAccountingProperties
-    {
-        int CurrentFiscalYear { get; }
-
-        int LastFiscalMonth { get; }
-
-        DateTime? ConvertDate { get; }
-    }
-
     public interface ICompanySettings
     {
         /// <summary>True when the file's form templates leave out the AccountRight Live (ARL) forms.</summary>
@@ -82,5 +75,18 @@ namespace VALNEVIK.Huxley.API.Entities
 
         /// <summary>True when the file's form templates leave out the AccountRight Live (ARL) forms.</summary>
         bool ExcludeARLForms { get; }
+    }
+}
+
+namespace VALNEVIK.Huxley.API.Core
+{
+    /// <summary>The company file's accounting properties (the AccountingProperty row).</summary>
+    public interface IAccountingProperties
+    {
+        int CurrentFiscalYear { get; }
+
+        int LastFiscalMonth { get; }
+
+        DateTime? ConvertDate { get; }
     }
 }

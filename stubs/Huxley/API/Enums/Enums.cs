@@ -149,7 +149,7 @@ namespace VALNEVIK.Huxley.API.Enums
     }
 
     /// <summary>The kind of a business event (BusinessEvent.Type); the numbers the adapter's queries use (spend money 4,
-    /// receive money 5, sale 6), the general journal's 2 (as the Version 1 queries read it), the rest the stand-in's own.</summary>
+    /// receive money 5, sale 6, transfer money 20), the general journal's 2 (as the Version 1 queries read it), the rest the stand-in's own.</summary>
     public enum BusinessEventOfType
     {
         None = 0,
@@ -173,11 +173,11 @@ namespace VALNEVIK.Huxley.API.Enums
         PaySupplier = 17,
         Purchase_Order = 18,
         Purchase_DebitNote = 19,
-        Payable = 20,
+        Payable = 25,
         SupplierRefund = 21,
         CustomerCredit = 22,
         InventoryAdjustment = 23,
         InventoryTransfer = 24,
-        TransferMoney = 25
+        TransferMoney = 20
     }
 }

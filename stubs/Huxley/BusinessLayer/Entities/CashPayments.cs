@@ -6,6 +6,7 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.ValueObjects;
+using VALNEVIK.Huxley.BusinessLayer.ValueObjects;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Entities
 {
@@ -76,6 +77,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
     internal sealed class CashReceiptEventObject : TransferEventObject, ICashReceiptEvent
     {
         public TransactionSourceOption? CashReceiptEventSource { get => Source; set => Source = value; }
+
+        public PaymentDetailsVO PaymentBankingDetails { get; set; }
+
+        public bool AccrualSwitchedOn { get; set; } = true;
 
         public IList<ICashReceiptEventLine> Lines { get; } = new List<ICashReceiptEventLine>();
 

@@ -17,7 +17,7 @@ using VALNEVIK.Huxley.Utilities.Extensions;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
-    /// <summary>The company's details: the CompanyInfo row {RecordId, ChangeCtr, CompanyName, ...}.</summary>
+    /// <summary>The company's details: the CompanyInfo row {RecordId, ChangeCtr, CompanyName, Address, ...}.</summary>
     internal sealed class CompanyService : ICompanyService
     {
         private readonly CompanyFile _companyFile;
@@ -32,7 +32,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             lock (_companyFile.Store.SyncRoot)
             {
                 var row = Rows.ById(_companyFile.Store, "CompanyInfo", id);
-                return row == null ? null : new Company(id, row.GetBytes("ChangeCtr"), row.GetString("CompanyName"));
+                return row == null ? null : new Company(id, row.GetBytes("ChangeCtr"), row.GetString("CompanyName"), row.GetString("Address"));
             }
         }
 
@@ -42,17 +42,18 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             lock (_companyFile.Store.SyncRoot)
             {
                 var row = _companyFile.Store.Rows("CompanyInfo").FirstOrDefault();
-                return row == null ? null : new Company(row.GetInt("RecordId") ?? 0, row.GetBytes("ChangeCtr"), row.GetString("CompanyName"));
+                return row == null ? null : new Company(row.GetInt("RecordId") ?? 0, row.GetBytes("ChangeCtr"), row.GetString("CompanyName"), row.GetString("Address"));
             }
         }
 
         private sealed class Company : ICompany
         {
-            public Company(int id, byte[] changeCtr, string companyName)
+            public Company(int id, byte[] changeCtr, string companyName, string address)
             {
                 Id = id;
                 ChangeCtr = changeCtr;
                 CompanyName = companyName;
+                Address = address;
             }
 
             public int Id { get; }
@@ -60,6 +61,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             public byte[] ChangeCtr { get; set; }
 
             public string CompanyName { get; }
+
+            public string Address { get; }
         }
     }
 

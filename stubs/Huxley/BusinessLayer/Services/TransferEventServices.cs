@@ -3,8 +3,8 @@
 //   BusinessEvent     {RecordId, Uid, ChangeCtr, LastModified, Type: 4 (cash payment, BusinessEventOfType.Spend) or 5 (cash receipt, Receipt), Description (the
 //                      payment or receipt number), DateOccurred, Memo, AccountId (paid from or received into), CategoryId,
 //                      CardId, TransactionSource, IsTaxInclusive, Properties (the event properties by key), CachedAmount
-//                      (the total), CachedTaxAmount, ForeignCurrencyId: null; a cash payment also Address, Text01..03,
-//                      ChequeAlreadyPrinted, DocumentActionIntended}
+//                      (the total of the lines, tax exclusive), CachedTaxAmount (their tax), ForeignCurrencyId: null; a cash payment also Address, Text01..03,
+//                      ChequeAlreadyPrinted, DocumentActionIntended; a cash receipt also PaymentMethodId (a PaymentMethod row)}
 //   BusinessEventLine {..., Type: the event's, IsCredit: false for a payment's lines, true for a receipt's} per line
 //   JournalTransaction {JournalType: 2 (payment) or 3 (receipt), Description: memo}: a payment debits each line's account
 //                      (and its tax to the tax code's paid account, or the line's account when the code has none) and
@@ -21,6 +21,7 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
+using VALNEVIK.Huxley.BusinessLayer.ValueObjects;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.Utilities.Extensions;
 
@@ -170,7 +171,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             row.Set("TransactionSource", transferEvent.Source);
             row.Set("IsTaxInclusive", transferEvent.Properties.TryGetValue(EventPropertyKeys.IsTaxInclusiveOnScreen, out var inclusive) && inclusive?.Value is bool b && b);
             row["Properties"] = properties;
-            row.Set("CachedAmount", total);
+            row.Set("CachedAmount", total - tax);
             row.Set("CachedTaxAmount", tax);
             row.Set("ForeignCurrencyId", null);
             WriteMore(transferEvent, row);
@@ -309,5 +310,38 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
 
         public void SetTaxLocally(ICashReceiptEvent cashReceiptEvent, int lineIndex, ITaxCode taxCode, decimal taxInclusiveAmount, IDictionary<int, ITaxCode> taxCodes)
             => SetTaxInclusive(cashReceiptEvent, lineIndex, taxCode, taxInclusiveAmount);
+
+        public void SetTaxLocally(ICashReceiptEvent cashReceiptEvent, int lineIndex, ITaxCode taxCode, IDictionary<int, ITaxCode> taxCodes)
+            => SetTaxExclusive(cashReceiptEvent, lineIndex, taxCode);
+
+        public override ICashReceiptEvent GetNewItem()
+        {
+            var receipt = (CashReceiptEventObject)base.GetNewItem();
+            receipt.AccrualSwitchedOn = AccrualSwitchedOn();
+            return receipt;
+        }
+
+        protected override void LoadMore(CashReceiptEventObject receipt, JObject row)
+        {
+            var paymentMethodId = row.GetInt("PaymentMethodId");
+            receipt.PaymentBankingDetails = paymentMethodId == null ? null : new PaymentDetailsVO { PaymentMethodId = paymentMethodId.Value };
+            receipt.AccrualSwitchedOn = AccrualSwitchedOn();
+        }
+
+        protected override void WriteMore(CashReceiptEventObject receipt, JObject row)
+        {
+            row.Set("PaymentMethodId", receipt.PaymentBankingDetails?.PaymentMethodId);
+        }
+
+        protected override void Validate(CashReceiptEventObject receipt, JObject existingRow, ValidationErrors errors)
+        {
+            base.Validate(receipt, existingRow, errors);
+            var paymentMethodId = receipt.PaymentBankingDetails?.PaymentMethodId;
+            if (paymentMethodId != null && Rows.ById(Store, "PaymentMethod", paymentMethodId) == null)
+                errors.Add(ValidationCodes.ReferenceNotFound, nameof(ICashReceiptEvent.PaymentBankingDetails), $"There is no payment method {paymentMethodId}.");
+        }
+
+        private bool AccrualSwitchedOn()
+            => Store.Rows("CompanyPreference").FirstOrDefault()?.GetBool("AccrualSwitchedOn", true) ?? true;
     }
 }

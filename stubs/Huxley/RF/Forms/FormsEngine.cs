@@ -56,9 +56,10 @@ namespace VALNEVIK.Huxley.RF.API.Core.ViewModels
         public int RecordId { get; }
     }
 
-    public abstract class FormPrintingParams : FormDataParams
+    /// <summary>What a form is printed for: the record (a form of its own kind, such as a cheque, needs nothing more).</summary>
+    public class FormPrintingParams : FormDataParams
     {
-        protected FormPrintingParams(int recordId) : base(recordId)
+        public FormPrintingParams(int recordId) : base(recordId)
         {
         }
 

@@ -20,8 +20,9 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.Services.API.Entities;
-using VALNEVIK.Huxley.Utilities.General;
 using JSonPath = VALNEVIK.AccountRight.API.Core.Domain.Validation.JSonPath;
+using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
+using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -34,7 +34,16 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         // Why e-mail cannot be sent (the e-mail limit service).
         SendingEmailLimit = 1015,
         SendingEmailLimited = 1016,
-        EmailLimitExceptionOccured = 1017
+        EmailLimitExceptionOccured = 1017,
+
+        // Why a transfer of money cannot be saved: the account it goes to (or comes from) cannot take a transfer, or
+        // both are the same account.
+        TransferToAccountInvalid = 6036,
+        TransferFromAccountInvalid = 6040,
+        TransferAccountsSame = 6041,
+
+        // Why a bank feed message cannot be imported: its institution is not the feed's.
+        BankFeedInvalidInstitutionName = 6130
     }
 
     /// <summary>Validation codes the adapter recognises by number (the same numbers as the matching ValidationCodes).</summary>

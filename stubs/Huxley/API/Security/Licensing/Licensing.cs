@@ -18,6 +18,9 @@ namespace VALNEVIK.Huxley.API.Security.Licensing
         DateTime NextCheckDate { get; }
 
         string SerialNumber { get; }
+
+        /// <summary>The id of the company file the licence is for.</summary>
+        Guid? DataFileGuid { get; }
     }
 
     public static class Extensions

@@ -31,6 +31,9 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
     public interface ICashReceiptServiceLocalTax : ICashReceiptService
     {
+        /// <summary>Sets the tax of line lineIndex from its tax exclusive amount; a null tax code removes the tax.</summary>
+        void SetTaxLocally(ICashReceiptEvent cashReceiptEvent, int lineIndex, ITaxCode taxCode, IDictionary<int, ITaxCode> taxCodes);
+
         /// <summary>Sets the tax of line lineIndex from the tax inclusive amount, and the line's amount to its tax exclusive part.</summary>
         void SetTaxLocally(ICashReceiptEvent cashReceiptEvent, int lineIndex, ITaxCode taxCode, decimal taxInclusiveAmount, IDictionary<int, ITaxCode> taxCodes);
     }

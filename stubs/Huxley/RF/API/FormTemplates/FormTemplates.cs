@@ -18,7 +18,8 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         sales = SALES,
         STATEMENTS = 5,
         statements = STATEMENTS,
-        PURCHASES = 6
+        PURCHASES = 6,
+        Payment = 7
     }
 
     public enum FormSubCategories
@@ -40,7 +41,10 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         Service = 11,
         Other = 12,
         Professional = 13,
-        InvoiceTimeBilling = 14
+        InvoiceTimeBilling = 14,
+
+        // The cheque printed for a spend money transaction.
+        Cheque = 15
     }
 
     /// <summary>Marks a FormTemplateType member as a base form template of the category and sub-category, with its name.</summary>
@@ -107,7 +111,10 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         ProfessionalInvoice = 13,
 
         [FormType(FormCategories.SALES, FormSubCategories.InvoiceTimeBilling, "Time Billing")]
-        InvoiceTimeBilling = 14
+        InvoiceTimeBilling = 14,
+
+        [FormType(FormCategories.Payment, FormSubCategories.Cheque, "Cheque")]
+        SpendMoneyCheque = 15
     }
 
     /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>

@@ -1,0 +1,11 @@
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
+{
+    /// <summary>
+    /// Texts the adapter writes into transactions.
+    /// </summary>
+    internal static class Languages
+    {
+        /// <summary>The start of the statement text of an Australian electronic payment, before its payment number.</summary>
+        public const string SpendMoney_AutoStatementText = "PAYMENT";
+    }
+}
