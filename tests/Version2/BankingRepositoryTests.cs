@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using VALNEVIK.AccountRight.API.Adapter.Version2;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
@@ -75,6 +76,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 repository.Delete(file.CompanyFile, new OperationContext(), created.UID.ToString());
                 Assert.Null(repository.Get(file.CompanyFile, created.UID.ToString()));
                 Assert.Equal(5000, Balance(file, Cheque));
+                Assert.Throws<ResourceNotFoundException>(() => ((SpendMoneyTxnRepository)repository).GetDocument(file.CompanyFile, created.UID, new Uri("https://localhost/cf/Banking/SpendMoneyTxn/")));
             }
         }
 

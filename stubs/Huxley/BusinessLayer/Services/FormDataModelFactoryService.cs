@@ -10,7 +10,8 @@
 // balance of what the invoices dated before FromDate still owe. The amount due is what the listed (and opening) invoices
 // still owe; finance charges are not worked out by the stand-in.
 // A sale to print is its BusinessEvent row (Type 6) and its BusinessEventLine rows in LineNumber order (see
-// SaleEventServices.cs), each financial line with the tax of its TaxTransactionComponent rows.
+// SaleEventServices.cs), each financial line with the tax of its TaxTransactionComponent rows. A cheque to print is
+// a spend money transaction's BusinessEvent row (Type 4, see TransferEventServices.cs) and its payee's Card row.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +22,8 @@ using VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Statements;
+using VALNEVIK.Huxley.RF.API.Core.ViewModels;
+using VALNEVIK.Huxley.RF.Data.Models.FormsDataModels.Banking;
 using VALNEVIK.Huxley.RF.Data.Models.FormsDataModels.Sales;
 using VALNEVIK.Huxley.RF.Data.Models.FormsDataModels.Statements;
 using VALNEVIK.Huxley.Utilities.Extensions;
@@ -126,6 +129,30 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     });
                 }
                 return model;
+            }
+        }
+
+        public object GetChequeData(FormPrintingParams chequeParams)
+        {
+            lock (_companyFile.Store.SyncRoot)
+            {
+                var store = _companyFile.Store;
+                var payment = Rows.ById(store, "BusinessEvent", chequeParams.RecordId);
+                if (payment == null || payment.GetInt("Type") != (int)API.Enums.BusinessEventOfType.Spend)
+                    throw new HuxleyDataException(ExceptionCode.huxleyError_RecordNotFound, $"There is no spend money {chequeParams.RecordId}.");
+
+                var card = Rows.ById(store, "Card", payment.GetInt("CardId"));
+                return new ChequeFormModel
+                {
+                    Uid = payment.GetGuid("Uid") ?? Guid.Empty,
+                    RecordId = chequeParams.RecordId,
+                    Number = payment.GetString("Description"),
+                    Date = payment.GetDate("DateOccurred"),
+                    PayeeName = card == null ? null : card.GetBool("IsIndividual") ? $"{card.GetString("Name2")} {card.GetString("Name")}".Trim() : card.GetString("CompanyName"),
+                    PayeeAddress = payment.GetString("Address"),
+                    Memo = payment.GetString("Memo"),
+                    Amount = payment.GetDecimal("CachedAmount") + payment.GetDecimal("CachedTaxAmount")
+                };
             }
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for Huxley's RF forms engine (VALNEVIK.Huxley.RF): the form templates of a category and sub-category (the
 // base templates of FormTemplateType, and the company file's custom forms based on them), the form data read for the
-// printing parameters (statements and sales: FormDataModelFactoryService.cs), and the print view of the data, a WPF FixedDocument
+// printing parameters (statements, sales and cheques: FormDataModelFactoryService.cs), and the print view of the data, a WPF FixedDocument
 // with a plain page of the data's text (the engine's designed layouts are not rebuilt). The print view needs WPF.
 using System;
 using System.Collections.Generic;
@@ -122,6 +122,9 @@ namespace VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory
 
         /// <summary>The sale (invoice) of the parameters, as printed.</summary>
         object GetSaleData(FormInvoiceParams invoiceParams);
+
+        /// <summary>The spend money transaction (cash payment) of the parameters, as printed on a cheque.</summary>
+        object GetChequeData(FormPrintingParams chequeParams);
     }
 }
 
@@ -242,8 +245,11 @@ namespace VALNEVIK.Huxley.RF.Forms.Forms
                     case FormInvoiceParams invoiceParams:
                         data[parameters] = service.GetSaleData(invoiceParams);
                         break;
+                    case FormPrintingParams chequeParams when formDefinition.TemplateInfo.SubCategory == FormSubCategories.Cheque:
+                        data[parameters] = service.GetChequeData(chequeParams);
+                        break;
                     default:
-                        throw new NotSupportedException($"The forms stand-in reads the data of statements and sales only, not of {parameters.GetType().Name}.");
+                        throw new NotSupportedException($"The forms stand-in reads the data of statements, sales and cheques only, not of {parameters.GetType().Name}.");
                 }
             }
             return data;
