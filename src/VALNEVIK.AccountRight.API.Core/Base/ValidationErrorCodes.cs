@@ -175,6 +175,18 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         CardChangeNotAllowed = 4510,
         AccountMustBeItemIncomeAccount = 4511,
         LineTypeInvalid = 4512,
-        LineAmountNotAllowed = 4513
+        LineAmountNotAllowed = 4513,
+        AccountUidInvalid = 4800,
+        RequiredQueryParameterNotProvided = 4801,
+        InvalidDateFormat = 4802,
+        TransferMoneyFromAndToAccountsMustDiffer = 4803,
+        TransferMoneyAccountInvalid = 4804,
+        TransactionsNotChangeable = 4805,
+        ReceiptDuplicate = 4806,
+        ExporterRelatedFieldsNotAllowed = 4807,
+        ExporterRelatedFieldsNotUpdatable = 4808,
+        InvalidCompanyFilePath = 4809,
+        InvalidInstitutionName = 4810,
+        LineAccountAndJobRepeated = 4811
     }
 }

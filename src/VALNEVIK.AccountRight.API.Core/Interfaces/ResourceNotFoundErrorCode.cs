@@ -16,6 +16,8 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces
         ResourceWithInvoiceNumberNotFound = 3011,
         NotFoundWithId = 3100,
         QuoteNotFound = 3101,
-        BusinessEventNotFound = 3102
+        BusinessEventNotFound = 3102,
+        TransferMoneyNotFound = 3160,
+        IdDoesNotExist = 3161
     }
 }

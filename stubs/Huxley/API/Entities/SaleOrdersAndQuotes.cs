@@ -9,10 +9,18 @@ using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities
 {
-    /// <summary>A document of the company file with a UID (an order or a quote).</summary>
+    /// <summary>A document of the company file (an order, a quote, a transfer of money): its UID, number, date, memo and category.</summary>
     public interface IBusinessDocument : IBusinessObject
     {
         Guid? UID { get; }
+
+        string EventId { get; set; }
+
+        DateTime DateOccurred { get; set; }
+
+        string Memo { get; set; }
+
+        int? CategoryId { get; set; }
     }
 
     /// <summary>What a sale order and a sale quote share: the fields of a sale, its terms, properties and currency.</summary>

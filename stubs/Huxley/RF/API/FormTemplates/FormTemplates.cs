@@ -20,7 +20,9 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         statements = STATEMENTS,
         PURCHASES = 6,
         /// <summary>The sales forms (invoices, orders and quotes) under the name of the debits they raise.</summary>
-        Debits = SALES
+        Debits = SALES,
+
+        Payment = 7
     }
 
     public enum FormSubCategories
@@ -49,7 +51,10 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         SalesQuote = Service,
         ItemForm = Other,
         Order = Professional,
-        SalesTimeBillingQuote = InvoiceTimeBilling
+        SalesTimeBillingQuote = InvoiceTimeBilling,
+
+        // The cheque printed for a spend money transaction.
+        Cheque = 15
     }
 
     /// <summary>Marks a FormTemplateType member as a base form template of the category and sub-category, with its name.</summary>
@@ -125,7 +130,10 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         Item = ForUsePreferences,
         SaleOrderProfessional = ProfessionalInvoice,
         InvoiceTemplated = InvoiceTimeBilling,
-        FormTimeBillingQuote = InvoiceTimeBilling
+        FormTimeBillingQuote = InvoiceTimeBilling,
+
+        [FormType(FormCategories.Payment, FormSubCategories.Cheque, "Cheque")]
+        SpendMoneyCheque = 15
     }
 
     /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>
