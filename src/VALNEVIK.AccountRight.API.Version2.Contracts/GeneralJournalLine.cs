@@ -21,5 +21,7 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         public bool IsOverriddenTaxAmount { get; set; }
 
         public decimal? UnitCount { get; set; }
+
+        public LocationLink Location { get; set; }
     }
 }

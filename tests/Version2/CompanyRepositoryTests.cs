@@ -38,7 +38,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             using (var file = new CompanyFileFixture(version: 2))
             {
                 var repository = file.Readable<CustomList>();
-                var region = repository.GetRange(file.CompanyFile).Single();
+                var region = repository.GetRange(file.CompanyFile).Single(l => l.ListName == "Region");
                 Assert.Equal("Region", region.ListName);
                 Assert.Equal(new[] { "North", "South" }, region.Values.Select(v => v.Value).ToArray());
                 Assert.Equal("Region", repository.Get(file.CompanyFile, region.UID.ToString()).ListName);

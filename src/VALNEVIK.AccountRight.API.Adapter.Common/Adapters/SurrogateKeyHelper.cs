@@ -179,7 +179,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
                                    AccountTaxCodeFields.TaxCodeId == TransactableFields.TaxablePurchaseId)
                                .AddWithOr(new PredicateExpression(AccountTaxCodeFields.TaxCodeId == q.TaxCode.Where(TaxCodeFields.Code == TaxStandardRate).Select(TaxCodeFields.RecordId)))));
 
-                var cmd = f(q.Transactable).Include(TransactableFields.Uid)
+                var cmd = f(q.Transactable).Include(TransactableFields.Uid, TransactableFields.IsInventoried)
                     .From(QueryTarget.LeftJoin(q.AccountTaxCode).On(whereCls));
 
                 return adapter.FetchQueryEntity<TransactableEntity>(cmd)
@@ -193,7 +193,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
                                       TaxablePurchaseTaxCodeId = v.TaxablePurchaseId,
                                       TaxableSale = v.TaxableSale,
                                       TaxableSaleTaxCodeId = v.TaxableSaleId,
-                                      TaxablePurchaseOverride = v.TaxablePurchaseId != v.AccountTaxCode.TaxCodeId && v.TaxablePurchaseId != v.TaxCode.RecordId,
+                                      IsInventoried = v.IsInventoried,
+                                      TaxablePurchaseOverride = v.TaxablePurchaseId != v.AccountTaxCode?.TaxCodeId && v.TaxablePurchaseId != v.TaxCode?.RecordId,
                                   });
             }
         }

@@ -13,7 +13,7 @@ using SD.LLBLGen.Pro.QuerySpec;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
 {
-    public class ODataQueryHelper<T>
+    public partial class ODataQueryHelper<T>
     {
         // _mappedODataProperties will contain all the mapped OData property this query uses everywhere that the query uses them.
         // E.g. within the Filter, the OrderBy AND the Select properties.

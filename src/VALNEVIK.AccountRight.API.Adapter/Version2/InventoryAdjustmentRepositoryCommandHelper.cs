@@ -6,14 +6,14 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
-using VALNEVIK.Huxley.API.Domain.SystemControl;
+using ValidationCode = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 using System.Collections.Generic;
 using System.Linq;
 using System;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class InventoryAdjustmentRepositoryCommandHelper
+    public partial class InventoryAdjustmentRepositoryCommandHelper
     : CommandHelperBase4<IInventoryAdjustmentEvent, InventoryAdjustment, Huxley.API.Services.Entities.IInventoryAdjustmentEventService, ICommandContext>
     {
         private class ItemDependentData

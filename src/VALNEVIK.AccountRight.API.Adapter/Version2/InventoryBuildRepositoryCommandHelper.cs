@@ -13,10 +13,11 @@ using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Services.Entities;
+using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class InventoryBuildRepositoryCommandHelper :
+    public partial class InventoryBuildRepositoryCommandHelper :
         CommandHelperBase<IBuildItemEvent, InventoryBuild, IBuildItemEventService, ICommandContext>
     {
         private Lazy<IDictionary<Guid, IItemLookup>> _itemKeysMap;

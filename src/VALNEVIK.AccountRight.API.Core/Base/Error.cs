@@ -46,6 +46,15 @@ namespace VALNEVIK.AccountRight.API.Core.Base
             };
         }
 
+        /// <summary>
+        /// The error of a validation code with its message and the path of the value at fault (entityIdentifier).
+        /// </summary>
+        public static Error CreateAPIError(ValidationErrorCodes code, string name, string entityIdentifier = null, string message = null,
+            Severity severity = Severity.Error, string debugDetails = null, string errorCode = null)
+        {
+            return CreateError((int)code, name, message, entityIdentifier, severity, errorCode, debugDetails);
+        }
+
         public override string ToString()
         {
             var text = $"{ErrorCode} {Name}: {Message}";

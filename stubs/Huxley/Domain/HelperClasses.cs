@@ -597,6 +597,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 ItemId => F();
         public static EntityField2 Quantity => F();
         public static EntityField2 UnitCost => F();
+        public static EntityField2 LocationId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(InventoryTransactionEntity));
     }
 

@@ -92,6 +92,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses
             One<BankFeedTransactionEntity, BankFeedAccountEntity>      ("BankFeedAccount", "BankFeedAccountId"),                     // BankFeedTransaction.BankFeedAccountId -> BankFeedAccount.RecordId
             One<BankFeedTransactionEntity, BusinessEventEntity>        ("BusinessEvent", "BusinessEventId"),                         // BankFeedTransaction.BusinessEventId -> BusinessEvent.RecordId
             Many<CardEntity, CardImageEntity>                          ("CardImages", "CardId"),                                     // CardImage.CardId -> Card.RecordId
+            Many<ItemEntity, ItemImageEntity>                          ("ItemImages", "ItemId"),                                     // ItemImage.ItemId -> Item.RecordId
             One<CardEntity, PaymentDetailEntity>                       ("PaymentDetail", "PaymentDetailsId"),                        // Card.PaymentDetailsId -> PaymentDetail.RecordId
             One<CustomerSellingDetailEntity, CardEntity>               ("CardUsingSalesPerson", "SalesPersonId"),                    // CustomerSellingDetail.SalesPersonId -> Card.RecordId
             One<JobEntity, JobEntity>                                  ("Job", "ParentPtr"),                                         // Job.ParentPtr -> Job.RecordId

@@ -59,7 +59,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         public string ObjectAlias { get; private set; }
         public string Alias { get; private set; }
         public Type DataType { get; }
-        public IExpression ExpressionToApply { get; }
+        public IExpression ExpressionToApply { get; private set; }
         internal Type EntityType { get; }
 
         public EntityField2 As(string alias)
@@ -74,6 +74,13 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         public EntityField2 SetObjectAlias(string objectAlias)
         {
             ObjectAlias = objectAlias;
+            return this;
+        }
+
+        /// <summary>The field computed by the expression rather than read (it keeps its name and entity).</summary>
+        public EntityField2 SetExpression(IExpression expression)
+        {
+            ExpressionToApply = expression;
             return this;
         }
 

@@ -124,6 +124,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
 
         bool HasMultipleLocations(ApiCompanyFile apiCompanyFile);
 
+        /// <summary>The average cost of the item on hand (its value on hand over its quantity on hand); 0 when none is on hand.</summary>
+        decimal GetAverageCostOfItem(ApiCompanyFile companyFile, Guid itemUid);
+
         int? GetBusinessEventId(ApiCompanyFile companyFile, Guid uId);
     }
 }

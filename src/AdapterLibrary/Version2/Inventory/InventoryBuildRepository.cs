@@ -1,6 +1,5 @@
 using System;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Core.Query;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
@@ -13,7 +12,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     {
         public InventoryBuildRepository(IApiRequestLogWriter requestLogWriter) 
             : this(new InventoryBuildRepositoryQueryHelperEx(requestLogWriter), 
-                  new InventoryBuildRepositoryCommandHelper(requestLogWriter, new Common.CommandContext()), 
+                  new InventoryBuildRepositoryCommandHelper(requestLogWriter, new CommandContext()), 
                   requestLogWriter)
         {
             

@@ -61,8 +61,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<InvoiceRepository>().As<IReadableRepository<IApiCompanyFile, Invoice, string>>();
             builder.RegisterType<InvoiceServiceRepository>().As<IRepository4<IApiCompanyFile, InvoiceService, string>>();
             builder.RegisterType<InvoiceTimeBillingRepository>().As<IRepository4<IApiCompanyFile, InvoiceTimeBilling, string>>();
-            // not built yet builder.RegisterType<ItemPhotoRepository>().As<IRepository4<IApiCompanyFile, ItemPhoto, string>>();
-            // not built yet builder.RegisterType<ItemRepository>().As<IRepository4<IApiCompanyFile, Item, string>>();
+            builder.RegisterType<ItemPhotoRepository>().As<IRepository4<IApiCompanyFile, ItemPhoto, string>>();
+            builder.RegisterType<ItemRepository>().As<IRepository4<IApiCompanyFile, Item, string>>();
             builder.RegisterType<JobRegisterRepository>().As<IReadableRepository<IApiCompanyFile, JobRegister, string>>();
             builder.RegisterType<JobRepository>().As<IRepository4<IApiCompanyFile, Job, string>>();
             builder.RegisterType<JournalTransactionRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransaction, string>>();
@@ -119,10 +119,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             // not built yet builder.RegisterType<SpendMoneyTxnRepository>().As<IRepository3<IApiCompanyFile, SpendMoneyTxn, string>>();
                        
-            // not built yet builder.RegisterType<ItemPriceMatrixRepository>().As<IRepository4<IApiCompanyFile, ItemPriceMatrix, string>>();
+            builder.RegisterType<ItemPriceMatrixRepository>().As<IRepository4<IApiCompanyFile, ItemPriceMatrix, string>>();
             // not built yet builder.RegisterType<ReceiveMoneyTxnRepository>().As<IRepository3<IApiCompanyFile, ReceiveMoneyTxn, string>>();
-            // not built yet builder.RegisterType<InventoryAdjustmentRepository>().As<IRepository4<IApiCompanyFile, InventoryAdjustment, string>>();
-            // not built yet builder.RegisterType<InventoryBuildRepository>().As<IRepository4<IApiCompanyFile, InventoryBuild, string>>();
+            builder.RegisterType<InventoryAdjustmentRepository>().As<IRepository4<IApiCompanyFile, InventoryAdjustment, string>>();
+            builder.RegisterType<InventoryBuildRepository>().As<IRepository4<IApiCompanyFile, InventoryBuild, string>>();
             // not built yet builder.RegisterType<TransferMoneyTxnRepository>().As<IRepository4<IApiCompanyFile, TransferMoneyTxn, string>>();
             
             // not built yet builder.RegisterType<PayrollCategoryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategory, string>>();

@@ -36,22 +36,24 @@ namespace VALNEVIK.Huxley.API.Entities
         Closed = 2
     }
 
-    /// <summary>The cards a custom field is for (CustomField.Type): the card type's number.</summary>
+    /// <summary>The cards a custom field is for (CustomField.Type): the card type's number; or items.</summary>
     public enum CustomFieldType
     {
         None = 0,
         Customer = CardType.Customer,
         Supplier = CardType.Supplier,
         Employee = CardType.Employee,
-        Personal = CardType.Personal
+        Personal = CardType.Personal,
+        Item = 100
     }
 
-    /// <summary>The cards a custom list is for (CustomList.ListType).</summary>
+    /// <summary>The cards (or items) a custom list is for (CustomList.ListType).</summary>
     public enum CustomListType
     {
         CustomerCustom = 1,
         SupplierCustom = 2,
         EmployeeCustom = 3,
-        PersonalCustom = 4
+        PersonalCustom = 4,
+        InventoryItemCustomList = 5
     }
 }

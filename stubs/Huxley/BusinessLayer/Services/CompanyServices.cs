@@ -183,7 +183,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             }
         }
 
-        private sealed class CompanySettings : ICompanySettings, IIntCompanySettings
+        private sealed class CompanySettings : ISAPICompanySettings, IIntCompanySettings
         {
             public CompanySettings(ICurrencyFormat localCurrencyFormat, FormLayout defaultSaleLayout, bool excludeArlForms)
             {

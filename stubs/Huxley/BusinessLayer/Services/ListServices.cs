@@ -1,6 +1,6 @@
 // Stand-in for Huxley's list services. Rows read and written:
 //   CustomField     {RecordId, Type (the card type's number), FieldIndex (from 0), Name}          (read only)
-//   CustomList      {RecordId, ListType (CustomListType), ListIndex (1 to 3), ListName, IsSystem}  (read only)
+//   CustomList      {RecordId, ListType (CustomListType), ListIndex (1 to 3; an item list's 0 to 2), ListName, IsSystem} (read only)
 //   CustomListValue {RecordId, Uid, ChangeCtr, LastModified, CustomListRecordId, Value}
 //   Comment, ReferralSource, ShippingMethod {RecordId, Uid, ChangeCtr, LastModified, Description}
 //   Location        {RecordId, Uid, ..., IsDefault}: the default location is the one marked IsDefault, else the first
@@ -35,6 +35,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     .ToList();
             }
         }
+
+        public IEnumerable<ICustomField> GetCustomFieldByType(CustomFieldType type) => GetAllItems().Where(f => f.Type == type).ToList();
 
         private sealed class CustomField : ICustomField
         {

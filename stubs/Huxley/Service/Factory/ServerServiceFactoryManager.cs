@@ -72,6 +72,10 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(ICompanyService)] = cf => new CompanyService(cf),
             [typeof(IFormService)] = cf => new FormService(cf),
             [typeof(IFormDataModelFactoryService)] = cf => new FormDataModelFactoryService(cf),
+            [typeof(IItemService)] = cf => new ItemService(cf),
+            [typeof(IItemContainerService)] = cf => new ItemContainerService(cf),
+            [typeof(IInventoryAdjustmentEventService)] = cf => new InventoryAdjustmentEventService(cf),
+            [typeof(IBuildItemEventService)] = cf => new BuildItemEventService(cf),
         };
 
         private ServerServiceFactoryManager()

@@ -72,5 +72,13 @@ namespace VALNEVIK.Huxley.Services.API.Entities
     {
         /// <summary>True when saved transactions may be changed (false: they must be reversed).</summary>
         bool ChangeableTransactions { get; }
+
+        /// <summary>Accounts are identified by free text (DisplayID) rather than by type and number.</summary>
+        bool UseAlphaAccountIdentifier { get; }
+    }
+
+    /// <summary>The company's settings as the server API reads them.</summary>
+    public interface ISAPICompanySettings : ICompanySettings
+    {
     }
 }

@@ -34,7 +34,27 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         // Why e-mail cannot be sent (the e-mail limit service).
         SendingEmailLimit = 1015,
         SendingEmailLimited = 1016,
-        EmailLimitExceptionOccured = 1017
+        EmailLimitExceptionOccured = 1017,
+
+        // Items and inventory journals (the item and inventory services; the adapter's item helpers translate them).
+        ExternallyIdentifyingBoughtItemHasNoIsBought = 1101,
+        ExternallyIdentifyingItemHasNoIsSoldItem = 1102,
+        ExternallyIdentifyingInventoriedItemHasNoIsInventoried = 1103,
+        ExternallyIdentifyingItemDoesNotHaveUsableBuyingInformation = 1104,
+        ExternallyIdentifyingItemDoesNotHaveUsableRestockingInformation = 1105,
+        ExternallyIdentifyingBuyingItemHasBadCost = 1106,
+        ExternallyIdentifyingBuyingItemHasBadSellingPrice = 1107,
+        ExternallyIdentifyingInventoriedBuyingItemHasBadCost = 1108,
+        InventoryAdjustmentTotalZero = 1111,
+        MissingLocationName = 1112,
+        DuplicatedLocationName = 1113,
+        InvoiceMustNotHaveJobAccount = 1114,
+        InvoiceMustHaveJobAccount = 1115,
+        FlooredPeriodEndingBalance = 1116,
+        ADJ_IS_IMPORT_NEGATIVE_INV_QTY = 1121,
+        SVC_NONINVITEM_NOMORESERVADJ = 1122,
+        ADJ_IS_IMPORT_DUPLICATE = 1123,
+        ADJ_IS_IMPORT_INVALID_DATE = 1124
     }
 
     /// <summary>Validation codes the adapter recognises by number (the same numbers as the matching ValidationCodes).</summary>

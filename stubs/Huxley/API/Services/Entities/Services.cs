@@ -70,11 +70,13 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     public interface ICustomFieldService
     {
         IEnumerable<ICustomField> GetAllItems();
+
+        IEnumerable<ICustomField> GetCustomFieldByType(CustomFieldType type);
     }
 
     public interface ICustomListService
     {
-        /// <summary>The custom list of the type with the index (1 to 3).</summary>
+        /// <summary>The custom list of the type with the index (1 to 3 for cards, 0 to 2 for items).</summary>
         ICustomList GetCustomListByTypeIndex(CustomListType type, int index);
     }
 

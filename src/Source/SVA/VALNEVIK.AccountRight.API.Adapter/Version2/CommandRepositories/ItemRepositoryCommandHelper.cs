@@ -3,13 +3,12 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Contracts;
+    using VALNEVIK.AccountRight.API.Version2.Contracts;
     using Core.Base;
     using Core.Domain;
     using Core.Interfaces;
     using Core.Utilities.Extensions;
-    using Domain;
-    using Domain.Validation;
+    using Core.Domain.Validation;
     using Common;
     using Huxley.ApplicationServices.Container.API;
     using Huxley.API.Entities;
@@ -17,8 +16,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using Huxley.API.Services.Entities;
     using Huxley.BusinessLayer.Entities;
     using Huxley.Services.API.Entities;
-    using ResourceNotFoundErrorCode = Core.Domain.Exceptions.ResourceNotFoundErrorCode;
-    using ValidationCodes = Huxley.API.ValidationCodes;
+    using ValidationCodes = Huxley.API.Core.Validation.ValidationCodes;
+    using CalculateSalesTaxOn = VALNEVIK.AccountRight.API.Version2.Contracts.CalculateSalesTaxOn;
 
     using Validation;
     using Helpers;
