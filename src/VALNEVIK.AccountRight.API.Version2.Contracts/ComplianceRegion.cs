@@ -3,9 +3,9 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
     public enum ComplianceRegion
     {
         AU,
+        Australia = AU,
         NZ,
         New_Zealand = NZ,
-        Australia = AU,
         NewZealand = NZ
     }
 }

@@ -72,6 +72,15 @@ namespace VALNEVIK.AccountRight.API.Core.Base
             return CreateError((int)number, message: message, field: propertyName, errorCode: code, httpStatusCode: httpStatus);
         }
 
+        /// <summary>
+        /// The error of a validation code with its message and the path of the value at fault (entityIdentifier).
+        /// </summary>
+        public static Error CreateAPIError(ValidationErrorCodes code, string name, string entityIdentifier = null, string message = null,
+            Severity severity = Severity.Error, string debugDetails = null, string errorCode = null)
+        {
+            return CreateError((int)code, name, message, entityIdentifier, severity, errorCode, debugDetails);
+        }
+
         public override string ToString()
         {
             var text = $"{ErrorCode} {Name}: {Message}";

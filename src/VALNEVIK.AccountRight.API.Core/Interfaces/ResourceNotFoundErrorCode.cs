@@ -18,6 +18,8 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces
         QuoteNotFound = 3101,
         BusinessEventNotFound = 3102,
         TransferMoneyNotFound = 3160,
-        IdDoesNotExist = 3161
+        IdDoesNotExist = 3161,
+        ItemNotFound = 3180,
+        ResourceNotFoundErrorCode_HuxleyRecordDoesNotExist = 3181
     }
 }
