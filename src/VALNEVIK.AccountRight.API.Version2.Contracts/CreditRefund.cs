@@ -13,6 +13,8 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
 
         public long RowVersion { get; set; }
 
+        public string Number { get; set; }
+
         public DateTime Date { get; set; }
 
         public decimal Amount { get; set; }
@@ -23,6 +25,14 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
 
         public AccountLink Account { get; set; }
 
+        public string Payee { get; set; }
+
         public string Memo { get; set; }
+
+        public bool ChequePrinted { get; set; }
+
+        public DocumentAction DeliveryStatus { get; set; }
+
+        public CurrencyLink ForeignCurrency { get; set; }
     }
 }

@@ -8,6 +8,7 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         Account = 0,
         UndepositedFunds = 1,
         Undeposited = UndepositedFunds,
-        OnlinePayment = 2
+        OnlinePayment = 2,
+        AccountBalance = Account
     }
 }

@@ -1,14 +1,10 @@
-using System;
-
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
     /// A link to an invoice (a sale).
     /// </summary>
-    public class InvoiceLink
+    public class InvoiceLink : BaseLink
     {
-        public Guid UID { get; set; }
-
         public string Number { get; set; }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Payment;
-using VALNEVIK.AccountRight.API.Adapter.Profile;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
@@ -10,6 +8,7 @@ using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities.Events;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -16,7 +16,8 @@ using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class CreditRefundRepositoryCommandHelper : CommandHelperBase4<IPayRefundEvent, CreditRefund, IPayRefundEventService, ICommandContext>
+    using CardType = VALNEVIK.Huxley.API.Entities.CardType;
+    public partial class CreditRefundRepositoryCommandHelper : CommandHelperBase4<IPayRefundEvent, CreditRefund, IPayRefundEventService, ICommandContext>
     {
         public CreditRefundRepositoryCommandHelper(IApiRequestLogWriter requestLogWriter, ICommandContext commandContext)
             : base(requestLogWriter, commandContext)

@@ -18,7 +18,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using System.Linq;
     using VALNEVIK.Huxley.API.Services.Core;
 
-    public class AuNetSettlementMethodService : SettlementMethodServiceBase
+    public partial class AuNetSettlementMethodService : SettlementMethodServiceBase
     {
         #region Members
 

@@ -10,10 +10,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.AccountRight.API.Core.Interfaces;
     using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
     using VALNEVIK.AccountRight.API.Version2.Contracts;
-    using VALNEVIK.Huxley.API.Common.Entities;
     using VALNEVIK.Huxley.API.Entities;
     using VALNEVIK.Huxley.API.Enums;
-    using VALNEVIK.Huxley.API.QueryData.Accounting;
     using VALNEVIK.Huxley.API.Services.Accounting;
     using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
     using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
@@ -24,7 +22,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using SD.LLBLGen.Pro.QuerySpec;
 
     using AccountFields = VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses.AccountFields;
-    using BusinessEventEntity = VALNEVIK.Huxley.API.Entities.BusinessEvent;
+    using DocumentAction = VALNEVIK.AccountRight.API.Version2.Contracts.DocumentAction;
 
     internal partial class CreditRefundRepositoryQueryHelperEx : QueryHelperEx<CreditRefund>, ICustomerFormQueryHelper<CreditRefund>
     {

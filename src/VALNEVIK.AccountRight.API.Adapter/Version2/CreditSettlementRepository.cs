@@ -6,9 +6,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
     using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
     using VALNEVIK.AccountRight.API.Version2.Contracts;
-    using VALNEVIK.Huxley.API.Common.Entities;
     using VALNEVIK.Huxley.API.Entities;
-    using VALNEVIK.Huxley.API.QueryData.Accounting;
     using VALNEVIK.Huxley.API.Services.Accounting;
     using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
     using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;

@@ -11,7 +11,6 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.Utilities;
-using VALNEVIK.Huxley.Utilities.General;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Services.Accounting;
@@ -25,10 +24,12 @@ using CreditSettlementContracts = VALNEVIK.AccountRight.API.Version2.Contracts.C
 using CreditSettlementLineType = VALNEVIK.AccountRight.API.Version2.Contracts.CreditSettlementLineType;
 
 using ISettleSaleReturnEventService = VALNEVIK.Huxley.API.Services.Accounting.ISettleSaleReturnEventService;
+using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
+using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class CreditSettlementRepositoryCommandHelper :
+    public partial class CreditSettlementRepositoryCommandHelper :
         CommandHelperBase4<
             Huxley.API.Entities.ISettleSaleReturnEvent,
             CreditSettlementContracts,

@@ -3,15 +3,11 @@ using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Extensions;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Extensions.Queryables;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.AccountRight.API.Core;
-using VALNEVIK.AccountRight.API.Core.Domain.Common.Exceptions;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
-using VALNEVIK.AccountRight.API.Version2.Contracts.Common;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
 using System;
@@ -22,8 +18,6 @@ using System.Linq.Expressions;
 using VALNEVIK.Huxley.API.Enums;
 using HuxleyEnums = VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.ValueObjects;
-using VALNEVIK.AccountRight.API.Adapter.Common.OData.Exceptions;
-using VALNEVIK.AccountRight.API.Version2.Contracts.Exceptions;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

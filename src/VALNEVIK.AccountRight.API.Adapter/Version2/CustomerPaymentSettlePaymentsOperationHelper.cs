@@ -15,6 +15,7 @@ using VALNEVIK.Huxley.Utilities;
 
 using ValidationResult = VALNEVIK.AccountRight.API.Core.Base.ValidationResult;
 using ValidationException = VALNEVIK.AccountRight.API.Core.Base.ValidationException;
+using DefaultAccountSettingType = VALNEVIK.Huxley.API.Entities.DefaultAccountSettingType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -31,19 +31,27 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         public string Status { get; set; }
 
         public static Error CreateError(int code, string name = null, string message = null, string additionalDetails = null,
-            Severity severity = Severity.Error, string errorCode = null, string technicalMessage = null, string field = null, string status = null, string httpStatusCode = null)
+            Severity severity = Severity.Error, string errorCode = null, string technicalMessage = null, string field = null, string status = null, string httpStatusCode = null, string target = null)
         {
             return new Error
             {
                 ErrorCode = code,
                 Name = name,
                 Message = message,
-                AdditionalDetails = additionalDetails ?? field,
+                AdditionalDetails = additionalDetails ?? field ?? target,
                 Status = status ?? httpStatusCode,
                 Severity = severity,
                 Code = errorCode ?? code.ToString(),
                 TechnicalMessage = technicalMessage
             };
+        }
+
+        /// <summary>
+        /// An error of the validation code: its name, the message (the code's own when none is given) and the JSON path at fault.
+        /// </summary>
+        public static Error CreateError(ValidationErrorCodes code, string message = null, string jsonPath = null, Severity severity = Severity.Error)
+        {
+            return CreateError((int)code, code.ToString(), message ?? code.ToMessage(jsonPath), jsonPath, severity, code.ToString());
         }
 
         public override string ToString()

@@ -220,6 +220,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? TransactionSource { get => GetValue<int?>(); set => SetValue(value); }
         public int? PaymentEventId { get => GetValue<int?>(); set => SetValue(value); }
         public int? OriginalSaleEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? PaymentMethodId { get => GetValue<int?>(); set => SetValue(value); }
         public decimal? CurrencyExchangeRate { get => GetValue<decimal?>(); set => SetValue(value); }
         public bool IsTaxInclusive { get => GetValue<bool>(); set => SetValue(value); }
         public string Address { get => GetValue<string>(); set => SetValue(value); }
@@ -258,6 +259,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal? Amount { get => GetValue<decimal?>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
         public int? SaleEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? SaleOrderId { get => GetValue<int?>(); set => SetValue(value); }
         public int? DepositedEventId { get => GetValue<int?>(); set => SetValue(value); }
         public decimal? AmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? UnitCount { get => GetValue<decimal?>(); set => SetValue(value); }
@@ -899,6 +901,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public int Status { get => GetValue<int>(); set => SetValue(value); }
         public int CardId { get => GetValue<int>(); set => SetValue(value); }
         public int? ForeignCurrencyId { get => GetValue<int?>(); set => SetValue(value); }
         public decimal CachedAmount { get => GetValue<decimal>(); set => SetValue(value); }

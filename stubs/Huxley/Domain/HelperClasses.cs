@@ -209,6 +209,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 TransactionSource => F();
         public static EntityField2 PaymentEventId => F();
         public static EntityField2 OriginalSaleEventId => F();
+        public static EntityField2 PaymentMethodId => F();
         public static EntityField2 CurrencyExchangeRate => F();
         public static EntityField2 IsTaxInclusive => F();
         public static EntityField2 Address => F();
@@ -242,6 +243,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Amount => F();
         public static EntityField2 Description => F();
         public static EntityField2 SaleEventId => F();
+        public static EntityField2 SaleOrderId => F();
         public static EntityField2 DepositedEventId => F();
         public static EntityField2 AmountForeign => F();
         public static EntityField2 UnitCount => F();
@@ -821,6 +823,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 Uid => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 Status => F();
         public static EntityField2 CardId => F();
         public static EntityField2 ForeignCurrencyId => F();
         public static EntityField2 CachedAmount => F();

@@ -27,9 +27,11 @@ using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer.ValueObjects;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Utilities;
+using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+    using CardType = VALNEVIK.Huxley.API.Entities.CardType;
     public class CustomerPaymentRecordWithDiscountsAndFeesOperationHelper :
         MultiCurrencyOperationHelperBase
             <CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>
@@ -437,7 +439,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             huxleyAggregate.TransactionUID = apiEntity.TransactionUID;
             huxleyAggregate.DateOccurred = GetDateOccurred(apiEntity.Date);
             huxleyAggregate.PaymentSource =
-                Converters.StringToEnum<TransactionSourceOption>()(apiEntity.PaymentSource);
+                (TransactionSourceOption?)Converters.StringToEnum<TransactionSourceOption>()(apiEntity.PaymentSource);
 
             var paymentMethodId = _commandContext.SurrogateKeyHelper.GetPaymentMethodId(apiCompanyFile, apiEntity.PaymentMethod);
             if (paymentMethodId != null)

@@ -2,7 +2,6 @@ using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
-using VALNEVIK.AccountRight.API.Adapter.Common.HelperLayer;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

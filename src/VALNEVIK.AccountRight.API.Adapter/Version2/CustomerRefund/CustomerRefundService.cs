@@ -6,7 +6,6 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Events;
 using VALNEVIK.Huxley.API.Entities.Lines;
-using VALNEVIK.Huxley.API.Entities.ValueObjects.ItemInfoValueObjects;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.API.Services.Core;
@@ -59,7 +58,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.CustomerRefund
 
         private void SetupData()
         {
-            _context.RefundSource = Converters.StringToEnum<TransactionSourceOption>()(_context.Request.RefundSource);
+            _context.RefundSource = (TransactionSourceOption?)_context.Request.RefundSource.Maybe(source => Converters.StringToEnum<TransactionSourceOption>()(source));
             _context.UndepositedFundsAccountId = GetUndepositedLinkedAccountId();
             _context.MerchantExpenseAccountId = GetMerchantExpenseAccountId();
             LoadInvoice();

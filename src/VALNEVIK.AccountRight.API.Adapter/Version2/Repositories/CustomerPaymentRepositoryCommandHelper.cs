@@ -4,8 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
-using VALNEVIK.AccountRight.API.Adapter.Extensions;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Resources;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Validation;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
@@ -19,18 +17,17 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Accounting;
-using VALNEVIK.Huxley.API.Services.Contracts.Queries;
-using VALNEVIK.Huxley.API.Services.Contracts.Requests.Credit.SaleEvents;
 using VALNEVIK.Huxley.API.Services.Entities;
-using VALNEVIK.Huxley.API.Services.Queries;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer.ValueObjects;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Utilities;
-using Huxley.ApplicationServices.Services.Container;
 using DepositTo = VALNEVIK.AccountRight.API.Version2.Contracts.DepositTo;
-using ValidationCodes = VALNEVIK.Huxley.API.ValidationCodes;
+using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
+using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
+using EventPropertyKeys = VALNEVIK.Huxley.API.Core.EventPropertyKeys;
+using AccountType = VALNEVIK.Huxley.API.AccountType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -53,6 +53,10 @@ namespace VALNEVIK.AccountRight.API.Core.Domain.Validation
                         names.Insert(0, member.Member.Name);
                         node = member.Expression;
                         break;
+                    case MethodCallExpression call when call.Method.Name == "get_Item" && call.Arguments.Count == 1 && call.Object is MemberExpression list:
+                        names.Insert(0, $"{list.Member.Name}[{Expression.Lambda(call.Arguments[0]).Compile().DynamicInvoke()}]");
+                        node = list.Expression;
+                        break;
                     default:
                         throw new ArgumentException($"'{expression}' does not read a property.", nameof(expression));
                 }

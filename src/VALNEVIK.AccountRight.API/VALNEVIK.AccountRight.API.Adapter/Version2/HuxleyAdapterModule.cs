@@ -47,9 +47,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<ContactPhotoRepository>().As<IRepository4<IApiCompanyFile, ContactPhoto, string>>();
             builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
             builder.RegisterType<ContactRepository>().As<IReadableRepository<IApiCompanyFile, Contact, string>>();
-            // not built yet builder.RegisterType<CreditSettlementRepository>().As<IRepository4<IApiCompanyFile, CreditSettlement, string>>();
+            builder.RegisterType<CreditSettlementRepository>().As<IRepository4<IApiCompanyFile, CreditSettlement, string>>();
             builder.RegisterType<CurrencyRepository>().As<IRepository4<IApiCompanyFile, Currency, string>>();
-            // not built yet builder.RegisterType<CustomerPaymentRepository>().As<IRepository4<IApiCompanyFile, CustomerPayment, string>>();
+            builder.RegisterType<CustomerPaymentRepository>().As<IRepository4<IApiCompanyFile, CustomerPayment, string>>();
             builder.RegisterType<CustomerRepository>().As<IRepository4<IApiCompanyFile, Customer, string>>();
             // not built yet builder.RegisterType<DebitSettlementRepository>().As<IRepository4<IApiCompanyFile, DebitSettlement, string>>();
             builder.RegisterType<EmployeeRepository>().As<IRepository4<IApiCompanyFile, Employee, string>>();
@@ -89,28 +89,28 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<SupplierPaymentCalculateDiscountsRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
             // not built yet builder.RegisterType<SupplierPaymentCalculateDiscountsOperationHelper>().As<IOperationHelper<SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
 
-            // not built yet builder.RegisterType<CustomerPaymentCalculateDiscountsFeesRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
-            // not built yet builder.RegisterType<CustomerPaymentCalculateDiscountsFeesOperationHelper>().As<IOperationHelper<CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
+            builder.RegisterType<CustomerPaymentCalculateDiscountsFeesRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
+            builder.RegisterType<CustomerPaymentCalculateDiscountsFeesOperationHelper>().As<IOperationHelper<CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
 
             builder.RegisterType<InvoiceEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, EmailContent, string>>();
 
             // not built yet builder.RegisterType<QuoteEmailContentRepository>().As<IReadableRepository<IApiCompanyFile, SaleQuoteEmailContent, string>>();
 
-            // not built yet builder.RegisterType<CustomerPaymentRecordWithDiscountsAndFeesRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>>();
-            // not built yet builder.RegisterType<CustomerPaymentRecordWithDiscountsAndFeesOperationHelper>().As<IOperationHelper<CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>>();
+            builder.RegisterType<CustomerPaymentRecordWithDiscountsAndFeesRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>>();
+            builder.RegisterType<CustomerPaymentRecordWithDiscountsAndFeesOperationHelper>().As<IOperationHelper<CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>>();
 
-            // not built yet builder.RegisterType<CustomerPaymentSettlePaymentsRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentSettlePayments, CustomerPaymentSettlePaymentsResponse>>();
-            // not built yet builder.RegisterType<CustomerPaymentSettlePaymentsOperationHelper>().As<IOperationHelper<CustomerPaymentSettlePayments, CustomerPaymentSettlePaymentsResponse>>();
+            builder.RegisterType<CustomerPaymentSettlePaymentsRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentSettlePayments, CustomerPaymentSettlePaymentsResponse>>();
+            builder.RegisterType<CustomerPaymentSettlePaymentsOperationHelper>().As<IOperationHelper<CustomerPaymentSettlePayments, CustomerPaymentSettlePaymentsResponse>>();
 
             builder.RegisterType<InvoiceOnlinePaymentMethodOperationHelper>().As<IOperationHelper<InvoiceOnlinePaymentMethodUpdate, InvoiceOnlinePaymentMethodUpdateResponse>>();
-            // not built yet builder.RegisterType<CustomerPaymentRefundPaymentRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentRefundPayment, CustomerPaymentRefundPaymentResponse>>();
+            builder.RegisterType<CustomerPaymentRefundPaymentRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentRefundPayment, CustomerPaymentRefundPaymentResponse>>();
             builder.RegisterType<InvoiceOnlinePaymentMethodRepository>().As<IOperationRepository<IApiCompanyFile, InvoiceOnlinePaymentMethodUpdate, InvoiceOnlinePaymentMethodUpdateResponse>>();
-            // not built yet builder.RegisterType<CustomerPaymentRefundPaymentOperationHelper>().As<IOperationHelper<CustomerPaymentRefundPayment, CustomerPaymentRefundPaymentResponse>>();
+            builder.RegisterType<CustomerPaymentRefundPaymentOperationHelper>().As<IOperationHelper<CustomerPaymentRefundPayment, CustomerPaymentRefundPaymentResponse>>();
 
             // not built yet builder.RegisterType<SupplierPaymentRecordWithDiscountsAndFeesRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>> ();
             // not built yet builder.RegisterType<SupplierPaymentRecordWithDiscountsAndFeesOperationHelper>().As<IOperationHelper<SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>>();
 
-            // not built yet builder.RegisterType<CreditRefundRepository>().As<IRepository4<IApiCompanyFile, CreditRefund, string>>();
+            builder.RegisterType<CreditRefundRepository>().As<IRepository4<IApiCompanyFile, CreditRefund, string>>();
             // not built yet builder.RegisterType<DebitRefundRepository>().As<IRepository4<IApiCompanyFile, DebitRefund, string>>();
 
             builder.RegisterType<AttachmentRepository>().As<IRepository4<IApiCompanyFile, AttachmentsData, string>>();

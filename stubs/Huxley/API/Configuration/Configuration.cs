@@ -9,7 +9,8 @@ namespace VALNEVIK.Huxley.API.Configuration
         au = AU,
         nz = NZ,
         Australia = AU,
-        NewZealand = NZ
+        NewZealand = NZ,
+        AUSTRALIAN = AU
     }
 
     /// <summary>The AccountRight product a company file is for (the FileProfile row's ProductCode, by name; none: 0).</summary>

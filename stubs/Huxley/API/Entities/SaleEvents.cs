@@ -14,7 +14,7 @@ namespace VALNEVIK.Huxley.API.Entities
     /// A sale (an invoice to a customer): a BusinessEvent row of type 6 with its lines. Amounts of a foreign currency
     /// sale (ForeignCurrencyId set) are in the local currency, the foreign ones in the ...Foreign members.
     /// </summary>
-    public interface ISaleEvent : IAggregateRoot, IForeignCurrencyDetails
+    public interface ISaleEvent : IBusinessDocument, IForeignCurrencyDetails
     {
         /// <summary>True until the sale is saved.</summary>
         bool IsNew { get; }
@@ -84,6 +84,9 @@ namespace VALNEVIK.Huxley.API.Entities
         /// <summary>True for a sale in a foreign currency.</summary>
         bool IsForeignSale { get; }
 
+        /// <summary>The total of the lines, tax included.</summary>
+        Money Amount { get; }
+
         /// <summary>What has been paid of the sale (BusinessEvent.AppliedAmount).</summary>
         Money PaidToDate { get; }
 
@@ -128,9 +131,11 @@ namespace VALNEVIK.Huxley.API.Entities
     }
 
     /// <summary>A sale order (a SaleOrder row), as far as an invoice is made from it.</summary>
-    public interface ISaleOrder : IAggregateRoot
+    public interface ISaleOrder : IBusinessDocument
     {
         SaleOrderStatus Status { get; }
+
+        int? CardId { get; }
     }
 
     /// <summary>The status of a sale order (SaleOrder.Status); an order an invoice has been made from is PairedOrderCompleted.</summary>
@@ -138,6 +143,7 @@ namespace VALNEVIK.Huxley.API.Entities
     {
         Open = 1,
         Closed = 2,
-        PairedOrderCompleted = 3
+        PairedOrderCompleted = 3,
+        ConvertedToInvoice = PairedOrderCompleted
     }
 }

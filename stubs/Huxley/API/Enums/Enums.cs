@@ -127,7 +127,8 @@ namespace VALNEVIK.Huxley.API.Enums
         Print = 1,
         Email = 2,
         PrintMark = 3,
-        EmailMark = 4
+        EmailMark = 4,
+        Create = Print
     }
 
     /// <summary>The timesheet preference (CompanyPreference.UseTimesheetsAction).</summary>
@@ -178,6 +179,8 @@ namespace VALNEVIK.Huxley.API.Enums
         CustomerCredit = 22,
         InventoryAdjustment = 23,
         InventoryTransfer = 24,
-        TransferMoney = 25
+        TransferMoney = 25,
+        CreditSettlement = 26,
+        CreditRefund = CustomerRefund
     }
 }

@@ -5,6 +5,8 @@ namespace VALNEVIK.Huxley.API.Enums
     public enum TransactionSourceOption
     {
         Cheque = 1,
-        TransferReceipt = 2
+        TransferReceipt = 2,
+        Manual = 3,
+        Bundled = 4
     }
 }

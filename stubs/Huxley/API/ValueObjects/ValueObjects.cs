@@ -41,6 +41,20 @@ namespace VALNEVIK.Huxley.API.ValueObjects
 
         public decimal Value { get; set; }
 
+        public static implicit operator Money(decimal value) => new Money(value);
+
+        public static bool operator >(Money money, decimal value) => money != null && money.Value > value;
+
+        public static bool operator <(Money money, decimal value) => money != null && money.Value < value;
+
+        public static bool operator ==(Money money, decimal value) => !ReferenceEquals(money, null) && money.Value == value;
+
+        public static bool operator !=(Money money, decimal value) => !(money == value);
+
+        public override bool Equals(object obj) => ReferenceEquals(this, obj);
+
+        public override int GetHashCode() => base.GetHashCode();
+
         public override string ToString() => Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 

@@ -12,15 +12,32 @@ using VALNEVIK.Huxley.Services.API.Events;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Entities
 {
-    internal sealed class SaleEventObject : BusinessObjectBase, ISAPISaleEvent, ISupportEInvoiceEvents
+    /// <summary>A sale as the business layer holds it: its number, customer, currency and amounts as read from its row
+    /// (CachedAmount, CachedTaxAmount, AppliedAmount and AllocatedAmount are those of the row when the sale was read).</summary>
+    public abstract class SaleEvent : BusinessObjectBase
+    {
+        public string EventId { get; set; }
+
+        public int? CardId { get; set; }
+
+        public int? ForeignCurrencyId { get; set; }
+
+        public bool IsForeignSale => ForeignCurrencyId != null;
+
+        public decimal CachedAmount { get; internal set; }
+
+        public decimal CachedTaxAmount { get; internal set; }
+
+        public decimal AppliedAmount { get; internal set; }
+
+        public decimal AllocatedAmount { get; internal set; }
+    }
+
+    internal sealed class SaleEventObject : SaleEvent, ISAPISaleEvent, ISupportEInvoiceEvents
     {
         public bool IsNew => Id == 0;
 
-        public string EventId { get; set; }
-
         public DateTime DateOccurred { get; set; }
-
-        public int? CardId { get; set; }
 
         public string ReferenceForCard { get; set; }
 
@@ -68,13 +85,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
 
         public string ForeignCurrencyCode { get; set; }
 
-        public int? ForeignCurrencyId { get; set; }
-
         public decimal? CurrencyExchangeRate { get; set; }
 
-        public bool IsForeignSale => ForeignCurrencyId != null;
-
         public Money PaidToDate { get; } = new Money();
+
+        public Money Amount => new Money(FinancialLines.Sum(l => l.Amount.Value + EffectiveTax(l.TaxTransaction)));
 
         public decimal PaidToDateForeign { get; set; }
 
@@ -87,6 +102,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
 
         /// <summary>The financial lines (those with an amount, an account and tax), in order.</summary>
         public IEnumerable<SaleEventFinancialLineObject> FinancialLines => Lines.OfType<SaleEventFinancialLineObject>();
+
+        private static decimal EffectiveTax(ITaxTransaction taxTransaction) => taxTransaction?.Component.Sum(c => c.Amount.Value) ?? 0m;
 
         private bool Flag(string key) => Properties.TryGetValue(key, out var property) && property?.Value is bool flag && flag;
     }
@@ -256,6 +273,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
 
     internal sealed class SaleOrderObject : BusinessObjectBase, ISaleOrder
     {
+        public string EventId { get; set; }
+
         public SaleOrderStatus Status { get; set; }
 
         public int? CardId { get; set; }

@@ -40,7 +40,7 @@
 // use as well (a card's terms, another event's) is left as it is: the sale gets a Term row of its own when saved. A sale with payments
 // (AppliedAmount not 0) cannot be deleted. A sale made from a sale order sets the order's Status (SaleOrder row) to
 // PairedOrderCompleted when first saved.
-//   SaleOrder         {RecordId, Uid, ChangeCtr, CardId, TermsId, ForeignCurrencyId, CurrencyExchangeRate, Status} (read)
+//   SaleOrder         {RecordId, Uid, ChangeCtr, Description (the number), CardId, TermsId, ForeignCurrencyId, CurrencyExchangeRate, Status} (read)
 //   OnlinePaymentSetting {RegistrationStatus, OipMerchantDefault, OipBpayMerchantDefault, OipSurchargeToggle} (one row,
 //                      read; none: not registered)
 // The tax of a line worked out locally is the line's amount times the tax code's rate (EventRows.TaxExclusive), or the
@@ -70,7 +70,7 @@ using VALNEVIK.Huxley.Utilities.Extensions;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
-    internal sealed class SaleEventService : BusinessObjectService<ISaleEvent, SaleEventObject>, ISaleEventServiceLocalTax
+    internal sealed partial class SaleEventService : BusinessObjectService<ISaleEvent, SaleEventObject>, ISaleEventServiceLocalTax
     {
         private const int SaleEventType = (int)BusinessEventOfType.Invoice;
 
@@ -199,6 +199,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             sale.CurrencyExchangeRate = EventRows.NullableDecimal(row, "CurrencyExchangeRate");
             sale.ForeignCurrencyCode = CurrencyCode(sale.ForeignCurrencyId);
             sale.PaidToDate.Value = row.GetDecimal("AppliedAmount");
+            sale.CachedAmount = row.GetDecimal("CachedAmount");
+            sale.CachedTaxAmount = row.GetDecimal("CachedTaxAmount");
+            sale.AppliedAmount = row.GetDecimal("AppliedAmount");
+            sale.AllocatedAmount = row.GetDecimal("AllocatedAmount");
             sale.PaidToDateForeign = row.GetDecimal("AppliedAmountForeign");
             LoadTerms(sale.CreditTerms, row.GetInt("TermsId"));
 
@@ -740,6 +744,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     Id = id,
                     UID = row.GetGuid("Uid"),
                     ChangeCtr = row.GetBytes("ChangeCtr") ?? new byte[8],
+                    EventId = row.GetString("Description"),
                     Status = (SaleOrderStatus)(row.GetInt("Status") ?? (int)SaleOrderStatus.Open),
                     CardId = row.GetInt("CardId"),
                     TermsId = row.GetInt("TermsId"),

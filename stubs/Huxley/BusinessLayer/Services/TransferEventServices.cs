@@ -248,7 +248,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         }
     }
 
-    internal sealed class CashPaymentService : TransferEventService<ICashPaymentEvent, CashPaymentEventObject>, ICashPaymentServiceLocalTax
+    internal sealed partial class CashPaymentService : TransferEventService<ICashPaymentEvent, CashPaymentEventObject>, ICashPaymentServiceLocalTax
     {
         public CashPaymentService(CompanyFile companyFile) : base(companyFile)
         {
@@ -291,7 +291,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         }
     }
 
-    internal sealed class CashReceiptService : TransferEventService<ICashReceiptEvent, CashReceiptEventObject>, ICashReceiptServiceLocalTax
+    internal sealed partial class CashReceiptService : TransferEventService<ICashReceiptEvent, CashReceiptEventObject>, ICashReceiptServiceLocalTax
     {
         public CashReceiptService(CompanyFile companyFile) : base(companyFile)
         {

@@ -56,9 +56,10 @@ namespace VALNEVIK.Huxley.RF.API.Core.ViewModels
         public int RecordId { get; }
     }
 
-    public abstract class FormPrintingParams : FormDataParams
+    /// <summary>What a form of a record is printed with: the record and the number of copies.</summary>
+    public class FormPrintingParams : FormDataParams
     {
-        protected FormPrintingParams(int recordId) : base(recordId)
+        public FormPrintingParams(int recordId) : base(recordId)
         {
         }
 

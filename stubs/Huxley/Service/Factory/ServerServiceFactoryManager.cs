@@ -15,6 +15,7 @@ using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer;
 using VALNEVIK.Huxley.BusinessLayer.Services;
 using VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory;
+using VALNEVIK.Huxley.Services.API.EntityServices;
 
 namespace VALNEVIK.Huxley.Service.Factory
 {
@@ -72,6 +73,19 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(ICompanyService)] = cf => new CompanyService(cf),
             [typeof(IFormService)] = cf => new FormService(cf),
             [typeof(IFormDataModelFactoryService)] = cf => new FormDataModelFactoryService(cf),
+            [typeof(ISAPISaleEventService)] = cf => new SaleEventService(cf),
+            [typeof(ISAPICashReceiptEventService)] = cf => new CashReceiptService(cf),
+            [typeof(ISAPICashPaymentEventService)] = cf => new CashPaymentService(cf),
+            [typeof(IReceivePaymentEventService)] = cf => new ReceivePaymentEventService(cf),
+            [typeof(ISAPIReceivePaymentEventService)] = cf => new ReceivePaymentEventService(cf),
+            [typeof(ISettleSaleReturnEventService)] = cf => new SettleSaleReturnEventService(cf),
+            [typeof(IPayRefundEventService)] = cf => new PayRefundEventService(cf),
+            [typeof(ISAPIPayRefundEventService)] = cf => new PayRefundEventService(cf),
+            [typeof(IReceivePaymentContainerService)] = cf => new ReceivePaymentContainerService(cf),
+            [typeof(IApplyToSaleContainerService)] = cf => new ApplyToSaleContainerService(cf),
+            [typeof(ICustomerRefundContainerService)] = cf => new CustomerRefundContainerService(cf),
+            [typeof(IPrepareBankDepositContainerService)] = cf => new PrepareBankDepositContainerService(cf),
+            [typeof(IBASLinkOptionsService)] = cf => new BASLinkOptionsService(cf),
         };
 
         private ServerServiceFactoryManager()

@@ -6,17 +6,10 @@ using System.Web;
 using VALNEVIK.AccountRight.API.Adapter;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
-using VALNEVIK.AccountRight.API.Adapter.Helper;
-using VALNEVIK.AccountRight.API.Adapter.Service.Version1;
 using VALNEVIK.AccountRight.API.Adapter.Version2;
-using VALNEVIK.AccountRight.API.Core.Interfaces.Adapter;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
-using VALNEVIK.AccountRight.API.Core.Utilities.Logging;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
-using VALNEVIK.AccountRight.API.Version2.Contracts.Resource;
 
-using AccessType = VALNEVIK.AccountRight.API.Adapter.Common.AccessType;
-using BusinessEvent = VALNEVIK.AccountRight.API.Version1.Contracts.BusinessEvent;
 using v1 = VALNEVIK.AccountRight.API.Version1.Contracts;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2 {

@@ -2,6 +2,7 @@ using System.Linq;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Configuration;
+using ComplianceRegion = VALNEVIK.Huxley.API.Configuration.ComplianceRegion;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

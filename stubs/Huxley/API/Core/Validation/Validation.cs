@@ -34,7 +34,29 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         // Why e-mail cannot be sent (the e-mail limit service).
         SendingEmailLimit = 1015,
         SendingEmailLimited = 1016,
-        EmailLimitExceptionOccured = 1017
+        EmailLimitExceptionOccured = 1017,
+        AllowableAmountIsExceeded = 1026,
+
+        // Customer payments, credit settlements and refunds.
+        VALIDATION_INVOICE_DATE_CANNOT_BE_EMPTY = 1101,
+        VALIDATION_INVOICE_DATE_NOT_VALID = 1102,
+        VALIDATION_INVOICE_C_ATTEMPT_ON_LOCK_PREIOD = 1103,
+        ERROR_RecievePaymentSaleEventCustomerMismatch = 1104,
+        RECEIVEPAYMENT_CUSTOMER_PAYMENT_MUST_MATCH_ORDER_INVOICE_CUSTOMER = ERROR_RecievePaymentSaleEventCustomerMismatch,
+        ERROR_RecievePaymentSaleOrderCustomerMismatch = 1105,
+        ERROR_REC_DiscountSaleCustomerMismatch = 1106,
+        ERROR_ReceivePaymentFisExpensesAccountNotSet = 1107,
+        ERROR_ReceivePaymentMissingSurchargeAccount = 1108,
+        MaxSourceInvoiceAmountExceeded = 1109,
+        CannotSettleForeignInvoicesInCurrenciesDifferentToCreditInvoice = 1110
+    }
+
+    /// <summary>The validation codes of a settle sale return (credit settlement).</summary>
+    public static class SettleSaleReturnEventValidationErrorCode
+    {
+        public const ValidationCodes MaxSourceInvoiceAmountExceeded = ValidationCodes.MaxSourceInvoiceAmountExceeded;
+
+        public const ValidationCodes CannotSettleForeignInvoicesInCurrenciesDifferentToCreditInvoice = ValidationCodes.CannotSettleForeignInvoicesInCurrenciesDifferentToCreditInvoice;
     }
 
     /// <summary>Validation codes the adapter recognises by number (the same numbers as the matching ValidationCodes).</summary>

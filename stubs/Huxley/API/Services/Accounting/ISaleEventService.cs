@@ -27,6 +27,15 @@ namespace VALNEVIK.Huxley.API.Services.Accounting
 
         ISaleEventSubTotalLine GetNewSubTotalLine();
 
+        /// <summary>A new sale charging a customer for paying late (a finance charge), dated today.</summary>
+        ISaleEvent GetNewFinanceCharge();
+
+        /// <summary>A new credit sale for a discount (tax inclusive) given on paying the sale, as its first line is taxed.</summary>
+        ISaleEvent GetNewDiscount(ISaleEvent sale, decimal discount);
+
+        /// <summary>A new credit sale for a discount (tax inclusive) given on paying the order, to its deposits collected.</summary>
+        ISaleEvent GetNewDiscount(ISaleOrder order, decimal discount);
+
         /// <summary>Sets the online payment method (an OnlineOption number) of the local currency sales dated on or after
         /// the cutoff date that are not paid in full; the number of sales changed.</summary>
         int UpdateOnlinePaymentMethod(DateTime cutoffDate, int onlinePaymentMethod);

@@ -43,3 +43,12 @@ namespace VALNEVIK.Huxley.API.Services.Core
         ICompanySettings GetSettings();
     }
 }
+
+namespace VALNEVIK.Huxley.API.Services.Core
+{
+    /// <summary>A service that prepares a new container of objects to save together.</summary>
+    public interface IObjectContainerBusinessService<TContainer>
+    {
+        VALNEVIK.Huxley.ApplicationServices.Container.CompositeObjectContainer<TContainer> GetCompositeObjectNewContainer(object resetParameters = null);
+    }
+}

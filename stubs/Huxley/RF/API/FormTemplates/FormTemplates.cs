@@ -16,6 +16,7 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         GeneralLedgerForm = 3,
         SALES = 4,
         sales = SALES,
+        Sales = SALES,
         STATEMENTS = 5,
         statements = STATEMENTS,
         PURCHASES = 6
@@ -40,7 +41,8 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         Service = 11,
         Other = 12,
         Professional = 13,
-        InvoiceTimeBilling = 14
+        InvoiceTimeBilling = 14,
+        CreditRefund = 15
     }
 
     /// <summary>Marks a FormTemplateType member as a base form template of the category and sub-category, with its name.</summary>
@@ -107,7 +109,10 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         ProfessionalInvoice = 13,
 
         [FormType(FormCategories.SALES, FormSubCategories.InvoiceTimeBilling, "Time Billing")]
-        InvoiceTimeBilling = 14
+        InvoiceTimeBilling = 14,
+
+        [FormType(FormCategories.SALES, FormSubCategories.CreditRefund, "Credit Refund")]
+        CreditRefund = 15
     }
 
     /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>
