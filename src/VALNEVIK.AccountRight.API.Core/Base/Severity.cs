@@ -10,6 +10,7 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         Fatal = 5,
         Medium = 6,
         Auto = 7,
-        Info = Information
+        Info = Information,
+        NonFatal = 8
     }
 }

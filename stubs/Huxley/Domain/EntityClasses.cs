@@ -221,6 +221,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? TransactionSource { get => GetValue<int?>(); set => SetValue(value); }
         public int? PaymentEventId { get => GetValue<int?>(); set => SetValue(value); }
         public int? OriginalSaleEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? PaymentMethodId { get => GetValue<int?>(); set => SetValue(value); }
         public decimal? CurrencyExchangeRate { get => GetValue<decimal?>(); set => SetValue(value); }
         public bool IsTaxInclusive { get => GetValue<bool>(); set => SetValue(value); }
         public string Address { get => GetValue<string>(); set => SetValue(value); }
@@ -237,7 +238,6 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? ReferralSourceId { get => GetValue<int?>(); set => SetValue(value); }
         public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
         public int? OnlinePaymentMethod { get => GetValue<int?>(); set => SetValue(value); }
-        public int? PaymentMethodId { get => GetValue<int?>(); set => SetValue(value); }
         public int? SourceSaleOrderId { get => GetValue<int?>(); set => SetValue(value); }
         public DateTime LastModified { get => GetValue<DateTime>(); set => SetValue(value); }
         public CategoryEntity Category { get => GetRelated<CategoryEntity>(); set => SetRelated(value); }
@@ -906,6 +906,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public DateTime? LastModified { get => GetValue<DateTime?>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
         public DateTime DateOccurred { get => GetValue<DateTime>(); set => SetValue(value); }
+        public int Status { get => GetValue<int>(); set => SetValue(value); }
         public int CardId { get => GetValue<int>(); set => SetValue(value); }
         public int? TermsId { get => GetValue<int?>(); set => SetValue(value); }
         public string ReferenceForCard { get => GetValue<string>(); set => SetValue(value); }
@@ -928,7 +929,6 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? SalesPersonId { get => GetValue<int?>(); set => SetValue(value); }
         public int? ReferralSourceId { get => GetValue<int?>(); set => SetValue(value); }
         public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
-        public int? Status { get => GetValue<int?>(); set => SetValue(value); }
     }
 
     public partial class SaleQuoteEntity : EntityBase2

@@ -210,6 +210,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 TransactionSource => F();
         public static EntityField2 PaymentEventId => F();
         public static EntityField2 OriginalSaleEventId => F();
+        public static EntityField2 PaymentMethodId => F();
         public static EntityField2 CurrencyExchangeRate => F();
         public static EntityField2 IsTaxInclusive => F();
         public static EntityField2 Address => F();
@@ -228,7 +229,6 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 OnlinePaymentMethod => F();
         public static EntityField2 SourceSaleOrderId => F();
         public static EntityField2 LastModified => F();
-        public static EntityField2 PaymentMethodId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventEntity));
     }
 
@@ -829,6 +829,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 LastModified => F();
         public static EntityField2 Description => F();
         public static EntityField2 DateOccurred => F();
+        public static EntityField2 Status => F();
         public static EntityField2 CardId => F();
         public static EntityField2 TermsId => F();
         public static EntityField2 ReferenceForCard => F();
@@ -851,7 +852,6 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 SalesPersonId => F();
         public static EntityField2 ReferralSourceId => F();
         public static EntityField2 ShippingMethodId => F();
-        public static EntityField2 Status => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SaleOrderEntity));
     }
 

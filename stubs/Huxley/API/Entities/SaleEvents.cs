@@ -13,7 +13,7 @@ namespace VALNEVIK.Huxley.API.Entities
     /// A sale (an invoice to a customer): a BusinessEvent row of type 6 with its lines. Amounts of a foreign currency
     /// sale (ForeignCurrencyId set) are in the local currency, the foreign ones in the ...Foreign members.
     /// </summary>
-    public interface ISaleEvent : IAggregateRoot, IForeignCurrencyDetails
+    public interface ISaleEvent : IAggregateRoot, IBusinessDocument, IForeignCurrencyDetails
     {
         /// <summary>True until the sale is saved.</summary>
         bool IsNew { get; }
@@ -82,6 +82,9 @@ namespace VALNEVIK.Huxley.API.Entities
 
         /// <summary>True for a sale in a foreign currency.</summary>
         bool IsForeignSale { get; }
+
+        /// <summary>The total of the lines, tax included.</summary>
+        Money Amount { get; }
 
         /// <summary>What has been paid of the sale (BusinessEvent.AppliedAmount).</summary>
         Money PaidToDate { get; }

@@ -92,6 +92,7 @@ namespace VALNEVIK.Huxley.API.Entities
         Open = 1,
         Closed = 2,
         PairedOrderCompleted = 3,
+        ConvertedToInvoice = PairedOrderCompleted,
         ClosedManually = 4
     }
 

@@ -144,7 +144,8 @@ namespace VALNEVIK.Huxley.API.Enums
         Print = 1,
         Email = 2,
         PrintMark = 3,
-        EmailMark = 4
+        EmailMark = 4,
+        Create = Print
     }
 
     /// <summary>The timesheet preference (CompanyPreference.UseTimesheetsAction).</summary>
@@ -195,6 +196,8 @@ namespace VALNEVIK.Huxley.API.Enums
         CustomerCredit = 22,
         InventoryAdjustment = 23,
         InventoryTransfer = 24,
-        TransferMoney = 20
+        TransferMoney = 20,
+        CreditSettlement = 26,
+        CreditRefund = CustomerRefund
     }
 }

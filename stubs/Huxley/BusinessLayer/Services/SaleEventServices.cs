@@ -69,7 +69,7 @@ using VALNEVIK.Huxley.Utilities.Extensions;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
-    internal sealed class SaleEventService : BusinessObjectService<ISaleEvent, SaleEventObject>, ISaleEventServiceLocalTax
+    internal sealed partial class SaleEventService : BusinessObjectService<ISaleEvent, SaleEventObject>, ISaleEventServiceLocalTax
     {
         private const int SaleEventType = (int)BusinessEventOfType.Invoice;
 
@@ -204,6 +204,10 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             sale.CurrencyExchangeRate = EventRows.NullableDecimal(row, "CurrencyExchangeRate");
             sale.ForeignCurrencyCode = CurrencyCode(sale.ForeignCurrencyId);
             sale.PaidToDate.Value = row.GetDecimal("AppliedAmount");
+            sale.CachedAmount = row.GetDecimal("CachedAmount");
+            sale.CachedTaxAmount = row.GetDecimal("CachedTaxAmount");
+            sale.AppliedAmount = row.GetDecimal("AppliedAmount");
+            sale.AllocatedAmount = row.GetDecimal("AllocatedAmount");
             sale.PaidToDateForeign = row.GetDecimal("AppliedAmountForeign");
             LoadTerms(sale.CreditTerms, row.GetInt("TermsId"));
 

@@ -1,9 +1,10 @@
-// Stand-in for Huxley's payment details value object: how a payment or receipt was made (its payment method).
+// Stand-in for Huxley's payment details value object of a receive payment: the payment method used
+// (BusinessEvent.PaymentMethodId).
 namespace VALNEVIK.Huxley.BusinessLayer.ValueObjects
 {
     public class PaymentDetailsVO
     {
-        /// <summary>The record id of the PaymentMethod row.</summary>
-        public int PaymentMethodId { get; set; }
+        /// <summary>PaymentMethod record id; null for none.</summary>
+        public int? PaymentMethodId { get; set; }
     }
 }

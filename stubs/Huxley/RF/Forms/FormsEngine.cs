@@ -56,7 +56,7 @@ namespace VALNEVIK.Huxley.RF.API.Core.ViewModels
         public int RecordId { get; }
     }
 
-    /// <summary>What a form is printed for: the record (a form of its own kind, such as a cheque, needs nothing more).</summary>
+    /// <summary>What a form of a record is printed with: the record and the number of copies.</summary>
     public class FormPrintingParams : FormDataParams
     {
         public FormPrintingParams(int recordId) : base(recordId)

@@ -63,7 +63,30 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         ADJ_IS_IMPORT_NEGATIVE_INV_QTY = 1121,
         SVC_NONINVITEM_NOMORESERVADJ = 1122,
         ADJ_IS_IMPORT_DUPLICATE = 1123,
-        ADJ_IS_IMPORT_INVALID_DATE = 1124
+        ADJ_IS_IMPORT_INVALID_DATE = 1124,
+
+        AllowableAmountIsExceeded = 1026,
+
+        // Customer payments, credit settlements and refunds.
+        VALIDATION_INVOICE_DATE_CANNOT_BE_EMPTY = 1201,
+        VALIDATION_INVOICE_DATE_NOT_VALID = 1202,
+        VALIDATION_INVOICE_C_ATTEMPT_ON_LOCK_PREIOD = 1203,
+        ERROR_RecievePaymentSaleEventCustomerMismatch = 1204,
+        RECEIVEPAYMENT_CUSTOMER_PAYMENT_MUST_MATCH_ORDER_INVOICE_CUSTOMER = ERROR_RecievePaymentSaleEventCustomerMismatch,
+        ERROR_RecievePaymentSaleOrderCustomerMismatch = 1205,
+        ERROR_REC_DiscountSaleCustomerMismatch = 1206,
+        ERROR_ReceivePaymentFisExpensesAccountNotSet = 1207,
+        ERROR_ReceivePaymentMissingSurchargeAccount = 1208,
+        MaxSourceInvoiceAmountExceeded = 1209,
+        CannotSettleForeignInvoicesInCurrenciesDifferentToCreditInvoice = 1210
+    }
+
+    /// <summary>The validation codes of a settle sale return (credit settlement).</summary>
+    public static class SettleSaleReturnEventValidationErrorCode
+    {
+        public const ValidationCodes MaxSourceInvoiceAmountExceeded = ValidationCodes.MaxSourceInvoiceAmountExceeded;
+
+        public const ValidationCodes CannotSettleForeignInvoicesInCurrenciesDifferentToCreditInvoice = ValidationCodes.CannotSettleForeignInvoicesInCurrenciesDifferentToCreditInvoice;
     }
 
     /// <summary>Validation codes the adapter recognises by number (the same numbers as the matching ValidationCodes).</summary>

@@ -16,6 +16,7 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         GeneralLedgerForm = 3,
         SALES = 4,
         sales = SALES,
+        Sales = SALES,
         STATEMENTS = 5,
         statements = STATEMENTS,
         PURCHASES = 6,
@@ -54,7 +55,8 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         SalesTimeBillingQuote = InvoiceTimeBilling,
 
         // The cheque printed for a spend money transaction.
-        Cheque = 15
+        Cheque = 15,
+        CreditRefund = 16
     }
 
     /// <summary>Marks a FormTemplateType member as a base form template of the category and sub-category, with its name.</summary>
@@ -133,7 +135,10 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         FormTimeBillingQuote = InvoiceTimeBilling,
 
         [FormType(FormCategories.Payment, FormSubCategories.Cheque, "Cheque")]
-        SpendMoneyCheque = 15
+        SpendMoneyCheque = 15,
+
+        [FormType(FormCategories.SALES, FormSubCategories.CreditRefund, "Credit Refund")]
+        CreditRefund = 16
     }
 
     /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>
