@@ -72,7 +72,11 @@ namespace VALNEVIK.AccountRight.API.Example
                                      && (t.GetGenericArguments()[1] == contractType || t.GetGenericArguments()[1].IsGenericType && t.GetGenericArguments()[1].GetGenericTypeDefinition() == contractType))
                 ?? throw new ArgumentException($"No repository is registered for {contract}");
             var repository = container.Resolve(service);
-            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext());
+            // The request as the API service would have it, made to a URI naming the contract and the action's arguments.
+            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext
+            {
+                OriginalRequestUri = new Uri("https://localhost/accountright/example/" + string.Join("/", new[] { contract }.Concat(action.Select(Uri.EscapeDataString))))
+            });
 
             var isOperation = service.GetGenericTypeDefinition() == typeof(IOperationRepository<,,>);
             var verb = action.Length > 1 ? action[0] : "list";
@@ -128,6 +132,8 @@ namespace VALNEVIK.AccountRight.API.Example
             public string[] ScopesList => new[] { "CompanyFile" };
 
             public Guid CorrelationId { get; } = Guid.NewGuid();
+
+            public Uri OriginalRequestUri { get; set; }
         }
 
         private class StandardErrorLogWriter : IApiRequestLogWriter

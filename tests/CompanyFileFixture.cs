@@ -44,12 +44,17 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
 
         public IRepository4<IApiCompanyFile, T, string> Repository4<T>() => WithRequestContext(_container.Resolve<IRepository4<IApiCompanyFile, T, string>>());
 
+        public IRepository3<IApiCompanyFile, T, string> Repository3<T>() => WithRequestContext(_container.Resolve<IRepository3<IApiCompanyFile, T, string>>());
+
         public IReadableRepository<IApiCompanyFile, T, string> Readable<T>() => WithRequestContext(_container.Resolve<IReadableRepository<IApiCompanyFile, T, string>>());
 
         /// <summary>Hands the repository a request made with the given scopes, as the API service does.</summary>
-        public T WithRequestContext<T>(T repository, params string[] scopes)
+        public T WithRequestContext<T>(T repository, params string[] scopes) => WithRequestContext(repository, null, scopes);
+
+        /// <summary>Hands the repository a request made to the URI (the API service's route of the resource).</summary>
+        public T WithRequestContext<T>(T repository, Uri requestUri, params string[] scopes)
         {
-            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext { ScopesList = scopes.Length == 0 ? new[] { "CompanyFile" } : scopes });
+            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext { ScopesList = scopes.Length == 0 ? new[] { "CompanyFile" } : scopes, OriginalRequestUri = requestUri });
             return repository;
         }
 
@@ -68,6 +73,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
             public string[] ScopesList { get; set; }
 
             public Guid CorrelationId { get; } = Guid.NewGuid();
+
+            public Uri OriginalRequestUri { get; set; }
         }
 
         private sealed class NullLogWriter : IApiRequestLogWriter

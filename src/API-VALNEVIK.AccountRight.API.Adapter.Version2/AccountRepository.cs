@@ -21,6 +21,7 @@ using VALNEVIK.Huxley.Services.API.Entities;
 using AccountType = VALNEVIK.AccountRight.API.Version2.Contracts.AccountType;
 using ComplianceRegion = VALNEVIK.Huxley.API.Configuration.ComplianceRegion;
 using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

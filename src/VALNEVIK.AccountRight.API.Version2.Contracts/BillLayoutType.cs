@@ -8,6 +8,7 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         None = 0,
         Service = 1,
         Itemised = 2,
+        Item = Itemised,
         Professional = 3,
         Miscellaneous = 5,
         PreConversion = 6

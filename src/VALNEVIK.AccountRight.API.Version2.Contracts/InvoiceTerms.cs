@@ -5,16 +5,8 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
     /// <summary>
     /// The credit terms of an invoice, with the early payment discount and late payment finance charge they give today.
     /// </summary>
-    public class InvoiceTerms
+    public class InvoiceTerms : Terms
     {
-        public TermsPaymentType PaymentIsDue { get; set; }
-
-        public int DiscountDate { get; set; }
-
-        public int BalanceDueDate { get; set; }
-
-        public double DiscountForEarlyPayment { get; set; }
-
         public double MonthlyChargeForLatePayment { get; set; }
 
         public DateTime? DiscountExpiryDate { get; set; }

@@ -5,8 +5,10 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
     /// </summary>
     public enum OrderLayoutType
     {
+        NotSpecified = 0,
         Service = 1,
         Itemised = 2,
+        Item = Itemised,
         Professional = 3,
         TimeBilling = 4,
         Miscellaneous = 5

@@ -7,7 +7,9 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
     {
         Service = 1,
         Itemised = 2,
+        ItemsForStockAndFreight = Itemised,
         Professional = 3,
+        TimeBilling = 4,
         Miscellaneous = 5
     }
 }

@@ -1,10 +1,12 @@
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
-    /// The status of a purchase (bill), carried as the company file's code.
+    /// Whether a purchase is still owed (Open), paid (Closed) or overpaid (Debit).
     /// </summary>
     public enum PurchaseStatus
     {
-
+        Open,
+        Closed,
+        Debit
     }
 }

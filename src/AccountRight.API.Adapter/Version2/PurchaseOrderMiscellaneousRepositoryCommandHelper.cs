@@ -12,7 +12,7 @@ using VALNEVIK.Huxley.API.Services.OrderQuote;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class PurchaseOrderMiscellaneousRepositoryCommandHelper : PurchaseOrderRepositoryNonMultiCurrencyCommandHelperBase<PurchaseOrderMiscellaneous, PurchaseOrderMiscellaneousLine>
+    public partial class PurchaseOrderMiscellaneousRepositoryCommandHelper : PurchaseOrderRepositoryNonMultiCurrencyCommandHelperBase<PurchaseOrderMiscellaneous, PurchaseOrderMiscellaneousLine>
     {
         private class DependentData
         {

@@ -1,11 +1,12 @@
 using System;
 using VALNEVIK.AccountRight.API.Adapter.Common.MultiCurrency;
-using VALNEVIK.AccountRight.API.Core.Exceptions;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
+using IApiRequestLogWriter = VALNEVIK.AccountRight.API.Core.Utilities.Extensions.IApiRequestLogWriter;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
+using PurchaseLayoutType = VALNEVIK.Huxley.API.Entities.PurchaseLayoutType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

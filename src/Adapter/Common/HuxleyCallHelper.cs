@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValidationResult = VALNEVIK.AccountRight.API.Core.Base.ValidationResult;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
 {

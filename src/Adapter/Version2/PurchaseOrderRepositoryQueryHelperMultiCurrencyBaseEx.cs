@@ -9,7 +9,6 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.Utilities;
 using SD.LLBLGen.Pro.ORMSupportClasses;
-using VALNEVIK.AccountRight.API.Version2.Contracts.V2;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -1,7 +1,5 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
-using VALNEVIK.AccountRight.API.Adapter.Version2.QueryHelpers;
-using VALNEVIK.AccountRight.API.Core.Domain.ApiV2QueryCommands;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;

@@ -5,7 +5,6 @@ using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
-using VALNEVIK.AccountRight.API.Core.Utilities.Messages;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.RF.API.FormTemplates;

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
-using VALNEVIK.AccountRight.API.Core.Domain.ApiV2QueryCommands;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using SD.LLBLGen.Pro.ORMSupportClasses;
+using BillLineType = VALNEVIK.AccountRight.API.Version2.Contracts.InvoiceLineType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -9,11 +9,9 @@ using System.Web.Http;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Interfaces.DTOs;
-using VALNEVIK.Huxley.API.Interfaces.Managers;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Utilities;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
-using VALNEVIK.Huxley.Domain.LLBLGen.Managers;
 using VALNEVIK.Huxley.RF.Core.Presentation.Utils;
 
 using SD.LLBLGen.Pro.QuerySpec;

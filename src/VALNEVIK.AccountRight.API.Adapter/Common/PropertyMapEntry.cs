@@ -5,7 +5,7 @@ using SD.LLBLGen.Pro.QuerySpec;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
 {
-    public class PropertyMapEntry
+    public partial class PropertyMapEntry
     {
         // The LLBL Entity Field
         public IEntityField2 EntityField { get; set; }

@@ -15,7 +15,6 @@ using VALNEVIK.Huxley.Utilities;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
 using SD.LLBLGen.Pro.QuerySpec.Adapter;
-using SD.LLBLGen.Pro.QuerySpec.SelectExpressions;
 using TermsPaymentType = VALNEVIK.AccountRight.API.Version2.Contracts.TermsPaymentType;
 using HuxleyTermsPaymentType = VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType;
 

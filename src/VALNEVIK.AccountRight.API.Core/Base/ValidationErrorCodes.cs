@@ -161,6 +161,21 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         SaleEmailSendingEmailLimited = 4450,
         TotalAmountInvalid = 4451,
         ValueRequired = 4452,
-        ActivityLinkMustBeChargeable = 4453
+        ActivityLinkMustBeChargeable = 4453,
+        CannotChangeSupplierOnExistingOrder = 4700,
+        CannotUpdateOrdersWithDeletedStatus = 4701,
+        CurrencyUpdate = 4702,
+        DateFormat = 4703,
+        EmptyFile = 4704,
+        EntityDoesNotExist = 4705,
+        InvalidLogoType = 4706,
+        InvoiceAttachmentNotFound = 4707,
+        JSON_ChildNodeMissing = 4708,
+        MissingValue = 4709,
+        NotSupportedForeignCurrency = 4710,
+        NotSupportedPatchForeignCurrency = 4711,
+        PaymentReceivedWithDifferentSupplierCardWouldBeAppliedToBill = 4712,
+        ReadOnly = 4713,
+        TemplateUidDoesNotBelongToSaleBillType = 4714
     }
 }

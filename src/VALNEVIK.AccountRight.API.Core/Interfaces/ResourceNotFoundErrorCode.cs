@@ -13,6 +13,7 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces
         JobRecordNotFound = 3008,
         NotFoundByIds = 3009,
         ResourceNotFound = 3010,
-        ResourceWithInvoiceNumberNotFound = 3011
+        ResourceWithInvoiceNumberNotFound = 3011,
+        PurchaseOrder = 3140
     }
 }

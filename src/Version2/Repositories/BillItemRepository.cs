@@ -7,6 +7,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using Huxley.RF.API.FormTemplates;
     using Huxley.RF.API.FormTemplates.Parameters.Invoices;
     using VALNEVIK.Huxley.API.Entities;
+    using PurchaseLayoutType = VALNEVIK.Huxley.API.Entities.PurchaseLayoutType;
+    using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 
     /// <summary>
     /// A bill repository for the item bills.

@@ -244,6 +244,9 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public static IPrefetchPathElement2 PrefetchPathCategory => EntityRelations.Path<BusinessEventEntity>("Category");
         public static IPrefetchPathElement2 PrefetchPathBusinessEventLinesUsingParent => EntityRelations.Path<BusinessEventEntity>("BusinessEventLinesUsingParent");
         public static IPrefetchPathElement2 PrefetchPathEventProperties => EntityRelations.Path<BusinessEventEntity>("EventProperties");
+        public bool? TaxablePaymentsReporting { get => GetValue<bool?>(); set => SetValue(value); }
+        public int? SourcePurchaseOrderId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ReversedBusinessEventId { get => GetValue<int?>(); set => SetValue(value); }
     }
 
     public partial class BusinessEventLineEntity : EntityBase2
@@ -279,6 +282,9 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<BusinessEventLineEntity>("Account");
         public static IPrefetchPathElement2 PrefetchPathJob => EntityRelations.Path<BusinessEventLineEntity>("Job");
         public static IPrefetchPathElement2 PrefetchPathTaxTransaction => EntityRelations.Path<BusinessEventLineEntity>("TaxTransaction");
+        public int? PurchaseEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? PurchaseOrderId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? PurchaseOrderItemLineId { get => GetValue<int?>(); set => SetValue(value); }
     }
 
     public partial class CardEntity : EntityBase2
@@ -871,6 +877,47 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal CachedAmountForeign { get => GetValue<decimal>(); set => SetValue(value); }
         public decimal CachedTaxAmountForeign { get => GetValue<decimal>(); set => SetValue(value); }
         public decimal? AllocatedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime DateOccurred { get => GetValue<DateTime>(); set => SetValue(value); }
+        public string ReferenceForCard { get => GetValue<string>(); set => SetValue(value); }
+        public int? TermsId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? AppliedAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? AppliedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? CategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public string Memo { get => GetValue<string>(); set => SetValue(value); }
+        public int Status { get => GetValue<int>(); set => SetValue(value); }
+        public string Address { get => GetValue<string>(); set => SetValue(value); }
+        public decimal? CurrencyExchangeRate { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? ShippingMethodId { get => GetValue<int?>(); set => SetValue(value); }
+        public string Comment { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime? PromisedDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public int DeliveryIntention { get => GetValue<int>(); set => SetValue(value); }
+        public bool? TaxablePaymentsReporting { get => GetValue<bool?>(); set => SetValue(value); }
+    }
+
+    public partial class PurchaseOrderLineEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int ParentPurchaseOrderId { get => GetValue<int>(); set => SetValue(value); }
+        public int Type { get => GetValue<int>(); set => SetValue(value); }
+        public int LineNumber { get => GetValue<int>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public int? AccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? JobId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? Amount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? AmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? ItemId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? LocationId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? UnitAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountInclusive { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? UnitAmountInclusiveForeign { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? Quantity { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? ReceivedQuantity { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? DiscountPercent { get => GetValue<decimal?>(); set => SetValue(value); }
+        public DateTime? Date { get => GetValue<DateTime?>(); set => SetValue(value); }
     }
 
     public partial class PurchaseOrderPropertyEntity : EntityBase2
@@ -1041,6 +1088,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public EntityCollection<TaxTransactionComponentEntity> TaxTransactionComponents => GetCollection<TaxTransactionComponentEntity>();
         public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<TaxTransactionEntity>("TaxCode");
         public static IPrefetchPathElement2 PrefetchPathTaxTransactionComponents => EntityRelations.Path<TaxTransactionEntity>("TaxTransactionComponents");
+        public int? PurchaseOrderLineId { get => GetValue<int?>(); set => SetValue(value); }
     }
 
     public partial class TaxTransactionComponentEntity : EntityBase2

@@ -61,6 +61,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<ProfitSplitEntity> ProfitSplit => Query<ProfitSplitEntity>();
         public EntityQuery<ProfitSplitAllocationEntity> ProfitSplitAllocation => Query<ProfitSplitAllocationEntity>();
         public EntityQuery<PurchaseOrderEntity> PurchaseOrder => Query<PurchaseOrderEntity>();
+        public EntityQuery<PurchaseOrderLineEntity> PurchaseOrderLine => Query<PurchaseOrderLineEntity>();
         public EntityQuery<PurchaseOrderPropertyEntity> PurchaseOrderProperty => Query<PurchaseOrderPropertyEntity>();
         public EntityQuery<ReferralSourceEntity> ReferralSource => Query<ReferralSourceEntity>();
         public EntityQuery<RoleEntity> Role => Query<RoleEntity>();

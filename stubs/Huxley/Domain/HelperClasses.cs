@@ -227,6 +227,9 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 OnlinePaymentMethod => F();
         public static EntityField2 SourceSaleOrderId => F();
         public static EntityField2 LastModified => F();
+        public static EntityField2 TaxablePaymentsReporting => F();
+        public static EntityField2 SourcePurchaseOrderId => F();
+        public static EntityField2 ReversedBusinessEventId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventEntity));
     }
 
@@ -257,6 +260,9 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Date => F();
         public static EntityField2 ActivityId => F();
         public static EntityField2 UnitOfMeasure => F();
+        public static EntityField2 PurchaseEventId => F();
+        public static EntityField2 PurchaseOrderId => F();
+        public static EntityField2 PurchaseOrderItemLineId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventLineEntity));
     }
 
@@ -789,7 +795,49 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 CachedAmountForeign => F();
         public static EntityField2 CachedTaxAmountForeign => F();
         public static EntityField2 AllocatedAmountForeign => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 DateOccurred => F();
+        public static EntityField2 ReferenceForCard => F();
+        public static EntityField2 TermsId => F();
+        public static EntityField2 AppliedAmount => F();
+        public static EntityField2 AppliedAmountForeign => F();
+        public static EntityField2 CategoryId => F();
+        public static EntityField2 Memo => F();
+        public static EntityField2 Status => F();
+        public static EntityField2 Address => F();
+        public static EntityField2 CurrencyExchangeRate => F();
+        public static EntityField2 ShippingMethodId => F();
+        public static EntityField2 Comment => F();
+        public static EntityField2 PromisedDate => F();
+        public static EntityField2 DeliveryIntention => F();
+        public static EntityField2 TaxablePaymentsReporting => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PurchaseOrderEntity));
+    }
+
+    public static class PurchaseOrderLineFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 ParentPurchaseOrderId => F();
+        public static EntityField2 Type => F();
+        public static EntityField2 LineNumber => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 AccountId => F();
+        public static EntityField2 JobId => F();
+        public static EntityField2 Amount => F();
+        public static EntityField2 AmountForeign => F();
+        public static EntityField2 ItemId => F();
+        public static EntityField2 LocationId => F();
+        public static EntityField2 UnitAmount => F();
+        public static EntityField2 UnitAmountForeign => F();
+        public static EntityField2 UnitAmountInclusive => F();
+        public static EntityField2 UnitAmountInclusiveForeign => F();
+        public static EntityField2 Quantity => F();
+        public static EntityField2 ReceivedQuantity => F();
+        public static EntityField2 DiscountPercent => F();
+        public static EntityField2 Date => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PurchaseOrderLineEntity));
     }
 
     public static class PurchaseOrderPropertyFields
@@ -946,6 +994,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 BusinessEventLineId => F();
         public static EntityField2 TaxCodeId => F();
         public static EntityField2 IsCollected => F();
+        public static EntityField2 PurchaseOrderLineId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TaxTransactionEntity));
     }
 

@@ -59,6 +59,11 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
     public class FieldCompareValuePredicate : Predicate
     {
+        public FieldCompareValuePredicate(IExpression field, IFieldPersistenceInfo persistenceInfo, ComparisonOperator comparisonOperator, object value)
+            : this(field, comparisonOperator, value)
+        {
+        }
+
         public FieldCompareValuePredicate(IExpression field, ComparisonOperator comparisonOperator, object value)
         {
             Field = field;
@@ -109,6 +114,13 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
     public class FieldCompareRangePredicate : Predicate
     {
+        /// <summary>The field's value is (negate: is not) one of the values.</summary>
+        public FieldCompareRangePredicate(IExpression field, bool negate, params object[] values)
+            : this(field, values)
+        {
+            Negate = negate;
+        }
+
         public FieldCompareRangePredicate(IExpression field, params object[] values)
         {
             Field = field;
@@ -120,13 +132,14 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
 
         public IExpression Field { get; }
         public object[] Values { get; }
+        public bool Negate { get; }
 
         internal override bool? Test(QueryRow row)
         {
             var value = row.Evaluate(Field);
             if (ValueComparer.Normalize(value) == null)
                 return null;
-            return Values.Any(v => ValueComparer.Compare(value, v) == 0);
+            return Values.Any(v => ValueComparer.Compare(value, v) == 0) != Negate;
         }
 
         internal override IEnumerable<EntityField2> Fields => QueryRow.FieldsOf(Field);
@@ -135,6 +148,11 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     /// <summary>The field's value lies between the two values, both included.</summary>
     public class FieldBetweenPredicate : Predicate
     {
+        public FieldBetweenPredicate(IExpression field, object valueBegin, object valueEnd)
+            : this(field, null, valueBegin, valueEnd)
+        {
+        }
+
         public FieldBetweenPredicate(IExpression field, IFieldPersistenceInfo persistenceInfo, object valueBegin, object valueEnd)
         {
             Field = field;

@@ -1,5 +1,5 @@
 // Stand-in for LLBLGen Pro QuerySpec's Functions, ConvertFunctions, InPredicateProducers, IsNullPredicateProducers, SortClauseProducers, JoinOperandExtensionMethods and function expressions.
-// Constants, a value as text, IIF and '+' of values, and IN over one field or pairs of fields, computed per row; row counts over rows.
+// Constants, a value as text, IIF, COALESCE and '+' of values, and IN over one field or pairs of fields, computed per row; row counts over rows.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,6 +19,10 @@ namespace SD.LLBLGen.Pro.QuerySpec
         /// <summary>The first value when the predicate holds for the row, else the second (CASE WHEN ... THEN ... ELSE ... END).</summary>
         public static FunctionMappingExpression IIF(IPredicate condition, object trueValue, object falseValue)
             => new FunctionMappingExpression(Predicate.Of(condition), Value(trueValue), Value(falseValue));
+
+        /// <summary>The first of the values that is not null (COALESCE).</summary>
+        public static FunctionMappingExpression Coalesce(IExpression value, object valueIfNull)
+            => new FunctionMappingExpression(FunctionMappingExpression.Function.Coalesce, value, Value(valueIfNull));
 
         private static IExpression Value(object value) => value as IExpression ?? Constant(value);
     }
@@ -87,7 +91,8 @@ namespace SD.LLBLGen.Pro.QuerySpec.Expressions
             Constant,
             ToText,
             Add,
-            IIF
+            IIF,
+            Coalesce
         }
 
         private readonly Function _function;
@@ -117,12 +122,25 @@ namespace SD.LLBLGen.Pro.QuerySpec.Expressions
 
         public FunctionMappingExpression Add(IExpression other) => new FunctionMappingExpression(Function.Add, this, other);
 
+        /// <summary>The function's value equals the value (or expression).</summary>
+        public static Predicate operator ==(FunctionMappingExpression expression, object value)
+            => new FieldCompareValuePredicate(expression, ComparisonOperator.Equal, value);
+
+        public static Predicate operator !=(FunctionMappingExpression expression, object value)
+            => new FieldCompareValuePredicate(expression, ComparisonOperator.NotEqual, value);
+
+        public override bool Equals(object obj) => ReferenceEquals(this, obj);
+
+        public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
+
         object IEvaluable.Evaluate(QueryRow row)
         {
             if (_function == Function.Constant)
                 return _constant;
             if (_function == Function.IIF)
                 return row.Evaluate(_arguments[_condition.Matches(row) == true ? 0 : 1]);
+            if (_function == Function.Coalesce)
+                return _arguments.Select(row.Evaluate).FirstOrDefault(v => ValueComparer.Normalize(v) != null);
             var values = _arguments.Select(row.Evaluate).ToArray();
             // As in SQL, a function of null is null.
             if (values.Any(v => ValueComparer.Normalize(v) == null))

@@ -307,6 +307,9 @@ namespace SD.LLBLGen.Pro.QuerySpec
         public static PredicateExpression And(this IPredicate left, IPredicate right) => new PredicateExpression(left).AddWithAnd(right);
         public static PredicateExpression Or(this IPredicate left, IPredicate right) => new PredicateExpression(left).AddWithOr(right);
 
+        /// <summary>The field of the entity aliased so in the query (as SetObjectAlias).</summary>
+        public static EntityField2 Source(this EntityField2 field, string objectAlias) => field.SetObjectAlias(objectAlias);
+
         /// <summary>The field's text starts with the value (LIKE 'value%', the value's own wildcards taken literally).</summary>
         public static Predicate StartsWith(this IEntityFieldCore field, string value) => new FieldLikePredicate(field, LikeLiteral(value) + "%");
 

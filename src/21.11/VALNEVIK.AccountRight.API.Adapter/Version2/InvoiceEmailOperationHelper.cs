@@ -22,6 +22,7 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Forms;
 using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.Utilities;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 #pragma warning disable 612
 

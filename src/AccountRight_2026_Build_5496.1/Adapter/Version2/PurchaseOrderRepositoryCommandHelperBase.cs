@@ -14,13 +14,14 @@ using VALNEVIK.Huxley.API.Services.OrderQuote;
 using VALNEVIK.Huxley.API.ValueObjects;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
-using VALNEVIK.Huxley.Services.OrderQuote;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using VALNEVIK.Huxley.Core;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
+using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
+using TermsPaymentType = VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType;
+using PurchaseOrderStatus = VALNEVIK.Huxley.API.Entities.PurchaseOrderStatus;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
@@ -254,7 +255,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 			validationResults = validationResults.Concat(HuxleyMappingValidator.ValidateNonDuplicateRowIds(apiEntity.Lines, JSonPath.PathFor<TEntity, TEntityLine[]>(r => r.Lines)));
 			validationResults = validationResults.Concat(apiEntity.Lines.Maybe(t => t.SelectMany((line, index) =>
 			{
-				if (huxleyAggregate.Lines.SingleOrDefault(l => l.Id == line.RowID) == null)
+				if (line.RowID != 0 && huxleyAggregate.Lines.SingleOrDefault(l => l.Id == line.RowID) == null)
 				{
 					return new[] { ValidationErrorCodes.EntityDoesNotExist.AsError().WithMessage("The row with row id {0} does not exist in Order with id {1}.", line.RowID, huxleyAggregate.UID).WithAdditionalData(JSonPath.PathFor((TEntity r) => r.Lines[index].RowID)).AsResult() };
 				}

@@ -84,6 +84,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
 
         IDictionary<Guid, CardLinkDto> GetBusinessEventCards(ApiCompanyFile companyFile, Guid[] businessEventUids);
 
+        /// <summary>The purchase order of the UID (its status, supplier and layout); null when there is none.</summary>
+        VALNEVIK.AccountRight.API.Adapter.Common.DTOs.PurchaseOrderQueryDto GetPurchaseOrderDto(ApiCompanyFile companyFile, Guid uid);
+
         Guid GetActivityUid(ApiCompanyFile companyFile, int id);
 
         int? GetActivityId(ApiCompanyFile companyFile, Guid activityGuid);

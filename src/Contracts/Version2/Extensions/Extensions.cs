@@ -22,6 +22,7 @@ using ContactType = VALNEVIK.AccountRight.API.Version2.Contracts.ContactType;
 using InvoiceLayoutType = VALNEVIK.AccountRight.API.Version2.Contracts.InvoiceLayoutType;
 using DocumentAction = VALNEVIK.AccountRight.API.Version2.Contracts.DocumentAction;
 using PurchaseOrderStatus = VALNEVIK.AccountRight.API.Version2.Contracts.PurchaseOrderStatus;
+using PurchaseLayoutType = VALNEVIK.AccountRight.API.Version2.Contracts.PurchaseLayoutType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -1,22 +1,31 @@
 namespace VALNEVIK.AccountRight.API.Adapter
 {
     /// <summary>
-    /// The type codes of the lines of a bill (purchase) in the company file, as the lines' Type holds them.
+    /// The type codes of the lines of a bill (purchase) in the company file, as the lines' Type holds them: an item bill's
+    /// lines are item lines (13), the freight of any bill its miscellaneous layout line (16).
     /// </summary>
     public enum HuxleyBillLineType
     {
-        Item = 1,
+        Item = 13,
         Service = 2,
         Professional = 3,
         Miscellaneous = 4,
         PreConversion = 5,
-        MiscellaneousLayout = 6,
+        MiscellaneousLayout = 16,
         Header = 7,
         Heading = Header,
         SubTotal = 8,
         Subtotal = SubTotal,
         Footer = 9,
         Comment = 10
+    }
+
+    /// <summary>
+    /// The type code of a bill (purchase) event in the company file, as its BusinessEvent.Type holds it.
+    /// </summary>
+    public enum HuxleyBillEventType
+    {
+        Bill = 7
     }
 
     /// <summary>

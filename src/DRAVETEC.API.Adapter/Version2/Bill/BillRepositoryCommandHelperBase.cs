@@ -13,7 +13,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using Huxley.ApplicationServices.Container;
     using Huxley.ApplicationServices.Container.API;
     using Huxley.Domain.LLBLGen.EntityClasses;
-    using Huxley.Domain.QueryEntities;
     using Huxley.Utilities;
     using Huxley.VersionIndependent.Utilities;
     using VALNEVIK.AccountRight.API.Adapter.Common;
@@ -21,7 +20,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.AccountRight.API.Adapter.Version2.MultiCurrency;
     using VALNEVIK.AccountRight.API.Adapter.Version2.Validation;
     using VALNEVIK.AccountRight.API.Core.Base;
-    using VALNEVIK.AccountRight.API.Core.Base.Errors;
     using VALNEVIK.AccountRight.API.Core.Domain;
     using VALNEVIK.AccountRight.API.Core.Domain.Exceptions;
     using VALNEVIK.AccountRight.API.Core.Domain.Validation;
@@ -29,8 +27,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.AccountRight.API.Core.Utilities;
     using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
     using VALNEVIK.AccountRight.API.Version2.Contracts;
-    using VALNEVIK.AccountRight.API.Version2.Contracts.Common;
     using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
+    using PurchaseLayoutType = VALNEVIK.AccountRight.API.Version2.Contracts.PurchaseLayoutType;
+    using TermsPaymentType = VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType;
+    using PurchaseOrderStatus = VALNEVIK.Huxley.API.Entities.PurchaseOrderStatus;
 
     public abstract class BillRepositoryCommandHelperBase<TBill, TBillLine> : 
         CommandHelperBase2<IPurchaseEvent, TBill, IPurchaseEventServiceLocalTax, ICommandContext>

@@ -2,7 +2,6 @@ using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Enums;
-using VALNEVIK.Huxley.Domain.LLBLGen.CollectionClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses;
@@ -10,18 +9,14 @@ using VALNEVIK.Huxley.API.Entities;
 using SD.LLBLGen.Pro.QuerySpec;
 using System.Linq.Expressions;
 using SD.LLBLGen.Pro.ORMSupportClasses;
-using VALNEVIK.AccountRight.API.Version2.Contracts.Validation;
-using VALNEVIK.AccountRight.API.Version2.Contracts.Utilities;
 using System.Net.Http;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Services;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using HttpStatusCode = System.Net.HttpStatusCode;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
-using VALNEVIK.Huxley.CloudContext.Cryptography;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
-using XhtmlReportRenderer = VALNEVIK.AccountRight.API.Adapter.Version2.Printing.XhtmlReportRenderer;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -3,16 +3,17 @@ using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
-using VALNEVIK.AccountRight.API.Version2.Contracts.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.OrderQuote;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using System.Threading;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
+using PurchaseLayoutType = VALNEVIK.Huxley.API.Entities.PurchaseLayoutType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public abstract class PurchaseOrderRepositoryBase<TApiEntity> :
+    public abstract partial class PurchaseOrderRepositoryBase<TApiEntity> :
         XpsDocumentRepositoryBase4<TApiEntity, IPurchaseOrderService, IPurchaseOrder>,
         IGetDocument<IApiCompanyFile> where TApiEntity : class, IEntityUid
     {

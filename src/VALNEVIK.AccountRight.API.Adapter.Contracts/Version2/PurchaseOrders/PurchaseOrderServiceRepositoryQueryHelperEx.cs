@@ -8,7 +8,6 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
-using VALNEVIK.Huxley.Domain.LLBLGen.DatabaseSpecific;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using PurchaseOrderService = VALNEVIK.AccountRight.API.Version2.Contracts.PurchaseOrderService;
@@ -16,7 +15,6 @@ using PurchaseOrderServiceLine = VALNEVIK.AccountRight.API.Version2.Contracts.Pu
 using SD.LLBLGen.Pro.QuerySpec;
 using static SD.LLBLGen.Pro.QuerySpec.JoinOperandExtensionMethods;
 using static SD.LLBLGen.Pro.QuerySpec.IsNullPredicateProducers;
-using static SD.LLBLGen.Pro.QuerySpec.PredicateExtensionMethods;
 using static SD.LLBLGen.Pro.QuerySpec.Functions;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2

@@ -7,6 +7,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
   using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
   using System;
   using VALNEVIK.Huxley.API.Entities;
+  using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 
   public class BillProfessionalRepository : Version2.BillRepositoryBase<BillProfessional>
   {

@@ -31,7 +31,8 @@ namespace VALNEVIK.AccountRight.API.Core.Domain.Validation
         }
 
         /// <summary>
-        /// The path of the property that the expression reads, its names joined by dots: a => a.ParentAccount.UID gives "ParentAccount.UID".
+        /// The path of the property that the expression reads, its names joined by dots: a => a.ParentAccount.UID gives "ParentAccount.UID", and r => r.Lines[i].RowID
+        /// "Lines[0].RowID" (for i = 0).
         /// </summary>
         public static string PathFor<T, TProperty>(Expression<Func<T, TProperty>> expression)
         {
@@ -53,12 +54,21 @@ namespace VALNEVIK.AccountRight.API.Core.Domain.Validation
                         names.Insert(0, member.Member.Name);
                         node = member.Expression;
                         break;
+                    case BinaryExpression element when element.NodeType == ExpressionType.ArrayIndex:
+                        // An element of an array: its index (a constant or a captured value) follows the array's name.
+                        names.Insert(0, $"[{Expression.Lambda(element.Right).Compile().DynamicInvoke()}]");
+                        node = element.Left;
+                        break;
+                    case MethodCallExpression element when element.Method.Name == "get_Item" && element.Arguments.Count == 1:
+                        names.Insert(0, $"[{Expression.Lambda(element.Arguments[0]).Compile().DynamicInvoke()}]");
+                        node = element.Object;
+                        break;
                     default:
                         throw new ArgumentException($"'{expression}' does not read a property.", nameof(expression));
                 }
             }
 
-            return string.Join(".", names);
+            return string.Join(".", names).Replace(".[", "[");
         }
     }
 }

@@ -14,5 +14,10 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces.DTOs
         /// The id that the request's log entries and the services it calls share.
         /// </summary>
         System.Guid CorrelationId { get; }
+
+        /// <summary>
+        /// The URI the request was made to, such as .../{company file}/Purchase/Bill/Service/{UID}/Attachment.
+        /// </summary>
+        System.Uri OriginalRequestUri { get; }
     }
 }

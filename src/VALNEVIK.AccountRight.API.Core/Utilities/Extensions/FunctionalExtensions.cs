@@ -15,6 +15,14 @@ namespace VALNEVIK.AccountRight.API.Core.Utilities.Extensions
         }
 
         /// <summary>
+        /// The three sequences one after the other; a null second or third sequence adds nothing.
+        /// </summary>
+        public static IEnumerable<T> Concat<T>(this IEnumerable<T> first, IEnumerable<T> second, IEnumerable<T> third)
+        {
+            return Enumerable.Concat(first, second ?? Enumerable.Empty<T>()).Concat(third ?? Enumerable.Empty<T>());
+        }
+
+        /// <summary>
         /// Returns the selector's result on the source, or <paramref name="defaultValue"/> when the source is null.
         /// </summary>
         public static TResult Maybe<T, TResult>(this T source, Func<T, TResult> selector, TResult defaultValue)

@@ -1,13 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.ExtensionMethods;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    internal abstract class BillWithLinesRepositoryQueryHelperEx<TBill, TLine> : BillRepositoryQueryHelperBaseEx<TBill, TLine>, ICustomerFormQueryHelper<TBill>
+    internal abstract partial class BillWithLinesRepositoryQueryHelperEx<TBill, TLine> : BillRepositoryQueryHelperBaseEx<TBill, TLine>, ICustomerFormQueryHelper<TBill>
         where TBill : BillWithLines<TLine>, new()
         where TLine : BillLine, new()
     {
@@ -18,7 +17,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             var invoiceLines = lines.Where(x => x.Type != 16)
                 .OrderBy(x => x.LineNumber)
                 .Select(line =>(
-                    bill.BillType == BillLayoutType.Service || bill.BillType == 0
+                    bill.BillType == BillLayoutType.Service || bill.BillType == BillLayoutType.Item || bill.BillType == 0
                         ? BuildLine(line, bill.IsTaxInclusive, bill.ForeignCurrency != null)
                         : BuildLine(line, bill.IsTaxInclusive))
                 ).ToList();

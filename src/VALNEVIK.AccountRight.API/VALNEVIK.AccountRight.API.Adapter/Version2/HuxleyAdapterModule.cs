@@ -33,12 +33,12 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<AccountRegisterRepository>().As<IReadableRepository<IApiCompanyFile, AccountRegister, string>>();
             builder.RegisterType<AccountRepository>().As<IRepository4<IApiCompanyFile, Account, string>>();
             builder.RegisterType<AccountingPropertiesRepository>().As<IReadableRepository<IApiCompanyFile, AccountingProperties, string>>();
-            // not built yet builder.RegisterType<BillItemRepository>().As<IRepository3<IApiCompanyFile, BillItem, string>>();
-            // not built yet builder.RegisterType<BillMiscellaneousRepository>().As<IRepository3<IApiCompanyFile, BillMiscellaneous, string>>();
-            // not built yet builder.RegisterType<BillProfessionalRepository>().As<IRepository3<IApiCompanyFile, BillProfessional, string>>();
-            // not built yet builder.RegisterType<BillRepository>().As<IReadableRepository<IApiCompanyFile, Bill, string>>();
-            // not built yet builder.RegisterType<BillServiceRepository>().As<IRepository3<IApiCompanyFile, BillService, string>>();
-            // not built yet builder.RegisterType<BillReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, BillReverseInfo, string>>();
+            builder.RegisterType<BillItemRepository>().As<IRepository3<IApiCompanyFile, BillItem, string>>();
+            builder.RegisterType<BillMiscellaneousRepository>().As<IRepository3<IApiCompanyFile, BillMiscellaneous, string>>();
+            builder.RegisterType<BillProfessionalRepository>().As<IRepository3<IApiCompanyFile, BillProfessional, string>>();
+            builder.RegisterType<BillRepository>().As<IReadableRepository<IApiCompanyFile, Bill, string>>();
+            builder.RegisterType<BillServiceRepository>().As<IRepository3<IApiCompanyFile, BillService, string>>();
+            builder.RegisterType<BillReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, BillReverseInfo, string>>();
             builder.RegisterType<CategoryRegisterRepository>().As<IReadableRepository<IApiCompanyFile, CategoryRegister, string>>();
             builder.RegisterType<CategoryRepository>().As<IRepository4<IApiCompanyFile, Category, string>>();
             builder.RegisterType<CompanyFileLicenceRepository>().As<ICompanyFileLicenceRepository<IApiCompanyFile>>();
@@ -115,7 +115,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             builder.RegisterType<AttachmentRepository>().As<IRepository4<IApiCompanyFile, AttachmentsData, string>>();
 
-            // not built yet builder.RegisterType<BillAttachmentRepository>().As<IRepository4<IApiCompanyFile, BillAttachmentsData, string>>();
+            builder.RegisterType<BillAttachmentRepository>().As<IRepository4<IApiCompanyFile, BillAttachmentsData, string>>();
 
             // not built yet builder.RegisterType<SpendMoneyTxnRepository>().As<IRepository3<IApiCompanyFile, SpendMoneyTxn, string>>();
                        
@@ -173,12 +173,12 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             builder.RegisterType<FormTemplateRepository>().As<IReadableRepository<IApiCompanyFile, FormTemplate, string>>();
             
-            // not built yet builder.RegisterType<PurchaseOrderRepository>().As<IReadableRepository<IApiCompanyFile, PurchaseOrder, string>>();
-            // not built yet builder.RegisterType<PurchaseOrderServiceRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderService, string>>();
-            // not built yet builder.RegisterType<PurchaseOrderItemRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderItem, string>>();
-            // not built yet builder.RegisterType<PurchaseOrderProfessionalRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderProfessional, string>>();
-            // not built yet builder.RegisterType<PurchaseOrderMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderMiscellaneous, string>>();
-            // not built yet builder.RegisterType<PurchaseOrderReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, PurchaseOrderReverseInfo, string>>();
+            builder.RegisterType<PurchaseOrderRepository>().As<IReadableRepository<IApiCompanyFile, PurchaseOrder, string>>();
+            builder.RegisterType<PurchaseOrderServiceRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderService, string>>();
+            builder.RegisterType<PurchaseOrderItemRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderItem, string>>();
+            builder.RegisterType<PurchaseOrderProfessionalRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderProfessional, string>>();
+            builder.RegisterType<PurchaseOrderMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderMiscellaneous, string>>();
+            builder.RegisterType<PurchaseOrderReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, PurchaseOrderReverseInfo, string>>();
 
             // not built yet builder.RegisterType<EmployeePaymentDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePaymentDetails, string>>();
             // not built yet builder.RegisterType<EmployeeStandardPayRepository>().As<IRepository3<IApiCompanyFile, EmployeeStandardPay, string>>();
@@ -210,9 +210,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             // not built yet builder.RegisterType<RoleRepository>().As<IReadableRepository<IApiCompanyFile, Role, string>>();
 
-            // not built yet builder.RegisterType<PurchaseQuoteServiceRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteService, string>>();
-            // not built yet builder.RegisterType<PurchaseQuoteItemRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteItem, string>>();
-            // not built yet builder.RegisterType<PurchaseQuoteProfessionalRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteProfessional, string>>();
+            builder.RegisterType<PurchaseQuoteServiceRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteService, string>>();
+            builder.RegisterType<PurchaseQuoteItemRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteItem, string>>();
+            builder.RegisterType<PurchaseQuoteProfessionalRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteProfessional, string>>();
 
             // not built yet builder.RegisterType<EmployeePaymentRepository>().As<IRepository4<IApiCompanyFile, EmployeePayment, string>>();
 

@@ -7,6 +7,8 @@ using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using System;
+using PurchaseLayoutType = VALNEVIK.Huxley.API.Entities.PurchaseLayoutType;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

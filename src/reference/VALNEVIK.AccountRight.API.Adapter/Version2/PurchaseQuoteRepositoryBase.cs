@@ -9,7 +9,6 @@ using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
-using VALNEVIK.Huxley.RF.API.XpsFormsCreator.XpsCreator;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -9,7 +9,7 @@ using SD.LLBLGen.Pro.QuerySpec;
 
 namespace  VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    internal class PurchaseQuoteRepositoryQueryHelperEx<TQuote> : ICustomerFormQueryHelper<TQuote> where TQuote : class, IEntityUid
+    internal partial class PurchaseQuoteRepositoryQueryHelperEx<TQuote> : ICustomerFormQueryHelper<TQuote> where TQuote : class, IEntityUid
     {
         public PurchaseQuoteRepositoryQueryHelperEx(IApiRequestLogWriter logWriter)
         {

@@ -30,10 +30,12 @@ namespace VALNEVIK.Huxley.API.Entities
         Proportionally = 2
     }
 
+    /// <summary>The status of a purchase order (PurchaseOrder.Status): Closed once a bill is made from it.</summary>
     public enum PurchaseOrderStatus
     {
         Open = 1,
-        Closed = 2
+        Closed = 2,
+        Deleted = 3
     }
 
     /// <summary>The cards a custom field is for (CustomField.Type): the card type's number.</summary>

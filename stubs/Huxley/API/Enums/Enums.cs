@@ -46,7 +46,13 @@ namespace VALNEVIK.Huxley.API.Enums
         KitItem = 7,
         Header = 8,
         Subtotal = 9,
-        Footer = 10
+        Footer = 10,
+
+        // Lines the query helpers tell apart from the order's own lines: the freight line, and the posting lines of an
+        // account or an item (which the stand-in does not write).
+        Freight = 11,
+        Account = 12,
+        Item = 13
     }
 
     /// <summary>The type of a line of a sale quote (SaleQuoteLine.Type).</summary>
@@ -78,6 +84,16 @@ namespace VALNEVIK.Huxley.API.Enums
     {
         Service = 1,
         Itemised = 2,
+        Item = Itemised,
+
+        /// <summary>The layout an order of plain amounts is read as when it has none of its own.</summary>
+        Items = Service,
+
+        /// <summary>The layout an order of products is read as when it has none of its own.</summary>
+        Product = Itemised,
+
+        /// <summary>The layout an order is read as when neither it nor its lines say: services or items.</summary>
+        InvoicedServicesOrItems = Service,
         Professional = 3,
         TimeBilling = 4,
         Miscellaneous = 5

@@ -9,11 +9,12 @@ namespace VALNEVIK.Huxley.ApplicationServices.Attachment
     public enum UriType
     {
         Thumbnail,
-        Preview
+        Preview,
+        File
     }
 
     /// <summary>A document as uploaded.</summary>
-    public class UploadDocumentResult
+    public class UploadDocumentResult : IAttachmentUploadInfo
     {
         public string DocumentId { get; set; }
 
@@ -52,6 +53,14 @@ namespace VALNEVIK.Huxley.ApplicationServices.Attachment
 
 namespace VALNEVIK.Huxley.API.Entities
 {
+    /// <summary>A document as uploaded: its id and file name.</summary>
+    public interface IAttachmentUploadInfo
+    {
+        string DocumentId { get; }
+
+        string OriginalFileName { get; }
+    }
+
     /// <summary>What a document is attached to: a key (such as "SpendMoneyUID") and its value.</summary>
     public class AttachmentRelationship
     {

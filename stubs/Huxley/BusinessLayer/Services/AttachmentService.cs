@@ -11,6 +11,7 @@ using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.ApplicationServices.Attachment;
 using VALNEVIK.Huxley.Utilities.Extensions;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {

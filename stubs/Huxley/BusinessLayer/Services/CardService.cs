@@ -41,6 +41,7 @@ using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.Utilities.Extensions;
 using VALNEVIK.Huxley.API.Services.Entities;
 using CardType = VALNEVIK.Huxley.API.Enums.CardType;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {

@@ -2,7 +2,8 @@
 // lines and their posting to journal transactions.
 //   BusinessEventLine       {RecordId, ChangeCtr, ParentId, Type, AccountId, JobId, IsCredit, Amount (tax exclusive),
 //                            Description, UnitCount}
-//   TaxTransaction          {RecordId, BusinessEventLineId, TaxCodeId, IsCollected}         (per line with a tax code)
+//   TaxTransaction          {RecordId, BusinessEventLineId, TaxCodeId, IsCollected}         (per line with a tax code; a
+//                            purchase order line's is keyed by PurchaseOrderLineId instead)
 //   TaxTransactionComponent {RecordId, TaxTransactionId, TaxCodeId, Amount}                 (the line's tax; a foreign
 //                            currency sale's also AmountForeign, the tax in its currency)
 //   JournalTransaction      {RecordId, Uid, ChangeCtr, JournalType, DateOccurred, DatePosted, LastModified, Description,
@@ -58,9 +59,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         public static decimal? NullableDecimal(JObject row, string field)
             => row[field] == null || row[field].Type == JTokenType.Null ? (decimal?)null : row.GetDecimal(field);
 
-        public static ITaxTransaction LoadTax(CompanyFileStore store, int lineId)
+        public static ITaxTransaction LoadTax(CompanyFileStore store, int lineId, string lineField = "BusinessEventLineId")
         {
-            var taxRow = Rows.Where(store, "TaxTransaction", "BusinessEventLineId", lineId).FirstOrDefault();
+            var taxRow = Rows.Where(store, "TaxTransaction", lineField, lineId).FirstOrDefault();
             if (taxRow == null)
                 return null;
             var taxTransaction = new TaxTransactionObject(taxRow.GetInt("TaxCodeId"), taxRow.GetBool("IsCollected"));
@@ -72,12 +73,12 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             return taxTransaction;
         }
 
-        public static void WriteTax(CompanyFileStore store, int lineId, ITaxTransaction taxTransaction)
+        public static void WriteTax(CompanyFileStore store, int lineId, ITaxTransaction taxTransaction, string lineField = "BusinessEventLineId")
         {
             if (taxTransaction == null)
                 return;
             var taxRow = Rows.New(store, "TaxTransaction", false);
-            taxRow.Set("BusinessEventLineId", lineId);
+            taxRow.Set(lineField, lineId);
             taxRow.Set("TaxCodeId", taxTransaction.TaxCodeId);
             taxRow.Set("IsCollected", taxTransaction.IsCollected);
             foreach (var component in taxTransaction.Component)

@@ -1,5 +1,5 @@
-// Stand-in for the company file reads of Huxley's forms engine: its custom forms, the data of customer statements and of
-// sales (invoices) to print.
+// Stand-in for the company file reads of Huxley's forms engine: its custom forms, the data of customer statements, of
+// sales (invoices) and of purchases (bills and purchase orders) to print.
 //   CustomForm    {RecordId, FormName, Description, FormCategory, FormSubCategory (the FormTemplateType it is based on)}
 //   Card          {RecordId, Uid, CardType (15: customer), IsIndividual, CompanyName, Name (last name), Name2 (first name)}
 //   BusinessEvent of an invoice (Type 6): {RecordId, Uid, Type, CardId, DateOccurred, CachedAmount, CachedTaxAmount,
@@ -10,7 +10,9 @@
 // balance of what the invoices dated before FromDate still owe. The amount due is what the listed (and opening) invoices
 // still owe; finance charges are not worked out by the stand-in.
 // A sale to print is its BusinessEvent row (Type 6) and its BusinessEventLine rows in LineNumber order (see
-// SaleEventServices.cs), each financial line with the tax of its TaxTransactionComponent rows.
+// SaleEventServices.cs), each financial line with the tax of its TaxTransactionComponent rows. A purchase to print is a
+// bill (its BusinessEvent row, Type 7, printed as Original) or a purchase order (its PurchaseOrder row, printed as any
+// other status) with its lines and their tax (see PurchaseServices.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +23,7 @@ using VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Statements;
+using VALNEVIK.Huxley.RF.Data.Models.FormsDataModels.Purchases;
 using VALNEVIK.Huxley.RF.Data.Models.FormsDataModels.Sales;
 using VALNEVIK.Huxley.RF.Data.Models.FormsDataModels.Statements;
 using VALNEVIK.Huxley.Utilities.Extensions;
@@ -30,6 +33,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
     internal sealed class FormDataModelFactoryService : IFormDataModelFactoryService
     {
         private const int InvoiceType = 6;
+
+        private const int BillType = 7;
 
         private const int HeaderLineType = 7;
 
@@ -84,6 +89,39 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     statement.Lines.Add(line);
                 statement.AmountDue = statement.OpeningBalance + statement.Lines.Sum(l => l.BalanceDue);
                 return statement;
+            }
+        }
+
+        public object GetPurchaseData(FormPurchaseParams purchaseParams)
+        {
+            lock (_companyFile.Store.SyncRoot)
+            {
+                var store = _companyFile.Store;
+                var isOrder = purchaseParams.PurchaseStatus != FormPurchaseStatus.Original;
+                var purchase = isOrder ? Rows.ById(store, "PurchaseOrder", purchaseParams.RecordId) : Rows.ById(store, "BusinessEvent", purchaseParams.RecordId);
+                if (purchase == null || !isOrder && purchase.GetInt("Type") != BillType)
+                    throw new HuxleyDataException(ExceptionCode.huxleyError_RecordNotFound, $"There is no {(isOrder ? "purchase order" : "bill")} {purchaseParams.RecordId}.");
+
+                var card = Rows.ById(store, "Card", purchase.GetInt("CardId"));
+                var model = new PurchaseFormModel
+                {
+                    Uid = purchase.GetGuid("Uid") ?? Guid.Empty,
+                    RecordId = purchaseParams.RecordId,
+                    Number = purchase.GetString("Description"),
+                    Date = purchase.GetDate("DateOccurred"),
+                    SupplierName = card == null ? null : card.GetBool("IsIndividual") ? $"{card.GetString("Name2")} {card.GetString("Name")}".Trim() : card.GetString("CompanyName"),
+                    Subtotal = purchase.GetDecimal("CachedAmount"),
+                    Tax = purchase.GetDecimal("CachedTaxAmount")
+                };
+                var lines = isOrder ? Rows.Where(store, "PurchaseOrderLine", "ParentPurchaseOrderId", purchaseParams.RecordId) : Rows.Where(store, "BusinessEventLine", "ParentId", purchaseParams.RecordId);
+                foreach (var line in lines.OrderBy(r => r.GetInt("LineNumber") ?? int.MaxValue))
+                {
+                    var lineTax = Rows.Where(store, "TaxTransaction", isOrder ? "PurchaseOrderLineId" : "BusinessEventLineId", line.GetInt("RecordId") ?? 0)
+                        .SelectMany(t => Rows.Where(store, "TaxTransactionComponent", "TaxTransactionId", t.GetInt("RecordId") ?? 0))
+                        .Sum(c => c.GetDecimal("Amount"));
+                    model.Lines.Add(new SaleFormLine { Description = line.GetString("Description"), Amount = line.GetDecimal("Amount"), Tax = lineTax });
+                }
+                return model;
             }
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for Huxley's RF forms engine (VALNEVIK.Huxley.RF): the form templates of a category and sub-category (the
 // base templates of FormTemplateType, and the company file's custom forms based on them), the form data read for the
-// printing parameters (statements and sales: FormDataModelFactoryService.cs), and the print view of the data, a WPF FixedDocument
+// printing parameters (statements, sales and purchases: FormDataModelFactoryService.cs), and the print view of the data, a WPF FixedDocument
 // with a plain page of the data's text (the engine's designed layouts are not rebuilt). The print view needs WPF.
 using System;
 using System.Collections.Generic;
@@ -121,6 +121,9 @@ namespace VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory
 
         /// <summary>The sale (invoice) of the parameters, as printed.</summary>
         object GetSaleData(FormInvoiceParams invoiceParams);
+
+        /// <summary>The purchase (a bill, or an order) of the parameters, as printed.</summary>
+        object GetPurchaseData(FormPurchaseParams purchaseParams);
     }
 }
 
@@ -241,8 +244,11 @@ namespace VALNEVIK.Huxley.RF.Forms.Forms
                     case FormInvoiceParams invoiceParams:
                         data[parameters] = service.GetSaleData(invoiceParams);
                         break;
+                    case FormPurchaseParams purchaseParams:
+                        data[parameters] = service.GetPurchaseData(purchaseParams);
+                        break;
                     default:
-                        throw new NotSupportedException($"The forms stand-in reads the data of statements and sales only, not of {parameters.GetType().Name}.");
+                        throw new NotSupportedException($"The forms stand-in reads the data of statements, sales and purchases only, not of {parameters.GetType().Name}.");
                 }
             }
             return data;

@@ -9,6 +9,7 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Services.Features;
 using VALNEVIK.Huxley.API.Services.Forms;
+using VALNEVIK.Huxley.API.Services.OrderQuote;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.ApplicationServices.Attachment;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
@@ -46,6 +47,12 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(ITaxServiceLocal)] = cf => new TaxServiceLocal(cf),
             [typeof(ISaleOrderService)] = cf => new SaleOrderService(cf),
             [typeof(ISaleContainerService)] = cf => new SaleContainerService(cf),
+            [typeof(IPurchaseEventService)] = cf => new PurchaseEventService(cf),
+            [typeof(IPurchaseEventServiceLocalTax)] = cf => new PurchaseEventService(cf),
+            [typeof(IIntPurchaseEventService)] = cf => new PurchaseEventService(cf),
+            [typeof(IPurchaseContainerService)] = cf => new PurchaseContainerService(cf),
+            [typeof(IPurchaseOrderService)] = cf => new PurchaseOrderService(cf),
+            [typeof(IPurchaseOrderServiceLocalTax)] = cf => new PurchaseOrderService(cf),
             [typeof(IOnlinePaymentSettingsContainerService)] = cf => new OnlinePaymentSettingsContainerService(cf),
             [typeof(IEmailLimitService)] = cf => new EmailLimitService(cf),
             [typeof(IFormTemplateSettingsService)] = cf => new FormTemplateSettingsService(cf),

@@ -38,7 +38,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Validation
                     .Where(l => l is not null && l.RowID != 0)
                     .GroupBy(g => g.RowID)
                     .Where(g => g.Count() > 1)
-                    .Select(g => new ValidationResult(ValidationErrorCodes.RecordAlreadyExists, fullPath))));
+                    .Select(g => new ValidationResult(ValidationErrorCodes.RecordAlreadyExists, fullPath)), Enumerable.Empty<ValidationResult>()));
         }
     }
 }

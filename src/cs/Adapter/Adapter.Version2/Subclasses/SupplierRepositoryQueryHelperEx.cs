@@ -17,6 +17,7 @@ using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.API.Entities;
 using ComplianceRegion = VALNEVIK.Huxley.API.Configuration.ComplianceRegion;
+using PurchaseLayoutType = VALNEVIK.AccountRight.API.Version2.Contracts.PurchaseLayoutType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -14,8 +14,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.Huxley.API.Services.Accounting;
     using VALNEVIK.AccountRight.API.Adapter.Version2.BillAttachment;
     using VALNEVIK.AccountRight.API.Core.Interfaces;
+    using BusinessEventEntity = VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses.BusinessEventEntity;
 
-    public class BillAttachmentRepository : AccountRightRepository4<IPurchaseEvent, IRepositoryCommandHelper4<IPurchaseEvent, BillAttachmentsData, IIntPurchaseEventService>, IIntPurchaseEventService, BusinessEventEntity, BillAttachmentsData>
+    public partial class BillAttachmentRepository : AccountRightRepository4<IPurchaseEvent, IRepositoryCommandHelper4<IPurchaseEvent, BillAttachmentsData, IIntPurchaseEventService>, IIntPurchaseEventService, BusinessEventEntity, BillAttachmentsData>
     {
         private const string RelationshipKey = "BillUID";
         private static readonly string[] SupportedFileTypes = { ".pdf", ".tiff", ".jpg", ".jpeg", ".x-ms-png", ".png" };

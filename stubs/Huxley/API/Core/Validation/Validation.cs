@@ -34,7 +34,19 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         // Why e-mail cannot be sent (the e-mail limit service).
         SendingEmailLimit = 1015,
         SendingEmailLimited = 1016,
-        EmailLimitExceptionOccured = 1017
+        EmailLimitExceptionOccured = 1017,
+
+        // What a purchase's save can find (the purchase services).
+        DuplicateRecordSolelyBecauseOfUniqueNumber = 1018,
+        DuplicateRecordSolelyBecauseOfUniqueSupplierInvoiceNo = 1019,
+        SupplierHasNotSuppliedABNWarning = 1020,
+        ExceedsCreditLimitFormattedTemplateInvalid = 1021,
+        CannotAlterDetailsOfAReconciledRecord = 1022,
+        UsuallyJournalEntryWhereAccountTypeIsNotExpenseOrCostOfSales = 1023,
+        EventIdMustMatchPattern = 1024,
+        TooLittleInformationToBeAUsefulTransaction = 1025,
+        TotalPaidMustBeBetweenZeroAndTotal = 1026,
+        TextMustBeEqualToOrLessThanNCharacters = ValueTooLong
     }
 
     /// <summary>Validation codes the adapter recognises by number (the same numbers as the matching ValidationCodes).</summary>
@@ -99,5 +111,24 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         }
 
         public IValidationResult[] ValidationResults { get; }
+    }
+}
+
+namespace VALNEVIK.Huxley.API
+{
+    /// <summary>The validation codes of a purchase's save, by the name the purchase adapters give them (the same values as
+    /// VALNEVIK.Huxley.API.Core.Validation.ValidationCodes).</summary>
+    public static class ValidationCodes
+    {
+        public const Core.Validation.ValidationCodes DuplicateRecordSolelyBecauseOfUniqueNumber = Core.Validation.ValidationCodes.DuplicateRecordSolelyBecauseOfUniqueNumber;
+        public const Core.Validation.ValidationCodes DuplicateRecordSolelyBecauseOfUniqueSupplierInvoiceNo = Core.Validation.ValidationCodes.DuplicateRecordSolelyBecauseOfUniqueSupplierInvoiceNo;
+        public const Core.Validation.ValidationCodes SupplierHasNotSuppliedABNWarning = Core.Validation.ValidationCodes.SupplierHasNotSuppliedABNWarning;
+        public const Core.Validation.ValidationCodes ExceedsCreditLimitFormattedTemplateInvalid = Core.Validation.ValidationCodes.ExceedsCreditLimitFormattedTemplateInvalid;
+        public const Core.Validation.ValidationCodes CannotAlterDetailsOfAReconciledRecord = Core.Validation.ValidationCodes.CannotAlterDetailsOfAReconciledRecord;
+        public const Core.Validation.ValidationCodes UsuallyJournalEntryWhereAccountTypeIsNotExpenseOrCostOfSales = Core.Validation.ValidationCodes.UsuallyJournalEntryWhereAccountTypeIsNotExpenseOrCostOfSales;
+        public const Core.Validation.ValidationCodes EventIdMustMatchPattern = Core.Validation.ValidationCodes.EventIdMustMatchPattern;
+        public const Core.Validation.ValidationCodes TooLittleInformationToBeAUsefulTransaction = Core.Validation.ValidationCodes.TooLittleInformationToBeAUsefulTransaction;
+        public const Core.Validation.ValidationCodes TotalPaidMustBeBetweenZeroAndTotal = Core.Validation.ValidationCodes.TotalPaidMustBeBetweenZeroAndTotal;
+        public const Core.Validation.ValidationCodes TextMustBeEqualToOrLessThanNCharacters = Core.Validation.ValidationCodes.TextMustBeEqualToOrLessThanNCharacters;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Huxley's form template catalogue (VALNEVIK.Huxley.RF): the form categories and sub-categories, the base
-// (system) form templates (statements, remittances and the sales forms of the invoice layouts), each a FormTemplateType
+// (system) form templates (statements, remittances, the sales forms of the invoice layouts and the purchase forms), each a FormTemplateType
 // member marked with its FormType, and form template definitions.
 // A custom form (a CustomForm row) names its base template by its FormSubCategory, which is the FormTemplateType's number.
 // Some categories and sub-categories go by two names (the forms engine's and the API's); both name the same number.
@@ -18,7 +18,10 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         sales = SALES,
         STATEMENTS = 5,
         statements = STATEMENTS,
-        PURCHASES = 6
+        PURCHASES = 6,
+        Purchases = PURCHASES,
+        Invoices = SALES,
+        StatementsADCGRV = STATEMENTS
     }
 
     public enum FormSubCategories
@@ -40,7 +43,18 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         Service = 11,
         Other = 12,
         Professional = 13,
-        InvoiceTimeBilling = 14
+        InvoiceTimeBilling = 14,
+
+        // The purchase forms: bills, purchase orders and purchase quotes of the layouts.
+        PurchaseInvoices = 15,
+        BillXDoc = 16,
+        PurchaseOrders = 17,
+        PurchaseProfessional = 18,
+        FormPurchaseOrder = 19,
+        SalesOrders = 20,
+        PurchaseQuoteService = 21,
+        PurchaseQuoteItem = 22,
+        PurchaseQuoteProfessional = 23
     }
 
     /// <summary>Marks a FormTemplateType member as a base form template of the category and sub-category, with its name.</summary>
@@ -107,7 +121,34 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         ProfessionalInvoice = 13,
 
         [FormType(FormCategories.SALES, FormSubCategories.InvoiceTimeBilling, "Time Billing")]
-        InvoiceTimeBilling = 14
+        InvoiceTimeBilling = 14,
+
+        [FormType(FormCategories.PURCHASES, FormSubCategories.PurchaseInvoices, "Item Bill")]
+        ProfessionalTemplate = 15,
+
+        [FormType(FormCategories.PURCHASES, FormSubCategories.BillXDoc, "Service Bill")]
+        Bill = 16,
+
+        [FormType(FormCategories.PURCHASES, FormSubCategories.PurchaseOrders, "Professional Bill")]
+        ProfessionalItem = 17,
+
+        [FormType(FormCategories.SALES, FormSubCategories.PurchaseProfessional, "Professional Purchase Order")]
+        PurchaseOrderProf = 18,
+
+        [FormType(FormCategories.SALES, FormSubCategories.FormPurchaseOrder, "Item Purchase Order")]
+        ItemPurchaseOrder = 19,
+
+        [FormType(FormCategories.SALES, FormSubCategories.SalesOrders, "Service Purchase Order")]
+        ServicePurchaseOrder = 20,
+
+        [FormType(FormCategories.STATEMENTS, FormSubCategories.PurchaseQuoteService, "Service Purchase Quote")]
+        PurchaseQuoteService = 21,
+
+        [FormType(FormCategories.STATEMENTS, FormSubCategories.PurchaseQuoteItem, "Item Purchase Quote")]
+        PurchaseQuoteItem = 22,
+
+        [FormType(FormCategories.STATEMENTS, FormSubCategories.PurchaseQuoteProfessional, "Professional Purchase Quote")]
+        PurchaseQuoteProfessional = 23
     }
 
     /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>

@@ -7,6 +7,7 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using PurchaseLayoutType = VALNEVIK.Huxley.API.Entities.PurchaseLayoutType;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -14,7 +14,7 @@ using VALNEVIK.Huxley.API.Services.OrderQuote;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class PurchaseOrderProfessionalRepositoryCommandHelper : PurchaseOrderRepositoryNonMultiCurrencyCommandHelperBase<PurchaseOrderProfessional, PurchaseOrderProfessionalLine>
+    public partial class PurchaseOrderProfessionalRepositoryCommandHelper : PurchaseOrderRepositoryNonMultiCurrencyCommandHelperBase<PurchaseOrderProfessional, PurchaseOrderProfessionalLine>
     {
         protected override string ForeignCurrencyNotSupportedErrorMessage => "A foreign currency is not supported for a purchase order with a professional layout.";
 

@@ -7,7 +7,6 @@ using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
-using VALNEVIK.AccountRight.API.Core.Utilities.FieldAuditing;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.Domain.LLBLGen;
@@ -18,7 +17,6 @@ using SD.LLBLGen.Pro.QuerySpec;
 using SD.LLBLGen.Pro.QuerySpec.Adapter;
 using static SD.LLBLGen.Pro.QuerySpec.Functions;
 using AccountLink = VALNEVIK.AccountRight.API.Version2.Contracts.AccountLink;
-using ExpressionHelperMethods = VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses.ExpressionHelperMethods;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

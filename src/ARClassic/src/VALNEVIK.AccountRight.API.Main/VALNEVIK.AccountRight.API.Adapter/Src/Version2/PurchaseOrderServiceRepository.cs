@@ -1,11 +1,11 @@
 using VALNEVIK.AccountRight.API.Adapter.Common.MultiCurrency;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
-using VALNEVIK.AccountRight.API.Core.Utilities.FieldAuditing;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
 using VALNEVIK.Huxley.RF.API.FormTemplates.Parameters.Invoices;
 using System;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -1,6 +1,4 @@
 using System;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Base;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Sorting;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;

@@ -25,6 +25,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using Huxley.Domain.LLBLGen.FactoryClasses;
     using Huxley.Domain.LLBLGen.HelperClasses;
     using Huxley.Utilities;
+    using EventPropertyKeys = VALNEVIK.Huxley.API.Core.EventPropertyKeys;
 
     internal partial class PurchaseOrderRepositoryQueryHelperBaseEx<T, TDto, TLineDto> : QueryHelperEx<T>, ICustomerFormQueryHelper<T>
         where T : PurchaseOrder, new()

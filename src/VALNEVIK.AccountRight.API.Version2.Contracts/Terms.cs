@@ -1,9 +1,10 @@
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
-    /// The credit terms of a bill.
+    /// Credit terms as a transaction states them: when payment is due, the days for the early payment discount and for the
+    /// balance, and the discount's percentage.
     /// </summary>
-    public class BillTerms
+    public class Terms
     {
         public TermsPaymentType PaymentIsDue { get; set; }
 

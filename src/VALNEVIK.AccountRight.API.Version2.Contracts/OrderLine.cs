@@ -1,0 +1,30 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    /// <summary>
+    /// A line of an order: a transaction line, a header or a subtotal.
+    /// </summary>
+    public class OrderLine : LineRowVersion, IOrderLineBase
+    {
+        public OrderLineType Type { get; set; }
+
+        public string Description { get; set; }
+
+        public decimal Total { get; set; }
+
+        public decimal? TotalForeign { get; set; }
+
+        public JobLink Job { get; set; }
+
+        public TaxCodeLink TaxCode { get; set; }
+    }
+
+    /// <summary>
+    /// What every order line has: its type and description.
+    /// </summary>
+    public interface IOrderLineBase
+    {
+        OrderLineType Type { get; }
+
+        string Description { get; }
+    }
+}
