@@ -72,8 +72,14 @@ namespace VALNEVIK.AccountRight.API.Example
                                      && (t.GetGenericArguments()[1] == contractType || t.GetGenericArguments()[1].IsGenericType && t.GetGenericArguments()[1].GetGenericTypeDefinition() == contractType))
                 ?? throw new ArgumentException($"No repository is registered for {contract}");
             var repository = container.Resolve(service);
-            // The request's URI carries the query, report parameters included (such as asOfDate).
-            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext { OriginalRequestUri = action.Length == 1 ? new Uri($"http://localhost/{contract}?{action[0]}") : null });
+            // The request as the API service would have it: a query (report parameters included, such as asOfDate) in its
+            // query string, otherwise a URI naming the contract and the action's arguments.
+            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext
+            {
+                OriginalRequestUri = action.Length == 1
+                    ? new Uri($"http://localhost/{contract}?{action[0]}")
+                    : new Uri("https://localhost/accountright/example/" + string.Join("/", new[] { contract }.Concat(action.Select(Uri.EscapeDataString))))
+            });
 
             var isOperation = service.GetGenericTypeDefinition() == typeof(IOperationRepository<,,>);
             var verb = action.Length > 1 ? action[0] : "list";

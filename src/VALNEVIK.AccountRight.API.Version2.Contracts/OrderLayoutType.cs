@@ -1,7 +1,7 @@
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
-    /// The layout of a sale order, carried as the company file's layout code; Item and ProductOrder are the item and
+    /// The layout of an order (a sale or a purchase order), carried as the company file's layout code; Item and ProductOrder are the item and
     /// service layouts as the command helpers name them, the ...WithSeparateFreight members the layouts that carry a
     /// freight line (service, item, professional).
     /// </summary>

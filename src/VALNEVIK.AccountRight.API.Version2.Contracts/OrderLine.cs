@@ -1,7 +1,7 @@
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
-    /// A line of a sale order: a transaction line, a header or a subtotal.
+    /// A line of an order (a sale or a purchase order): a transaction line, a header or a subtotal.
     /// </summary>
     public class OrderLine : LineRowVersion, IOrderLineBase
     {

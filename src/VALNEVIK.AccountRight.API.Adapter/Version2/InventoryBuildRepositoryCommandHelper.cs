@@ -14,6 +14,7 @@ using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Services.Entities;
 using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

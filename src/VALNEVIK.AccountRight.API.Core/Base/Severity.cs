@@ -11,6 +11,7 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         Medium = 6,
         Auto = 7,
         Info = Information,
-        NonFatal = 8
+        NonFatal = 8,
+        NonRecoverable = 9
     }
 }

@@ -20,6 +20,7 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces
         TransferMoneyNotFound = 3160,
         IdDoesNotExist = 3161,
         ItemNotFound = 3180,
-        ResourceNotFoundErrorCode_HuxleyRecordDoesNotExist = 3181
+        ResourceNotFoundErrorCode_HuxleyRecordDoesNotExist = 3181,
+        PurchaseOrder = 3140
     }
 }

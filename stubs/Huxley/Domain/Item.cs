@@ -117,10 +117,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? LocationId { get => GetValue<int?>(); set => SetValue(value); }
     }
 
-    public partial class PurchaseOrderLineEntity : EntityBase2
+    public partial class PurchaseOrderLineEntity
     {
-        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
-        public int? ItemId { get => GetValue<int?>(); set => SetValue(value); }
         public decimal UnitCount { get => GetValue<decimal>(); set => SetValue(value); }
     }
 }
@@ -237,13 +235,5 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 ItemId => F();
         public static EntityField2 CustomListValueId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(InventoryCustomListValueEntity));
-    }
-
-    public static class PurchaseOrderLineFields
-    {
-        public static EntityField2 RecordId => F();
-        public static EntityField2 ItemId => F();
-        public static EntityField2 UnitCount => F();
-        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PurchaseOrderLineEntity));
     }
 }

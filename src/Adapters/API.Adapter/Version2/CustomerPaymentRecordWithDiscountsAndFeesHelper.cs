@@ -32,6 +32,7 @@ using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
     using CardType = VALNEVIK.Huxley.API.Entities.CardType;
+    using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
     public class CustomerPaymentRecordWithDiscountsAndFeesOperationHelper :
         MultiCurrencyOperationHelperBase
             <CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>

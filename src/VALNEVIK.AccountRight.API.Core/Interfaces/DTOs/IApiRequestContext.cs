@@ -16,7 +16,8 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces.DTOs
         System.Guid CorrelationId { get; }
 
         /// <summary>
-        /// The request's URI as the caller sent it, with its query string (report parameters such as asOfDate).
+        /// The request's URI as the caller sent it, with its query string (report parameters such as asOfDate), such as
+        /// .../{company file}/Purchase/Bill/Service/{UID}/Attachment.
         /// </summary>
         System.Uri OriginalRequestUri { get; }
     }

@@ -2,8 +2,8 @@
 // lines and their posting to journal transactions.
 //   BusinessEventLine       {RecordId, ChangeCtr, ParentId, Type, AccountId, JobId, IsCredit, Amount (tax exclusive),
 //                            Description, UnitCount}
-//   TaxTransaction          {RecordId, BusinessEventLineId (a sale order's or quote's line: SaleOrderLineId,
-//                            SaleQuoteLineId), TaxCodeId, IsCollected}                      (per line with a tax code)
+//   TaxTransaction          {RecordId, BusinessEventLineId (a sale order's, quote's or purchase order's line: SaleOrderLineId,
+//                            SaleQuoteLineId, PurchaseOrderLineId), TaxCodeId, IsCollected}  (per line with a tax code)
 //   TaxTransactionComponent {RecordId, TaxTransactionId, TaxCodeId, Amount}                 (the line's tax; a foreign
 //                            currency sale's also AmountForeign, the tax in its currency)
 //   JournalTransaction      {RecordId, Uid, ChangeCtr, JournalType, DateOccurred, DatePosted, LastModified, Description,
@@ -59,7 +59,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         public static decimal? NullableDecimal(JObject row, string field)
             => row[field] == null || row[field].Type == JTokenType.Null ? (decimal?)null : row.GetDecimal(field);
 
-        /// <summary>The tax of a line; lineField names the line in the TaxTransaction row (a sale order's or quote's line: SaleOrderLineId, SaleQuoteLineId).</summary>
+        /// <summary>The tax of a line; lineField names the line in the TaxTransaction row (a sale order's or quote's line: SaleOrderLineId, SaleQuoteLineId, PurchaseOrderLineId).</summary>
         public static ITaxTransaction LoadTax(CompanyFileStore store, int lineId, string lineField = "BusinessEventLineId")
         {
             var taxRow = Rows.Where(store, "TaxTransaction", lineField, lineId).FirstOrDefault();

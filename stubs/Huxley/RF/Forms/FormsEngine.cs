@@ -1,6 +1,6 @@
 // Stand-in for Huxley's RF forms engine (VALNEVIK.Huxley.RF): the form templates of a category and sub-category (the
 // base templates of FormTemplateType, and the company file's custom forms based on them), the form data read for the
-// printing parameters (statements, sales and cheques: FormDataModelFactoryService.cs), and the print view of the data, a WPF FixedDocument
+// printing parameters (statements, sales, cheques and purchases: FormDataModelFactoryService.cs), and the print view of the data, a WPF FixedDocument
 // with a plain page of the data's text (the engine's designed layouts are not rebuilt). The print view needs WPF.
 using System;
 using System.Collections.Generic;
@@ -125,6 +125,9 @@ namespace VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory
 
         /// <summary>The spend money transaction (cash payment) of the parameters, as printed on a cheque.</summary>
         object GetChequeData(FormPrintingParams chequeParams);
+
+        /// <summary>The purchase (a bill, or an order) of the parameters, as printed.</summary>
+        object GetPurchaseData(FormPurchaseParams purchaseParams);
     }
 }
 
@@ -248,8 +251,11 @@ namespace VALNEVIK.Huxley.RF.Forms.Forms
                     case FormPrintingParams chequeParams when formDefinition.TemplateInfo.SubCategory == FormSubCategories.Cheque:
                         data[parameters] = service.GetChequeData(chequeParams);
                         break;
+                    case FormPurchaseParams purchaseParams:
+                        data[parameters] = service.GetPurchaseData(purchaseParams);
+                        break;
                     default:
-                        throw new NotSupportedException($"The forms stand-in reads the data of statements, sales and cheques only, not of {parameters.GetType().Name}.");
+                        throw new NotSupportedException($"The forms stand-in reads the data of statements, sales, cheques and purchases only, not of {parameters.GetType().Name}.");
                 }
             }
             return data;

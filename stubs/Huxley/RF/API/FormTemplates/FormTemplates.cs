@@ -1,5 +1,5 @@
 // Stand-in for Huxley's form template catalogue (VALNEVIK.Huxley.RF): the form categories and sub-categories, the base
-// (system) form templates (statements, remittances and the sales forms of the invoice layouts), each a FormTemplateType
+// (system) form templates (statements, remittances, the sales forms of the invoice layouts and the purchase forms), each a FormTemplateType
 // member marked with its FormType, and form template definitions.
 // A custom form (a CustomForm row) names its base template by its FormSubCategory, which is the FormTemplateType's number.
 // Some categories and sub-categories go by two names (the forms engine's and the API's); both name the same number.
@@ -23,7 +23,10 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         /// <summary>The sales forms (invoices, orders and quotes) under the name of the debits they raise.</summary>
         Debits = SALES,
 
-        Payment = 7
+        Payment = 7,
+        Purchases = PURCHASES,
+        Invoices = SALES,
+        StatementsADCGRV = STATEMENTS
     }
 
     public enum FormSubCategories
@@ -56,7 +59,18 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
 
         // The cheque printed for a spend money transaction.
         Cheque = 15,
-        CreditRefund = 16
+        CreditRefund = 16,
+
+        // The purchase forms: bills, purchase orders and purchase quotes of the layouts.
+        PurchaseInvoices = 17,
+        BillXDoc = 18,
+        PurchaseOrders = 19,
+        PurchaseProfessional = 20,
+        FormPurchaseOrder = 21,
+        SalesOrders = 22,
+        PurchaseQuoteService = 23,
+        PurchaseQuoteItem = 24,
+        PurchaseQuoteProfessional = 25
     }
 
     /// <summary>Marks a FormTemplateType member as a base form template of the category and sub-category, with its name.</summary>
@@ -138,7 +152,34 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         SpendMoneyCheque = 15,
 
         [FormType(FormCategories.SALES, FormSubCategories.CreditRefund, "Credit Refund")]
-        CreditRefund = 16
+        CreditRefund = 16,
+
+        [FormType(FormCategories.PURCHASES, FormSubCategories.PurchaseInvoices, "Item Bill")]
+        ProfessionalTemplate = 17,
+
+        [FormType(FormCategories.PURCHASES, FormSubCategories.BillXDoc, "Service Bill")]
+        Bill = 18,
+
+        [FormType(FormCategories.PURCHASES, FormSubCategories.PurchaseOrders, "Professional Bill")]
+        ProfessionalItem = 19,
+
+        [FormType(FormCategories.SALES, FormSubCategories.PurchaseProfessional, "Professional Purchase Order")]
+        PurchaseOrderProf = 20,
+
+        [FormType(FormCategories.SALES, FormSubCategories.FormPurchaseOrder, "Item Purchase Order")]
+        ItemPurchaseOrder = 21,
+
+        [FormType(FormCategories.SALES, FormSubCategories.SalesOrders, "Service Purchase Order")]
+        ServicePurchaseOrder = 22,
+
+        [FormType(FormCategories.STATEMENTS, FormSubCategories.PurchaseQuoteService, "Service Purchase Quote")]
+        PurchaseQuoteService = 23,
+
+        [FormType(FormCategories.STATEMENTS, FormSubCategories.PurchaseQuoteItem, "Item Purchase Quote")]
+        PurchaseQuoteItem = 24,
+
+        [FormType(FormCategories.STATEMENTS, FormSubCategories.PurchaseQuoteProfessional, "Professional Purchase Quote")]
+        PurchaseQuoteProfessional = 25
     }
 
     /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>
