@@ -72,10 +72,14 @@ namespace VALNEVIK.AccountRight.API.Example
                                      && (t.GetGenericArguments()[1] == contractType || t.GetGenericArguments()[1].IsGenericType && t.GetGenericArguments()[1].GetGenericTypeDefinition() == contractType))
                 ?? throw new ArgumentException($"No repository is registered for {contract}");
             var repository = container.Resolve(service);
-            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext());
+            var verb = action.Length > 1 ? action[0] : "list";
+            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext
+            {
+                // A report reads its parameters (such as AsOfDate) from the request's query string.
+                OriginalRequestUri = new Uri($"http://localhost/accountright/file/{contract}?{(verb == "list" && action.Length == 1 ? action[0] : string.Empty)}")
+            });
 
             var isOperation = service.GetGenericTypeDefinition() == typeof(IOperationRepository<,,>);
-            var verb = action.Length > 1 ? action[0] : "list";
             if ((verb == "save" || verb == "delete" || verb == "execute") && container.Resolve<ICompanyFileLicenceRepository<IApiCompanyFile>>().IsReadOnly(companyFile))
             {
                 throw new InvalidOperationException("The company file is read-only: its licence does not allow writes");
@@ -128,6 +132,10 @@ namespace VALNEVIK.AccountRight.API.Example
             public string[] ScopesList => new[] { "CompanyFile" };
 
             public Guid CorrelationId { get; } = Guid.NewGuid();
+
+            public Uri OriginalRequestUri { get; set; }
+
+            public Guid? MyDotUserId => null;
         }
 
         private class StandardErrorLogWriter : IApiRequestLogWriter

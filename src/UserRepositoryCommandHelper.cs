@@ -15,14 +15,13 @@ using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Services.Entities;
-using VALNEVIK.Huxley.Core;
 using VALNEVIK.Huxley.Services.API.Entities;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.Utilities.Cryptography;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class UserRepositoryCommandHelper : IRepositoryCommandHelper2<IUser, User, IUserService>
+    public partial class UserRepositoryCommandHelper : IRepositoryCommandHelper2<IUser, User, IUserService>
     {
         private readonly IApiRequestLogWriter _requestLogWriter;
         private readonly ICommandContext _commandContext;

@@ -33,6 +33,13 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
 
         public string FilePath { get; }
 
+        /// <summary>Takes out the sample's posted journal transactions, for a test that reads back only those it posts.</summary>
+        public static void WithoutJournals(JObject data)
+        {
+            data.Remove("JournalTransaction");
+            data.Remove("JournalLine");
+        }
+
         public IApiCompanyFile CompanyFile { get; }
 
         public IApiCompanyFile Open(string user, string password) => _container.Resolve<ICompanyFileInstantiator>()
@@ -47,9 +54,16 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
         public IReadableRepository<IApiCompanyFile, T, string> Readable<T>() => WithRequestContext(_container.Resolve<IReadableRepository<IApiCompanyFile, T, string>>());
 
         /// <summary>Hands the repository a request made with the given scopes, as the API service does.</summary>
-        public T WithRequestContext<T>(T repository, params string[] scopes)
+        public T WithRequestContext<T>(T repository, params string[] scopes) => WithRequest(repository, null, scopes);
+
+        /// <summary>Hands the repository a request with the query string (a report's parameters) and scopes.</summary>
+        public T WithRequest<T>(T repository, string query, params string[] scopes)
         {
-            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext { ScopesList = scopes.Length == 0 ? new[] { "CompanyFile" } : scopes });
+            (repository as IApiRequestContextSupport)?.SetApiRequestContext(new RequestContext
+            {
+                ScopesList = scopes.Length == 0 ? new[] { "CompanyFile" } : scopes,
+                OriginalRequestUri = new Uri("http://localhost/accountright/file/report?" + query)
+            });
             return repository;
         }
 
@@ -68,6 +82,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
             public string[] ScopesList { get; set; }
 
             public Guid CorrelationId { get; } = Guid.NewGuid();
+
+            public Uri OriginalRequestUri { get; set; }
+
+            public Guid? MyDotUserId => null;
         }
 
         private sealed class NullLogWriter : IApiRequestLogWriter

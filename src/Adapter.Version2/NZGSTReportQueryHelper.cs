@@ -21,6 +21,8 @@ using VALNEVIK.Huxley.Presentation.API;
 using VALNEVIK.Huxley.Presentation.API.Reporting.Reports.GstSalesTax;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
+using ComplianceRegion = VALNEVIK.Huxley.API.Configuration.ComplianceRegion;
+using Severity = VALNEVIK.Huxley.API.Core.Validation.Severity;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -22,7 +22,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version1
         [Fact]
         public void CreatesReadsUpdatesAndDeletesAGeneralJournal()
         {
-            using (var file = new CompanyFileFixture())
+            using (var file = new CompanyFileFixture(CompanyFileFixture.WithoutJournals))
             {
                 var repository = file.Repository<GeneralJournal>();
                 var created = repository.Save(file.CompanyFile, Journal("GJ000001"));

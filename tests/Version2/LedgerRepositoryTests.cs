@@ -147,7 +147,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         [Fact]
         public void CreatesReadsUpdatesAndDeletesAGeneralJournalAndPostsItsTransaction()
         {
-            using (var file = new CompanyFileFixture(version: 2))
+            using (var file = new CompanyFileFixture(CompanyFileFixture.WithoutJournals, version: 2))
             {
                 var accounts = file.Repository4<Account>().GetRange(file.CompanyFile).ToDictionary(a => a.DisplayID, a => a.UID);
                 var taxCodes = file.Repository4<TaxCode>().GetRange(file.CompanyFile).ToDictionary(t => t.Code, t => t.UID);
@@ -236,12 +236,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             using (var file = new CompanyFileFixture(data =>
             {
                 var accounts = (JArray)data["Account"];
-                accounts.Add(JObject.Parse("{RecordId: 11, Uid: '0a1b2c3d-0000-4000-8000-0000000000e1', AcctType: 3, AccountNumber: 3000, AccountName: 'Equity', IsHeader: true, Identifier: '3-3000'}"));
-                accounts.Add(JObject.Parse("{RecordId: 12, Uid: '0a1b2c3d-0000-4000-8000-0000000000e2', AcctType: 3, AccountNumber: 3800, AccountName: 'Current Year Earnings', ParentPtr: 11, Identifier: '3-3800'}"));
                 accounts.Add(JObject.Parse("{RecordId: 14, Uid: '0a1b2c3d-0000-4000-8000-0000000000e4', AcctType: 3, AccountNumber: 3810, AccountName: 'Partner A Earnings', ParentPtr: 11, Identifier: '3-3810'}"));
                 accounts.Add(JObject.Parse("{RecordId: 15, Uid: '0a1b2c3d-0000-4000-8000-0000000000e5', AcctType: 3, AccountNumber: 3820, AccountName: 'Partner B Earnings', ParentPtr: 11, Identifier: '3-3820'}"));
-                ((JArray)data["AccountBalance"]).Add(JObject.Parse("{RecordId: 4, AccountRecordId: 12, CurrentBalance: 1000}"));
-                ((JArray)data["CompanyDefaultAccount"]).Add(JObject.Parse("{RecordId: 3, AccountIndex: 6, AccountRecordId: 12, IsNeeded: true}"));
+                ((JArray)data["AccountBalance"]).Add(JObject.Parse("{RecordId: 4, AccountRecordId: 13, CurrentBalance: 1000}"));
                 data["ProfitSplit"] = JArray.Parse("[{RecordId: 1, CompanyType: 1, FiscalYear: 2026}, {RecordId: 2, CompanyType: 1, FiscalYear: 2027}]");
                 data["ProfitSplitAllocation"] = JArray.Parse("[{RecordId: 1, ProfitSplitId: 1, CurrentEarningsAccountId: 14, AllocationType: 1, AllocationValue: 100, LineNumber: 1}," +
                     " {RecordId: 2, ProfitSplitId: 2, CurrentEarningsAccountId: 14, AllocationType: 1, AllocationValue: 60, LineNumber: 1}," +
@@ -249,7 +246,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             }, version: 2))
             {
                 var balances = file.Repository4<Account>().GetRange(file.CompanyFile).Where(a => a.DisplayID.StartsWith("3-")).ToDictionary(a => a.DisplayID, a => a.CurrentBalance);
-                Assert.Equal(250, balances["3-3800"]);
+                Assert.Equal(250, balances["3-8000"]);
                 Assert.Equal(600, balances["3-3810"]);
                 Assert.Equal(150, balances["3-3820"]);
             }

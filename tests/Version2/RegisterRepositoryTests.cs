@@ -47,15 +47,13 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             using (var file = new CompanyFileFixture(data =>
             {
                 var accounts = (JArray)data["Account"];
-                accounts.Add(JObject.Parse("{RecordId: 11, Uid: '0a1b2c3d-0000-4000-8000-0000000000e1', AcctType: 3, AccountNumber: 3000, AccountName: 'Equity', IsHeader: true, Identifier: '3-3000'}"));
-                accounts.Add(JObject.Parse("{RecordId: 12, Uid: '0a1b2c3d-0000-4000-8000-0000000000e2', AcctType: 3, AccountNumber: 3800, AccountName: 'Current Year Earnings', ParentPtr: 11, Identifier: '3-3800'}"));
-                accounts.Add(JObject.Parse("{RecordId: 13, Uid: '0a1b2c3d-0000-4000-8000-0000000000e3', AcctType: 3, AccountNumber: 3900, AccountName: 'Retained Earnings', ParentPtr: 11, Identifier: '3-3900'}"));
+                accounts.Add(JObject.Parse("{RecordId: 14, Uid: '0a1b2c3d-0000-4000-8000-0000000000e3', AcctType: 3, AccountNumber: 3900, AccountName: 'Retained Earnings', ParentPtr: 11, Identifier: '3-3900'}"));
                 data["ProfitSplit"] = JArray.Parse("[{RecordId: 1, CompanyType: 1, FiscalYear: 2027}]");
-                data["ProfitSplitAllocation"] = JArray.Parse("[{RecordId: 1, ProfitSplitId: 1, PartnerAccountId: 11, CurrentEarningsAccountId: 12, RetainedEarningsAccountId: 13, AllocationType: 1, AllocationValue: 100, LineNumber: 1}]");
+                data["ProfitSplitAllocation"] = JArray.Parse("[{RecordId: 1, ProfitSplitId: 1, PartnerAccountId: 11, CurrentEarningsAccountId: 13, RetainedEarningsAccountId: 14, AllocationType: 1, AllocationValue: 100, LineNumber: 1}]");
             }, version: 2))
             {
                 var allocation = file.Readable<ProfitLossDistribution>().GetRange(file.CompanyFile).Single().ProfitLossDistributionAccounts.Single();
-                Assert.Equal("3-3800", allocation.CurrentEarningsAccount.DisplayID);
+                Assert.Equal("3-8000", allocation.CurrentEarningsAccount.DisplayID);
                 Assert.Equal("3-3900", allocation.RetainedEarningsAccount.DisplayID);
                 Assert.Equal(100, allocation.Value);
             }

@@ -43,7 +43,7 @@ namespace VALNEVIK.AccountRight.API.Adapter
                     result.Severity.TranslateToApiSeverity()));
         }
 
-        public static ValidationResult CreateStringLengthExceededValidationResult(string propertyName, object[] parameters)
+        public static ValidationResult CreateStringLengthExceededValidationResult(string propertyName, params object[] parameters)
         {
             var errorMessage = "";
             if (!string.IsNullOrEmpty(propertyName))

@@ -5,6 +5,7 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using  VALNEVIK.AccountRight.API.Adapter.Version2.Validation.QueryParameterValidators;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.Huxley.API.Configuration;
+using ComplianceRegion = VALNEVIK.Huxley.API.Configuration.ComplianceRegion;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -9,6 +9,7 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         Critical = 4,
         Fatal = 5,
         Medium = 6,
-        Auto = 7
+        Auto = 7,
+        Severe = 8
     }
 }

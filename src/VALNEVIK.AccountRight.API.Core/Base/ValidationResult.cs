@@ -36,8 +36,11 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         {
         }
 
-        public ValidationResult(ValidationErrorCodes errorCode, string propertyName, Severity severity, string message)
-            : this(Error.CreateError((int)errorCode, ValidationErrorName, message ?? errorCode.ToMessage(propertyName), propertyName ?? UnknownPropertyName, severity))
+        /// <summary>
+        /// An error about the resource path (a property's path) with the severity; a null message is made from the code.
+        /// </summary>
+        public ValidationResult(ValidationErrorCodes errorCode, string ResourceUri, Severity Severity, string OriginalMessage)
+            : this(Error.CreateError((int)errorCode, ValidationErrorName, OriginalMessage ?? errorCode.ToMessage(ResourceUri), ResourceUri ?? UnknownPropertyName, Severity))
         {
         }
 

@@ -1,5 +1,8 @@
-// Stand-in for Huxley's API exceptions and exception codes that the adapter catches and translates.
+// Stand-in for Huxley's API exceptions (validation included) and the exception and validation codes that the adapter catches and translates.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.Huxley.API.Core.Validation;
 
 namespace VALNEVIK.Huxley.API
 {
@@ -71,5 +74,34 @@ namespace VALNEVIK.Huxley.API
             : base(ExceptionCode.huxleyError_SessionTimeout, "The login session has expired.")
         {
         }
+    }
+
+    /// <summary>Raised by a business service with the validation results of the object it could not save.</summary>
+    public class HuxleyValidationException : Exception
+    {
+        public HuxleyValidationException(IEnumerable<IValidationResult> validationResults)
+            : base("Validation failed: " + string.Join("; ", validationResults.Select(r => r.ToString())))
+        {
+            ValidationResults = validationResults.ToArray();
+        }
+
+        public IValidationResult[] ValidationResults { get; }
+    }
+
+    /// <summary>The names of the validation codes of Huxley's identity checks.</summary>
+    public static class HuxleyIDValidationErrorCodes
+    {
+        public const ValidationCodes ValueNotSpecified = ValidationCodes.ValueNotSpecified;
+    }
+
+    /// <summary>The names of the validation codes of Huxley's access rights (users and roles).</summary>
+    public static class AccessRightErrorCodes
+    {
+        public const ValidationCodes UserNameInUse = ValidationCodes.UserNameInUse;
+    }
+
+    public static class ValidationErrorCode
+    {
+        public const ValidationCodes ProtectedSystemUserCannotBeChanged = ValidationCodes.ProtectedSystemUserCannotBeChanged;
     }
 }

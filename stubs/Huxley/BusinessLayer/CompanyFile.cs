@@ -1,8 +1,9 @@
 // Stand-in for Huxley's company file: a JSON company file opened through CompanyFileStore, logged in from its users.
 //
 // Rows the stand-in reads besides the adapter's entities (plain names of its own):
-//   "User":            {"UserId": 1, "Name": "Administrator", "Password": "", "RoleIds": [1], "MyDotUserName": null}
-//                      (user names compare ignoring case, passwords exactly; a missing password is "")
+//   "User":            {"RecordId": 1, "UserName": "Administrator", "Password": "", "IsInactive": false, "MydotIdentity": null, ...}
+//                      and its roles "UserRole": {"UserId": 1, "RoleId": 1} (see UserService.cs); user names compare
+//                      ignoring case, passwords exactly (a missing password is ""); an inactive user cannot log in
 //   "RoleEntitlement": {"RoleId": 1, "SystemEntitlement": "Sales", "IsReadOnly": false}
 //   "FileProfile":     {"ComplianceRegion": "AU", "FeatureSetMask": 0, "ProductCode": "AccRLiveStandard", "DataFileId": "<guid>"}
 //                      (one row; no row: AU, mask 0, no product code; no DataFileId: the company file's id is empty)
@@ -82,6 +83,9 @@ namespace VALNEVIK.Huxley.BusinessLayer
 
         public ISAPIFileProfile FileProfile => _fileProfile;
 
+        /// <summary>The file's key: the bytes of its id.</summary>
+        public byte[] FileKeyData => Id.ToByteArray();
+
         public IProductProfile ProductProfile { get; }
 
         public ILicence Licence { get; }
@@ -129,19 +133,19 @@ namespace VALNEVIK.Huxley.BusinessLayer
 
         public bool Login(string userName, string password)
         {
-            var user = FindUser(r => string.Equals(r.GetString("Name"), userName, StringComparison.OrdinalIgnoreCase));
+            var user = FindUser(u => string.Equals(u.Name, userName, StringComparison.OrdinalIgnoreCase));
             if (user == null || (user.Password ?? string.Empty) != (password ?? string.Empty))
                 return false;
             StartSession(user);
             return true;
         }
 
-        /// <summary>Logs in the user whose MyDotUserName is the name.</summary>
+        /// <summary>Logs in the user whose my.VALNEVIK identity is the name.</summary>
         public bool Login(string myDotUserName)
         {
             if (string.IsNullOrEmpty(myDotUserName))
                 return false;
-            var user = FindUser(r => string.Equals(r.GetString("MyDotUserName"), myDotUserName, StringComparison.OrdinalIgnoreCase));
+            var user = FindUser(u => string.Equals(u.DecodedMydotIdentity, myDotUserName, StringComparison.OrdinalIgnoreCase));
             if (user == null)
                 return false;
             StartSession(user);
@@ -160,7 +164,7 @@ namespace VALNEVIK.Huxley.BusinessLayer
         {
             if (loginSession == null)
                 throw new ArgumentNullException(nameof(loginSession));
-            var user = FindUser(r => r.GetInt("UserId") == loginSession.UserId)
+            var user = FindUser(u => u.Id == loginSession.UserId)
                 ?? throw new HuxleySecurityException($"The user of login session {loginSession.SessionId} is no longer in the company file.");
             CurrentUser = user;
             LoginSessionId = loginSession.SessionId;
@@ -193,7 +197,7 @@ namespace VALNEVIK.Huxley.BusinessLayer
             throw new NotSupportedException("Only local company files can be worked on here.");
         }
 
-        private void StartSession(CompanyFileUser user)
+        private void StartSession(Entities.User user)
         {
             CurrentUser = user;
             LoginSessionId = LoginSessions.Start(Store.FilePath, user.Id, user.Name);
@@ -208,34 +212,11 @@ namespace VALNEVIK.Huxley.BusinessLayer
             }
         }
 
-        private CompanyFileUser FindUser(Func<JObject, bool> match)
+        private Entities.User FindUser(Func<Entities.User, bool> match)
         {
             lock (Store.SyncRoot)
-            {
-                var row = Store.Rows("User").FirstOrDefault(match);
-                return row == null ? null : new CompanyFileUser(row);
-            }
+                return Store.Rows("User").Select(r => Services.UserService.Read(this, r)).FirstOrDefault(u => u.IsActive && match(u));
         }
-    }
-
-    /// <summary>A user of the company file (a "User" row).</summary>
-    internal sealed class CompanyFileUser : IUser
-    {
-        public CompanyFileUser(JObject row)
-        {
-            Id = row.GetInt("UserId") ?? 0;
-            Name = row.GetString("Name");
-            Password = row.GetString("Password");
-            RoleIds = (row["RoleIds"] as JArray)?.Select(t => t.Value<int>()).ToArray() ?? new int[0];
-        }
-
-        public int Id { get; }
-
-        public string Name { get; }
-
-        public string Password { get; }
-
-        public IEnumerable<int> RoleIds { get; }
     }
 
     internal sealed class ProductProfile : IProductProfile

@@ -893,6 +893,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public int? SystemRoleEnum { get => GetValue<int?>(); set => SetValue(value); }
         public bool IsSystem { get => GetValue<bool>(); set => SetValue(value); }
+        public string Name { get => GetValue<string>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
     }
 
     public partial class SaleOrderEntity : EntityBase2

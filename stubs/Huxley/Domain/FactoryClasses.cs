@@ -64,6 +64,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<PurchaseOrderPropertyEntity> PurchaseOrderProperty => Query<PurchaseOrderPropertyEntity>();
         public EntityQuery<ReferralSourceEntity> ReferralSource => Query<ReferralSourceEntity>();
         public EntityQuery<RoleEntity> Role => Query<RoleEntity>();
+        public EntityQuery<UserEntity> User => Query<UserEntity>();
+        public EntityQuery<UserRoleEntity> UserRole => Query<UserRoleEntity>();
         public EntityQuery<SaleOrderEntity> SaleOrder => Query<SaleOrderEntity>();
         public EntityQuery<SaleQuoteEntity> SaleQuote => Query<SaleQuoteEntity>();
         public EntityQuery<ShippingMethodEntity> ShippingMethod => Query<ShippingMethodEntity>();

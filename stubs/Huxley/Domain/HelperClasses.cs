@@ -814,6 +814,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Uid => F();
         public static EntityField2 SystemRoleEnum => F();
         public static EntityField2 IsSystem => F();
+        public static EntityField2 Name => F();
+        public static EntityField2 ChangeCtr => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(RoleEntity));
     }
 
@@ -1065,6 +1067,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         TaxTransactionEntity,
         TaxTransactionComponentEntity,
         TermEntity,
-        TransactableEntity
+        TransactableEntity,
+        UserEntity,
+        UserRoleEntity
     }
 }

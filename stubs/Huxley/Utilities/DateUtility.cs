@@ -1,11 +1,33 @@
-// Stand-in for Huxley's date utilities.
+// Stand-in for Huxley's date utilities: today, and the financial and payroll years (named by the year they end in) and
+// financial periods of a date.
 using System;
 
 namespace VALNEVIK.Huxley.Utilities
 {
     public static class DateUtility
     {
+        /// <summary>The last month of the Australian payroll year (June).</summary>
+        private const int LastPayrollMonth = 6;
+
         /// <summary>Today's date on the client's (this machine's) clock.</summary>
         public static DateTime TodayForClient() => DateTime.Today;
+
+        /// <summary>Today's date on the services' clock (this machine's).</summary>
+        public static DateTime TodayForServices() => DateTime.Today;
+
+        public static bool IsOnOrBefore(DateTime date, DateTime other) => date <= other;
+
+        /// <summary>
+        /// The financial year of the date (the year its last month falls in) and its period (1 for the first month of the
+        /// year, 13 for the year-end adjustments).
+        /// </summary>
+        public static void GetFinancialYearAndPeriod(DateTime date, bool is13Period, int lastFiscalMonth, int currentFiscalYear, out int year, out int period)
+        {
+            year = date.Month > lastFiscalMonth % 12 && lastFiscalMonth % 12 != 0 ? date.Year + 1 : date.Year;
+            period = is13Period ? 13 : (date.Month - lastFiscalMonth + 11) % 12 + 1;
+        }
+
+        /// <summary>The payroll year of the date: July to June, named by the year it ends in.</summary>
+        public static int GetPayrollYear(DateTime date) => date.Month > LastPayrollMonth ? date.Year + 1 : date.Year;
     }
 }

@@ -9,5 +9,8 @@ namespace VALNEVIK.Huxley.Utilities
 
         /// <summary>An amount of money rounded to cents.</summary>
         public static decimal RoundCurrency(decimal value) => Round(value, 2);
+
+        /// <summary>An amount of money rounded to cents.</summary>
+        public static decimal Round(this decimal value) => RoundCurrency(value);
     }
 }

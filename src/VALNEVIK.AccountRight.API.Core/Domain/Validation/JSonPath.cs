@@ -23,6 +23,15 @@ namespace VALNEVIK.AccountRight.API.Core.Domain.Validation
         }
 
         /// <summary>
+        /// The path that a link of the resource is reported under: the resource's name (a link validator adds the link's
+        /// index and UID).
+        /// </summary>
+        public static string LinkUidPathFor<T>(T resource)
+        {
+            return typeof(T).Name;
+        }
+
+        /// <summary>
         /// The path of the property that the expression reads, for a property of any type (value types are boxed, which the walk skips).
         /// </summary>
         public static string PathFor<T>(Expression<Func<T, object>> expression)

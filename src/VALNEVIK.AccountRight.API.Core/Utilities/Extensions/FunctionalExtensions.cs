@@ -84,6 +84,14 @@ namespace VALNEVIK.AccountRight.API.Core.Utilities.Extensions
         /// <summary>
         /// The selector's result for each element of the source.
         /// </summary>
+        /// <summary>
+        /// The list held under the key, or a new empty list when the dictionary holds none.
+        /// </summary>
+        public static List<TValue> GetListFromDictionaryOrEmpty<TKey, TValue>(this IDictionary<TKey, List<TValue>> dictionary, TKey key)
+        {
+            return dictionary.TryGetValue(key, out var list) ? list : new List<TValue>();
+        }
+
         public static IEnumerable<TResult> Map<T, TResult>(this IEnumerable<T> source, Func<T, TResult> selector)
         {
             return source.Select(selector);

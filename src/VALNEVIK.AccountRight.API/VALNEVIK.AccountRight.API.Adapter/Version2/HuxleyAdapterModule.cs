@@ -135,11 +135,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<PayrollCategoryTaxTableRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTaxTable, string>>();
             // not built yet builder.RegisterType<EmployeePayrollDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePayrollDetails, string>>();
             // not built yet builder.RegisterType<EmployeePaymentSummaryReportRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePaymentSummaryReport, string>>();
-            // not built yet builder.RegisterType<TaxCodeSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TaxCodeSummary, string>>();
-            // not built yet builder.RegisterType<PayrollCategorySummaryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySummary, string>>();
+            builder.RegisterType<TaxCodeSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TaxCodeSummary, string>>();
+            builder.RegisterType<PayrollCategorySummaryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySummary, string>>();
             
-            // not built yet builder.RegisterType<BalanceSheetSummaryRepository>().As<IReadableRepository<IApiCompanyFile, BalanceSheetSummary, string>>();
-            // not built yet builder.RegisterType<ProfitAndLossSummaryRepository>().As<IReadableRepository<IApiCompanyFile, ProfitAndLossSummary, string>>();
+            builder.RegisterType<BalanceSheetSummaryRepository>().As<IReadableRepository<IApiCompanyFile, BalanceSheetSummary, string>>();
+            builder.RegisterType<ProfitAndLossSummaryRepository>().As<IReadableRepository<IApiCompanyFile, ProfitAndLossSummary, string>>();
             builder.RegisterType<JournalTransactionHistoryRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransactionHistory, string>>();
             // not built yet builder.RegisterType<ActivityRepository>().As<IRepository3<IApiCompanyFile, Activity, string>>();
             // not built yet builder.RegisterType<ActivitySlipRepository>().As<IRepository4<IApiCompanyFile, ActivitySlip, string>>();
@@ -205,10 +205,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<StatementInvoiceRepository>().As<IRepository4<IApiCompanyFile, StatementInvoice, string>>();
             builder.RegisterType<StatementActivityRepository>().As<IRepository4<IApiCompanyFile, StatementActivity, string>>();
 
-            // not built yet builder.RegisterType<UserRepository>().As<IRepository3<IApiCompanyFile, User, string>>();
-            // not built yet builder.RegisterType<SystemUserRepository>().As<IRepository3<IApiCompanyFile, SystemUser, string>>();
+            builder.RegisterType<UserRepository>().As<IRepository3<IApiCompanyFile, User, string>>();
+            builder.RegisterType<SystemUserRepository>().As<IRepository3<IApiCompanyFile, SystemUser, string>>();
 
-            // not built yet builder.RegisterType<RoleRepository>().As<IReadableRepository<IApiCompanyFile, Role, string>>();
+            builder.RegisterType<RoleRepository>().As<IReadableRepository<IApiCompanyFile, Role, string>>();
 
             // not built yet builder.RegisterType<PurchaseQuoteServiceRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteService, string>>();
             // not built yet builder.RegisterType<PurchaseQuoteItemRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteItem, string>>();
@@ -216,7 +216,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             // not built yet builder.RegisterType<EmployeePaymentRepository>().As<IRepository4<IApiCompanyFile, EmployeePayment, string>>();
 
-            // not built yet builder.RegisterType<NZGSTReportRepository>().As<IReadableRepository<IApiCompanyFile, NZGSTReport, string>>();
+            builder.RegisterType<NZGSTReportRepository>().As<IReadableRepository<IApiCompanyFile, NZGSTReport, string>>();
 
             // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryINBRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryINB, string>>();
             // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryETPRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryETP, string>>();
@@ -228,8 +228,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryFBTAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryFBTAmended, string>>();
             // not built yet builder.RegisterType<TransactionCodingSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TransactionCodingSummaryMonth, string>>();
             // not built yet builder.RegisterType<BankReconciliationReportRepository>().As<IReadableRepository<IApiCompanyFile, BankReconciliationReport, string>>();
-            // not built yet builder.RegisterType<PartnerRegistrationRepository>().As<IOperationRepository<IApiCompanyFile, PartnerRegistration, PartnerRegistrationResponse>>();
-            // not built yet builder.RegisterType<PartnerRegistrationCommandHelper>().As<IOperationHelper<PartnerRegistration, PartnerRegistrationResponse>>();
+            builder.RegisterType<PartnerRegistrationRepository>().As<IOperationRepository<IApiCompanyFile, PartnerRegistration, PartnerRegistrationResponse>>();
+            builder.RegisterType<PartnerRegistrationCommandHelper>().As<IOperationHelper<PartnerRegistration, PartnerRegistrationResponse>>();
             builder.RegisterType<PriceLevelDetailRepository>().As<IReadableRepository<IApiCompanyFile, PriceLevelDetail, string>>();
 
         }

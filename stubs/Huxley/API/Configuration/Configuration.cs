@@ -18,7 +18,13 @@ namespace VALNEVIK.Huxley.API.Configuration
         AccRLiveBasic = 1,
         AccRLiveStandard = 2,
         AccRLivePractice = 3,
-        AccRLiveAccountant = 4
+        AccRLiveAccountant = 4,
+
+        /// <summary>AccountRight Plus (the product payroll reports are for).</summary>
+        ARP = 5,
+
+        /// <summary>The communication (e-reporting) add-on.</summary>
+        ER = 6
     }
 
     public interface IProductProfile

@@ -107,6 +107,12 @@ namespace VALNEVIK.Huxley.API.Core
     {
     }
 
+    /// <summary>A business object identified by its UID (the Uid of its row; null until saved).</summary>
+    public interface IIdentifiedBy
+    {
+        Guid? UID { get; }
+    }
+
     /// <summary>A session of work on the company file's data.</summary>
     public interface IDataSession
     {

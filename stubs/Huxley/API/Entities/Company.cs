@@ -7,10 +7,9 @@ using VALNEVIK.Huxley.API.ValueObjects;
 
 namespace VALNEVIK.Huxley.API.Entities
 {
-    public interface IUser
+    /// <summary>A user of the company file (a User row); the user's roles are its UserRole rows.</summary>
+    public interface IUser : IAggregateRoot
     {
-        int Id { get; }
-
         string Name { get; }
 
         IEnumerable<int> RoleIds { get; }

@@ -146,6 +146,7 @@ namespace VALNEVIK.Huxley.API.Enums
     /// <summary>The number of a system role (Role.SystemRoleEnum).</summary>
     public enum SystemRoleId
     {
+        Administrator = 1
     }
 
     /// <summary>The kind of a business event (BusinessEvent.Type); the numbers the adapter's queries use (spend money 4,

@@ -1,5 +1,6 @@
 // Stand-in for Huxley's record journal container (a general journal to save) and its container service.
 using System.Collections.Generic;
+using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 

@@ -2,6 +2,7 @@
 // the sale container service.
 using System;
 using System.Collections.Generic;
+using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.ApplicationServices.ResetParameters;

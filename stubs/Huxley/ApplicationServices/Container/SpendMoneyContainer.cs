@@ -1,5 +1,6 @@
 // Stand-in for Huxley's spend money container (a cash payment to save) and its container service.
 using System;
+using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Entities;
 
 namespace VALNEVIK.Huxley.ApplicationServices.Container

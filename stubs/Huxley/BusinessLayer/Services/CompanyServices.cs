@@ -1,4 +1,4 @@
-// Stand-in for Huxley's company services: role entitlements, login sessions, company preferences and settings, read
+// Stand-in for Huxley's company services: role entitlements, company preferences and settings, read
 // from the company file's rows (see CompanyFile.cs for the row layouts). The preferences are the CompanyPreference row
 //   {RecordId, ChangeCtr, UseMultiCurrency, UseAlphaAccountIdentifier, ChangeableTransactions (false: transactions must be
 //   reversed, not changed), UseHybridLayout (item invoices can have service lines), IncludeInvoiceNumberInEmail, ...}
@@ -97,19 +97,6 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
 
             public bool IsReadOnly { get; }
         }
-    }
-
-    internal sealed class UserService : IUserService
-    {
-        private readonly CompanyFile _companyFile;
-
-        public UserService(CompanyFile companyFile)
-        {
-            _companyFile = companyFile;
-        }
-
-        public ILoginSession GetLoginSession(Guid sessionId, string userName)
-            => LoginSessions.Find(_companyFile.Store.FilePath, sessionId, userName);
     }
 
     internal sealed class CompanyPreferencesService : ICompanyPreferencesService

@@ -14,6 +14,10 @@ using VALNEVIK.Huxley.ApplicationServices.Attachment;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer;
 using VALNEVIK.Huxley.BusinessLayer.Services;
+using VALNEVIK.Huxley.Presentation.API;
+using VALNEVIK.Huxley.Presentation.API.Reporting;
+using VALNEVIK.Huxley.Presentation.API.Reporting.Reports.GstSalesTax;
+using VALNEVIK.Huxley.Report.API.Services;
 using VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory;
 
 namespace VALNEVIK.Huxley.Service.Factory
@@ -72,6 +76,15 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(ICompanyService)] = cf => new CompanyService(cf),
             [typeof(IFormService)] = cf => new FormService(cf),
             [typeof(IFormDataModelFactoryService)] = cf => new FormDataModelFactoryService(cf),
+            [typeof(IPresentationAccountsReportsService)] = cf => new ReportServices(cf),
+            [typeof(IPresentationSBEReportsService)] = cf => new ReportServices(cf),
+            [typeof(IAccountsReportsService)] = cf => new ReportServices(cf),
+            [typeof(IPresentationGstReportService)] = cf => new ReportServices(cf),
+            [typeof(IPresentationGstSalesTaxReportsService)] = cf => new ReportServices(cf),
+            [typeof(INZGSTReturnOptionsService)] = cf => new ReportServices(cf),
+            [typeof(IPresentationPayrollService)] = cf => new ReportServices(cf),
+            [typeof(IPayrollSettingsService)] = cf => new ReportServices(cf),
+            [typeof(IPreferencesContainerService)] = cf => new PreferencesContainerService(cf),
         };
 
         private ServerServiceFactoryManager()

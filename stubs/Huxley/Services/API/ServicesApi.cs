@@ -1,6 +1,7 @@
 // Stand-in for Huxley's server API (SAPI) interfaces: the internal faces of a company file, its connection,
 // file profile, accounts, categories, currencies, tax codes, preferences and settings that the adapter casts to.
 using System;
+using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Configuration;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.ValueObjects;
@@ -16,6 +17,9 @@ namespace VALNEVIK.Huxley.Services.API.Core
 
         /// <summary>A new unit of work on the company file's rows; its SubmitChanges writes them to the file.</summary>
         IUnitOfWork GetNewUnitOfWork(bool isReadOnly);
+
+        /// <summary>The company file's key, that its users' my.VALNEVIK identities are encoded with.</summary>
+        byte[] FileKeyData { get; }
     }
 
     public interface ISAPIConnection
@@ -68,9 +72,35 @@ namespace VALNEVIK.Huxley.Services.API.Entities
         Guid? UID { get; set; }
     }
 
+    /// <summary>A user as the user service loads and saves it.</summary>
+    public interface ISAPIUser : IUser, VALNEVIK.Huxley.API.Core.IIdentifiedBy
+    {
+        bool IsAdvisor { get; }
+
+        /// <summary>A system user: one that services log in as (the API's SystemUser).</summary>
+        bool IsSystem { get; }
+
+        bool IsActive { get; set; }
+
+        /// <summary>The user's my.VALNEVIK identity (its e-mail address), stored encoded with the file's key.</summary>
+        string DecodedMydotIdentity { get; set; }
+
+        /// <summary>The record ids of the user's roles.</summary>
+        new ICollection<int> RoleIds { get; }
+    }
+
     public interface ISAPICompanyPreferences : ICompanyPreferences
     {
         /// <summary>True when saved transactions may be changed (false: they must be reversed).</summary>
         bool ChangeableTransactions { get; }
+    }
+}
+
+namespace VALNEVIK.Huxley.Services.API.EntityServices
+{
+    /// <summary>The server side of the user service.</summary>
+    public interface ISAPIUserService
+    {
+        void DeleteSystemUser(int userId);
     }
 }

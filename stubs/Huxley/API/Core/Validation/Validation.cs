@@ -1,7 +1,5 @@
-// Stand-in for Huxley's business validation: results naming the property at fault, and the exception carrying them.
+// Stand-in for Huxley's business validation: results naming the property at fault (the exception carrying them is in Exceptions.cs).
 using System;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace VALNEVIK.Huxley.API.Core.Validation
 {
@@ -16,6 +14,7 @@ namespace VALNEVIK.Huxley.API.Core.Validation
     public enum ValidationCodes
     {
         NoValidationError = 0,
+        ValueNotSpecified = 1000,
         ValueRequired = 1001,
         ValueTooLong = 1002,
         ValueOutOfRange = 1003,
@@ -34,7 +33,15 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         // Why e-mail cannot be sent (the e-mail limit service).
         SendingEmailLimit = 1015,
         SendingEmailLimited = 1016,
-        EmailLimitExceptionOccured = 1017
+        EmailLimitExceptionOccured = 1017,
+
+        // The users of the company file.
+        ProtectedSystemUserCannotBeChanged = 4188,
+        UserNameInUse = 4189,
+
+        // The NZ GST return's period.
+        LastMonthInReportPeriodOutOfRange = 4190,
+        YouCannotReportGSTTransactionInTheCompanyBefore = 4191
     }
 
     /// <summary>Validation codes the adapter recognises by number (the same numbers as the matching ValidationCodes).</summary>
@@ -88,16 +95,5 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         public object[] Parameters { get; }
 
         public override string ToString() => $"{Severity} {Code} {PropertyName}: {Message}";
-    }
-
-    public class HuxleyValidationException : Exception
-    {
-        public HuxleyValidationException(IEnumerable<IValidationResult> validationResults)
-            : base("Validation failed: " + string.Join("; ", validationResults.Select(r => r.ToString())))
-        {
-            ValidationResults = validationResults.ToArray();
-        }
-
-        public IValidationResult[] ValidationResults { get; }
     }
 }

@@ -61,6 +61,23 @@ namespace VALNEVIK.Huxley.API.Services.Entities
     {
         /// <summary>The live login session with the id for the user; null when there is none.</summary>
         ILoginSession GetLoginSession(Guid sessionId, string userName);
+
+        /// <summary>The user with the record id; null when there is none.</summary>
+        IUser GetItemById(int id);
+
+        /// <summary>Saves a new user with the password, my.VALNEVIK identity, advisor flag and roles.</summary>
+        IUser CreateNewUser(string userName, string password, string email, string mydotIdentity, bool isAdvisor, bool inviteUser,
+            bool isOnlineAdministrator, IEnumerable<int> roleIds);
+
+        /// <summary>Saves a new system user with the password.</summary>
+        IUser CreateSystemUser(string userName, string password);
+
+        /// <summary>Saves the changes of a user read from the service.</summary>
+        void UpdateUser(IUser user, bool inviteUser);
+
+        void MakeUserActive(string userName);
+
+        void MakeUserInactive(string userName);
     }
 
     public interface ICurrencyService : IBusinessObjectService<ICurrency>

@@ -1,6 +1,7 @@
 using System;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
+using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.Huxley.Utilities;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Validation.QueryParameterValidators
