@@ -137,6 +137,8 @@ namespace VALNEVIK.AccountRight.API.Example
             public Guid CorrelationId { get; } = Guid.NewGuid();
 
             public Uri OriginalRequestUri { get; set; }
+
+            public Guid? MyDotUserId => null;
         }
 
         private class StandardErrorLogWriter : IApiRequestLogWriter

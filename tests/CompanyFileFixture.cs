@@ -33,6 +33,13 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
 
         public string FilePath { get; }
 
+        /// <summary>Takes out the sample's posted journal transactions, for a test that reads back only those it posts.</summary>
+        public static void WithoutJournals(JObject data)
+        {
+            data.Remove("JournalTransaction");
+            data.Remove("JournalLine");
+        }
+
         public IApiCompanyFile CompanyFile { get; }
 
         public IApiCompanyFile Open(string user, string password) => _container.Resolve<ICompanyFileInstantiator>()
@@ -82,6 +89,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests
             public Guid CorrelationId { get; } = Guid.NewGuid();
 
             public Uri OriginalRequestUri { get; set; }
+
+            public Guid? MyDotUserId => null;
         }
 
         private sealed class NullLogWriter : IApiRequestLogWriter

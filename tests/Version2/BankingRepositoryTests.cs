@@ -176,7 +176,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         [Fact]
         public void ReportsTheOutstandingChequesOfABankAccount()
         {
-            using (var file = new CompanyFileFixture(version: 2))
+            using (var file = new CompanyFileFixture(CompanyFileFixture.WithoutJournals, version: 2))
             {
                 Repository3<SpendMoneyTxn>(file).Save(file.CompanyFile, new OperationContext(), Payment(PaymentLine(110)));
                 var report = ReconciliationReport(file, "asOfDate=2026-08-31&accountUID=" + Cheque.UID);

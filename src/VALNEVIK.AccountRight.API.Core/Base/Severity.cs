@@ -12,6 +12,7 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         Auto = 7,
         Info = Information,
         NonFatal = 8,
-        NonRecoverable = 9
+        NonRecoverable = 9,
+        Severe = 10
     }
 }

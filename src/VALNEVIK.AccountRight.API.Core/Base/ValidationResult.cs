@@ -50,6 +50,14 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         }
 
         /// <summary>
+        /// The same error as its callers name the arguments (ResourceUri: the property's path, OriginalMessage: the message).
+        /// </summary>
+        public ValidationResult(ValidationErrorCodes errorCode, Severity Severity, string ResourceUri, string OriginalMessage)
+            : this(errorCode, ResourceUri, Severity, OriginalMessage)
+        {
+        }
+
+        /// <summary>
         /// What a translator of business validations returns for a validation that the API does not report: callers drop it.
         /// </summary>
         public static ValidationResult Suppressed { get; } = new ValidationResult(Error.CreateError(0, "Suppressed", "A suppressed validation.", severity: Severity.Information));

@@ -72,6 +72,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<PurchasedItemEntity> PurchasedItem => Query<PurchasedItemEntity>();
         public EntityQuery<ReferralSourceEntity> ReferralSource => Query<ReferralSourceEntity>();
         public EntityQuery<RoleEntity> Role => Query<RoleEntity>();
+        public EntityQuery<UserEntity> User => Query<UserEntity>();
+        public EntityQuery<UserRoleEntity> UserRole => Query<UserRoleEntity>();
         public EntityQuery<SaleOrderEntity> SaleOrder => Query<SaleOrderEntity>();
         public EntityQuery<SaleOrderLineEntity> SaleOrderLine => Query<SaleOrderLineEntity>();
         public EntityQuery<SaleQuoteEntity> SaleQuote => Query<SaleQuoteEntity>();

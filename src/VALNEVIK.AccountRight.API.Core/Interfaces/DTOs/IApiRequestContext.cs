@@ -20,5 +20,10 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces.DTOs
         /// .../{company file}/Purchase/Bill/Service/{UID}/Attachment.
         /// </summary>
         System.Uri OriginalRequestUri { get; }
+
+        /// <summary>
+        /// The id of the my.VALNEVIK user making the request; null when the request names none.
+        /// </summary>
+        System.Guid? MyDotUserId { get; }
     }
 }

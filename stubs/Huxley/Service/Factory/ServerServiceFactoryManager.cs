@@ -15,6 +15,10 @@ using VALNEVIK.Huxley.ApplicationServices.Attachment;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer;
 using VALNEVIK.Huxley.BusinessLayer.Services;
+using VALNEVIK.Huxley.Presentation.API;
+using VALNEVIK.Huxley.Presentation.API.Reporting;
+using VALNEVIK.Huxley.Presentation.API.Reporting.Reports.GstSalesTax;
+using VALNEVIK.Huxley.Report.API.Services;
 using VALNEVIK.Huxley.RF.API.Core.Services.FormDataModelFactory;
 using VALNEVIK.Huxley.Services.API.EntityServices;
 
@@ -106,6 +110,15 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(ICustomerRefundContainerService)] = cf => new CustomerRefundContainerService(cf),
             [typeof(IPrepareBankDepositContainerService)] = cf => new PrepareBankDepositContainerService(cf),
             [typeof(IBASLinkOptionsService)] = cf => new BASLinkOptionsService(cf),
+            [typeof(IPresentationAccountsReportsService)] = cf => new ReportServices(cf),
+            [typeof(IPresentationSBEReportsService)] = cf => new ReportServices(cf),
+            [typeof(IAccountsReportsService)] = cf => new ReportServices(cf),
+            [typeof(IPresentationGstReportService)] = cf => new ReportServices(cf),
+            [typeof(IPresentationGstSalesTaxReportsService)] = cf => new ReportServices(cf),
+            [typeof(INZGSTReturnOptionsService)] = cf => new ReportServices(cf),
+            [typeof(IPresentationPayrollService)] = cf => new ReportServices(cf),
+            [typeof(IPayrollSettingsService)] = cf => new ReportServices(cf),
+            [typeof(IPreferencesContainerService)] = cf => new PreferencesContainerService(cf),
         };
 
         private ServerServiceFactoryManager()
