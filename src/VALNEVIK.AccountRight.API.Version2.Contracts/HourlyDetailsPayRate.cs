@@ -6,6 +6,8 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
     public enum HourlyDetailsPayRate
     {
         Regular,
-        Fixed
+        Fixed,
+        RegularRateMultiplier = Regular,
+        FixedHourlyRate = Fixed
     }
 }

@@ -8,6 +8,8 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         Undefined,
         FlatRateFromHourly,
         FlatRateFromQuantity,
-        FlatRateFromBaseRate
+        FlatRateFromBaseRate,
+        PercentageOfPayrollCategory = FlatRateFromBaseRate,
+        FixedDollarsOfHoursWorked = FlatRateFromHourly
     }
 }

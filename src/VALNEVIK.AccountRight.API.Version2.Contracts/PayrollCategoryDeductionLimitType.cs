@@ -8,6 +8,8 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         Undefined,
         Percentage,
         FlatRate,
-        FlatRateEachPeriod
+        FlatRateEachPeriod,
+        PercentageOfPayrollCategory = Percentage,
+        FixedDollars = FlatRate
     }
 }

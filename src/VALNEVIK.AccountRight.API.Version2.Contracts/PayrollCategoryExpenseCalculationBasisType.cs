@@ -7,6 +7,8 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
     {
         Undefined,
         FlatAmount,
-        HoursWorked
+        HoursWorked,
+        CategoryBalance = HoursWorked,
+        FixedDollars = FlatAmount
     }
 }

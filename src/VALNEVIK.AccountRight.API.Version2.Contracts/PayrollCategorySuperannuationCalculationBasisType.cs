@@ -9,6 +9,8 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         FlatAmount,
         FlatRateFromHourly,
         FlatRateFromQuantity,
-        FlatRateFromBaseRate
+        FlatRateFromBaseRate,
+        CategoryBalance = FlatRateFromBaseRate,
+        FixedDollars = FlatAmount
     }
 }

@@ -3,16 +3,12 @@ using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using PayrollCategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCategoryType;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
-using SD.LLBLGen.Pro.QuerySpec.SelfServicing;
-using SD.LLBLGen.Pro.QuerySpec.SelfServicing.ComparisonOperators;
-using SD.LLBLGen.Pro.QuerySpec.SelfServicing.FieldCompareExtensionMethods;
-using SD.LLBLGen.Pro.QuerySpec.SelfServicing.JoinRelation;
-using SD.LLBLGen.Pro.QuerySpec.SelfServicing.Select;
 using System;
 using System.Linq.Expressions;
 

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
@@ -53,6 +55,13 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 });
             query.AndWhere(filterPredicate);
             return query;
+        }
+
+        /// <summary>The revision date of the tax tables loaded into the company file: the latest of the tables' dates.</summary>
+        public static DateTime? GetTaxTableRevisionDate(this ApiAdapter adapter)
+        {
+            var query = new QueryFactory().Create().Select(() => TaxTableFields.RevisionDate.ToValue<DateTime?>());
+            return adapter.FetchQuery(query).Max();
         }
     }
 }

@@ -9,7 +9,6 @@ using SD.LLBLGen.Pro.ORMSupportClasses;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.API.Enums.Payroll;
-using QueryFlags = Huxley.Core.QueryFlags;
 using CategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCategoryType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2

@@ -16,8 +16,8 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.BusinessLayer.ValueObjects;
 using HuxleyValidationCodes = VALNEVIK.Huxley.API.ValidationCodes;
-using Huxley.Core;
 using WagesExemptPayrollCategoryType = VALNEVIK.Huxley.API.Enums.WagesExemptPayrollCategoryType;
+using CategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCategoryType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
@@ -30,7 +30,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 		}
 	}
 	
-	public class PayrollCategoryWageRepositoryCommandHelper : CommandHelperBase2<IWagesPayrollCategory, PayrollCategoryWage,
+	public partial class PayrollCategoryWageRepositoryCommandHelper : CommandHelperBase2<IWagesPayrollCategory, PayrollCategoryWage,
 		IWagesPayrollCategoryService, ICommandContext>
 	{
 		public PayrollCategoryWageRepositoryCommandHelper(IApiRequestLogWriter requestLogWriter, ICommandContext commandContext) : base(requestLogWriter, commandContext)

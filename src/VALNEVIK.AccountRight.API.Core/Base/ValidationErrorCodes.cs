@@ -161,6 +161,13 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         SaleEmailSendingEmailLimited = 4450,
         TotalAmountInvalid = 4451,
         ValueRequired = 4452,
-        ActivityLinkMustBeChargeable = 4453
+        ActivityLinkMustBeChargeable = 4453,
+        Required = 5000,
+        PatternMismatch = 5001,
+        WageCategory = 5002,
+        WageCategoryCannotDeleteSystemCategory = 5003,
+        Duplicate = 5004,
+        StpCategoryInvalid = 5005,
+        PayrollCategoryType_IsNot_Acceptable = 5006
     }
 }

@@ -36,7 +36,7 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         {
         }
 
-        public ValidationResult(ValidationErrorCodes errorCode, string propertyName, Severity severity, string message)
+        public ValidationResult(ValidationErrorCodes errorCode, string propertyName, Severity severity = Severity.Error, string message = null)
             : this(Error.CreateError((int)errorCode, ValidationErrorName, message ?? errorCode.ToMessage(propertyName), propertyName ?? UnknownPropertyName, severity))
         {
         }

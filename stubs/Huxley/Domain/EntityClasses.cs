@@ -820,6 +820,22 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? AccountId { get => GetValue<int?>(); set => SetValue(value); }
         public int? StpCategory { get => GetValue<int?>(); set => SetValue(value); }
         public bool AutoAdjustBase { get => GetValue<bool>(); set => SetValue(value); }
+        public decimal? CalculationBasisPercentage { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? CalculationBasisPayrollCategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? CalculationBasisAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? CalculationBasisHours { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? CalculationBasisPeriod { get => GetValue<int?>(); set => SetValue(value); }
+        public bool PrintOnPayAdvice { get => GetValue<bool>(); set => SetValue(value); }
+        public bool EndYearCarryOverEntitlement { get => GetValue<bool>(); set => SetValue(value); }
+        public int? LimitType { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? LimitPercentage { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? LimitPayrollCategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? LimitAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? LimitPeriod { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? Threshold { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? ExpenseAccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ContributionBasis { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? CalculationBasisExclusion { get => GetValue<decimal?>(); set => SetValue(value); }
     }
 
     public partial class PriceLevelEntity : EntityBase2
@@ -1029,6 +1045,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime? RevisionDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
     }
 
     public partial class TaxTransactionEntity : EntityBase2

@@ -742,6 +742,22 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 AccountId => F();
         public static EntityField2 StpCategory => F();
         public static EntityField2 AutoAdjustBase => F();
+        public static EntityField2 CalculationBasisPercentage => F();
+        public static EntityField2 CalculationBasisPayrollCategoryId => F();
+        public static EntityField2 CalculationBasisAmount => F();
+        public static EntityField2 CalculationBasisHours => F();
+        public static EntityField2 CalculationBasisPeriod => F();
+        public static EntityField2 PrintOnPayAdvice => F();
+        public static EntityField2 EndYearCarryOverEntitlement => F();
+        public static EntityField2 LimitType => F();
+        public static EntityField2 LimitPercentage => F();
+        public static EntityField2 LimitPayrollCategoryId => F();
+        public static EntityField2 LimitAmount => F();
+        public static EntityField2 LimitPeriod => F();
+        public static EntityField2 Threshold => F();
+        public static EntityField2 ExpenseAccountId => F();
+        public static EntityField2 ContributionBasis => F();
+        public static EntityField2 CalculationBasisExclusion => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PayrollCategoryEntity));
     }
 
@@ -937,6 +953,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 RecordId => F();
         public static EntityField2 Uid => F();
         public static EntityField2 Description => F();
+        public static EntityField2 RevisionDate => F();
+        public static EntityField2 ChangeCtr => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TaxTableEntity));
     }
 

@@ -178,6 +178,22 @@ namespace SD.LLBLGen.Pro.QuerySpec
 
         public JoinOperand InnerJoin(IJoinOperand right) => new JoinOperand(this).InnerJoin(right);
         public JoinOperand LeftJoin(IJoinOperand right) => new JoinOperand(this).LeftJoin(right);
+
+        /// <summary>This entity as the right side of a join, with its condition: LeftJoin(factory.X.As("x").On(...)).</summary>
+        public IJoinOperand On(IPredicate condition) => new ConditionedOperand(this, condition);
+    }
+
+    /// <summary>A join's right side given together with the join's condition.</summary>
+    internal sealed class ConditionedOperand : IJoinOperand
+    {
+        public ConditionedOperand(IJoinOperand operand, IPredicate condition)
+        {
+            Operand = operand;
+            Condition = condition;
+        }
+
+        public IJoinOperand Operand { get; }
+        public IPredicate Condition { get; }
     }
 
     /// <summary>
@@ -262,7 +278,9 @@ namespace SD.LLBLGen.Pro.QuerySpec
 
         private JoinOperand Add(JoinHint hint, IJoinOperand right)
         {
-            Parts.Add(new JoinPart { Hint = hint, Right = right });
+            Parts.Add(right is ConditionedOperand conditioned
+                ? new JoinPart { Hint = hint, Right = conditioned.Operand, Condition = Predicate.Of(conditioned.Condition) }
+                : new JoinPart { Hint = hint, Right = right });
             return this;
         }
 

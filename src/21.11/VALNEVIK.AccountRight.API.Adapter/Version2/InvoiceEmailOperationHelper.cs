@@ -13,6 +13,7 @@ using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.ApplicationServices.Notification;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 using VALNEVIK.Huxley.API.EmailLimit;
 using VALNEVIK.Huxley.API.Entities.Notification;
 using VALNEVIK.Huxley.API.Enums;

@@ -12,8 +12,8 @@ using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
 using SD.LLBLGen.Pro.QuerySpec.Adapter;
-using SD.LLBLGen.Pro.QuerySpec.AdapterExtensionMethods;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using PayrollCategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCategoryType;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses;
 

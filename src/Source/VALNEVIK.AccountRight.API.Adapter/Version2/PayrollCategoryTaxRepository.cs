@@ -7,7 +7,6 @@ using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
 using SD.LLBLGen.Pro.QuerySpec.Adapter;
-using SD.LLBLGen.Pro.QuerySpec.AdapterExtensionMethods;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2

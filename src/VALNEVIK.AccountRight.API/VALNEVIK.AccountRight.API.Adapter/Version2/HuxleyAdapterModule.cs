@@ -125,14 +125,14 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<InventoryBuildRepository>().As<IRepository4<IApiCompanyFile, InventoryBuild, string>>();
             // not built yet builder.RegisterType<TransferMoneyTxnRepository>().As<IRepository4<IApiCompanyFile, TransferMoneyTxn, string>>();
             
-            // not built yet builder.RegisterType<PayrollCategoryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategory, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryWageRepository>().As<IRepository3<IApiCompanyFile, PayrollCategoryWage, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryEntitlementRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryEntitlement, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryDeductionRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryDeduction, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryExpenseRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryExpense, string>>();
-            // not built yet builder.RegisterType<PayrollCategorySuperannuationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySuperannuation, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryTaxRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTax, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryTaxTableRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTaxTable, string>>();
+            builder.RegisterType<PayrollCategoryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategory, string>>();
+            builder.RegisterType<PayrollCategoryWageRepository>().As<IRepository3<IApiCompanyFile, PayrollCategoryWage, string>>();
+            builder.RegisterType<PayrollCategoryEntitlementRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryEntitlement, string>>();
+            builder.RegisterType<PayrollCategoryDeductionRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryDeduction, string>>();
+            builder.RegisterType<PayrollCategoryExpenseRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryExpense, string>>();
+            builder.RegisterType<PayrollCategorySuperannuationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySuperannuation, string>>();
+            builder.RegisterType<PayrollCategoryTaxRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTax, string>>();
+            builder.RegisterType<PayrollCategoryTaxTableRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTaxTable, string>>();
             // not built yet builder.RegisterType<EmployeePayrollDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePayrollDetails, string>>();
             // not built yet builder.RegisterType<EmployeePaymentSummaryReportRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePaymentSummaryReport, string>>();
             // not built yet builder.RegisterType<TaxCodeSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TaxCodeSummary, string>>();

@@ -8,6 +8,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.ApplicationServices.Attachment;
 using VALNEVIK.Huxley.Utilities.Extensions;

@@ -22,6 +22,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.BusinessLayer.Entities;

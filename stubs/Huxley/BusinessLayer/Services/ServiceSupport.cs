@@ -9,6 +9,7 @@ using System.Threading;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.Data;
@@ -71,6 +72,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             if (value != null && value.Length > maxLength)
                 Add(ValidationCodes.ValueTooLong, propertyName, $"{propertyName} is longer than {maxLength} characters.", maxLength);
         }
+
+        public IReadOnlyList<IValidationResult> Results => _results;
 
         public void ThrowIfAny()
         {

@@ -34,7 +34,25 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         // Why e-mail cannot be sent (the e-mail limit service).
         SendingEmailLimit = 1015,
         SendingEmailLimited = 1016,
-        EmailLimitExceptionOccured = 1017
+        EmailLimitExceptionOccured = 1017,
+
+        // Why a payroll category or an employee's payroll details cannot be saved or deleted.
+        InvalidValue = 3001,
+        CannotDeleteSystemPayrollCategory = 3002,
+        PayrollCategoryDeleteLinkedEmployees = 3003,
+        PayrollCategoryUpdateChangesAmounts = 3004,
+        PayrollCategoryUpdateChangingTypeFailed = 3005,
+        PayrollCategoryUpdateUsedOnTimesheet = 3006,
+        CannotDeletePayrollCategoryOnStandardPays = 3007,
+        CannotDeletePayrollCategoryOnTimesheets = 3008,
+        InvalidStpCategory = 3009
+    }
+
+    /// <summary>A business service that checks an object before it is saved.</summary>
+    public interface IValidator
+    {
+        /// <summary>The errors the object would be saved with; none when it can be saved.</summary>
+        IEnumerable<IValidationResult> Validate(object businessObject);
     }
 
     /// <summary>Validation codes the adapter recognises by number (the same numbers as the matching ValidationCodes).</summary>

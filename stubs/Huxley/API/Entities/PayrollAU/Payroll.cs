@@ -2,7 +2,10 @@
 // superannuation contribution bases (numbers of PayrollCategory rows), wage types and hourly pay rates.
 namespace VALNEVIK.Huxley.API.Entities.PayrollAU
 {
-    /// <summary>The type of a payroll category (PayrollCategory.Type).</summary>
+    /// <summary>
+    /// The type of a payroll category (PayrollCategory.Type). Superannuation categories are employer expenses
+    /// (Superannuation), before-tax deductions (SuperannuationAsRetainment) or after-tax deductions (SuperannuationAsVoluntary).
+    /// </summary>
     public enum PayrollCategoryType
     {
         Wage = 1,
@@ -14,7 +17,11 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         SuperannuationContribution = 7,
         SuperannuationExpense = 8,
         SuperannuationGuarranteeCharge = 9,
-        Reportable = 10
+        Reportable = 10,
+        Tax = 11,
+        Superannuation = SuperannuationExpense,
+        SuperannuationAsRetainment = PreTaxDeduction,
+        SuperannuationAsVoluntary = PostTaxDeduction
     }
 }
 
@@ -140,7 +147,10 @@ namespace VALNEVIK.Huxley.API.Enums.Payroll
     public enum HourlyWagesPayRate
     {
         FixedRate = 1,
-        RegularRate = 2
+        RegularRate = 2,
+        FixedRates = FixedRate,
+        FixedHourlyRate = FixedRate,
+        HourlyRateMultiplier = RegularRate
     }
 
     /// <summary>The kind of a wage category: hourly or salary.</summary>
