@@ -25,7 +25,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version1
 
                 repository.Delete(file.CompanyFile, "6-6200");
                 Assert.Null(repository.Get(file.CompanyFile, "6-6200"));
-                Assert.Equal(10, repository.GetRange(file.CompanyFile).Count());
+                Assert.Equal(12, repository.GetRange(file.CompanyFile).Count());
             }
         }
 
