@@ -9,6 +9,7 @@ using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using EntityFields = VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses.EmploymentClassificationFields;
+using Contracts = VALNEVIK.AccountRight.API.Version2.Contracts;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Version2.PayrollSuperannuationFund;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
@@ -9,6 +8,7 @@ using VALNEVIK.Huxley.Domain.LLBLGen;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
+using Contracts = VALNEVIK.AccountRight.API.Version2.Contracts;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -121,7 +121,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 					.SelectMany((link, index) => PayrollCategoryValidator.ValidateNonNullPayrollCategoryExists(link, dependantData.PayrollCategoryKeys, exemptionsFullPath(index, JSonPath.PathFor<PayrollCategoryLink, Guid>(l => l.UID))))
 					);
 				validationResults = validationResults.Concat(apiEntity.Exemptions
-					.SelectMany((link, index) => PayrollCategoryValidator.ValidatePayrollCategoryIsAcceptable(link, guid => dependantData.PayrollCategoryKeys.Value[guid],
+					.SelectMany((link, index) => PayrollCategoryValidator.ValidatePayrollCategoryIsAcceptable(link, guid => dependantData.PayrollCategoryKeys.Value.GetValueElseDefault(guid),
 													new[] { CategoryType.Superannuation, CategoryType.Tax }, exemptionsFullPath(index, JSonPath.PathFor<PayrollCategoryLink, Guid>(l => l.UID))))
 					);
 			}

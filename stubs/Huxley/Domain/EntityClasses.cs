@@ -625,6 +625,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
     }
 
     public partial class EventPropertyEntity : EntityBase2
@@ -943,6 +945,15 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string EmployerMembershipNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string ContactPhoneNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string Website { get => GetValue<string>(); set => SetValue(value); }
+        public int FundType { get => GetValue<int>(); set => SetValue(value); }
+        public bool IsPaySuperFund { get => GetValue<bool>(); set => SetValue(value); }
+        public string SuperProductAbn { get => GetValue<string>(); set => SetValue(value); }
+        public string SuperProductId { get => GetValue<string>(); set => SetValue(value); }
+        public string SuperProductName { get => GetValue<string>(); set => SetValue(value); }
     }
 
     public partial class SupplierBuyingDetailEntity : EntityBase2

@@ -557,6 +557,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 Uid => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Description => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmploymentClassificationEntity));
     }
 
@@ -868,6 +870,15 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 RecordId => F();
         public static EntityField2 Uid => F();
         public static EntityField2 Description => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 EmployerMembershipNumber => F();
+        public static EntityField2 ContactPhoneNumber => F();
+        public static EntityField2 Website => F();
+        public static EntityField2 FundType => F();
+        public static EntityField2 IsPaySuperFund => F();
+        public static EntityField2 SuperProductAbn => F();
+        public static EntityField2 SuperProductId => F();
+        public static EntityField2 SuperProductName => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SuperannuationFundEntity));
     }
 

@@ -1,5 +1,4 @@
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Core.Exceptions;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
@@ -7,9 +6,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using Contracts = VALNEVIK.AccountRight.API.Version2.Contracts;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+    using Version2 = VALNEVIK.AccountRight.API.Version2;
+
     /// <summary>
     /// The Repository Query Helper Ex class.
     /// </summary>

@@ -5,10 +5,11 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
+using Contracts = VALNEVIK.AccountRight.API.Version2.Contracts;
 
-namespace VALNEVIK.AccountRight.API.Adapter.Version2.PayrollSuperannuationFund
+namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class PayrollSuperannuationFundRepositoryCommandHelper :
+    public partial class PayrollSuperannuationFundRepositoryCommandHelper :
         CommandHelperBase4<
             ISuperannuationFund,
             Contracts.PayrollSuperannuationFund,

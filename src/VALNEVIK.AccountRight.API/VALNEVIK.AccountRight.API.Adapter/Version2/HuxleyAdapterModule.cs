@@ -143,8 +143,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<JournalTransactionHistoryRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransactionHistory, string>>();
             // not built yet builder.RegisterType<ActivityRepository>().As<IRepository3<IApiCompanyFile, Activity, string>>();
             // not built yet builder.RegisterType<ActivitySlipRepository>().As<IRepository4<IApiCompanyFile, ActivitySlip, string>>();
-            // not built yet builder.RegisterType<PayrollSuperannuationFundRepository>().As<IRepository4<IApiCompanyFile, PayrollSuperannuationFund, string>>();
-            // not built yet builder.RegisterType<PayrollEmploymentClassificationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollEmploymentClassification, string>>();
+            builder.RegisterType<PayrollSuperannuationFundRepository>().As<IRepository4<IApiCompanyFile, PayrollSuperannuationFund, string>>();
+            builder.RegisterType<PayrollEmploymentClassificationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollEmploymentClassification, string>>();
 
             // Reads
             // not built yet builder.RegisterType<TimesheetRepositoryQueryHelper>().As<ITimesheetRepositoryQueryHelper>();

@@ -1,4 +1,4 @@
-// Stand-in for Huxley's wage payroll category object.
+// Stand-in for Huxley's wage payroll category and superannuation fund objects.
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Enums;
@@ -28,5 +28,29 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public bool AutoAdjustBase { get; set; }
 
         public ICollection<WagesExemptPayrollCategoryRefVO> ExemptPayrollCategories { get; } = new List<WagesExemptPayrollCategoryRefVO>();
+    }
+}
+
+namespace VALNEVIK.Huxley.BusinessLayer.Entities
+{
+    internal sealed class SuperannuationFundObject : BusinessObjectBase, ISuperannuationFund
+    {
+        public string Description { get; set; }
+
+        public string EmployerMembershipNumber { get; set; }
+
+        public string ContactPhoneNumber { get; set; }
+
+        public string Website { get; set; }
+
+        public int FundType { get; set; }
+
+        public bool IsPaySuperFund { get; set; }
+
+        public string SuperProductAbn { get; set; }
+
+        public string SuperProductId { get; set; }
+
+        public string SuperProductName { get; set; }
     }
 }

@@ -64,6 +64,7 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(ICommentService)] = cf => new CommentService(cf),
             [typeof(IEmployeePayrollDetailsService)] = cf => new EmployeePayrollDetailsService(cf),
             [typeof(IWagesPayrollCategoryService)] = cf => new WagesPayrollCategoryService(cf),
+            [typeof(ISuperannuationFundService)] = cf => new SuperannuationFundService(cf),
             [typeof(IPaymentMethodService)] = cf => new PaymentMethodService(cf),
             [typeof(IReferralSourceService)] = cf => new ReferralSourceService(cf),
             [typeof(IShippingMethodService)] = cf => new ShippingMethodService(cf),

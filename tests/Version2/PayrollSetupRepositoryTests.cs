@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using VALNEVIK.AccountRight.API.Core.Base;
+using VALNEVIK.AccountRight.API.Core.Domain;
+using VALNEVIK.AccountRight.API.Core.Interfaces;
+using VALNEVIK.AccountRight.API.Version2.Contracts;
+using Xunit;
+
+namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
+{
+    /// <summary>
+    /// The version 2 payroll set-up: payroll categories of each kind, superannuation funds, employment classifications and
+    /// the employee's payroll details, payment details and standard pay.
+    /// </summary>
+    public class PayrollSetupRepositoryTests
+    {
+        private const string BaseHourly = "c0a8e1f2-3b4c-4d5e-8f60-7182930a4b01";
+        private const string UnionFees = "c0a8e1f2-3b4c-4d5e-8f60-7182930a4b05";
+        private static readonly AccountLink Wages = new AccountLink { UID = Guid.Parse("a3e1c2d4-6b7f-4a8e-9c0d-1e2f3a4b5c62") };
+
+        private static IRepository3<IApiCompanyFile, T, string> Repository3<T>(CompanyFileFixture file)
+            => file.WithRequestContext(file.Resolve<IRepository3<IApiCompanyFile, T, string>>());
+
+        [Fact]
+        public void ReadsThePayrollCategoriesOfEveryKind()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var categories = file.Readable<PayrollCategory>().GetRange(file.CompanyFile).ToList();
+                Assert.Equal(8, categories.Count);
+                Assert.Equal(PayrollCategoryType.Entitlement, categories.Single(c => c.Name == "Annual Leave Accrual").Type);
+            }
+        }
+
+        [Fact]
+        public void CreatesAndUpdatesAnHourlyWageCategory()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var wages = Repository3<PayrollCategoryWage>(file);
+                var created = wages.Save(file.CompanyFile, new OperationContext(), new PayrollCategoryWage
+                {
+                    Name = "Weekend (2x)", WageType = PayrollCategoryWageType.Hourly, OverriddenWagesExpenseAccount = Wages,
+                    HourlyDetails = new HourlyDetails { PayRate = HourlyDetailsPayRate.RegularRateMultiplier, RegularRateMultiplier = 2 }
+                });
+                Assert.Equal(new[] { "6-6500", "2" }, new[] { created.OverriddenWagesExpenseAccount.DisplayID, created.HourlyDetails.RegularRateMultiplier.ToString() });
+
+                created.HourlyDetails = new HourlyDetails { PayRate = HourlyDetailsPayRate.FixedHourlyRate, FixedHourlyRate = 45 };
+                var updated = wages.Save(file.CompanyFile, new OperationContext(), created);
+                Assert.Equal(HourlyDetailsPayRate.Fixed, updated.HourlyDetails.PayRate);
+                Assert.Equal(45, updated.HourlyDetails.FixedHourlyRate);
+                Assert.Equal(4, wages.GetRange(file.CompanyFile).Count());
+            }
+        }
+
+        [Fact]
+        public void RefusesAWageCategoryWithATakenNameOrExemptFromADeduction()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var wages = Repository3<PayrollCategoryWage>(file);
+                var duplicate = Assert.Throws<ValidationException>(() => wages.Save(file.CompanyFile, new OperationContext(), new PayrollCategoryWage { Name = "Base Hourly", WageType = PayrollCategoryWageType.FixedSalaryWage }));
+                Assert.Contains(duplicate.ValidationResults, r => r.Error.ErrorCode == (int)ValidationErrorCodes.Duplicate);
+
+                var exempt = Assert.Throws<ValidationException>(() => wages.Save(file.CompanyFile, new OperationContext(), new PayrollCategoryWage
+                {
+                    Name = "Bonus", WageType = PayrollCategoryWageType.FixedSalaryWage,
+                    Exemptions = new List<PayrollCategoryLink> { new PayrollCategoryLink { UID = Guid.Parse(UnionFees) }, new PayrollCategoryLink { UID = Guid.NewGuid() } }
+                }));
+                Assert.Equal(new[] { (int)ValidationErrorCodes.Invalid_Link, (int)ValidationErrorCodes.PayrollCategoryType_IsNot_Acceptable, (int)ValidationErrorCodes.PayrollCategoryType_IsNot_Acceptable },
+                    exempt.ValidationResults.Select(r => r.Error.ErrorCode).ToArray());
+            }
+        }
+
+        [Fact]
+        public void ReadsAnEntitlementWithItsAccrualAndLinkedWages()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var leave = file.Readable<PayrollCategoryEntitlement>().GetRange(file.CompanyFile).Single();
+                Assert.Equal(PayrollCategoryEntitlementCalculationBasisType.FixedHoursOfHoursWorked, leave.CalculationBasis.Type);
+                Assert.Equal(152, leave.CalculationBasis.FixedHoursOf);
+                Assert.Equal("Base Hourly", leave.LinkedPayrollCategoryWages.Single().Name);
+            }
+        }
+
+        [Fact]
+        public void ReadsADeductionWithItsLimitAsAPercentageOfACategory()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var fees = file.Readable<PayrollCategoryDeduction>().Get(file.CompanyFile, UnionFees);
+                Assert.Equal(new[] { 5m, 2m }, new[] { fees.CalculationBasis.FixedDollarsOf.Value, fees.Limit.PercentageOf.Value });
+                Assert.Equal(Guid.Parse(BaseHourly), fees.Limit.PayrollCategory.UID);
+                Assert.Equal("2-2400", fees.PayableAccount.DisplayID);
+            }
+        }
+
+        [Fact]
+        public void ReadsAnExpenseAsAPercentageOfACategory()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var expense = file.Readable<PayrollCategoryExpense>().GetRange(file.CompanyFile).Single();
+                Assert.Equal(1.5m, expense.CalculationBasis.PercentageOf);
+                Assert.Equal("Base Hourly", expense.CalculationBasis.PayrollCategory.Name);
+                Assert.Equal(1000, expense.Limit.FixedDollarsOf);
+            }
+        }
+
+        [Fact]
+        public void ReadsASuperannuationCategoryWithItsContributionType()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var super = file.Readable<PayrollCategorySuperannuation>().GetRange(file.CompanyFile).Single();
+                Assert.Equal(PayrollCategorySuperannuationContributionType.GrossAmount, super.ContributionType);
+                Assert.Equal(new[] { 11.5m, 450m }, new[] { super.CalculationBasis.PercentageOf.Value, super.Threshold });
+                Assert.Equal("Base Salary", super.CalculationBasis.PayrollCategory.Name);
+            }
+        }
+
+        [Fact]
+        public void ReadsTheTaxCategoryWithTheTaxTablesRevisionDate()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var tax = file.Readable<PayrollCategoryTax>().GetRange(file.CompanyFile).Single();
+                Assert.Equal(new DateTime(2026, 7, 1), tax.TaxTableRevisionDate);
+                Assert.Equal("2-2400", tax.PayableAccount.DisplayID);
+            }
+        }
+
+        [Fact]
+        public void ReadsTheTaxTables()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var tables = file.Readable<PayrollCategoryTaxTable>();
+                var table = tables.GetRange(file.CompanyFile).First();
+                Assert.Equal("Tax Free Threshold", tables.Get(file.CompanyFile, table.UID.ToString()).Name);
+                Assert.Equal(2, tables.GetRange(file.CompanyFile).Count());
+            }
+        }
+
+        [Fact]
+        public void CreatesUpdatesAndDeletesASuperannuationFund()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var funds = file.Repository4<PayrollSuperannuationFund>();
+                var created = funds.SaveByUid(file.CompanyFile, new PayrollSuperannuationFund { Name = "Family Fund", FundType = "SelfManagedSuperFund", EmployerMembershipNumber = "FF-1" }, true);
+                Assert.Equal("1", created.FundType);
+
+                created.Website = "www.familyfund.example";
+                Assert.Equal("www.familyfund.example", funds.SaveByUid(file.CompanyFile, created, true).Website);
+                Assert.Throws<ValidationException>(() => funds.SaveByUid(file.CompanyFile, new PayrollSuperannuationFund { Name = "Harbour Super" }, true));
+
+                funds.Delete(file.CompanyFile, new OperationContext(), created.UID.ToString());
+                Assert.Equal(new[] { "Harbour Super" }, funds.GetRange(file.CompanyFile).Select(f => f.Name).ToArray());
+            }
+        }
+
+        [Fact]
+        public void ReadsTheEmploymentClassifications()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                Assert.Equal("Hospitality Award Level 2", file.Readable<PayrollEmploymentClassification>().GetRange(file.CompanyFile).Single().Name);
+            }
+        }
+    }
+}
