@@ -170,5 +170,49 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Equal("Hospitality Award Level 2", file.Readable<PayrollEmploymentClassification>().GetRange(file.CompanyFile).Single().Name);
             }
         }
+        [Fact]
+        public void UpdatesAnEmployeesPaymentDetailsToSplitThePayOverTwoAccounts()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var repository = Repository3<EmployeePaymentDetails>(file);
+                var details = repository.GetRange(file.CompanyFile).Single();
+                Assert.Equal(new[] { "062-000", "HARBOUR CAFE PAY" }, new[] { details.BankAccounts.Single().BSBNumber, details.BankStatementText });
+
+                details.BankAccounts = new[]
+                {
+                    new BankAccount { BSBNumber = "062-000", BankAccountNumber = "12345678", BankAccountName = "Anna Nguyen", Unit = AllocationType.Percent, Value = 60 },
+                    new BankAccount { BSBNumber = "033-001", BankAccountNumber = "87654321", BankAccountName = "Anna Nguyen Savings", Unit = AllocationType.Remainder }
+                };
+                var updated = repository.Save(file.CompanyFile, new OperationContext(), details);
+                Assert.Equal(new[] { AllocationType.Percent, AllocationType.Remainder }, updated.BankAccounts.Select(a => a.Unit).ToArray());
+                Assert.Equal("ANNA NGUYEN SAVINGS", updated.BankAccounts[1].BankAccountName);
+
+                updated.PaymentMethod = PaymentMethod.Cheque;
+                Assert.Null(repository.Save(file.CompanyFile, new OperationContext(), updated).BankAccounts);
+            }
+        }
+
+        [Fact]
+        public void RefusesElectronicPaymentDetailsWhoseAccountsDoNotShareThePay()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var repository = Repository3<EmployeePaymentDetails>(file);
+                var details = repository.GetRange(file.CompanyFile).Single();
+                ValidationErrorCodes Refusal(params BankAccount[] accounts)
+                {
+                    details.BankAccounts = accounts;
+                    return (ValidationErrorCodes)Assert.Throws<ValidationException>(() => repository.Save(file.CompanyFile, new OperationContext(), details)).ValidationResults.Single().Error.ErrorCode;
+                }
+
+                var account = new BankAccount { BSBNumber = "062-000", BankAccountNumber = "1", BankAccountName = "A", Unit = AllocationType.Percent, Value = 50 };
+                Assert.Equal(ValidationErrorCodes.BankingDetailsMultipleFailure, Refusal(account));
+                Assert.Equal(ValidationErrorCodes.BankingDetailsMultipleLastAccountRemainder, Refusal(account, account));
+                Assert.Equal(ValidationErrorCodes.BankingDetailsMultipleMaximumLimit, Refusal(account, account, account, account));
+                Assert.Equal(ValidationErrorCodes.RequiredFieldMissing, Refusal());
+                Assert.Equal(ValidationErrorCodes.ValueOutOfRange, Refusal(new BankAccount { BSBNumber = "062-000", BankAccountNumber = "1", BankAccountName = "A", Unit = AllocationType.Percent, Value = 0 }, account, new BankAccount { BSBNumber = "062-000", BankAccountNumber = "2", BankAccountName = "B", Unit = AllocationType.Remainder }));
+            }
+        }
     }
 }

@@ -2,7 +2,7 @@ using VALNEVIK.AccountRight.API.Core.Base;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
 {
-	public static class FluentExtensions
+	public static partial class FluentExtensions
 	{
 		public static Error AsError(this ValidationErrorCodes errorCode)
 		{

@@ -9,7 +9,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
   using VALNEVIK.Huxley.API.Entities;
   using VALNEVIK.Huxley.API.Services.Entities;
   using VALNEVIK.Huxley.Domain.LLBLGen;
-  using VALNEVIK.Huxley.Domain.LLBLGen.CollectionClasses;
   using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
   using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
   using VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses;

@@ -168,6 +168,12 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         WageCategoryCannotDeleteSystemCategory = 5003,
         Duplicate = 5004,
         StpCategoryInvalid = 5005,
-        PayrollCategoryType_IsNot_Acceptable = 5006
+        PayrollCategoryType_IsNot_Acceptable = 5006,
+        BankingDetailsMultipleFailure = 5007,
+        BankingDetailsMultipleLastAccountRemainder = 5008,
+        BankingDetailsMultipleMaximumLimit = 5009,
+        ValueOutOfRange = 5010,
+        ValueLessThanExpected = 5011,
+        RequiredFieldMissing = 5012
     }
 }

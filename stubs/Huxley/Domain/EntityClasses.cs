@@ -619,6 +619,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<EmployeePayrollDetailEntity>("Account");
         public static IPrefetchPathElement2 PrefetchPathSuperannuationFund => EntityRelations.Path<EmployeePayrollDetailEntity>("SuperannuationFund");
         public static IPrefetchPathElement2 PrefetchPathTaxTable => EntityRelations.Path<EmployeePayrollDetailEntity>("TaxTable");
+        public int? PaymentMethod { get => GetValue<int?>(); set => SetValue(value); }
     }
 
     public partial class EmploymentClassificationEntity : EntityBase2
@@ -1108,5 +1109,15 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public AccountTaxCodeEntity AccountTaxCode { get => GetRelated<AccountTaxCodeEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<TransactableEntity>("TaxCode");
         public static IPrefetchPathElement2 PrefetchPathAccountTaxCode => EntityRelations.Path<TransactableEntity>("AccountTaxCode");
+    }
+
+    public partial class EmployeePayAllocationEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int EmployeeId { get => GetValue<int>(); set => SetValue(value); }
+        public int AllocationIndex { get => GetValue<int>(); set => SetValue(value); }
+        public int AllocationType { get => GetValue<int>(); set => SetValue(value); }
+        public decimal AllocationAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public int? BankingDetailId { get => GetValue<int?>(); set => SetValue(value); }
     }
 }

@@ -39,6 +39,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<CustomListValueEntity> CustomListValue => Query<CustomListValueEntity>();
         public EntityQuery<CustomerSellingDetailEntity> CustomerSellingDetail => Query<CustomerSellingDetailEntity>();
         public EntityQuery<EmployeePayrollDetailEntity> EmployeePayrollDetail => Query<EmployeePayrollDetailEntity>();
+        public EntityQuery<EmployeePayAllocationEntity> EmployeePayAllocation => Query<EmployeePayAllocationEntity>();
         public EntityQuery<EmploymentClassificationEntity> EmploymentClassification => Query<EmploymentClassificationEntity>();
         public EntityQuery<EventPropertyEntity> EventProperty => Query<EventPropertyEntity>();
         public EntityQuery<FormTemplateSettingEntity> FormTemplateSetting => Query<FormTemplateSettingEntity>();

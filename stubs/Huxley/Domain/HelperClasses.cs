@@ -550,6 +550,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 TaxTableId => F();
         public static EntityField2 Uid => F();
         public static EntityField2 ChangeCtr => F();
+        public static EntityField2 PaymentMethod => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmployeePayrollDetailEntity));
     }
 
@@ -1095,5 +1096,16 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         TaxTransactionComponentEntity,
         TermEntity,
         TransactableEntity
+    }
+
+    public static class EmployeePayAllocationFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 EmployeeId => F();
+        public static EntityField2 AllocationIndex => F();
+        public static EntityField2 AllocationType => F();
+        public static EntityField2 AllocationAmount => F();
+        public static EntityField2 BankingDetailId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmployeePayAllocationEntity));
     }
 }

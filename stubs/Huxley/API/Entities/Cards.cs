@@ -1,4 +1,5 @@
 // Stand-in for Huxley's card business objects: a card (contact) and its customer, supplier, employee and personal kinds.
+using System;
 using System.Collections.Generic;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Enums;
@@ -69,6 +70,53 @@ namespace VALNEVIK.Huxley.API.Entities
 
     public interface IEmployee : ICard
     {
+        /// <summary>How the employee is paid (EmployeePayrollDetail.PaymentMethod).</summary>
+        PayMethod PaymentMethod { get; set; }
+
+        /// <summary>The bank accounts an electronic pay is split over, by allocation number (1 to 3).</summary>
+        IDictionary<int, IEmployeePayAllocation> PayAllocations { get; }
+    }
+
+    /// <summary>A bank account an employee's pay goes to (an EmployeePayAllocation row and its BankingDetail row).</summary>
+    public interface IEmployeePayAllocation
+    {
+        AllocationType AllocationType { get; set; }
+
+        decimal AllocationAmount { get; set; }
+
+        IBankDetails BankingDetails { get; }
+    }
+
+    /// <summary>
+    /// How an employee is paid, by number: 0 cash, 1 cheque, 2 electronic. Any enumeration value converts to it by its number
+    /// (as the API's payment method does).
+    /// </summary>
+    public struct PayMethod : IEquatable<PayMethod>
+    {
+        public static readonly PayMethod Cash = new PayMethod(0);
+        public static readonly PayMethod Cheque = new PayMethod(1);
+        public static readonly PayMethod Electronic = new PayMethod(2);
+
+        public PayMethod(int value)
+        {
+            Value = value;
+        }
+
+        public int Value { get; }
+
+        public static implicit operator PayMethod(Enum value) => new PayMethod(Convert.ToInt32(value));
+
+        public static bool operator ==(PayMethod left, PayMethod right) => left.Value == right.Value;
+
+        public static bool operator !=(PayMethod left, PayMethod right) => left.Value != right.Value;
+
+        public bool Equals(PayMethod other) => Value == other.Value;
+
+        public override bool Equals(object obj) => obj is PayMethod other && Equals(other);
+
+        public override int GetHashCode() => Value;
+
+        public override string ToString() => Value.ToString();
     }
 
     public interface IPersonal : ICard

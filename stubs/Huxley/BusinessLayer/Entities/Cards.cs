@@ -91,6 +91,19 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public EmployeeObject() : base(CardType.Employee)
         {
         }
+
+        public PayMethod PaymentMethod { get; set; } = PayMethod.Cheque;
+
+        public IDictionary<int, IEmployeePayAllocation> PayAllocations { get; } = new SortedDictionary<int, IEmployeePayAllocation>();
+    }
+
+    internal sealed class EmployeePayAllocationObject : IEmployeePayAllocation
+    {
+        public AllocationType AllocationType { get; set; }
+
+        public decimal AllocationAmount { get; set; }
+
+        public IBankDetails BankingDetails { get; } = new BankDetailsObject();
     }
 
     internal sealed class PersonalObject : CardObject, IPersonal

@@ -20,7 +20,9 @@
 //                          a supplier's only once they name a payment method)
 //   BankingDetail         {RecordId, ChangeCtr, AccountName, AccountNumber, BankNumber, Detail1, Detail2, Detail3}
 //   SupplierPaymentDetail {RecordId, SupplierId, BankingDetailsId}              (the bank account a supplier is paid to)
-//   EmployeePayrollDetail {RecordId, EmployeeId}                                  (made once for a new employee)
+//   EmployeePayrollDetail {RecordId, EmployeeId, PaymentMethod (0 cash, 1 cheque, 2 electronic)} (made once for a new employee)
+//   EmployeePayAllocation {RecordId, EmployeeId, AllocationIndex (1 to 3), AllocationType, AllocationAmount, BankingDetailId}
+//                          per bank account an electronic pay goes to; an allocation other than the last of several is more than 0
 //   CardCustomListValue   {RecordId, CardRecordId, CustomListValueId}             per custom list value chosen for the card
 //   CardImage             {RecordId, ChangeCtr, CardId, ImageBinary (the picture's bytes in its own format, base64)}
 //                          (the card's photo; SetCardImage saves it, RemoveCardImage deletes it)
@@ -83,6 +85,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         public ISupplier GetNewSupplier() => new SupplierObject();
 
         public IEmployee GetNewEmployee() => new EmployeeObject();
+
+        public IEmployeePayAllocation GetNewEmployeePayAllocation() => new EmployeePayAllocationObject();
 
         public IPersonal GetNewPersonal() => new PersonalObject();
 
@@ -180,12 +184,18 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     LoadBankDetails(supplier.PaymentDetails.BankDetails,
                         Rows.ById(Store, "BankingDetail", Rows.Where(Store, "SupplierPaymentDetail", "SupplierId", card.Id).FirstOrDefault()?.GetInt("BankingDetailsId")));
                     break;
+                case EmployeeObject employee:
+                    LoadPayment(employee);
+                    break;
             }
             return card;
         }
 
         protected override void Validate(CardObject card, JObject existingRow, ValidationErrors errors)
         {
+            if (card is EmployeeObject employee && employee.PaymentMethod == PayMethod.Electronic
+                && employee.PayAllocations.Take(Math.Max(employee.PayAllocations.Count - 1, 1)).Any(a => a.Value.AllocationAmount <= 0))
+                errors.Add(ValidationCodes.ValueNegativeOrZero, nameof(IEmployeePayAllocation.AllocationAmount), "A bank account's share of the pay is not more than 0.");
             if (card.IsIndividual)
                 errors.Required(card.Name, nameof(ICard.Name));
             else
@@ -266,8 +276,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                     var supplierPayment = DetailRow("SupplierPaymentDetail", "SupplierId", id);
                     supplierPayment.Set("BankingDetailsId", WriteBankDetails(supplier.PaymentDetails.BankDetails, supplierPayment.GetInt("BankingDetailsId")));
                     break;
-                case EmployeeObject _:
-                    DetailRow("EmployeePayrollDetail", "EmployeeId", id);
+                case EmployeeObject employee:
+                    WritePayment(employee, id, DetailRow("EmployeePayrollDetail", "EmployeeId", id));
                     break;
             }
         }
@@ -309,6 +319,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             Rows.DeleteWhere(Store, "CustomerSellingDetail", "CustomerId", id);
             Rows.DeleteWhere(Store, "SupplierBuyingDetail", "SupplierId", id);
             Rows.DeleteWhere(Store, "EmployeePayrollDetail", "EmployeeId", id);
+            foreach (var allocation in Rows.Where(Store, "EmployeePayAllocation", "EmployeeId", id).ToList())
+            {
+                DeleteById("BankingDetail", allocation.GetInt("BankingDetailId"));
+                Store.Delete("EmployeePayAllocation", allocation);
+            }
         }
 
         private void CheckTaxCode(int taxCodeId, string propertyName, ValidationErrors errors)
@@ -404,6 +419,50 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             row.Set("Notes", payment.Notes);
             var bank = new BankDetailsObject { BankNumber = payment.BankNumber, AccountNumber = payment.AccountNumber, AccountName = payment.AccountName };
             row.Set("BankingDetailId", WriteBankDetails(bank, row.GetInt("BankingDetailId"), keepDetails: true));
+        }
+
+        private void LoadPayment(EmployeeObject employee)
+        {
+            employee.PaymentMethod = new PayMethod(Rows.Where(Store, "EmployeePayrollDetail", "EmployeeId", employee.Id).FirstOrDefault()?.GetInt("PaymentMethod") ?? PayMethod.Cheque.Value);
+            foreach (var allocationRow in Rows.Where(Store, "EmployeePayAllocation", "EmployeeId", employee.Id))
+            {
+                var allocation = new EmployeePayAllocationObject
+                {
+                    AllocationType = (AllocationType)(allocationRow.GetInt("AllocationType") ?? 0),
+                    AllocationAmount = allocationRow.GetDecimal("AllocationAmount")
+                };
+                LoadBankDetails(allocation.BankingDetails, Rows.ById(Store, "BankingDetail", allocationRow.GetInt("BankingDetailId")));
+                employee.PayAllocations[allocationRow.GetInt("AllocationIndex") ?? 1] = allocation;
+            }
+        }
+
+        /// <summary>The employee's payment method, and the bank accounts of an electronic pay (none for another method).</summary>
+        private void WritePayment(EmployeeObject employee, int id, JObject payrollRow)
+        {
+            payrollRow.Set("PaymentMethod", employee.PaymentMethod.Value);
+            var kept = employee.PaymentMethod == PayMethod.Electronic ? employee.PayAllocations : new Dictionary<int, IEmployeePayAllocation>();
+            foreach (var allocationRow in Rows.Where(Store, "EmployeePayAllocation", "EmployeeId", id).ToList())
+            {
+                if (!kept.ContainsKey(allocationRow.GetInt("AllocationIndex") ?? 0))
+                {
+                    DeleteById("BankingDetail", allocationRow.GetInt("BankingDetailId"));
+                    Store.Delete("EmployeePayAllocation", allocationRow);
+                }
+            }
+
+            foreach (var allocation in kept)
+            {
+                var allocationRow = Rows.Where(Store, "EmployeePayAllocation", "EmployeeId", id).FirstOrDefault(r => r.GetInt("AllocationIndex") == allocation.Key);
+                if (allocationRow == null)
+                {
+                    allocationRow = Rows.New(Store, "EmployeePayAllocation", false);
+                    allocationRow.Set("EmployeeId", id);
+                    allocationRow.Set("AllocationIndex", allocation.Key);
+                }
+                allocationRow.Set("AllocationType", (int)allocation.Value.AllocationType);
+                allocationRow.Set("AllocationAmount", allocation.Value.AllocationAmount);
+                allocationRow.Set("BankingDetailId", WriteBankDetails(allocation.Value.BankingDetails, allocationRow.GetInt("BankingDetailId")));
+            }
         }
 
         private static void LoadBankDetails(IBankDetails details, JObject row)

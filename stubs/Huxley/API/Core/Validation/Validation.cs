@@ -45,7 +45,9 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         PayrollCategoryUpdateUsedOnTimesheet = 3006,
         CannotDeletePayrollCategoryOnStandardPays = 3007,
         CannotDeletePayrollCategoryOnTimesheets = 3008,
-        InvalidStpCategory = 3009
+        InvalidStpCategory = 3009,
+        ValueNegativeOrZero = 3010,
+        ValueZeroAfterApplyingPercentage = 3011
     }
 
     /// <summary>A business service that checks an object before it is saved.</summary>

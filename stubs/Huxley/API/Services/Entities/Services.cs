@@ -21,6 +21,9 @@ namespace VALNEVIK.Huxley.API.Services.Entities
 
         IEmployee GetNewEmployee();
 
+        /// <summary>A new bank account for an employee's pay, to add to the employee's PayAllocations.</summary>
+        IEmployeePayAllocation GetNewEmployeePayAllocation();
+
         IPersonal GetNewPersonal();
 
         /// <summary>The photo of the card; null when it has none.</summary>
