@@ -11,6 +11,10 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         SuperGuaranteeCharge,
         PostTaxDeduction,
         Reportable,
-        Income = Wage
+        Tax,
+        Income = Wage,
+        OtherWages = Wage,
+        EmployerExpense = Expense,
+        SuperannuationExpense = PostTaxDeduction
     }
 }

@@ -170,6 +170,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Equal("Hospitality Award Level 2", file.Readable<PayrollEmploymentClassification>().GetRange(file.CompanyFile).Single().Name);
             }
         }
+
         [Fact]
         public void UpdatesAnEmployeesPaymentDetailsToSplitThePayOverTwoAccounts()
         {

@@ -2,6 +2,7 @@ using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 using Severity = VALNEVIK.Huxley.API.Core.Validation.Severity;
 using System;

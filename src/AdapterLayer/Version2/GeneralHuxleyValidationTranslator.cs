@@ -2,6 +2,7 @@ using System.Linq;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 
 namespace VALNEVIK.AccountRight.API.Adapter

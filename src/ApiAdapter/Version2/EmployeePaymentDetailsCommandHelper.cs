@@ -11,6 +11,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
   using VALNEVIK.AccountRight.API.Version2.Contracts;
   using VALNEVIK.Huxley.API;
   using VALNEVIK.Huxley.API.Core.Validation;
+  using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
   using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
   using VALNEVIK.Huxley.API.Entities;
   using VALNEVIK.Huxley.API.Services.Entities;

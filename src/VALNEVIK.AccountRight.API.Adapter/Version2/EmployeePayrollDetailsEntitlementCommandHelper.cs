@@ -6,13 +6,15 @@ using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
+using PayrollCategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCategoryType;
+using IEmployeePayrollDetails = VALNEVIK.Huxley.API.Entities.IEmployeePayrollDetails;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.Utilities;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
     
-    internal interface IEmployeePayrollDetailsEntitlementCommandHelper
+    public interface IEmployeePayrollDetailsEntitlementCommandHelper
     {
         
         IEnumerable<ValidationResult> Validate(EmployeePayrollDetails apiEntity,

@@ -1,10 +1,8 @@
 using System;
 using VALNEVIK.AccountRight.API.Adapter.Common;
-using VALNEVIK.AccountRight.API.Adapter.Version2.Commands;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
-using VALNEVIK.Huxley.API.UtilityObjects;
 using Gender = VALNEVIK.Huxley.API.Entities.Gender;
 using Contracts = VALNEVIK.AccountRight.API.Version2.Contracts;
 

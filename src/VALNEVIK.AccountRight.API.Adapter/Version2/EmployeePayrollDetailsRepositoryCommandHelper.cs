@@ -11,7 +11,6 @@ using VALNEVIK.Huxley.API.Core.Validation;
 using VALNEVIK.Huxley.Utilities;
 using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 using ValidationResult = VALNEVIK.AccountRight.API.Core.Base.ValidationResult;
-using CommonValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Validation.ValidationErrorCodes;
 using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
 using JSonPath = VALNEVIK.AccountRight.API.Core.Domain.Validation.JSonPath;
 using VALNEVIK.AccountRight.API.Core.Base;

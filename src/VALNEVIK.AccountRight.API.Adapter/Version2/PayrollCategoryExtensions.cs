@@ -62,6 +62,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                     return Contracts.PayrollCategoryType.Wage;
                 case PayrollCategoryType.Reportable:
                     return Contracts.PayrollCategoryType.Reportable;
+                case PayrollCategoryType.Tax:
+                    return Contracts.PayrollCategoryType.Tax;
                 default:
                     return Contracts.PayrollCategoryType.Undefined;
             }

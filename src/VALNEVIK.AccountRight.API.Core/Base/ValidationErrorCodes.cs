@@ -174,6 +174,18 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         BankingDetailsMultipleMaximumLimit = 5009,
         ValueOutOfRange = 5010,
         ValueLessThanExpected = 5011,
-        RequiredFieldMissing = 5012
+        RequiredFieldMissing = 5012,
+        SalariedEmployeesMustBeLinkedToBaseSalaryWageCategory = 5013,
+        HourlyEmployeesMustBeLinkedToBaseHourlyWageCategory = 5014,
+        WageCategoryUsedInTimesheetCannotBeUnAssigned = 5015,
+        OriginCountryIsInvalid = 5016,
+        IncomeStreamIsInvalid = 5017,
+        MissingPayrollCategory = 5018,
+        PayrollTaxTableNotLoaded = 5019,
+        StatutoryInformationNotSetup = 5020,
+        LinkedAccountsNotSetup = 5021,
+        InvalidOriginCountry = 5022,
+        PayrollCategoryAmountNotSettable = 5023,
+        PayrollCategoryHoursNotSettable = 5024
     }
 }

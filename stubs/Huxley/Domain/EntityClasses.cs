@@ -620,6 +620,11 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public static IPrefetchPathElement2 PrefetchPathSuperannuationFund => EntityRelations.Path<EmployeePayrollDetailEntity>("SuperannuationFund");
         public static IPrefetchPathElement2 PrefetchPathTaxTable => EntityRelations.Path<EmployeePayrollDetailEntity>("TaxTable");
         public int? PaymentMethod { get => GetValue<int?>(); set => SetValue(value); }
+        public DateTime? TerminationDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public string OriginCountry { get => GetValue<string>(); set => SetValue(value); }
+        public int? IncomeStream { get => GetValue<int?>(); set => SetValue(value); }
+        public int? CategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? PayBasis { get => GetValue<int?>(); set => SetValue(value); }
     }
 
     public partial class EmploymentClassificationEntity : EntityBase2
@@ -1119,5 +1124,27 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int AllocationType { get => GetValue<int>(); set => SetValue(value); }
         public decimal AllocationAmount { get => GetValue<decimal>(); set => SetValue(value); }
         public int? BankingDetailId { get => GetValue<int?>(); set => SetValue(value); }
+    }
+
+    public partial class EmployeeStandardPayLineEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int EmployeePayrollDetailId { get => GetValue<int>(); set => SetValue(value); }
+        public int PayrollCategoryId { get => GetValue<int>(); set => SetValue(value); }
+        public string Kind { get => GetValue<string>(); set => SetValue(value); }
+        public int Type { get => GetValue<int>(); set => SetValue(value); }
+        public decimal Hours { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Amount { get => GetValue<decimal>(); set => SetValue(value); }
+        public int? JobId { get => GetValue<int?>(); set => SetValue(value); }
+    }
+
+    public partial class EntitlementAccrualEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int EmployeePayrollDetailId { get => GetValue<int>(); set => SetValue(value); }
+        public int PayrollCategoryId { get => GetValue<int>(); set => SetValue(value); }
+        public int PayrollYear { get => GetValue<int>(); set => SetValue(value); }
+        public decimal CarryOver { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal YearToDate { get => GetValue<decimal>(); set => SetValue(value); }
     }
 }

@@ -40,6 +40,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<CustomerSellingDetailEntity> CustomerSellingDetail => Query<CustomerSellingDetailEntity>();
         public EntityQuery<EmployeePayrollDetailEntity> EmployeePayrollDetail => Query<EmployeePayrollDetailEntity>();
         public EntityQuery<EmployeePayAllocationEntity> EmployeePayAllocation => Query<EmployeePayAllocationEntity>();
+        public EntityQuery<EmployeeStandardPayLineEntity> EmployeeStandardPayLine => Query<EmployeeStandardPayLineEntity>();
+        public EntityQuery<EntitlementAccrualEntity> EntitlementAccrual => Query<EntitlementAccrualEntity>();
         public EntityQuery<EmploymentClassificationEntity> EmploymentClassification => Query<EmploymentClassificationEntity>();
         public EntityQuery<EventPropertyEntity> EventProperty => Query<EventPropertyEntity>();
         public EntityQuery<FormTemplateSettingEntity> FormTemplateSetting => Query<FormTemplateSettingEntity>();

@@ -551,6 +551,11 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 Uid => F();
         public static EntityField2 ChangeCtr => F();
         public static EntityField2 PaymentMethod => F();
+        public static EntityField2 TerminationDate => F();
+        public static EntityField2 OriginCountry => F();
+        public static EntityField2 IncomeStream => F();
+        public static EntityField2 CategoryId => F();
+        public static EntityField2 PayBasis => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmployeePayrollDetailEntity));
     }
 
@@ -1107,5 +1112,29 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 AllocationAmount => F();
         public static EntityField2 BankingDetailId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmployeePayAllocationEntity));
+    }
+
+    public static class EmployeeStandardPayLineFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 EmployeePayrollDetailId => F();
+        public static EntityField2 PayrollCategoryId => F();
+        public static EntityField2 Kind => F();
+        public static EntityField2 Type => F();
+        public static EntityField2 Hours => F();
+        public static EntityField2 Amount => F();
+        public static EntityField2 JobId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmployeeStandardPayLineEntity));
+    }
+
+    public static class EntitlementAccrualFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 EmployeePayrollDetailId => F();
+        public static EntityField2 PayrollCategoryId => F();
+        public static EntityField2 PayrollYear => F();
+        public static EntityField2 CarryOver => F();
+        public static EntityField2 YearToDate => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EntitlementAccrualEntity));
     }
 }

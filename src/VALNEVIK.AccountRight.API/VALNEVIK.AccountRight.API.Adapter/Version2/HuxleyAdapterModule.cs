@@ -133,7 +133,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<PayrollCategorySuperannuationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySuperannuation, string>>();
             builder.RegisterType<PayrollCategoryTaxRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTax, string>>();
             builder.RegisterType<PayrollCategoryTaxTableRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTaxTable, string>>();
-            // not built yet builder.RegisterType<EmployeePayrollDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePayrollDetails, string>>();
+            builder.RegisterType<EmployeePayrollDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePayrollDetails, string>>();
             // not built yet builder.RegisterType<EmployeePaymentSummaryReportRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePaymentSummaryReport, string>>();
             // not built yet builder.RegisterType<TaxCodeSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TaxCodeSummary, string>>();
             // not built yet builder.RegisterType<PayrollCategorySummaryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySummary, string>>();
@@ -181,7 +181,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             // not built yet builder.RegisterType<PurchaseOrderReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, PurchaseOrderReverseInfo, string>>();
 
             builder.RegisterType<EmployeePaymentDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePaymentDetails, string>>();
-            // not built yet builder.RegisterType<EmployeeStandardPayRepository>().As<IRepository3<IApiCompanyFile, EmployeeStandardPay, string>>();
+            builder.RegisterType<EmployeeStandardPayRepository>().As<IRepository3<IApiCompanyFile, EmployeeStandardPay, string>>();
             
             // Reads
             builder.RegisterType<AccountBudgetRepositoryQueryHelper>().As<IAccountBudgetRepositoryQueryHelper>();

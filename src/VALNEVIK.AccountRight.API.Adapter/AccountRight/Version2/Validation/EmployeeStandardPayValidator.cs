@@ -10,7 +10,7 @@ using VALNEVIK.Huxley.ApplicationServices.ImportExport;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Validation
 {
-    public class EmployeeStandardPayValidator
+    public partial class EmployeeStandardPayValidator
     {
         public static IEnumerable<ValidationResult> ValidatePayrollCategoryAllProvided(
             EmployeePayrollDetailsLine[] category, IList<IEmployeePayrollDetailsLineBase> lines)

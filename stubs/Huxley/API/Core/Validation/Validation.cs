@@ -47,7 +47,22 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         CannotDeletePayrollCategoryOnTimesheets = 3008,
         InvalidStpCategory = 3009,
         ValueNegativeOrZero = 3010,
-        ValueZeroAfterApplyingPercentage = 3011
+        ValueZeroAfterApplyingPercentage = 3011,
+        PayrollSalariedEmployeesMustBeLinkedToBaseSalaryWageCategory = 3012,
+        PayrollHourlyEmployeesMustBeLinkedToBaseHourlyWageCategory = 3013,
+        PayrollWageCategoryUsedInTimesheetCannotBeUnAssigned = 3014,
+        OriginCountryIsInvalid = 3015,
+        IncomeStreamIsInvalid = 3016
+    }
+
+    /// <summary>The payroll validation codes by the names the adapter's payroll details translation uses.</summary>
+    public static class ValidationErrorCodes
+    {
+        public const ValidationCodes PayrollSalariedEmployeesMustBeLinkedToBaseSalaryWageCategory = ValidationCodes.PayrollSalariedEmployeesMustBeLinkedToBaseSalaryWageCategory;
+        public const ValidationCodes PayrollHourlyEmployeesMustBeLinkedToBaseHourlyWageCategory = ValidationCodes.PayrollHourlyEmployeesMustBeLinkedToBaseHourlyWageCategory;
+        public const ValidationCodes PayrollWageCategoryUsedInTimesheetCannotBeUnAssigned = ValidationCodes.PayrollWageCategoryUsedInTimesheetCannotBeUnAssigned;
+        public const ValidationCodes OriginCountryIsInvalid = ValidationCodes.OriginCountryIsInvalid;
+        public const ValidationCodes IncomeStreamIsInvalid = ValidationCodes.IncomeStreamIsInvalid;
     }
 
     /// <summary>A business service that checks an object before it is saved.</summary>

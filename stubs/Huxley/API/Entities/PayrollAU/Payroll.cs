@@ -21,7 +21,11 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         Tax = 11,
         Superannuation = SuperannuationExpense,
         SuperannuationAsRetainment = PreTaxDeduction,
-        SuperannuationAsVoluntary = PostTaxDeduction
+        SuperannuationAsVoluntary = PostTaxDeduction,
+        SuperannuationDeductionBeforeTax = PreTaxDeduction,
+        SuperannuationDeductionAfterTax = PostTaxDeduction,
+        DeductionUserDefined = Deduction,
+        EmploymentExpense = Expense
     }
 }
 
