@@ -4,8 +4,15 @@ using System.Linq;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Domain;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
+using VALNEVIK.AccountRight.API.Adapter.Common;
+using VALNEVIK.AccountRight.API.Adapter.Version2;
+using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
+using VALNEVIK.AccountRight.API.Adapter.Version2.Validation;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
+using VALNEVIK.Huxley.API.Enums;
+using VALNEVIK.Huxley.API.Enums.Payroll;
 using Xunit;
+using HuxleyPayrollCategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCategoryType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
 {
@@ -214,6 +221,141 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Equal(ValidationErrorCodes.RequiredFieldMissing, Refusal());
                 Assert.Equal(ValidationErrorCodes.ValueOutOfRange, Refusal(new BankAccount { BSBNumber = "062-000", BankAccountNumber = "1", BankAccountName = "A", Unit = AllocationType.Percent, Value = 0 }, account, new BankAccount { BSBNumber = "062-000", BankAccountNumber = "2", BankAccountName = "B", Unit = AllocationType.Remainder }));
             }
+        }
+        [Fact]
+        public void UpdatesAnEmployeesPayrollDetailsAndRecalculatesTheAnnualSalary()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var repository = Repository3<EmployeePayrollDetails>(file);
+                var details = repository.GetRange(file.CompanyFile).Single();
+                Assert.Equal(new[] { "PAYG Withholding", "Harbour Super" }, new[] { details.Tax.TaxCategory.Name, details.Superannuation.SuperannuationFund.Name });
+                Assert.Equal(98.46m, details.Entitlements.Single().Total);
+
+                details.Wage.HourlyRate = 32;
+                details.Wage.WageCategories.RemoveAll(c => c.Name == "Overtime (1.5x)");
+                details.Entitlements.Single().CarryOver = 30;
+                details.PaySlipEmail = "anna.nguyen@example.com";
+                var updated = repository.Save(file.CompanyFile, new OperationContext(), details);
+
+                Assert.Equal(32m * 52 * 38, updated.Wage.AnnualSalary);
+                Assert.Equal(new[] { "Base Hourly" }, updated.Wage.WageCategories.Select(c => c.Name).ToArray());
+                Assert.Equal(88.46m, updated.Entitlements.Single().Total);
+                Assert.Equal("anna.nguyen@example.com", updated.PaySlipEmail);
+                Assert.Equal(32m * 38, (decimal)file.Rows("EmployeeStandardPayLine").Single(l => (int)l["PayrollCategoryId"] == 1)["Amount"]);
+            }
+        }
+
+        [Fact]
+        public void RefusesPayrollDetailsNamingUnknownOrUnsuitableRecords()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var repository = Repository3<EmployeePayrollDetails>(file);
+                var details = repository.GetRange(file.CompanyFile).Single();
+                details.Wage.WageCategories.Add(new PayrollCategoryLink { UID = Guid.NewGuid() });
+                details.Deductions.Add(new PayrollCategoryLink { UID = Guid.Parse(BaseHourly) });
+                details.Tax.TaxTable = new TaxTableLink { UID = Guid.NewGuid() };
+                details.OriginCountry = "Atlantis";
+
+                var refusal = Assert.Throws<ValidationException>(() => repository.Save(file.CompanyFile, new OperationContext(), details));
+                Assert.Equal(new[] { ValidationErrorCodes.Invalid_Link, ValidationErrorCodes.PayrollCategoryType_IsNot_Acceptable, ValidationErrorCodes.Invalid_Link, ValidationErrorCodes.InvalidOriginCountry },
+                    refusal.ValidationResults.Select(r => (ValidationErrorCodes)r.Error.ErrorCode).ToArray());
+            }
+        }
+
+        [Fact]
+        public void RefusesASalariedEmployeeWithoutTheBaseSalary()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var repository = Repository3<EmployeePayrollDetails>(file);
+                var details = repository.GetRange(file.CompanyFile).Single();
+                details.Wage.PayBasis = EmploymentPayBasis.Salary;
+                details.Wage.AnnualSalary = 70000;
+
+                var refusal = Assert.Throws<ValidationException>(() => repository.Save(file.CompanyFile, new OperationContext(), details));
+                Assert.Equal(ValidationErrorCodes.SalariedEmployeesMustBeLinkedToBaseSalaryWageCategory, (ValidationErrorCodes)refusal.ValidationResults.Single().Error.ErrorCode);
+
+                details.Wage.WageCategories.Add(new PayrollCategoryLink { UID = Guid.Parse("c0a8e1f2-3b4c-4d5e-8f60-7182930a4b02") });
+                Assert.Equal(EmploymentPayBasis.Salary, repository.Save(file.CompanyFile, new OperationContext(), details).Wage.PayBasis);
+            }
+        }
+
+        [Fact]
+        public void UpdatesAStandardPaysHoursAtEachWagesRate()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var repository = Repository3<EmployeeStandardPay>(file);
+                var pay = repository.GetRange(file.CompanyFile).Single();
+                Assert.Equal(7, pay.PayrollCategories.Length);
+
+                var overtime = pay.PayrollCategories.Single(l => l.PayrollCategory.Name == "Overtime (1.5x)");
+                overtime.IsCalculated = false;
+                overtime.Hours = 4;
+                pay.Memo = "Busy week";
+                Assert.Equal("Busy week", repository.Save(file.CompanyFile, new OperationContext(), pay).Memo);
+
+                var line = file.Rows("EmployeeStandardPayLine").Single(l => (int)l["PayrollCategoryId"] == 3);
+                Assert.Equal(new[] { 4m, 1.5m * 30 * 4 }, new[] { (decimal)line["Hours"], (decimal)line["Amount"] });
+            }
+        }
+
+        [Fact]
+        public void RefusesAStandardPayThatLeavesOutACategoryOrSetsACalculatedAmount()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                var repository = Repository3<EmployeeStandardPay>(file);
+                var pay = repository.GetRange(file.CompanyFile).Single();
+                ValidationErrorCodes Refusal() => (ValidationErrorCodes)Assert.Throws<ValidationException>(() => repository.Save(file.CompanyFile, new OperationContext(), pay)).ValidationResults.Single().Error.ErrorCode;
+
+                var lines = pay.PayrollCategories;
+                pay.PayrollCategories = lines.Take(6).ToArray();
+                Assert.Equal(ValidationErrorCodes.MissingPayrollCategory, Refusal());
+
+                pay.PayrollCategories = lines;
+                lines.Single(l => l.PayrollCategory.Name == "PAYG Withholding").Amount = 250;
+                Assert.Equal(ValidationErrorCodes.PayrollCategoryAmountNotSettable, Refusal());
+
+                lines.Single(l => l.PayrollCategory.Name == "PAYG Withholding").Amount = null;
+                lines[0].Hours = -1;
+                Assert.Equal(ValidationErrorCodes.ValueOutOfRange, Refusal());
+            }
+        }
+
+        [Fact]
+        public void CalculatesAnHourlyWageAtAFixedRateOrAMultipleOfTheRegularRate()
+        {
+            var multiple = new PayrollCategoryLookup { WageType = 1, PayRate = HourlyWagesPayRate.RegularRate, RegularRateMultiplier = 1.5m };
+            var fixedRate = new PayrollCategoryLookup { WageType = 1, PayRate = HourlyWagesPayRate.FixedRate, FixedHourlyPayRate = 41.255m };
+            var salary = new PayrollCategoryLookup { WageType = 2 };
+            Assert.Equal(new[] { 75.75m, 82.51m, 0m },
+                new[] { multiple.CalculateHourlyWageAmount(2, 25.25m), fixedRate.CalculateHourlyWageAmount(2, 25.25m), salary.CalculateHourlyWageAmount(2, 25.25m) });
+            Assert.True(EmployeeStandardPayCalculationHelper.IsPayrollCategoryCalculated(EmployeePayrollDetailsLineTypes.TaxPayrollCategory));
+            Assert.False(EmployeeStandardPayCalculationHelper.IsPayrollCategoryCalculated(EmployeePayrollDetailsLineTypes.LeaveAccrual));
+        }
+
+        [Fact]
+        public void ReportsWhatThePayrollSetUpLacks()
+        {
+            Assert.Empty(PayrollSetupValidator.CheckPayrollSetupStatus(PayrollSetupStatus.Setup));
+            Assert.Equal(new[] { ValidationErrorCodes.PayrollTaxTableNotLoaded, ValidationErrorCodes.StatutoryInformationNotSetup, ValidationErrorCodes.LinkedAccountsNotSetup },
+                new[] { PayrollSetupStatus.PayrollTaxTableNotLoaded | PayrollSetupStatus.LinkedAccountsNotSetup, PayrollSetupStatus.StatutoryInformationNotSetup, PayrollSetupStatus.LinkedAccountsNotSetup }
+                    .Select(s => (ValidationErrorCodes)PayrollSetupValidator.CheckPayrollSetupStatus(s).Single().Error.ErrorCode).ToArray());
+        }
+
+        [Fact]
+        public void AcceptsOnlyExistingPayrollCategoriesOfTheGivenTypes()
+        {
+            var wage = new PayrollCategoryLookup { Id = 1, UID = Guid.NewGuid(), Type = HuxleyPayrollCategoryType.Wage };
+            var map = new Lazy<IDictionary<Guid, IPayrollCategoryLookup>>(() => new Dictionary<Guid, IPayrollCategoryLookup> { [wage.UID] = wage });
+            var known = new PayrollCategoryLink { UID = wage.UID };
+            Assert.Empty(PayrollCategoryValidator.ValidateNonNullPayrollCategoryExists(known, map, "x"));
+            Assert.Single(PayrollCategoryValidator.ValidateNonNullPayrollCategoryExists(new PayrollCategoryLink { UID = Guid.NewGuid() }, map, "x"));
+            Assert.Empty(PayrollCategoryValidator.ValidatePayrollCategoryIsAcceptable(known, uid => map.Value[uid], new[] { HuxleyPayrollCategoryType.Wage }, "x"));
+            Assert.Single(PayrollCategoryValidator.ValidatePayrollCategoryIsAcceptable(known, uid => map.Value[uid], new[] { HuxleyPayrollCategoryType.Tax }, "x"));
         }
     }
 }

@@ -10,15 +10,18 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Validation
     {
         /// <summary>An entitlement the user enters hours of: its line is given, with hours and no amount.</summary>
         public static IEnumerable<ValidationResult> ValidatePayrollCategoryEntitlementLine(IPayrollCategoryLookup category, EmployeePayrollDetailsLine[] lines)
-            => ValidateLine(category, lines, line => line.Amount.HasValue ? nameof(EmployeePayrollDetailsLine.Amount) : null, ValidationErrorCodes.PayrollCategoryAmountNotSettable);
+            => ValidateLine(category, lines, line => line.Amount.GetValueOrDefault() != 0 ? nameof(EmployeePayrollDetailsLine.Amount) : null, ValidationErrorCodes.PayrollCategoryAmountNotSettable);
 
         /// <summary>A category the user enters an amount of (a salary, a deduction or superannuation of an entered amount): its line is given, with no hours.</summary>
         public static IEnumerable<ValidationResult> ValidatePayrollCategorySettableFinancialLine(IPayrollCategoryLookup category, EmployeePayrollDetailsLine[] lines)
-            => ValidateLine(category, lines, line => line.Hours.HasValue ? nameof(EmployeePayrollDetailsLine.Hours) : null, ValidationErrorCodes.PayrollCategoryHoursNotSettable);
+            => ValidateLine(category, lines, line => line.Hours.GetValueOrDefault() != 0 ? nameof(EmployeePayrollDetailsLine.Hours) : null, ValidationErrorCodes.PayrollCategoryHoursNotSettable);
 
-        /// <summary>A category the pay calculates (tax, a calculated deduction, expense, superannuation or entitlement): its line is given, with no amount.</summary>
+        /// <summary>
+        /// A category the pay treats as it is set up (tax, a calculated deduction, expense, superannuation or entitlement): its line
+        /// is given, and a line marked calculated carries no amount.
+        /// </summary>
         public static IEnumerable<ValidationResult> ValidatePayrollCategoryFinancialLine(IPayrollCategoryLookup category, EmployeePayrollDetailsLine[] lines)
-            => ValidateLine(category, lines, line => line.Amount.HasValue ? nameof(EmployeePayrollDetailsLine.Amount) : null, ValidationErrorCodes.PayrollCategoryAmountNotSettable);
+            => ValidateLine(category, lines, line => line.IsCalculated && line.Amount.HasValue ? nameof(EmployeePayrollDetailsLine.Amount) : null, ValidationErrorCodes.PayrollCategoryAmountNotSettable);
 
         /// <summary>The category's line is given, and the member the check names (if any) is not set on it.</summary>
         private static IEnumerable<ValidationResult> ValidateLine(IPayrollCategoryLookup category, EmployeePayrollDetailsLine[] lines,
