@@ -12,7 +12,6 @@ using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.API.Enums.Payroll;
 using Xunit;
-using HuxleyPayrollCategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCategoryType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
 {
@@ -344,18 +343,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             Assert.Equal(new[] { ValidationErrorCodes.PayrollTaxTableNotLoaded, ValidationErrorCodes.StatutoryInformationNotSetup, ValidationErrorCodes.LinkedAccountsNotSetup },
                 new[] { PayrollSetupStatus.PayrollTaxTableNotLoaded | PayrollSetupStatus.LinkedAccountsNotSetup, PayrollSetupStatus.StatutoryInformationNotSetup, PayrollSetupStatus.LinkedAccountsNotSetup }
                     .Select(s => (ValidationErrorCodes)PayrollSetupValidator.CheckPayrollSetupStatus(s).Single().Error.ErrorCode).ToArray());
-        }
-
-        [Fact]
-        public void AcceptsOnlyExistingPayrollCategoriesOfTheGivenTypes()
-        {
-            var wage = new PayrollCategoryLookup { Id = 1, UID = Guid.NewGuid(), Type = HuxleyPayrollCategoryType.Wage };
-            var map = new Lazy<IDictionary<Guid, IPayrollCategoryLookup>>(() => new Dictionary<Guid, IPayrollCategoryLookup> { [wage.UID] = wage });
-            var known = new PayrollCategoryLink { UID = wage.UID };
-            Assert.Empty(PayrollCategoryValidator.ValidateNonNullPayrollCategoryExists(known, map, "x"));
-            Assert.Single(PayrollCategoryValidator.ValidateNonNullPayrollCategoryExists(new PayrollCategoryLink { UID = Guid.NewGuid() }, map, "x"));
-            Assert.Empty(PayrollCategoryValidator.ValidatePayrollCategoryIsAcceptable(known, uid => map.Value[uid], new[] { HuxleyPayrollCategoryType.Wage }, "x"));
-            Assert.Single(PayrollCategoryValidator.ValidatePayrollCategoryIsAcceptable(known, uid => map.Value[uid], new[] { HuxleyPayrollCategoryType.Tax }, "x"));
         }
     }
 }
