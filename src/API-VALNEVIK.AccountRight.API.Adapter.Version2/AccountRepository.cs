@@ -15,13 +15,14 @@ using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 using VALNEVIK.Huxley.API.Services.Entities;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.Services.API.Entities;
 using AccountType = VALNEVIK.AccountRight.API.Version2.Contracts.AccountType;
 using ComplianceRegion = VALNEVIK.Huxley.API.Configuration.ComplianceRegion;
 using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
-using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -24,6 +24,7 @@ using SD.LLBLGen.Pro.QuerySpec;
 using ComplianceRegion = VALNEVIK.Huxley.API.Configuration.ComplianceRegion;
 using Severity = VALNEVIK.Huxley.API.Core.Validation.Severity;
 using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -2,12 +2,13 @@ using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 using Severity = VALNEVIK.Huxley.API.Core.Validation.Severity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValidationResult = VALNEVIK.AccountRight.API.Core.Base.ValidationResult;
-using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
 {

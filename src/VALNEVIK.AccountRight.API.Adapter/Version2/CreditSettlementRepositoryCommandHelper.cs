@@ -26,6 +26,7 @@ using CreditSettlementLineType = VALNEVIK.AccountRight.API.Version2.Contracts.Cr
 using ISettleSaleReturnEventService = VALNEVIK.Huxley.API.Services.Accounting.ISettleSaleReturnEventService;
 using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
 using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -15,6 +15,7 @@ using VALNEVIK.Huxley.API.Entities.Lines;
 using VALNEVIK.Huxley.API.Services.Entities;
 using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
 using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -9,6 +9,7 @@ using VALNEVIK.AccountRight.API.Core.Domain.Validation;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Enums.Payroll;
@@ -16,8 +17,8 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.PayrollAU;
 using VALNEVIK.Huxley.BusinessLayer.ValueObjects;
 using HuxleyValidationCodes = VALNEVIK.Huxley.API.ValidationCodes;
-using Huxley.Core;
 using WagesExemptPayrollCategoryType = VALNEVIK.Huxley.API.Enums.WagesExemptPayrollCategoryType;
+using CategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCategoryType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
@@ -30,7 +31,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 		}
 	}
 	
-	public class PayrollCategoryWageRepositoryCommandHelper : CommandHelperBase2<IWagesPayrollCategory, PayrollCategoryWage,
+	public partial class PayrollCategoryWageRepositoryCommandHelper : CommandHelperBase2<IWagesPayrollCategory, PayrollCategoryWage,
 		IWagesPayrollCategoryService, ICommandContext>
 	{
 		public PayrollCategoryWageRepositoryCommandHelper(IApiRequestLogWriter requestLogWriter, ICommandContext commandContext) : base(requestLogWriter, commandContext)
@@ -121,7 +122,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 					.SelectMany((link, index) => PayrollCategoryValidator.ValidateNonNullPayrollCategoryExists(link, dependantData.PayrollCategoryKeys, exemptionsFullPath(index, JSonPath.PathFor<PayrollCategoryLink, Guid>(l => l.UID))))
 					);
 				validationResults = validationResults.Concat(apiEntity.Exemptions
-					.SelectMany((link, index) => PayrollCategoryValidator.ValidatePayrollCategoryIsAcceptable(link, guid => dependantData.PayrollCategoryKeys.Value[guid],
+					.SelectMany((link, index) => PayrollCategoryValidator.ValidatePayrollCategoryIsAcceptable(link, guid => dependantData.PayrollCategoryKeys.Value.GetValueElseDefault(guid),
 													new[] { CategoryType.Superannuation, CategoryType.Tax }, exemptionsFullPath(index, JSonPath.PathFor<PayrollCategoryLink, Guid>(l => l.UID))))
 					);
 			}

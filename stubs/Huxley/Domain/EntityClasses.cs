@@ -628,12 +628,20 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public static IPrefetchPathElement2 PrefetchPathAccount => EntityRelations.Path<EmployeePayrollDetailEntity>("Account");
         public static IPrefetchPathElement2 PrefetchPathSuperannuationFund => EntityRelations.Path<EmployeePayrollDetailEntity>("SuperannuationFund");
         public static IPrefetchPathElement2 PrefetchPathTaxTable => EntityRelations.Path<EmployeePayrollDetailEntity>("TaxTable");
+        public int? PaymentMethod { get => GetValue<int?>(); set => SetValue(value); }
+        public DateTime? TerminationDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public string OriginCountry { get => GetValue<string>(); set => SetValue(value); }
+        public int? IncomeStream { get => GetValue<int?>(); set => SetValue(value); }
+        public int? CategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? PayBasis { get => GetValue<int?>(); set => SetValue(value); }
     }
 
     public partial class EmploymentClassificationEntity : EntityBase2
     {
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
     }
 
     public partial class EventPropertyEntity : EntityBase2
@@ -829,6 +837,22 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int? AccountId { get => GetValue<int?>(); set => SetValue(value); }
         public int? StpCategory { get => GetValue<int?>(); set => SetValue(value); }
         public bool AutoAdjustBase { get => GetValue<bool>(); set => SetValue(value); }
+        public decimal? CalculationBasisPercentage { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? CalculationBasisPayrollCategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? CalculationBasisAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public decimal? CalculationBasisHours { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? CalculationBasisPeriod { get => GetValue<int?>(); set => SetValue(value); }
+        public bool PrintOnPayAdvice { get => GetValue<bool>(); set => SetValue(value); }
+        public bool EndYearCarryOverEntitlement { get => GetValue<bool>(); set => SetValue(value); }
+        public int? LimitType { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? LimitPercentage { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? LimitPayrollCategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? LimitAmount { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? LimitPeriod { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? Threshold { get => GetValue<decimal?>(); set => SetValue(value); }
+        public int? ExpenseAccountId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? ContributionBasis { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal? CalculationBasisExclusion { get => GetValue<decimal?>(); set => SetValue(value); }
     }
 
     public partial class PriceLevelEntity : EntityBase2
@@ -1088,6 +1112,15 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public string EmployerMembershipNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string ContactPhoneNumber { get => GetValue<string>(); set => SetValue(value); }
+        public string Website { get => GetValue<string>(); set => SetValue(value); }
+        public int FundType { get => GetValue<int>(); set => SetValue(value); }
+        public bool IsPaySuperFund { get => GetValue<bool>(); set => SetValue(value); }
+        public string SuperProductAbn { get => GetValue<string>(); set => SetValue(value); }
+        public string SuperProductId { get => GetValue<string>(); set => SetValue(value); }
+        public string SuperProductName { get => GetValue<string>(); set => SetValue(value); }
     }
 
     public partial class SupplierBuyingDetailEntity : EntityBase2
@@ -1190,6 +1223,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int RecordId { get => GetValue<int>(); set => SetValue(value); }
         public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
         public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime? RevisionDate { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
     }
 
     public partial class TaxTransactionEntity : EntityBase2
@@ -1243,5 +1278,37 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public AccountTaxCodeEntity AccountTaxCode { get => GetRelated<AccountTaxCodeEntity>(); set => SetRelated(value); }
         public static IPrefetchPathElement2 PrefetchPathTaxCode => EntityRelations.Path<TransactableEntity>("TaxCode");
         public static IPrefetchPathElement2 PrefetchPathAccountTaxCode => EntityRelations.Path<TransactableEntity>("AccountTaxCode");
+    }
+
+    public partial class EmployeePayAllocationEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int EmployeeId { get => GetValue<int>(); set => SetValue(value); }
+        public int AllocationIndex { get => GetValue<int>(); set => SetValue(value); }
+        public int AllocationType { get => GetValue<int>(); set => SetValue(value); }
+        public decimal AllocationAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public int? BankingDetailId { get => GetValue<int?>(); set => SetValue(value); }
+    }
+
+    public partial class EmployeeStandardPayLineEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int EmployeePayrollDetailId { get => GetValue<int>(); set => SetValue(value); }
+        public int PayrollCategoryId { get => GetValue<int>(); set => SetValue(value); }
+        public string Kind { get => GetValue<string>(); set => SetValue(value); }
+        public int Type { get => GetValue<int>(); set => SetValue(value); }
+        public decimal Hours { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Amount { get => GetValue<decimal>(); set => SetValue(value); }
+        public int? JobId { get => GetValue<int?>(); set => SetValue(value); }
+    }
+
+    public partial class EntitlementAccrualEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int EmployeePayrollDetailId { get => GetValue<int>(); set => SetValue(value); }
+        public int PayrollCategoryId { get => GetValue<int>(); set => SetValue(value); }
+        public int PayrollYear { get => GetValue<int>(); set => SetValue(value); }
+        public decimal CarryOver { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal YearToDate { get => GetValue<decimal>(); set => SetValue(value); }
     }
 }

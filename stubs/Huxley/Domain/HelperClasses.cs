@@ -559,6 +559,12 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 TaxTableId => F();
         public static EntityField2 Uid => F();
         public static EntityField2 ChangeCtr => F();
+        public static EntityField2 PaymentMethod => F();
+        public static EntityField2 TerminationDate => F();
+        public static EntityField2 OriginCountry => F();
+        public static EntityField2 IncomeStream => F();
+        public static EntityField2 CategoryId => F();
+        public static EntityField2 PayBasis => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmployeePayrollDetailEntity));
     }
 
@@ -566,6 +572,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
     {
         public static EntityField2 RecordId => F();
         public static EntityField2 Uid => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 Description => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmploymentClassificationEntity));
     }
 
@@ -752,6 +760,22 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 AccountId => F();
         public static EntityField2 StpCategory => F();
         public static EntityField2 AutoAdjustBase => F();
+        public static EntityField2 CalculationBasisPercentage => F();
+        public static EntityField2 CalculationBasisPayrollCategoryId => F();
+        public static EntityField2 CalculationBasisAmount => F();
+        public static EntityField2 CalculationBasisHours => F();
+        public static EntityField2 CalculationBasisPeriod => F();
+        public static EntityField2 PrintOnPayAdvice => F();
+        public static EntityField2 EndYearCarryOverEntitlement => F();
+        public static EntityField2 LimitType => F();
+        public static EntityField2 LimitPercentage => F();
+        public static EntityField2 LimitPayrollCategoryId => F();
+        public static EntityField2 LimitAmount => F();
+        public static EntityField2 LimitPeriod => F();
+        public static EntityField2 Threshold => F();
+        public static EntityField2 ExpenseAccountId => F();
+        public static EntityField2 ContributionBasis => F();
+        public static EntityField2 CalculationBasisExclusion => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PayrollCategoryEntity));
     }
 
@@ -1020,6 +1044,15 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 RecordId => F();
         public static EntityField2 Uid => F();
         public static EntityField2 Description => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 EmployerMembershipNumber => F();
+        public static EntityField2 ContactPhoneNumber => F();
+        public static EntityField2 Website => F();
+        public static EntityField2 FundType => F();
+        public static EntityField2 IsPaySuperFund => F();
+        public static EntityField2 SuperProductAbn => F();
+        public static EntityField2 SuperProductId => F();
+        public static EntityField2 SuperProductName => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(SuperannuationFundEntity));
     }
 
@@ -1105,6 +1138,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 RecordId => F();
         public static EntityField2 Uid => F();
         public static EntityField2 Description => F();
+        public static EntityField2 RevisionDate => F();
+        public static EntityField2 ChangeCtr => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TaxTableEntity));
     }
 
@@ -1243,5 +1278,40 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         TransactableEntity,
         UserEntity,
         UserRoleEntity
+    }
+
+    public static class EmployeePayAllocationFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 EmployeeId => F();
+        public static EntityField2 AllocationIndex => F();
+        public static EntityField2 AllocationType => F();
+        public static EntityField2 AllocationAmount => F();
+        public static EntityField2 BankingDetailId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmployeePayAllocationEntity));
+    }
+
+    public static class EmployeeStandardPayLineFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 EmployeePayrollDetailId => F();
+        public static EntityField2 PayrollCategoryId => F();
+        public static EntityField2 Kind => F();
+        public static EntityField2 Type => F();
+        public static EntityField2 Hours => F();
+        public static EntityField2 Amount => F();
+        public static EntityField2 JobId => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmployeeStandardPayLineEntity));
+    }
+
+    public static class EntitlementAccrualFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 EmployeePayrollDetailId => F();
+        public static EntityField2 PayrollCategoryId => F();
+        public static EntityField2 PayrollYear => F();
+        public static EntityField2 CarryOver => F();
+        public static EntityField2 YearToDate => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EntitlementAccrualEntity));
     }
 }

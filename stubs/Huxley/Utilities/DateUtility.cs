@@ -1,5 +1,5 @@
 // Stand-in for Huxley's date utilities: today, and the financial and payroll years (named by the year they end in) and
-// financial periods of a date.
+// financial periods of a date, and the number of pays a year.
 using System;
 
 namespace VALNEVIK.Huxley.Utilities
@@ -13,7 +13,7 @@ namespace VALNEVIK.Huxley.Utilities
         private const int LastPayrollMonth = 6;
 
         /// <summary>Today's date on the services' clock (this machine's).</summary>
-        public static DateTime TodayForServices() => DateTime.Today;
+        public static readonly Func<DateTime> TodayForServices = () => DateTime.Today;
 
         public static bool IsOnOrBefore(DateTime date, DateTime other) => date <= other;
 
@@ -29,5 +29,21 @@ namespace VALNEVIK.Huxley.Utilities
 
         /// <summary>The payroll year of the date: July to June, named by the year it ends in.</summary>
         public static int GetPayrollYear(DateTime date) => date.Month > LastPayrollMonth ? date.Year + 1 : date.Year;
+    }
+
+    public static class PayrollUtility
+    {
+        /// <summary>The number of pays a year of a pay frequency (FrequencyOfPay: 1 weekly ... 5 daily).</summary>
+        public static int NumberOfPaysPerYear(int payFrequency)
+        {
+            switch (payFrequency)
+            {
+                case 2: return 26;
+                case 3: return 12;
+                case 4: return 4;
+                case 5: return 260;
+                default: return 52;
+            }
+        }
     }
 }

@@ -13,6 +13,8 @@ using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.ApplicationServices.Notification;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 using VALNEVIK.Huxley.API.EmailLimit;
 using VALNEVIK.Huxley.API.Entities.Notification;
 using VALNEVIK.Huxley.API.Enums;
@@ -22,7 +24,6 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.API.Services.Forms;
 using VALNEVIK.Huxley.Services.API.Core;
 using VALNEVIK.Huxley.Utilities;
-using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 #pragma warning disable 612
 

@@ -17,6 +17,7 @@ using VALNEVIK.Huxley.Services.API.Entities;
 using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
 using ValidationException = VALNEVIK.AccountRight.API.Core.Base.ValidationException;
 using ValidationResult = VALNEVIK.AccountRight.API.Core.Base.ValidationResult;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -22,6 +22,7 @@ using VALNEVIK.Huxley.API.Core.Validation;
 using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
 using TermsPaymentType = VALNEVIK.Huxley.API.ValueObjects.TermsPaymentType;
 using PurchaseOrderStatus = VALNEVIK.Huxley.API.Entities.PurchaseOrderStatus;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

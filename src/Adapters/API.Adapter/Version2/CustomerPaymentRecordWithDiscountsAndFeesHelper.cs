@@ -33,6 +33,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
     using CardType = VALNEVIK.Huxley.API.Entities.CardType;
     using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
+    using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
     public class CustomerPaymentRecordWithDiscountsAndFeesOperationHelper :
         MultiCurrencyOperationHelperBase
             <CustomerPaymentRecordWithDiscountsAndFees, CustomerPaymentRecordWithDiscountsAndFeesResponse>

@@ -11,6 +11,7 @@ using VALNEVIK.Huxley.Domain.LLBLGen.DTOs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -28,6 +28,7 @@ using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
 using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
 using EventPropertyKeys = VALNEVIK.Huxley.API.Core.EventPropertyKeys;
 using AccountType = VALNEVIK.Huxley.API.AccountType;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

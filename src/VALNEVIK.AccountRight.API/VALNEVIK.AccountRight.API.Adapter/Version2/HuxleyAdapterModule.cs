@@ -125,15 +125,15 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<InventoryBuildRepository>().As<IRepository4<IApiCompanyFile, InventoryBuild, string>>();
             builder.RegisterType<TransferMoneyTxnRepository>().As<IRepository4<IApiCompanyFile, TransferMoneyTxn, string>>();
             
-            // not built yet builder.RegisterType<PayrollCategoryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategory, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryWageRepository>().As<IRepository3<IApiCompanyFile, PayrollCategoryWage, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryEntitlementRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryEntitlement, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryDeductionRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryDeduction, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryExpenseRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryExpense, string>>();
-            // not built yet builder.RegisterType<PayrollCategorySuperannuationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySuperannuation, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryTaxRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTax, string>>();
-            // not built yet builder.RegisterType<PayrollCategoryTaxTableRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTaxTable, string>>();
-            // not built yet builder.RegisterType<EmployeePayrollDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePayrollDetails, string>>();
+            builder.RegisterType<PayrollCategoryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategory, string>>();
+            builder.RegisterType<PayrollCategoryWageRepository>().As<IRepository3<IApiCompanyFile, PayrollCategoryWage, string>>();
+            builder.RegisterType<PayrollCategoryEntitlementRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryEntitlement, string>>();
+            builder.RegisterType<PayrollCategoryDeductionRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryDeduction, string>>();
+            builder.RegisterType<PayrollCategoryExpenseRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryExpense, string>>();
+            builder.RegisterType<PayrollCategorySuperannuationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySuperannuation, string>>();
+            builder.RegisterType<PayrollCategoryTaxRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTax, string>>();
+            builder.RegisterType<PayrollCategoryTaxTableRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTaxTable, string>>();
+            builder.RegisterType<EmployeePayrollDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePayrollDetails, string>>();
             // not built yet builder.RegisterType<EmployeePaymentSummaryReportRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePaymentSummaryReport, string>>();
             builder.RegisterType<TaxCodeSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TaxCodeSummary, string>>();
             builder.RegisterType<PayrollCategorySummaryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySummary, string>>();
@@ -143,8 +143,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<JournalTransactionHistoryRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransactionHistory, string>>();
             // not built yet builder.RegisterType<ActivityRepository>().As<IRepository3<IApiCompanyFile, Activity, string>>();
             // not built yet builder.RegisterType<ActivitySlipRepository>().As<IRepository4<IApiCompanyFile, ActivitySlip, string>>();
-            // not built yet builder.RegisterType<PayrollSuperannuationFundRepository>().As<IRepository4<IApiCompanyFile, PayrollSuperannuationFund, string>>();
-            // not built yet builder.RegisterType<PayrollEmploymentClassificationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollEmploymentClassification, string>>();
+            builder.RegisterType<PayrollSuperannuationFundRepository>().As<IRepository4<IApiCompanyFile, PayrollSuperannuationFund, string>>();
+            builder.RegisterType<PayrollEmploymentClassificationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollEmploymentClassification, string>>();
 
             // Reads
             // not built yet builder.RegisterType<TimesheetRepositoryQueryHelper>().As<ITimesheetRepositoryQueryHelper>();
@@ -180,8 +180,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<PurchaseOrderMiscellaneousRepository>().As<IRepository4<IApiCompanyFile, PurchaseOrderMiscellaneous, string>>();
             builder.RegisterType<PurchaseOrderReverseInfoRepository>().As<IReadableRepository<IApiCompanyFile, PurchaseOrderReverseInfo, string>>();
 
-            // not built yet builder.RegisterType<EmployeePaymentDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePaymentDetails, string>>();
-            // not built yet builder.RegisterType<EmployeeStandardPayRepository>().As<IRepository3<IApiCompanyFile, EmployeeStandardPay, string>>();
+            builder.RegisterType<EmployeePaymentDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePaymentDetails, string>>();
+            builder.RegisterType<EmployeeStandardPayRepository>().As<IRepository3<IApiCompanyFile, EmployeeStandardPay, string>>();
             
             // Reads
             builder.RegisterType<AccountBudgetRepositoryQueryHelper>().As<IAccountBudgetRepositoryQueryHelper>();

@@ -22,12 +22,12 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.Utilities;
 using VALNEVIK.Huxley.Utilities.Extensions;
-using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {

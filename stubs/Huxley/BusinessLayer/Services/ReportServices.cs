@@ -11,7 +11,7 @@
 //                     adjustments are the movements of the adjustment accounts in the period; the company is CompanyInfo
 //                     {CompanyName, Address, Phone, Abn (the GST number)}.
 //   payroll           PayrollCategory {RecordId, Uid, Type, Description} and PayLine {RecordId, EmployeeId (Card.RecordId),
-//                     PayrollCategoryId, PayDate, Hours, Amount}, a line of an employee's pay; PayrollSetting {CurrentYear}.
+//                     PayrollCategoryId, PayDate, Hours, Amount}, a line of an employee's pay.
 // On the cash (payments) basis a sale's or purchase's (BusinessEvent Type 6 or 7) journal lines and tax count in the share
 // of it paid ((AppliedAmount - AllocatedAmount) / (CachedAmount + CachedTaxAmount)); other transactions count in full.
 // The 13th period's (year-end adjustment) transactions count only when the report asks for them.
@@ -38,8 +38,7 @@ using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
     internal sealed class ReportServices : IPresentationAccountsReportsService, IPresentationSBEReportsService, IAccountsReportsService,
-        IPresentationGstReportService, IPresentationGstSalesTaxReportsService, INZGSTReturnOptionsService, IPresentationPayrollService,
-        IPayrollSettingsService
+        IPresentationGstReportService, IPresentationGstSalesTaxReportsService, INZGSTReturnOptionsService, IPresentationPayrollService
     {
         private static readonly AccountType[] BalanceSheetTypes = { AccountType.Asset, AccountType.Liability, AccountType.Equity };
         private static readonly AccountType[] ProfitAndLossTypes = { AccountType.Income, AccountType.CostOfSales, AccountType.Expense, AccountType.OtherIncome, AccountType.OtherExpense };
@@ -131,15 +130,6 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                         Period1Hours = g.Lines.Sum(l => l.GetDecimal("Hours"))
                     })
                     .ToList();
-            }
-        }
-
-        public IPayrollSettings GetPayrollSettings()
-        {
-            lock (Store.SyncRoot)
-            {
-                var row = Store.Rows("PayrollSetting").FirstOrDefault();
-                return row?.GetInt("CurrentYear") is int year ? new PayrollSettings { CurrentYear = year } : null;
             }
         }
 
@@ -352,11 +342,6 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             public IRptPayrollCategory PayrollCategory { get; set; }
             public decimal Period1Amount { get; set; }
             public decimal Period1Hours { get; set; }
-        }
-
-        private sealed class PayrollSettings : IPayrollSettings
-        {
-            public int CurrentYear { get; set; }
         }
     }
 }

@@ -9,11 +9,11 @@ using System.Threading;
 using Newtonsoft.Json.Linq;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core.Validation;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
 using VALNEVIK.Huxley.Data;
 using VALNEVIK.Huxley.Utilities.Extensions;
-using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
@@ -72,6 +72,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             if (value != null && value.Length > maxLength)
                 Add(ValidationCodes.ValueTooLong, propertyName, $"{propertyName} is longer than {maxLength} characters.", maxLength);
         }
+
+        public IReadOnlyList<IValidationResult> Results => _results;
 
         public void ThrowIfAny()
         {

@@ -84,6 +84,9 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(ICustomListValueService)] = cf => new CustomListValueService(cf),
             [typeof(ICommentService)] = cf => new CommentService(cf),
             [typeof(IEmployeePayrollDetailsService)] = cf => new EmployeePayrollDetailsService(cf),
+            [typeof(IWagesPayrollCategoryService)] = cf => new WagesPayrollCategoryService(cf),
+            [typeof(ISuperannuationFundService)] = cf => new SuperannuationFundService(cf),
+            [typeof(IPayrollSettingsService)] = cf => new PayrollSettingsService(cf),
             [typeof(IPaymentMethodService)] = cf => new PaymentMethodService(cf),
             [typeof(IReferralSourceService)] = cf => new ReferralSourceService(cf),
             [typeof(IShippingMethodService)] = cf => new ShippingMethodService(cf),
@@ -117,7 +120,6 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(IPresentationGstSalesTaxReportsService)] = cf => new ReportServices(cf),
             [typeof(INZGSTReturnOptionsService)] = cf => new ReportServices(cf),
             [typeof(IPresentationPayrollService)] = cf => new ReportServices(cf),
-            [typeof(IPayrollSettingsService)] = cf => new ReportServices(cf),
             [typeof(IPreferencesContainerService)] = cf => new PreferencesContainerService(cf),
         };
 

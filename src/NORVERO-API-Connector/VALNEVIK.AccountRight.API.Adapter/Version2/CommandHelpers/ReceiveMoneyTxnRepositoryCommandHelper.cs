@@ -23,6 +23,7 @@ using VALNEVIK.Huxley.Services.API.Entities;
 using JSonPath = VALNEVIK.AccountRight.API.Core.Domain.Validation.JSonPath;
 using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
 using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
+using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

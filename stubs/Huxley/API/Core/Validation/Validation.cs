@@ -1,5 +1,6 @@
 // Stand-in for Huxley's business validation: results naming the property at fault (the exception carrying them is in Exceptions.cs).
 using System;
+using System.Collections.Generic;
 
 namespace VALNEVIK.Huxley.API.Core.Validation
 {
@@ -97,7 +98,25 @@ namespace VALNEVIK.Huxley.API.Core.Validation
 
         // The NZ GST return's period.
         LastMonthInReportPeriodOutOfRange = 4190,
-        YouCannotReportGSTTransactionInTheCompanyBefore = 4191
+        YouCannotReportGSTTransactionInTheCompanyBefore = 4191,
+
+        // Why a payroll category or an employee's payroll details cannot be saved or deleted.
+        InvalidValue = 3001,
+        CannotDeleteSystemPayrollCategory = 3002,
+        PayrollCategoryDeleteLinkedEmployees = 3003,
+        PayrollCategoryUpdateChangesAmounts = 3004,
+        PayrollCategoryUpdateChangingTypeFailed = 3005,
+        PayrollCategoryUpdateUsedOnTimesheet = 3006,
+        CannotDeletePayrollCategoryOnStandardPays = 3007,
+        CannotDeletePayrollCategoryOnTimesheets = 3008,
+        InvalidStpCategory = 3009,
+        ValueNegativeOrZero = 3010,
+        ValueZeroAfterApplyingPercentage = 3011,
+        PayrollSalariedEmployeesMustBeLinkedToBaseSalaryWageCategory = 3012,
+        PayrollHourlyEmployeesMustBeLinkedToBaseHourlyWageCategory = 3013,
+        PayrollWageCategoryUsedInTimesheetCannotBeUnAssigned = 3014,
+        OriginCountryIsInvalid = 3015,
+        IncomeStreamIsInvalid = 3016
     }
 
     /// <summary>The validation codes of a settle sale return (credit settlement).</summary>
@@ -106,6 +125,23 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         public const ValidationCodes MaxSourceInvoiceAmountExceeded = ValidationCodes.MaxSourceInvoiceAmountExceeded;
 
         public const ValidationCodes CannotSettleForeignInvoicesInCurrenciesDifferentToCreditInvoice = ValidationCodes.CannotSettleForeignInvoicesInCurrenciesDifferentToCreditInvoice;
+    }
+
+    /// <summary>The payroll validation codes by the names the adapter's payroll details translation uses.</summary>
+    public static class ValidationErrorCodes
+    {
+        public const ValidationCodes PayrollSalariedEmployeesMustBeLinkedToBaseSalaryWageCategory = ValidationCodes.PayrollSalariedEmployeesMustBeLinkedToBaseSalaryWageCategory;
+        public const ValidationCodes PayrollHourlyEmployeesMustBeLinkedToBaseHourlyWageCategory = ValidationCodes.PayrollHourlyEmployeesMustBeLinkedToBaseHourlyWageCategory;
+        public const ValidationCodes PayrollWageCategoryUsedInTimesheetCannotBeUnAssigned = ValidationCodes.PayrollWageCategoryUsedInTimesheetCannotBeUnAssigned;
+        public const ValidationCodes OriginCountryIsInvalid = ValidationCodes.OriginCountryIsInvalid;
+        public const ValidationCodes IncomeStreamIsInvalid = ValidationCodes.IncomeStreamIsInvalid;
+    }
+
+    /// <summary>A business service that checks an object before it is saved.</summary>
+    public interface IValidator
+    {
+        /// <summary>The errors the object would be saved with; none when it can be saved.</summary>
+        IEnumerable<IValidationResult> Validate(object businessObject);
     }
 
     /// <summary>Validation codes the adapter recognises by number (the same numbers as the matching ValidationCodes).</summary>
@@ -159,24 +195,5 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         public object[] Parameters { get; }
 
         public override string ToString() => $"{Severity} {Code} {PropertyName}: {Message}";
-    }
-}
-
-namespace VALNEVIK.Huxley.API
-{
-    /// <summary>The validation codes of a purchase's save, by the name the purchase adapters give them (the same values as
-    /// VALNEVIK.Huxley.API.Core.Validation.ValidationCodes).</summary>
-    public static class ValidationCodes
-    {
-        public const Core.Validation.ValidationCodes DuplicateRecordSolelyBecauseOfUniqueNumber = Core.Validation.ValidationCodes.DuplicateRecordSolelyBecauseOfUniqueNumber;
-        public const Core.Validation.ValidationCodes DuplicateRecordSolelyBecauseOfUniqueSupplierInvoiceNo = Core.Validation.ValidationCodes.DuplicateRecordSolelyBecauseOfUniqueSupplierInvoiceNo;
-        public const Core.Validation.ValidationCodes SupplierHasNotSuppliedABNWarning = Core.Validation.ValidationCodes.SupplierHasNotSuppliedABNWarning;
-        public const Core.Validation.ValidationCodes ExceedsCreditLimitFormattedTemplateInvalid = Core.Validation.ValidationCodes.ExceedsCreditLimitFormattedTemplateInvalid;
-        public const Core.Validation.ValidationCodes CannotAlterDetailsOfAReconciledRecord = Core.Validation.ValidationCodes.CannotAlterDetailsOfAReconciledRecord;
-        public const Core.Validation.ValidationCodes UsuallyJournalEntryWhereAccountTypeIsNotExpenseOrCostOfSales = Core.Validation.ValidationCodes.UsuallyJournalEntryWhereAccountTypeIsNotExpenseOrCostOfSales;
-        public const Core.Validation.ValidationCodes EventIdMustMatchPattern = Core.Validation.ValidationCodes.EventIdMustMatchPattern;
-        public const Core.Validation.ValidationCodes TooLittleInformationToBeAUsefulTransaction = Core.Validation.ValidationCodes.TooLittleInformationToBeAUsefulTransaction;
-        public const Core.Validation.ValidationCodes TotalPaidMustBeBetweenZeroAndTotal = Core.Validation.ValidationCodes.TotalPaidMustBeBetweenZeroAndTotal;
-        public const Core.Validation.ValidationCodes TextMustBeEqualToOrLessThanNCharacters = Core.Validation.ValidationCodes.TextMustBeEqualToOrLessThanNCharacters;
     }
 }
