@@ -1,13 +1,12 @@
-using System;
-using VALNEVIK.AccountRight.API.Core.Domain;
-
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
-    /// A purchase quote of the item layout.
+    /// A purchase quote of the item layout, with the lines of an item purchase order.
     /// </summary>
-    public class PurchaseQuoteItem : IEntityUid
+    public class PurchaseQuoteItem : PurchaseQuote
     {
-        public Guid UID { get; set; }
+        public string ShippingMethod { get; set; }
+
+        public PurchaseOrderItemLine[] Lines { get; set; }
     }
 }

@@ -1,13 +1,10 @@
-using System;
-using VALNEVIK.AccountRight.API.Core.Domain;
-
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
-    /// A purchase quote of the professional layout.
+    /// A purchase quote of the professional layout, with the lines of a professional purchase order.
     /// </summary>
-    public class PurchaseQuoteProfessional : IEntityUid
+    public class PurchaseQuoteProfessional : PurchaseQuote
     {
-        public Guid UID { get; set; }
+        public PurchaseOrderProfessionalLine[] Lines { get; set; }
     }
 }

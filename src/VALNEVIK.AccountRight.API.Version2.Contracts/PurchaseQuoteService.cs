@@ -1,13 +1,12 @@
-using System;
-using VALNEVIK.AccountRight.API.Core.Domain;
-
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
     /// <summary>
-    /// A purchase quote of the service layout.
+    /// A purchase quote of the service layout, with the lines of a service purchase order.
     /// </summary>
-    public class PurchaseQuoteService : IEntityUid
+    public class PurchaseQuoteService : PurchaseQuote
     {
-        public Guid UID { get; set; }
+        public string ShippingMethod { get; set; }
+
+        public PurchaseOrderServiceLine[] Lines { get; set; }
     }
 }

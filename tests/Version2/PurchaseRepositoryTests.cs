@@ -12,7 +12,7 @@ using Xunit;
 namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
 {
     /// <summary>
-    /// Bills, purchase orders and purchase quotes through their registered repositories (writes behind the licence check),
+    /// Bills and purchase orders through their registered repositories (writes behind the licence check),
     /// the purchase line calculation and the bill validator.
     /// </summary>
     public class PurchaseRepositoryTests
@@ -291,17 +291,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Equal(bill.UID, info.ConvertedEventUid);
                 Assert.Equal("Bill", info.ConvertedEventType);
                 Assert.Throws<ValidationException>(() => SaveBill(file, new BillService { Date = new DateTime(2026, 9, 1), Supplier = Supplier, Order = new PurchaseOrderLink { UID = Guid.NewGuid() } }));
-            }
-        }
-
-        [Fact]
-        public void ReadsPurchaseQuotesThroughTheProductsPlaceholderQueryHelper()
-        {
-            using (var file = new CompanyFileFixture(version: 2))
-            {
-                Assert.Throws<NotImplementedException>(() => file.Repository4<PurchaseQuoteService>().GetRange(file.CompanyFile));
-                Assert.Throws<NotImplementedException>(() => file.Repository4<PurchaseQuoteItem>().GetRange(file.CompanyFile));
-                Assert.Throws<NotImplementedException>(() => file.Repository4<PurchaseQuoteProfessional>().GetRange(file.CompanyFile));
             }
         }
 

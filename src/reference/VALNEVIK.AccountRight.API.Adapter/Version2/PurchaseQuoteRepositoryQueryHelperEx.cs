@@ -19,17 +19,17 @@ namespace  VALNEVIK.AccountRight.API.Adapter.Version2
 
         public int? GetPrimaryKeyValue(ApiCompanyFile accountRightCompanyFile, string surrogateKey)
         {
-            throw new NotImplementedException();
+            return QuoteRecordId(accountRightCompanyFile, surrogateKey);
         }
 
         public System.Linq.IQueryable<TQuote> GetEntities(ApiCompanyFile apiCompanyFile, ODataQueryOptions options = null)
         {
-            throw new NotImplementedException();
+            return ReadQuotes(apiCompanyFile, options);
         }
 
         public TQuote GetEntity(ApiCompanyFile apiCompanyFile, Guid id, ODataQueryOptions options = null)
         {
-            throw new NotImplementedException();
+            return ReadQuote(apiCompanyFile, id, options);
         }
 
         public IApiRequestContext ApiRequestContext

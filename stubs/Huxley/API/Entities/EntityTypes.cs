@@ -30,12 +30,16 @@ namespace VALNEVIK.Huxley.API.Entities
         Proportionally = 2
     }
 
-    /// <summary>The status of a purchase order (PurchaseOrder.Status): Closed once a bill is made from it.</summary>
+    /// <summary>
+    /// The status of a purchase order (PurchaseOrder.Status): Closed once a bill is made from it; Quote for a purchase quote,
+    /// which is kept as a PurchaseOrder row not yet placed as an order.
+    /// </summary>
     public enum PurchaseOrderStatus
     {
         Open = 1,
         Closed = 2,
-        Deleted = 3
+        Deleted = 3,
+        Quote = 4
     }
 
     /// <summary>The cards a custom field is for (CustomField.Type): the card type's number; or items.</summary>

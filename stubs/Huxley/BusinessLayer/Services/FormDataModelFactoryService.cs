@@ -12,7 +12,7 @@
 // A sale to print is its BusinessEvent row (Type 6) and its BusinessEventLine rows in LineNumber order (see
 // SaleEventServices.cs), each financial line with the tax of its TaxTransactionComponent rows. A cheque to print is
 // a spend money transaction's BusinessEvent row (Type 4, see TransferEventServices.cs) and its payee's Card row.
-// A purchase to print is a bill (its BusinessEvent row, Type 7, printed as Original) or a purchase order (its
+// A purchase to print is a bill (its BusinessEvent row, Type 7, printed as Original) or a purchase order or quote (its
 // PurchaseOrder row, printed as any other status) with its lines and their tax (see PurchaseServices.cs).
 using System;
 using System.Collections.Generic;

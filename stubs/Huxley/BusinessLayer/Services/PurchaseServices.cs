@@ -24,7 +24,7 @@
 //                      TermsId, ReferenceForCard, Address, Comment, PromisedDate, Memo, DeliveryIntention, CachedAmount,
 //                      CachedTaxAmount, AppliedAmount, AllocatedAmount (and their ...Foreign), ForeignCurrencyId,
 //                      CurrencyExchangeRate, CategoryId, ShippingMethodId, TaxablePaymentsReporting, Status (1 open,
-//                      2 closed: a bill was made from it)}
+//                      2 closed: a bill was made from it; 4 a purchase quote, which the adapter only reads)}
 //   PurchaseOrderProperty {RecordId, PurchaseOrderId, Name, ValueInt}
 //   PurchaseOrderLine {RecordId, ChangeCtr, ParentPurchaseOrderId, Type (1 service, 5 item, 2 professional,
 //                      3 miscellaneous, 11 freight, 8 header, 9 subtotal), LineNumber, Description, AccountId, JobId,

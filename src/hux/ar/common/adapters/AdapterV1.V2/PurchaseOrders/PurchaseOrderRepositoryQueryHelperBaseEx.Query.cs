@@ -17,16 +17,23 @@ using HuxleyPurchaseOrderStatus = VALNEVIK.Huxley.API.Entities.PurchaseOrderStat
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
     /// <summary>
-    /// The query parts of the purchase order query helpers: the orders (PurchaseOrder rows) with their supplier, terms and
-    /// properties, their lines (PurchaseOrderLine rows), the amounts and tax of each line, and their last payment dates.
+    /// The query parts of the purchase order query helpers: the orders (PurchaseOrder rows that pass StatusPredicate) with
+    /// their supplier, terms and properties, their lines (PurchaseOrderLine rows), the amounts and tax of each line, and
+    /// their last payment dates.
     /// </summary>
     internal partial class PurchaseOrderRepositoryQueryHelperBaseEx<T, TDto, TLineDto>
     {
         private const string AliasIsTaxInclusiveValue = "alias_taxIsInclusive";
 
+        /// <summary>
+        /// The PurchaseOrder rows read: the orders. A purchase quote is a PurchaseOrder row of status Quote, which the
+        /// purchase quote query helper reads through the order query helper of its layout.
+        /// </summary>
+        protected virtual IPredicate StatusPredicate => PurchaseOrderFields.Status != (int)HuxleyPurchaseOrderStatus.Quote;
+
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return Common.Extensions.PrimaryKeyQuery<PurchaseOrderEntity>(PurchaseOrderFields.Uid == Guid.Parse(surrogateKey));
+            return Common.Extensions.PrimaryKeyQuery<PurchaseOrderEntity>(PurchaseOrderFields.Uid == Guid.Parse(surrogateKey) & StatusPredicate);
         }
 
         /// <summary>The order's record, which its form document is printed from.</summary>

@@ -240,6 +240,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                      .Where(this.ApplyLayoutFilter());
 
             query.AndWhere(filterPredicate);
+            query.AndWhere(this.StatusPredicate);
 
             return this.AppendODataRelatedWhereFilter(query);
         }
