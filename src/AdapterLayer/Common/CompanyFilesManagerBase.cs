@@ -8,10 +8,8 @@ using VALNEVIK.AccountRight.API.Adapter.Common.Cloud;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
 using VALNEVIK.AccountRight.API.Core.Interfaces.DTOs;
-using VALNEVIK.AccountRight.API.Core.Interfaces.Queries;
 using VALNEVIK.AccountRight.API.Core.Utilities.Cache;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
-using VALNEVIK.AccountRight.API.Value;
 using VALNEVIK.Huxley.API;
 using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.API.Entities;
@@ -21,7 +19,6 @@ using VALNEVIK.Huxley.CloudContext;
 using VALNEVIK.Huxley.Data;
 using VALNEVIK.Huxley.Services.API;
 using VALNEVIK.Huxley.Utilities;
-using VALNEVIK.Huxley.Utilities.Caching;
 using VALNEVIK.Huxley.Utilities.Context;
 using VALNEVIK.Huxley.Utilities.Extensions;
 

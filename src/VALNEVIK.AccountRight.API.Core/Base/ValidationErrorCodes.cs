@@ -328,6 +328,7 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         StatutoryInformationNotSetup = 5020,
         LinkedAccountsNotSetup = 5021,
         PayrollCategoryAmountNotSettable = 5023,
-        PayrollCategoryHoursNotSettable = 5024
+        PayrollCategoryHoursNotSettable = 5024,
+        ItemOnInactivePeriodNotAllowed = 5400
     }
 }

@@ -246,6 +246,8 @@ namespace VALNEVIK.Huxley.BusinessLayer
         public int LastFiscalMonth { get; }
 
         public DateTime? ConvertDate { get; }
+
+        public DateTime StartOfFinancialYear => new DateTime(CurrentFiscalYear, LastFiscalMonth, 1).AddYears(-1).AddMonths(1);
     }
 
     /// <summary>The licence of a company file: the stand-in's licence is never valid, so the file is always read-only.</summary>

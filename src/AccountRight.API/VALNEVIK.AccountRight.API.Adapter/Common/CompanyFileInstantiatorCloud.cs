@@ -10,6 +10,8 @@ using VALNEVIK.Huxley.CloudContext;
 using VALNEVIK.Huxley.DataAccessLayer.Utilities;
 using VALNEVIK.Huxley.Utilities.Context;
 using VALNEVIK.Huxley.VersionIndependent.Utilities.ErrorManagement;
+using ConfigurationHelper = VALNEVIK.Huxley.BusinessLayer.Framework.Utilities.ConfigurationHelper;
+using SqlAzureConnection = AR.Common.Database.SqlAzureConnection;
 
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common

@@ -33,5 +33,8 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces.DTOs
         public bool HasOAuthServiceToken { get; set; }
 
         public bool HasGranularScopes { get; set; }
+
+        /// <summary>Whether the file's subscription is active (a cloud file only); null when not known.</summary>
+        public bool? IsEntitlementActive { get; set; }
     }
 }

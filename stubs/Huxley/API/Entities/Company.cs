@@ -93,5 +93,8 @@ namespace VALNEVIK.Huxley.API.Core
         int LastFiscalMonth { get; }
 
         DateTime? ConvertDate { get; }
+
+        /// <summary>The first day of the current financial year (the month after its last month, a year before).</summary>
+        DateTime StartOfFinancialYear { get; }
     }
 }
