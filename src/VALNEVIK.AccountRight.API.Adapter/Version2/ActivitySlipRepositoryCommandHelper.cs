@@ -15,6 +15,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     using VALNEVIK.Huxley.API.Core.Validation;
     using VALNEVIK.Huxley.Services.API.TimeBilling;
     using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
+    using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
+    using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
 
     /// <summary>
     /// <see cref="ISAPIActivitySlip"/>

@@ -5,12 +5,6 @@ using System.Web.Http.OData;
 using System.Web.Http.OData.Query;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
-using VALNEVIK.AccountRight.API.Adapter.Common.QueryFactory;
-using VALNEVIK.AccountRight.API.Adapter.Exceptions;
-using VALNEVIK.AccountRight.API.Adapter.PayrollAU.DTOs;
-using VALNEVIK.AccountRight.API.Adapter.PayrollAU.Extensions;
-using VALNEVIK.AccountRight.API.Core.Common.Exceptions;
-using VALNEVIK.AccountRight.API.Core.LinqExtensions;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
@@ -19,11 +13,8 @@ using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.RelationClasses;
-using VALNEVIK.Huxley.Domain.LLBLGen.TypedListClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
 using SD.LLBLGen.Pro.QuerySpec;
-using EntityType = VALNEVIK.Huxley.API.Entities.EntityType;
-using UniqueConstraint = VALNEVIK.AccountRight.API.Core.Interfaces.UniqueConstraint;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -21,6 +21,7 @@ namespace VALNEVIK.AccountRight.API.Core.Interfaces
         IdDoesNotExist = 3161,
         ItemNotFound = 3180,
         ResourceNotFoundErrorCode_HuxleyRecordDoesNotExist = 3181,
-        PurchaseOrder = 3140
+        PurchaseOrder = 3140,
+        MasterRecordDeletedOrMergedByAnotherUser = 3270
     }
 }

@@ -118,6 +118,54 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public bool IsVisible { get => GetValue<bool>(); set => SetValue(value); }
         public string Identifier { get => GetValue<string>(); set => SetValue(value); }
         public string Name { get => GetValue<string>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public DateTime? LastModified { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public string Description { get => GetValue<string>(); set => SetValue(value); }
+        public int ActivityUnit { get => GetValue<int>(); set => SetValue(value); }
+        public string UnitDescription { get => GetValue<string>(); set => SetValue(value); }
+        public bool UseDescriptionOnSales { get => GetValue<bool>(); set => SetValue(value); }
+        public int? SoldTaxCodeId { get => GetValue<int?>(); set => SetValue(value); }
+    }
+
+    public partial class ActivitySlipEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public DateTime? LastModified { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public string Identifier { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime Date { get => GetValue<DateTime>(); set => SetValue(value); }
+        public int ActivityId { get => GetValue<int>(); set => SetValue(value); }
+        public int ProviderCardId { get => GetValue<int>(); set => SetValue(value); }
+        public int? CustomerId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? JobId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal UnitCount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Rate { get => GetValue<decimal>(); set => SetValue(value); }
+        public string Notes { get => GetValue<string>(); set => SetValue(value); }
+        public decimal AdjustmentCount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal AdjustmentAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal AlreadyBilledCount { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal AlreadyBilledAmount { get => GetValue<decimal>(); set => SetValue(value); }
+        public string StartStopDescription { get => GetValue<string>(); set => SetValue(value); }
+        public DateTime? StartTime { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public DateTime? EndTime { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public int? ElapsedTime { get => GetValue<int?>(); set => SetValue(value); }
+        public int? HourlySalaryPayrollCategoryId { get => GetValue<int?>(); set => SetValue(value); }
+        public decimal PaidToEmployeeAmount { get => GetValue<decimal>(); set => SetValue(value); }
+    }
+
+    public partial class TimesheetEntryEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public int EmployeeId { get => GetValue<int>(); set => SetValue(value); }
+        public DateTime Date { get => GetValue<DateTime>(); set => SetValue(value); }
+        public int HourlyWagesPayrollCategoryId { get => GetValue<int>(); set => SetValue(value); }
+        public decimal Hours { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal HoursPaid { get => GetValue<decimal>(); set => SetValue(value); }
+        public int? CustomerId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? JobId { get => GetValue<int?>(); set => SetValue(value); }
+        public string Notes { get => GetValue<string>(); set => SetValue(value); }
     }
 
     public partial class AddressEntity : EntityBase2

@@ -14,6 +14,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<AccountBudgetEntity> AccountBudget => Query<AccountBudgetEntity>();
         public EntityQuery<AccountingPropertyEntity> AccountingProperty => Query<AccountingPropertyEntity>();
         public EntityQuery<ActivityEntity> Activity => Query<ActivityEntity>();
+        public EntityQuery<ActivitySlipEntity> ActivitySlip => Query<ActivitySlipEntity>();
+        public EntityQuery<TimesheetEntryEntity> TimesheetEntry => Query<TimesheetEntryEntity>();
         public EntityQuery<AddressEntity> Address => Query<AddressEntity>();
         public EntityQuery<BankFeedAccountEntity> BankFeedAccount => Query<BankFeedAccountEntity>();
         public EntityQuery<BankFeedTransactionEntity> BankFeedTransaction => Query<BankFeedTransactionEntity>();

@@ -110,7 +110,57 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 IsVisible => F();
         public static EntityField2 Identifier => F();
         public static EntityField2 Name => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 LastModified => F();
+        public static EntityField2 Description => F();
+        public static EntityField2 ActivityUnit => F();
+        public static EntityField2 UnitDescription => F();
+        public static EntityField2 UseDescriptionOnSales => F();
+        public static EntityField2 SoldTaxCodeId => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(ActivityEntity));
+    }
+
+    public static class ActivitySlipFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 LastModified => F();
+        public static EntityField2 Identifier => F();
+        public static EntityField2 Date => F();
+        public static EntityField2 ActivityId => F();
+        public static EntityField2 ProviderCardId => F();
+        public static EntityField2 CustomerId => F();
+        public static EntityField2 JobId => F();
+        public static EntityField2 UnitCount => F();
+        public static EntityField2 Rate => F();
+        public static EntityField2 Notes => F();
+        public static EntityField2 AdjustmentCount => F();
+        public static EntityField2 AdjustmentAmount => F();
+        public static EntityField2 AlreadyBilledCount => F();
+        public static EntityField2 AlreadyBilledAmount => F();
+        public static EntityField2 StartStopDescription => F();
+        public static EntityField2 StartTime => F();
+        public static EntityField2 EndTime => F();
+        public static EntityField2 ElapsedTime => F();
+        public static EntityField2 HourlySalaryPayrollCategoryId => F();
+        public static EntityField2 PaidToEmployeeAmount => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(ActivitySlipEntity));
+    }
+
+    public static class TimesheetEntryFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 EmployeeId => F();
+        public static EntityField2 Date => F();
+        public static EntityField2 HourlyWagesPayrollCategoryId => F();
+        public static EntityField2 Hours => F();
+        public static EntityField2 HoursPaid => F();
+        public static EntityField2 CustomerId => F();
+        public static EntityField2 JobId => F();
+        public static EntityField2 Notes => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(TimesheetEntryEntity));
     }
 
     public static class AddressFields
@@ -1207,6 +1257,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         AccountBudgetEntity,
         AccountingPropertyEntity,
         ActivityEntity,
+        ActivitySlipEntity,
+        TimesheetEntryEntity,
         AddressEntity,
         BankFeedAccountEntity,
         BankFeedTransactionEntity,

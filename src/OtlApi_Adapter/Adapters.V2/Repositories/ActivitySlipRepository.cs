@@ -2,36 +2,18 @@ using System.Linq.Expressions;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Core.Utilities.Diagnostics;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
-using VALNEVIK.Huxley.API.Entities.Administration;
-using VALNEVIK.Huxley.API.Entities.AR;
-using VALNEVIK.Huxley.API.Entities.CommonIN;
-using VALNEVIK.Huxley.API.Entities.CommonIN.Activity;
-using VALNEVIK.Huxley.API.Entities.CommonIN.StockTracking;
-using VALNEVIK.Huxley.API.Entities.CommonIN.Tax;
 using VALNEVIK.Huxley.API.Entities.PayrollAU;
 using VALNEVIK.Huxley.API.Entities.TimeBilling;
-using VALNEVIK.Huxley.API.Services.Administration;
-using VALNEVIK.Huxley.API.Services.ARLive;
-using VALNEVIK.Huxley.API.Services.AR;
-using VALNEVIK.Huxley.API.Services.CommonIN;
-using VALNEVIK.Huxley.API.Services.CommonIN.Activity;
-using VALNEVIK.Huxley.API.Services.CommonIN.Location;
-using VALNEVIK.Huxley.API.Services.CommonIN.Tax;
-using VALNEVIK.Huxley.API.Services.Payroll;
 using VALNEVIK.Huxley.API.Services.TimeBilling;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
-using VALNEVIK.Huxley.ARLiveApi.Services;
-using VALNEVIK.Huxley.ARLiveApi.Services.ActiveRecord.Activity;
 using VALNEVIK.Huxley.Context;
 using VALNEVIK.Huxley.DataAccessLayer.LLBLGen.Repositories.Utilities;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using VALNEVIK.Huxley.Services.API;
-using VALNEVIK.AccountRight.API.Core.Utilities.Exceptions;
-using VALNEVIK.AccountRight.API.Adapter.Common.Extensions;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

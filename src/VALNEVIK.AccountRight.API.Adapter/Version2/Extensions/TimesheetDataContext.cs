@@ -7,6 +7,8 @@ using VALNEVIK.Huxley.API.Entities;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+	using CardType = VALNEVIK.Huxley.API.Entities.CardType;
+
 	internal class TimesheetDataContext
 	{
 		public Func<int?> GetEmployeeId { get; private set; }

@@ -141,19 +141,19 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<BalanceSheetSummaryRepository>().As<IReadableRepository<IApiCompanyFile, BalanceSheetSummary, string>>();
             builder.RegisterType<ProfitAndLossSummaryRepository>().As<IReadableRepository<IApiCompanyFile, ProfitAndLossSummary, string>>();
             builder.RegisterType<JournalTransactionHistoryRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransactionHistory, string>>();
-            // not built yet builder.RegisterType<ActivityRepository>().As<IRepository3<IApiCompanyFile, Activity, string>>();
-            // not built yet builder.RegisterType<ActivitySlipRepository>().As<IRepository4<IApiCompanyFile, ActivitySlip, string>>();
+            builder.RegisterType<ActivityRepository>().As<IRepository3<IApiCompanyFile, Activity, string>>();
+            builder.RegisterType<ActivitySlipRepository>().As<IRepository4<IApiCompanyFile, ActivitySlip, string>>();
             builder.RegisterType<PayrollSuperannuationFundRepository>().As<IRepository4<IApiCompanyFile, PayrollSuperannuationFund, string>>();
             builder.RegisterType<PayrollEmploymentClassificationRepository>().As<IReadableRepository<IApiCompanyFile, PayrollEmploymentClassification, string>>();
 
             // Reads
-            // not built yet builder.RegisterType<TimesheetRepositoryQueryHelper>().As<ITimesheetRepositoryQueryHelper>();
+            builder.RegisterType<TimesheetRepositoryQueryHelper>().As<ITimesheetRepositoryQueryHelper>();
 
             // Writes
-            // not built yet builder.RegisterType<TimesheetRepositoryCommandHelper>().As<ITimesheetRepositoryCommandHelper>();
+            builder.RegisterType<TimesheetRepositoryCommandHelper>().As<ITimesheetRepositoryCommandHelper>();
 
             // Aggregate
-            // not built yet builder.RegisterType<TimesheetRepository>().As<IOperationRepository<IApiCompanyFile, Timesheet, Timesheet>>();
+            builder.RegisterType<TimesheetRepository>().As<IOperationRepository<IApiCompanyFile, Timesheet, Timesheet>>();
 
 
             builder.RegisterType<StatementRepository>().As<IReadableRepository<IApiCompanyFile, Statement, string>>();

@@ -112,6 +112,8 @@ namespace VALNEVIK.Huxley.API.Core
 
     public interface IAggregateRoot : IBusinessObject
     {
+        /// <summary>True until the object is saved.</summary>
+        bool IsNew { get; }
     }
 
     /// <summary>A business object identified by its UID (the Uid of its row; null until saved).</summary>

@@ -164,11 +164,14 @@ namespace VALNEVIK.Huxley.API.Enums
         Create = Print
     }
 
-    /// <summary>The timesheet preference (CompanyPreference.UseTimesheetsAction).</summary>
+    /// <summary>The timesheet preference (CompanyPreference.UseTimesheetsAction): timesheets for time billing and payroll (0) or payroll only (1).</summary>
     public enum PreferencesUseTimesheetsAction
     {
         NoCheck = 0,
-        CheckTimesheet = 1
+        CheckTimesheet = 1,
+        // As the timesheet extensions name them.
+        DoNotUse = NoCheck,
+        UseForPayrollOnly = CheckTimesheet
     }
 
     /// <summary>The category tracking preference (CompanyPreference.RequireCategory); 0: a category is optional.</summary>

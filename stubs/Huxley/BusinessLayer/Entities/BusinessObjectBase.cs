@@ -13,5 +13,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public Guid? UID { get; set; }
 
         public byte[] ChangeCtr { get; set; }
+
+        public bool IsNew => Id == 0;
     }
 }

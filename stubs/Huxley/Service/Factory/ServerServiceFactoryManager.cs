@@ -121,6 +121,14 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(INZGSTReturnOptionsService)] = cf => new ReportServices(cf),
             [typeof(IPresentationPayrollService)] = cf => new ReportServices(cf),
             [typeof(IPreferencesContainerService)] = cf => new PreferencesContainerService(cf),
+            [typeof(API.Services.TimeBilling.IActivityService)] = cf => new ActivityService(cf),
+            [typeof(Services.API.TimeBilling.Services.ISAPIActivityService)] = cf => new ActivityService(cf),
+            [typeof(IActivityDetailContainerService)] = cf => new ActivityDetailContainerService(cf),
+            [typeof(API.Services.TimeBilling.IActivitySlipService)] = cf => new ActivitySlipService(cf),
+            [typeof(Services.API.TimeBilling.Services.ISAPIActivitySlipService)] = cf => new ActivitySlipService(cf),
+            [typeof(Services.API.PayrollAU.Services.ISAPITimesheetEntryService)] = cf => new TimesheetEntryService(cf),
+            [typeof(Services.API.PayrollAU.Services.ISAPIEmployeePaymentTemplateService)] = cf => new EmployeePaymentTemplateService(cf),
+            [typeof(ICheckPayrollLoadedContainerService)] = cf => new CheckPayrollLoadedContainerService(cf),
         };
 
         private ServerServiceFactoryManager()

@@ -11,7 +11,7 @@ using PayrollCategoryType = VALNEVIK.Huxley.API.Entities.PayrollAU.PayrollCatego
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Validation
 {
-    public class PayrollCategoryValidator
+    public partial class PayrollCategoryValidator
     {
         public static IEnumerable<ValidationResult> ValidateNonNullPayrollCategoryExists(PayrollCategoryLink link, Lazy<IDictionary<Guid, IPayrollCategoryLookup>> payrollCategoryKeysMap, string fullPath)
         {

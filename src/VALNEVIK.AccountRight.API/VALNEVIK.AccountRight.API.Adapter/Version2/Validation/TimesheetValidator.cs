@@ -10,7 +10,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Validation
 {
     // To keep this class simple - these validation don't return a validation error if the object is null
     //      Instead null objects are checked in XxxxAPIEntity.Validate and a validation error returned from there
-    public class TimesheetValidator
+    public partial class TimesheetValidator
     {
         public static IEnumerable<ValidationResult> ValidateDateRange(Timesheet timesheet, string pathFor)
         {

@@ -116,7 +116,54 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         PayrollHourlyEmployeesMustBeLinkedToBaseHourlyWageCategory = 3013,
         PayrollWageCategoryUsedInTimesheetCannotBeUnAssigned = 3014,
         OriginCountryIsInvalid = 3015,
-        IncomeStreamIsInvalid = 3016
+        IncomeStreamIsInvalid = 3016,
+
+        // Why an activity cannot be saved or deleted.
+        ActivityWithProjectCannotBeDeleted = 1350,
+        ActivityTypeCannotBeChangedIfActivityWasUsedForTimeBilling = 1351,
+        ActivityTypeCannotBeChangedIfActivityWasUsedForTimeTransaction = 1352,
+        ActivityStatusCannotBeChangedIfActivityWasUsedForTimeBilling = 1353,
+        TaxCodeCreditOrDebitOrExemptOrOutOfScope = 1354,
+        RecordTypeToAccountTypeMapping = 1355,
+        DisplayIDAlreadyExists = 1356,
+
+        // Why an activity slip cannot be saved.
+        ActivitySlipProviderShouldNotBeNull = 1357,
+        ActivitySlipCustomerIsInvalid = 1358,
+        ActivitySlipActivityShouldNotBeNull = 1359,
+        ActivitySlipUnitCountShouldNotBeNull = 1360,
+        ActivitySlipRateShouldNotBeNull = 1361,
+        ActivitySlipRateIsInvalid = 1362,
+        ActivitySlipUIDShouldNotBeEmpty = 1363,
+        ActivitySlipJobShouldNotBeNull = 1364,
+        ActivitySlipJobIsInvalid = 1365,
+        ActivitySlipJobActivityCustomerDoesNotMatch = 1366,
+        ActivitySlipActivityProviderDoesNotMatch = 1367,
+        ActivitySlipRateMustBeSetToZero = 1368,
+        ActivitySlipUIDAlreadyExists = 1369,
+        ActivitySlipJobIsInactive = 1370,
+        ActivitySlipSalaryRateMustBeSetToZero = 1371,
+        ActivitySlipSalaryPayrollCategoryDoesNotMatch = 1372,
+        ActivitySlipSalaryPayrollCategoryIsInvalid = 1373,
+        ActivitySlipUIDAlreadyUsed = 1374,
+        ActivitySlipProviderDoesNotMatch = 1375,
+        ActivitySlipActivityCustomerDoesNotMatch = 1376,
+
+        // Why a timesheet's entries or slips cannot be saved.
+        CustomerMustBeSpecified = 1377,
+        PayrollCategoryNotAllocatedToEmployeeCard = 1378,
+        InvalidPayrollCategoryForReferenceType = 1379,
+        TimesheetsCanOnlyHaveHourlyPayrollCategories = 1380,
+        ActivitySlipsCanOnlyHaveHourlyPayrollCategories = 1381,
+        TimesheetIsProcessed = 1382,
+        StatusIsProcessed = 1383,
+        CannotModifiedProcessedTimesheet = 1384,
+        CannotDeleteProcessedTimesheet = 1385,
+        TimesheetMustBelongToEmployee = 1386,
+        ProcessedTimesheetCannotBeChanged = 1387,
+        RowDoesNotBelongToEmployeeEntry = 1388,
+        ActivitySlipDoesNotBelongToEmployee = 1389,
+        OnlyHourlyActivitiesAllowed = 1390
     }
 
     /// <summary>The validation codes of a settle sale return (credit settlement).</summary>

@@ -1,0 +1,8 @@
+namespace VALNEVIK.AccountRight.API.Version2.Contracts
+{
+    public enum ActivityStatus
+    {
+        Chargeable,
+        NonChargeable
+    }
+}
