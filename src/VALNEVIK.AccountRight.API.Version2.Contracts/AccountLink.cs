@@ -2,10 +2,8 @@ using System;
 
 namespace VALNEVIK.AccountRight.API.Version2.Contracts
 {
-    public class AccountLink
+    public class AccountLink : BaseLink
     {
-        public Guid UID { get; set; }
-
         public string Name { get; set; }
 
         public string DisplayID { get; set; }

@@ -4,6 +4,7 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
     {
         AU,
         Australia = AU,
+        AUS = AU,
         NZ,
         New_Zealand = NZ,
         NewZealand = NZ

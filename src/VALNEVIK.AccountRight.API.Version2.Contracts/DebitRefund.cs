@@ -31,5 +31,7 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         public string PaymentMethod { get; set; }
 
         public string Memo { get; set; }
+
+        public CurrencyLink ForeignCurrency { get; set; }
     }
 }

@@ -12,6 +12,12 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         DefaultAccount = Account,
 
         /// <summary>The name the spend money read gives to ElectronicPayment.</summary>
-        ElectronicPayments = ElectronicPayment
+        ElectronicPayments = ElectronicPayment,
+
+        /// <summary>The name the supplier payment gives to Account.</summary>
+        BankAccount = Account,
+
+        /// <summary>The name the supplier payment gives to ElectronicPayment.</summary>
+        ElectronicPaymentsAccount = ElectronicPayment
     }
 }

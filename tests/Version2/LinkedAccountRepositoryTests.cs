@@ -14,7 +14,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             using (var file = new CompanyFileFixture(version: 2))
             {
                 var repository = file.Repository4<LinkedAccount>();
-                Assert.Equal(7, repository.GetRange(file.CompanyFile).Count());
+                Assert.Equal(8, repository.GetRange(file.CompanyFile).Count());
                 var linked = repository.Get(file.CompanyFile, "3f0d6a52-1c7e-4b8a-9d21-6e4f0b7c8a02");
                 Assert.Equal("UndepositedFunds", linked.Description);
                 Assert.Equal(new Guid("86703fd0-a593-546a-a668-2fc20f04ec33"), linked.Account.UID);

@@ -45,7 +45,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         {
             using (var file = new CompanyFileFixture(version: 2))
             {
-                var bill = file.Readable<Bill>().GetRange(file.CompanyFile).Single();
+                var bill = file.Readable<Bill>().GetRange(file.CompanyFile).Single(b => b.UID == Guid.Parse(ServiceBill));
                 Assert.Equal(new[] { 200m, 20m, 220m, 220m }, new[] { bill.Subtotal, bill.TotalTax, bill.TotalAmount, bill.BalanceDueAmount });
                 Assert.Equal(BillLayoutType.Service, bill.BillType);
                 Assert.Equal(PurchaseStatus.Open, bill.Status);
@@ -63,7 +63,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                     Lines = new List<BillServiceLine> { new BillServiceLine { Description = "Paper", Total = 110, Account = OfficeSupplies, TaxCode = Gst } }
                 });
                 Assert.Equal(new[] { 110m, 10m, 110m }, new[] { created.Subtotal, created.TotalTax, created.TotalAmount });
-                Assert.Equal("00000002", created.Number);
+                Assert.Equal("00000004", created.Number);
 
                 created.Lines.Single().Total = 220;
                 Assert.Equal(20, SaveBill(file, created).TotalTax);

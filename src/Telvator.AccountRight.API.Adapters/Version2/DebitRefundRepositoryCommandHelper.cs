@@ -17,7 +17,8 @@ using HuxleyEntity = VALNEVIK.Huxley.API.Entities.IReceiveRefundEvent;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class DebitRefundRepositoryCommandHelper :
+    using CardType = VALNEVIK.Huxley.API.Entities.CardType;
+    public partial class DebitRefundRepositoryCommandHelper :
         CommandHelperBase4<HuxleyEntity, V2.DebitRefund, IReceiveRefundEventService, ICommandContext>
     {
         public DebitRefundRepositoryCommandHelper(IApiRequestLogWriter requestLogWriter, ICommandContext commandContext) : base(requestLogWriter, commandContext)

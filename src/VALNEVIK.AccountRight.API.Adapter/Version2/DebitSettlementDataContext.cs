@@ -2,11 +2,14 @@ using System;
 using System.Linq;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
+using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
+using BillBalance = VALNEVIK.AccountRight.API.Adapter.Version2.Services.BillBalance;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+	using CardType = VALNEVIK.Huxley.API.Entities.CardType;
 	internal class DebitSettlementDataContext
 	{
 		public Func<Guid, int?> GetBillId { get; }

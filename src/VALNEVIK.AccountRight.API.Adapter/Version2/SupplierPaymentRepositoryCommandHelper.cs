@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
-using VALNEVIK.AccountRight.API.Adapter.Common.Repository;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Validation;
 using VALNEVIK.AccountRight.API.Core.Base;
@@ -21,11 +20,14 @@ using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.Utilities;
-using VALNEVIK.Huxley.Utilities.General;
 using ValidationErrorCodes = VALNEVIK.AccountRight.API.Core.Base.ValidationErrorCodes;
+using IValidationResult = VALNEVIK.Huxley.API.Core.Validation.IValidationResult;
+using Severity = VALNEVIK.AccountRight.API.Core.Base.Severity;
+using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+    using CardType = VALNEVIK.Huxley.API.Entities.CardType;
     public partial class SupplierPaymentRepositoryCommandHelper : CommandHelperBase4<IPayBillEvent, SupplierPayment, IPayBillEventService, ICommandContext>
     {
         class DependentData
@@ -192,7 +194,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             }
 
             // All Lines on a Foreign Payment must have an AmountAppliedForeign value
-            Huxley.Utilities.Extensions.ForEach(apiEntity.Lines, line =>
+            EnumerableExtensions.ForEach(apiEntity.Lines, line =>
             {
                 var lineIndex = GetLineIndexByPurchaseUID(apiEntity, line.Purchase.UID);
                 if (!line.AmountAppliedForeign.HasValue)

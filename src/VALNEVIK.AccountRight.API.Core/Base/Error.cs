@@ -54,6 +54,15 @@ namespace VALNEVIK.AccountRight.API.Core.Base
             };
         }
 
+        /// <summary>
+        /// An error of the code with its message and a longer one (the details: the value at fault), its severity, code and the
+        /// HTTP status it comes back with (the correlation of the request's failure).
+        /// </summary>
+        public static Error CreateError(int code, string message, string longMessage, Severity severity, string errorCode, string correlationId)
+        {
+            return CreateError(code, message: message, additionalDetails: longMessage, severity: severity, errorCode: errorCode, httpStatusCode: correlationId);
+        }
+
         // The two below take the code as a long, so that a call the overload above fits keeps binding to it.
 
         /// <summary>

@@ -30,6 +30,9 @@ namespace VALNEVIK.AccountRight.API.Core.Base
         /// <summary>
         /// The message of the error code, naming the property at <paramref name="propertyPath"/> when one is given.
         /// </summary>
+        /// <summary>The code's number.</summary>
+        public static int AsInt(this ValidationErrorCodes errorCode) => (int)errorCode;
+
         public static string ToMessage(this ValidationErrorCodes errorCode, string propertyPath = null)
         {
             if (!Messages.TryGetValue(errorCode, out var message))

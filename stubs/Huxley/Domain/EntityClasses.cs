@@ -217,6 +217,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal? AppliedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? AllocatedAmountForeign { get => GetValue<decimal?>(); set => SetValue(value); }
         public int? SaleEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public int? PurchaseEventId { get => GetValue<int?>(); set => SetValue(value); }
         public int? AccountId { get => GetValue<int?>(); set => SetValue(value); }
         public int? TransactionSource { get => GetValue<int?>(); set => SetValue(value); }
         public int? PaymentEventId { get => GetValue<int?>(); set => SetValue(value); }

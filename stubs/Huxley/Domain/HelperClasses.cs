@@ -206,6 +206,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 AppliedAmountForeign => F();
         public static EntityField2 AllocatedAmountForeign => F();
         public static EntityField2 SaleEventId => F();
+        public static EntityField2 PurchaseEventId => F();
         public static EntityField2 AccountId => F();
         public static EntityField2 TransactionSource => F();
         public static EntityField2 PaymentEventId => F();

@@ -3,7 +3,7 @@ using VALNEVIK.AccountRight.API.Version2.Contracts;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
 {
-    public interface ISupplierPaymentHelper
+    public partial interface ISupplierPaymentHelper
     {
         bool IsForeignDebitNote(ApiCompanyFile apiCompanyFile, Guid guid);
 

@@ -7,6 +7,7 @@ using VALNEVIK.AccountRight.API.Version2.Contracts;
 using VALNEVIK.Huxley.API.Entities;
 using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.RF.API.FormTemplates;
+using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 
 // ReSharper disable once CheckNamespace
 namespace VALNEVIK.AccountRight.API.Adapter.Version2

@@ -78,5 +78,22 @@ namespace VALNEVIK.AccountRight.API.Core.Domain.Validation
 
             return string.Join(".", names).Replace(".[", "[");
         }
+
+        /// <summary>
+        /// The path of an element of the collection the expression reads: r => r.Lines and 2 give "Lines[2]".
+        /// </summary>
+        public static string PathFor<T, TProperty>(Expression<Func<T, TProperty>> collection, int index)
+        {
+            return $"{PathFor(collection)}[{index}]";
+        }
+
+        /// <summary>
+        /// The path of a property of an element of the collection: r => r.Lines, 2 and l => l.Purchase give "Lines[2].Purchase";
+        /// l => l names the element itself.
+        /// </summary>
+        public static string PathFor<T, TItem>(Expression<Func<T, IEnumerable<TItem>>> collection, int index, Expression<Func<TItem, object>> item)
+        {
+            return PathFor(collection, index).PathCombine(PathFor(item));
+        }
     }
 }

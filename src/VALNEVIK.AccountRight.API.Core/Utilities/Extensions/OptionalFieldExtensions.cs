@@ -7,7 +7,7 @@ namespace VALNEVIK.AccountRight.API.Core.Utilities.Extensions
     /// </summary>
     public static class OptionalFieldExtensions
     {
-        public static string GetValueOrDefaultOrBlank(string value, Func<string> getDefault)
+        public static string GetValueOrDefaultOrBlank(this string value, Func<string> getDefault)
         {
             if (value != null)
             {

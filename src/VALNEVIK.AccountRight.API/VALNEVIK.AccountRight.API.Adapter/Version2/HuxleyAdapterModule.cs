@@ -51,7 +51,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<CurrencyRepository>().As<IRepository4<IApiCompanyFile, Currency, string>>();
             builder.RegisterType<CustomerPaymentRepository>().As<IRepository4<IApiCompanyFile, CustomerPayment, string>>();
             builder.RegisterType<CustomerRepository>().As<IRepository4<IApiCompanyFile, Customer, string>>();
-            // not built yet builder.RegisterType<DebitSettlementRepository>().As<IRepository4<IApiCompanyFile, DebitSettlement, string>>();
+            builder.RegisterType<DebitSettlementRepository>().As<IRepository4<IApiCompanyFile, DebitSettlement, string>>();
             builder.RegisterType<EmployeeRepository>().As<IRepository4<IApiCompanyFile, Employee, string>>();
             builder.RegisterType<GeneralJournalRepository>().As<IRepository4<IApiCompanyFile, GeneralJournal, string>>();
             builder.RegisterType<InvoiceItemRepository>().As<IRepository4<IApiCompanyFile, InvoiceItem, string>>();
@@ -68,7 +68,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<JournalTransactionRepository>().As<IReadableRepository<IApiCompanyFile, JournalTransaction, string>>();
             builder.RegisterType<LinkedAccountsRepository>().As<IRepository4<IApiCompanyFile, LinkedAccount, string>>();
             builder.RegisterType<PersonalCardRepository>().As<IRepository4<IApiCompanyFile, PersonalCard, string>>();
-            // not built yet builder.RegisterType<SupplierPaymentRepository>().As<IRepository4<IApiCompanyFile, SupplierPayment, string>>();
+            builder.RegisterType<SupplierPaymentRepository>().As<IRepository4<IApiCompanyFile, SupplierPayment, string>>();
             builder.RegisterType<SupplierRepository>().As<IRepository4<IApiCompanyFile, Supplier, string>>();
             builder.RegisterType<TaxCodeRepository>().As<IRepository4<IApiCompanyFile, TaxCode, string>>();
             builder.RegisterType<LocationRepository>().As<IReadableRepository<IApiCompanyFile, Location, string>>();
@@ -86,8 +86,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<InvoiceEmailRepository>().As<IOperationRepository<IApiCompanyFile, SaleEmail, SaleEmailResponse>>();
             builder.RegisterType<InvoiceEmailOperationHelper>().As<IOperationHelper<SaleEmail, SaleEmailResponse>>();
             
-            // not built yet builder.RegisterType<SupplierPaymentCalculateDiscountsRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
-            // not built yet builder.RegisterType<SupplierPaymentCalculateDiscountsOperationHelper>().As<IOperationHelper<SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
+            builder.RegisterType<SupplierPaymentCalculateDiscountsRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
+            builder.RegisterType<SupplierPaymentCalculateDiscountsOperationHelper>().As<IOperationHelper<SupplierPaymentCalculateDiscounts, SupplierPaymentCalculateDiscountsResponse>>();
 
             builder.RegisterType<CustomerPaymentCalculateDiscountsFeesRepository>().As<IOperationRepository<IApiCompanyFile, CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
             builder.RegisterType<CustomerPaymentCalculateDiscountsFeesOperationHelper>().As<IOperationHelper<CustomerPaymentCalculateDiscountsFees, CustomerPaymentCalculateDiscountsFeesResponse>>();
@@ -107,11 +107,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<InvoiceOnlinePaymentMethodRepository>().As<IOperationRepository<IApiCompanyFile, InvoiceOnlinePaymentMethodUpdate, InvoiceOnlinePaymentMethodUpdateResponse>>();
             builder.RegisterType<CustomerPaymentRefundPaymentOperationHelper>().As<IOperationHelper<CustomerPaymentRefundPayment, CustomerPaymentRefundPaymentResponse>>();
 
-            // not built yet builder.RegisterType<SupplierPaymentRecordWithDiscountsAndFeesRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>> ();
-            // not built yet builder.RegisterType<SupplierPaymentRecordWithDiscountsAndFeesOperationHelper>().As<IOperationHelper<SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>>();
+            builder.RegisterType<SupplierPaymentRecordWithDiscountsAndFeesRepository>().As<IOperationRepository<IApiCompanyFile, SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>> ();
+            builder.RegisterType<SupplierPaymentRecordWithDiscountsAndFeesOperationHelper>().As<IOperationHelper<SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>>();
 
             builder.RegisterType<CreditRefundRepository>().As<IRepository4<IApiCompanyFile, CreditRefund, string>>();
-            // not built yet builder.RegisterType<DebitRefundRepository>().As<IRepository4<IApiCompanyFile, DebitRefund, string>>();
+            builder.RegisterType<DebitRefundRepository>().As<IRepository4<IApiCompanyFile, DebitRefund, string>>();
 
             builder.RegisterType<AttachmentRepository>().As<IRepository4<IApiCompanyFile, AttachmentsData, string>>();
 

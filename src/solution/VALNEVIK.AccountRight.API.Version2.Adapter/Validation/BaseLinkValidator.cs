@@ -4,6 +4,7 @@ using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Common.DTOs;
 using VALNEVIK.AccountRight.API.Core.Base;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
+using BaseLink = VALNEVIK.AccountRight.API.Version2.Contracts.BaseLink;
 
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Validation

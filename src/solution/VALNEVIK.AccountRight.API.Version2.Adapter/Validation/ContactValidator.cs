@@ -8,7 +8,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Validation
 {
     using Common.DTOs;
 
-    public class ContactValidator
+    public partial class ContactValidator
     {
         public static IEnumerable<Core.Base.ValidationResult> ValidateNonNullCardExists(
             ContactLink link, Lazy<IDictionary<Guid, CardDetailsDto>> lookupUid, string fullPath)

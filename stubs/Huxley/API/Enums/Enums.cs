@@ -31,7 +31,11 @@ namespace VALNEVIK.Huxley.API.Enums
         Subtotal = 7,
         Footer = 8,
         Description = 9,
-        Attachment = 10
+        Attachment = 10,
+
+        // The lines of a supplier payment: paying a bill, or a purchase order.
+        BillLine = 41,
+        PurchaseOrderItem = 42
     }
 
     /// <summary>The type of a line of a purchase order (PurchaseOrderLine.Type).</summary>
@@ -201,8 +205,9 @@ namespace VALNEVIK.Huxley.API.Enums
         Receivable = 14,
         PickList = 15,
         CashDiscount = 16,
-        Purchase_Bill = 7,
-        Bill = Purchase_Bill,
+        // Declared in this order so that the name of 7 (the purchase order reverse info shows it) stays Bill.
+        Bill = 7,
+        Purchase_Bill = Bill,
         Refund = CustomerRefund,
         PaySupplier = 17,
         Purchase_Order = 18,
@@ -214,6 +219,9 @@ namespace VALNEVIK.Huxley.API.Enums
         InventoryTransfer = 24,
         TransferMoney = 20,
         CreditSettlement = 26,
-        CreditRefund = CustomerRefund
+        CreditRefund = CustomerRefund,
+        SupplierPayment = PaySupplier,
+        DebitSettlement = 27,
+        DebitRefund = SupplierRefund
     }
 }

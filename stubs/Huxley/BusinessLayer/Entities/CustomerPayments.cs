@@ -43,11 +43,16 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
         public IList<IReceivePaymentEventLineBase> Lines { get; } = new List<IReceivePaymentEventLineBase>();
     }
 
-    /// <summary>A line applying an amount to a sale (SaleEventId) or to an order (SaleOrderId).</summary>
-    internal sealed class PaymentLineObject : BusinessObjectBase, IReceivePaymentToSaleEventLine, IReceivePaymentToSaleOrderLine,
-        ISettleSaleReturnToSaleEventLine, ISettleSaleReturnToSaleOrderLine, IPayRefundForSaleEventLine
+    /// <summary>
+    /// A line applying an amount to a sale or bill (EventId: SaleEventId or PurchaseEventId) or to an order (OrderId:
+    /// SaleOrderId or PurchaseOrderId).
+    /// </summary>
+    public class PaymentLineObject : BusinessObjectBase, IReceivePaymentToSaleEventLine, IReceivePaymentToSaleOrderLine,
+        ISettleSaleReturnToSaleEventLine, ISettleSaleReturnToSaleOrderLine, IPayRefundForSaleEventLine,
+        IPayBillToPurchaseEventLine, IPayBillToPurchaseOrderLine, ISettlePurchaseReturnToPurchaseEventLine,
+        ISettlePurchaseReturnToPurchaseOrderLine, IReceiveRefundEventLine
     {
-        public Money Amount { get; } = new Money();
+        public Money Amount { get; set; } = new Money();
 
         public decimal? AmountForeign { get; set; }
 
@@ -55,9 +60,17 @@ namespace VALNEVIK.Huxley.BusinessLayer.Entities
 
         public string Description { get; set; }
 
-        public int? SaleEventId { get; set; }
+        internal int? EventId { get; set; }
 
-        public int? SaleOrderId { get; set; }
+        internal int? OrderId { get; set; }
+
+        public int? SaleEventId { get => EventId; set => EventId = value; }
+
+        public int? SaleOrderId { get => OrderId; set => OrderId = value; }
+
+        public int? PurchaseEventId { get => EventId; set => EventId = value; }
+
+        public int? PurchaseOrderId { get => OrderId; set => OrderId = value; }
     }
 
     internal sealed class SettleSaleReturnEventObject : BusinessObjectBase, ISettleSaleReturnEvent

@@ -15,7 +15,8 @@
 // Saving applies the lines: a payment or settlement line adds its amount to the sale's (or order's) AppliedAmount (and
 // AppliedAmountForeign), a settlement takes its total from the credit sale's AppliedAmount, a refund line takes its
 // amount from the credit sale's; so each sale's balance due, (CachedAmount + CachedTaxAmount) - (AppliedAmount -
-// AllocatedAmount), moves. Each card's CardBalanceAndHistory.CurrentBalance is then the sum of its sales' balances due.
+// AllocatedAmount), moves. Each card's CardBalanceAndHistory.CurrentBalance is then the sum of its sales' (or, for a
+// supplier, its bills') balances due. The supplier payment services (SupplierPaymentServices.cs) share these parts.
 // Deleting (or changing) an event applies its old lines back. A journal transaction posts each event (see EventRows.cs):
 // the event's account takes the total (debited for a payment or settlement, credited for a refund), each line's account
 // the line's amount the other way. A payment or refund already taken to the bank (a deposit line's DepositedEventId)
@@ -52,7 +53,42 @@ using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
-    /// <summary>What the payment events share: their lines, how they apply to sales and orders, and their posting.</summary>
+    /// <summary>
+    /// What a payment event's lines pay: sales (BusinessEvent rows of type 6) and SaleOrder rows of a customer, or bills
+    /// (type 7) and PurchaseOrder rows of a supplier; EventField and OrderField are the line fields that name them.
+    /// </summary>
+    internal sealed class PaymentTargets
+    {
+        public static readonly PaymentTargets Sales = new PaymentTargets(BusinessEventOfType.Invoice, "sale", "SaleEventId", "SaleOrder", "SaleOrderId", API.Enums.CardType.Customer);
+
+        public static readonly PaymentTargets Purchases = new PaymentTargets(BusinessEventOfType.Bill, "bill", "PurchaseEventId", "PurchaseOrder", "PurchaseOrderId", API.Enums.CardType.Supplier);
+
+        private PaymentTargets(BusinessEventOfType eventType, string eventName, string eventField, string orderEntity, string orderField, API.Enums.CardType cardType)
+        {
+            EventType = (int)eventType;
+            EventName = eventName;
+            EventField = eventField;
+            OrderEntity = orderEntity;
+            OrderField = orderField;
+            CardType = cardType;
+        }
+
+        public int EventType { get; }
+
+        public string EventName { get; }
+
+        public string EventField { get; }
+
+        public string OrderEntity { get; }
+
+        public string OrderField { get; }
+
+        public API.Enums.CardType CardType { get; }
+
+        public string CardName => CardType.ToString().ToLowerInvariant();
+    }
+
+    /// <summary>What the payment events share: their lines, how they apply to sales and orders (or bills and purchase orders), and their posting.</summary>
     internal abstract class PaymentEventService<T, TObject> : BusinessObjectService<T, TObject>
         where T : class
         where TObject : BusinessObjectBase, T
@@ -60,6 +96,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         protected PaymentEventService(CompanyFile companyFile) : base(companyFile)
         {
         }
+
+        /// <summary>What the lines pay: sales and sale orders unless a service says otherwise.</summary>
+        protected virtual PaymentTargets Targets => PaymentTargets.Sales;
 
         protected abstract int EventType { get; }
 
@@ -98,8 +137,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                         ChangeCtr = r.GetBytes("ChangeCtr"),
                         AccountId = r.GetInt("AccountId"),
                         Description = r.GetString("Description"),
-                        SaleEventId = r.GetInt("SaleEventId"),
-                        SaleOrderId = r.GetInt("SaleOrderId"),
+                        EventId = r.GetInt(Targets.EventField),
+                        OrderId = r.GetInt(Targets.OrderField),
                         AmountForeign = EventRows.NullableDecimal(r, "AmountForeign")
                     };
                     line.Amount.Value = r.GetDecimal("Amount");
@@ -116,17 +155,17 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 errors.Add(ValidationCodes.JournalHasNoLines, "Lines", $"A {ObjectName} needs lines.");
             foreach (var line in list)
             {
-                var isOrder = line.SaleOrderId != null;
-                var target = isOrder ? Rows.ById(Store, "SaleOrder", line.SaleOrderId) : Rows.ById(Store, "BusinessEvent", line.SaleEventId);
-                if (target == null || (!isOrder && target.GetInt("Type") != (int)BusinessEventOfType.Invoice))
+                var isOrder = line.OrderId != null;
+                var target = isOrder ? Rows.ById(Store, Targets.OrderEntity, line.OrderId) : Rows.ById(Store, "BusinessEvent", line.EventId);
+                if (target == null || (!isOrder && target.GetInt("Type") != Targets.EventType))
                 {
-                    errors.Add(ValidationCodes.ReferenceNotFound, isOrder ? "SaleOrderId" : "SaleEventId", $"There is no {(isOrder ? "order" : "sale")} {(isOrder ? line.SaleOrderId : line.SaleEventId)}.");
+                    errors.Add(ValidationCodes.ReferenceNotFound, isOrder ? Targets.OrderField : Targets.EventField, $"There is no {(isOrder ? "order" : Targets.EventName)} {(isOrder ? line.OrderId : line.EventId)}.");
                     continue;
                 }
                 if (target.GetInt("CardId") != cardId)
-                    errors.Add(isOrder ? orderCustomerMismatch : saleCustomerMismatch, "CardId", $"The customer does not match the customer of the {(isOrder ? "order" : "sale")}.");
+                    errors.Add(isOrder ? orderCustomerMismatch : saleCustomerMismatch, "CardId", $"The {Targets.CardName} does not match the {Targets.CardName} of the {(isOrder ? "order" : Targets.EventName)}.");
                 if (line.AccountId == null || Rows.ById(Store, "Account", line.AccountId) == null)
-                    errors.Add(ValidationCodes.ValueRequired, "AccountId", "Each line needs an account (the linked receivables or deposits collected account).");
+                    errors.Add(ValidationCodes.ValueRequired, "AccountId", "Each line needs an account (the linked receivables, payables or deposits account).");
                 var balance = PaymentRows.BalanceDue(target) + LineSign * AppliedBy(existingRow, line);
                 if (LineSign > 0 && line.Amount.Value > balance)
                     errors.Add(ValidationCodes.ValueOutOfRange, "Amount", $"{line.Amount.Value} is more than the balance due, {balance}.");
@@ -138,7 +177,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         /// <summary>The amount the saved event (its row; null for a new one) applies to the line's sale or order.</summary>
         protected decimal AppliedBy(JObject existingRow, PaymentLineObject line)
             => existingRow == null ? 0m : LoadLines(existingRow.GetInt("RecordId").Value)
-                .Where(l => l.SaleEventId == line.SaleEventId && l.SaleOrderId == line.SaleOrderId)
+                .Where(l => l.EventId == line.EventId && l.OrderId == line.OrderId)
                 .Sum(l => l.Amount.Value);
 
         /// <summary>Writes the lines and applies them (and the source sale's amount); the old ones are to be applied back first.</summary>
@@ -156,16 +195,16 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 lineRow.Set("ParentId", id);
                 lineRow.Set("Type", typeOf(line));
                 lineRow.Set("LineNumber", ++lineNumber);
-                lineRow.Set("SaleEventId", line.SaleEventId);
-                lineRow.Set("SaleOrderId", line.SaleOrderId);
+                lineRow.Set(Targets.EventField, line.EventId);
+                lineRow.Set(Targets.OrderField, line.OrderId);
                 lineRow.Set("AccountId", line.AccountId);
                 lineRow.Set("Description", line.Description);
                 lineRow.Set("Amount", line.Amount.Value);
                 lineRow.Set("AmountForeign", line.AmountForeign);
                 lineRow.Set("IsCredit", LineSign > 0);
-                PaymentRows.Apply(Store, line.SaleOrderId != null ? "SaleOrder" : "BusinessEvent", line.SaleOrderId ?? line.SaleEventId, LineSign * line.Amount.Value, LineSign * line.AmountForeign);
+                PaymentRows.Apply(Store, line.OrderId != null ? Targets.OrderEntity : "BusinessEvent", line.OrderId ?? line.EventId, LineSign * line.Amount.Value, LineSign * line.AmountForeign);
             }
-            PaymentRows.Apply(Store, "BusinessEvent", row.GetInt("SaleEventId"), -SourceApplied(row), null);
+            PaymentRows.Apply(Store, "BusinessEvent", row.GetInt(Targets.EventField), -SourceApplied(row), null);
             PaymentRows.RefreshCardBalance(Store, row.GetInt("CardId"));
         }
 
@@ -199,8 +238,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         protected void Unapply(JObject row)
         {
             foreach (var line in LoadLines(row.GetInt("RecordId").Value))
-                PaymentRows.Apply(Store, line.SaleOrderId != null ? "SaleOrder" : "BusinessEvent", line.SaleOrderId ?? line.SaleEventId, -LineSign * line.Amount.Value, -LineSign * line.AmountForeign);
-            PaymentRows.Apply(Store, "BusinessEvent", row.GetInt("SaleEventId"), SourceApplied(row), null);
+                PaymentRows.Apply(Store, line.OrderId != null ? Targets.OrderEntity : "BusinessEvent", line.OrderId ?? line.EventId, -LineSign * line.Amount.Value, -LineSign * line.AmountForeign);
+            PaymentRows.Apply(Store, "BusinessEvent", row.GetInt(Targets.EventField), SourceApplied(row), null);
         }
 
         protected string NumberOrNext(string number, int id)
@@ -221,11 +260,11 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 errors.Add(ValidationCodes.VALIDATION_INVOICE_DATE_CANNOT_BE_EMPTY, "DateOccurred", "The date is required.");
             if (Rows.ById(Store, "Card", cardId) is JObject card)
             {
-                if (card.GetInt("CardType") != (int)API.Enums.CardType.Customer)
-                    errors.Add(ValidationCodes.ValueOutOfRange, "CardId", $"Card {cardId} is not a customer.");
+                if (card.GetInt("CardType") != (int)Targets.CardType)
+                    errors.Add(ValidationCodes.ValueOutOfRange, "CardId", $"Card {cardId} is not a {Targets.CardName}.");
             }
             else
-                errors.Add(cardId == null ? ValidationCodes.ValueRequired : ValidationCodes.ReferenceNotFound, "CardId", "The customer is required.");
+                errors.Add(cardId == null ? ValidationCodes.ValueRequired : ValidationCodes.ReferenceNotFound, "CardId", $"The {Targets.CardName} is required.");
             if (accountId == null || Rows.ById(Store, "Account", accountId) == null)
                 errors.Add(accountId == null ? ValidationCodes.ValueRequired : ValidationCodes.ReferenceNotFound, "AccountId", "The account is required.");
         }
@@ -487,14 +526,14 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             row.Set("ChangeCtr", ChangeCounters.Next());
         }
 
-        /// <summary>Sets the card's current balance to the sum of the balances due of its sales (leaving out the event being deleted).</summary>
+        /// <summary>Sets the card's current balance to the sum of the balances due of its sales or bills (leaving out the event being deleted).</summary>
         public static void RefreshCardBalance(CompanyFileStore store, int? cardId, int? deletedId = null)
         {
             var balance = Rows.Where(store, "CardBalanceAndHistory", "CardId", cardId ?? 0).FirstOrDefault();
             if (balance == null)
                 return;
             balance.Set("CurrentBalance", store.Rows("BusinessEvent")
-                .Where(r => r.GetInt("Type") == (int)BusinessEventOfType.Invoice && r.GetInt("CardId") == cardId && r.GetInt("RecordId") != deletedId)
+                .Where(r => (r.GetInt("Type") == (int)BusinessEventOfType.Invoice || r.GetInt("Type") == (int)BusinessEventOfType.Bill) && r.GetInt("CardId") == cardId && r.GetInt("RecordId") != deletedId)
                 .Sum(BalanceDue));
         }
 

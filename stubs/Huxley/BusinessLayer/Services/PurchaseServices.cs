@@ -599,7 +599,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             if (bill.AccountId == null || Rows.ById(Store, "Account", bill.AccountId) == null)
                 errors.Add(ValidationCodes.ReferenceNotFound, "AccountId", "The company file has no linked payables account to post the bill to.");
             var total = bill.FinancialLines.Sum(l => l.Amount.Value + EventRows.TaxTotal(l.TaxTransaction));
-            if (existingRow == null && (bill.PaidToDate.Value < 0m || bill.PaidToDate.Value > total))
+            if (existingRow == null && (bill.PaidToDate.Value < 0m || bill.PaidToDate.Value > Math.Max(total, 0m)))
                 errors.Add(API.ValidationCodes.TotalPaidMustBeBetweenZeroAndTotal, "PaidToDate", "What is paid on a bill must be between zero and its total.");
         }
 

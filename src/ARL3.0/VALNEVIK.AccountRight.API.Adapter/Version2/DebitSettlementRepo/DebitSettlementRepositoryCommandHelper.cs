@@ -18,11 +18,7 @@ using VALNEVIK.Huxley.API.Services.Core;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.Services.API.EntityServices;
-using VALNEVIK.Huxley.Services.API.QueryServices.Common;
 using VALNEVIK.Huxley.Utilities;
-using VALNEVIK.Huxley.Utilities.General;
-using Constants = VALNEVIK.AccountRight.API.Core.Constants;
-using Void = VALNEVIK.AccountRight.API.Core.Void;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

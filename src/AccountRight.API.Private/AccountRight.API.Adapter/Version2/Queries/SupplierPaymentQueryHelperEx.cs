@@ -4,7 +4,6 @@ using VALNEVIK.Huxley.API.Enums;
 using VALNEVIK.Huxley.Domain.LLBLGen;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses;
-using VALNEVIK.Huxley.Domain.LLBLGen.FetchHelperExtension;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using System;
 using System.Collections.Generic;
@@ -14,10 +13,10 @@ using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Dto;
 using VALNEVIK.AccountRight.API.Adapter.Version2.Helpers;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
-using VALNEVIK.AccountRight.API.Core.Interfaces.Repositories;
 using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 using VALNEVIK.AccountRight.API.Version2.Contracts;
-using HasF = VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses.HasFields.SupplierPaymentFields;
+using DocumentAction = VALNEVIK.AccountRight.API.Version2.Contracts.DocumentAction;
+using DefaultAccountSettingType = VALNEVIK.Huxley.API.Entities.DefaultAccountSettingType;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {

@@ -12,6 +12,7 @@ using SupplierPayment = VALNEVIK.AccountRight.API.Version2.Contracts.SupplierPay
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+    using CardType = VALNEVIK.Huxley.API.Entities.CardType;
     internal class SupplierPaymentDataContext
     {
         private Func<Guid[], IDictionary<Guid, Int32>> GetBusinessEventIds { get; set; }
@@ -27,16 +28,16 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         public SupplierPaymentDataContext(ApiCompanyFile cf, ICommandContext commandContext, SupplierPayment entity)
         {
-            this.GetBusinessEventIds = ((Guid[] a) => commandContext.SurrogateKeyHelper.GetBusinessEventIds(cf, a)).Memoize();
-            this.GetOrderIds = ((Guid[] a) => commandContext.SurrogateKeyHelper.GetPurchaseOrderIds(cf, a)).Memoize();
-            this.GetCardId = (() => entity.Supplier.Maybe(c => commandContext.SurrogateKeyHelper.GetCardId(cf, c.UID, c.DisplayID, CardType.Supplier))).Memoize();
-            this.GetAccountId = ((Guid a) => commandContext.SurrogateKeyHelper.GetAccountId(cf, a)).Memoize();
-            this.GetCurrencyByUid = ((Guid a) => commandContext.SurrogateKeyHelper.GetCurrencyByUid(cf, a)).Memoize();
-            this.GetCurrencyByCode = ((string a) => commandContext.SurrogateKeyHelper.GetCurrencyByCode(cf, a)).Memoize();
-            this.GetBusinessEventIdsWithForeignCurrency = ((Guid[] a) => commandContext.SurrogateKeyHelper.GetBusinessEventIdsWithForeignCurrencyId(cf, a)).Memoize();
-            this.GetOrderIdsWithForeignCurrency = ((Guid[] a) => commandContext.SurrogateKeyHelper.GetPurchaseOrderIdsWithForeignCurrencyId(cf, a)).Memoize();
+            this.GetBusinessEventIds = Extensions.Memoize((Guid[] a) => commandContext.SurrogateKeyHelper.GetBusinessEventIds(cf, a));
+            this.GetOrderIds = Extensions.Memoize((Guid[] a) => commandContext.SurrogateKeyHelper.GetPurchaseOrderIds(cf, a));
+            this.GetCardId = Extensions.Memoize(() => entity.Supplier.Maybe(c => commandContext.SurrogateKeyHelper.GetCardId(cf, c.UID, c.DisplayID, CardType.Supplier)));
+            this.GetAccountId = Extensions.Memoize((Guid a) => commandContext.SurrogateKeyHelper.GetAccountId(cf, a));
+            this.GetCurrencyByUid = Extensions.Memoize((Guid a) => commandContext.SurrogateKeyHelper.GetCurrencyByUid(cf, a));
+            this.GetCurrencyByCode = Extensions.Memoize((string a) => commandContext.SurrogateKeyHelper.GetCurrencyByCode(cf, a));
+            this.GetBusinessEventIdsWithForeignCurrency = Extensions.Memoize((Guid[] a) => commandContext.SurrogateKeyHelper.GetBusinessEventIdsWithForeignCurrencyId(cf, a));
+            this.GetOrderIdsWithForeignCurrency = Extensions.Memoize((Guid[] a) => commandContext.SurrogateKeyHelper.GetPurchaseOrderIdsWithForeignCurrencyId(cf, a));
 
-            this.GetPaymentLinesSupplierUIDs = ((Guid[] a) => commandContext.SupplierPaymentHelper.GetPaymentLinesSuppliersUIDs(cf, a)).Memoize();
+            this.GetPaymentLinesSupplierUIDs = Extensions.Memoize((Guid[] a) => commandContext.SupplierPaymentHelper.GetPaymentLinesSuppliersUIDs(cf, a));
         }
     }
 }

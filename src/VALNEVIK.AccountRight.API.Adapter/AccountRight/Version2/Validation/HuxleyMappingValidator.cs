@@ -8,7 +8,7 @@ using VALNEVIK.Huxley.API.Entities.Lines;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Validation
 {
-    public class HuxleyMappingValidator
+    public partial class HuxleyMappingValidator
     {
         public static IEnumerable<ValidationResult> ValidateRowIdExistInHuxley(LineRowVersion line,
                                                                    IEnumerable<IBusinessObjectLine> huxleyLines,

@@ -90,7 +90,13 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         EventIdMustMatchPattern = 1024,
         TooLittleInformationToBeAUsefulTransaction = 1025,
         TotalPaidMustBeBetweenZeroAndTotal = 1027,
-        TextMustBeEqualToOrLessThanNCharacters = ValueTooLong
+        TextMustBeEqualToOrLessThanNCharacters = ValueTooLong,
+
+        // Supplier payments, debit settlements and debit refunds (the date checks are those a paycheck shares).
+        BusinessEvent_BusinessEventCardMustMatchPayBillOrBillCard = 1251,
+        PayBillEvent_AllApplicationsMustBeInTheSameCurrencyAsTheEventIfPayBillEventIsNotForTheCompanyFileCurrency = 1252,
+        EmployeePaycheck_DateIsNotWithinPeriodEndingDateRange = 1253,
+        EmployeePaycheck_PaycheckDateCannotBeSetIntoFuture = 1254
     }
 
     /// <summary>The validation codes of a settle sale return (credit settlement).</summary>

@@ -70,7 +70,10 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         SalesOrders = 22,
         PurchaseQuoteService = 23,
         PurchaseQuoteItem = 24,
-        PurchaseQuoteProfessional = 25
+        PurchaseQuoteProfessional = 25,
+
+        // The remittance advice printed for a supplier payment.
+        Remittance = 26
     }
 
     /// <summary>Marks a FormTemplateType member as a base form template of the category and sub-category, with its name.</summary>
@@ -179,7 +182,10 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         PurchaseQuoteItem = 24,
 
         [FormType(FormCategories.STATEMENTS, FormSubCategories.PurchaseQuoteProfessional, "Professional Purchase Quote")]
-        PurchaseQuoteProfessional = 25
+        PurchaseQuoteProfessional = 25,
+
+        [FormType(FormCategories.Payment, FormSubCategories.Remittance, "Remittance Advice")]
+        RemittanceAdviceRemote = 26
     }
 
     /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>

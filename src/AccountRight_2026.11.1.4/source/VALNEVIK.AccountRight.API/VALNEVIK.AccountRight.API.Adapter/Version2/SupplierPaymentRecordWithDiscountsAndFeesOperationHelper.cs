@@ -18,10 +18,11 @@ using VALNEVIK.Huxley.API.Services.Accounting;
 using VALNEVIK.Huxley.ApplicationServices.Container;
 using VALNEVIK.Huxley.ApplicationServices.Container.API;
 using VALNEVIK.Huxley.BusinessLayer.Entities;
-using VALNEVIK.Huxley.Presentation.API.PresentationEntities;
+using BillBalanceWithCard = VALNEVIK.AccountRight.API.Adapter.Version2.Services.BillBalanceWithCard;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
+    using CardType = VALNEVIK.Huxley.API.Entities.CardType;
     public class SupplierPaymentRecordWithDiscountsAndFeesOperationHelper : MultiCurrencyOperationHelperBase<SupplierPaymentRecordWithDiscountsAndFees, SupplierPaymentRecordWithDiscountsAndFeesResponse>
     {
         private const int HuxleyLinkedAccountForDiscountNotSetCode = 4597;

@@ -9,7 +9,7 @@ using System;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
 {
-    public class SupplierPaymentHelper : ISupplierPaymentHelper
+    public partial class SupplierPaymentHelper : ISupplierPaymentHelper
     {
         public bool IsForeignDebitNote(ApiCompanyFile apiCompanyFile, Guid guid)
         {
