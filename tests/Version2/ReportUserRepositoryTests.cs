@@ -61,7 +61,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             {
                 var gst = Report<TaxCodeSummary>(file, Year + "&ReportingBasis=Accrual").TaxCodeBreakdown.Single();
                 Assert.Equal("GST", gst.TaxCode.Code);
-                Assert.Equal(new[] { 1550m, 155m, 300m, 30m }, new[] { gst.SalesTotal, gst.TaxCollected, gst.PurchasesTotal, gst.TaxPaid });
+                Assert.Equal(new[] { 1550m, 155m, 550m, 55m }, new[] { gst.SalesTotal, gst.TaxCollected, gst.PurchasesTotal, gst.TaxPaid });
             }
         }
 
@@ -84,7 +84,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             {
                 var report = Report<NZGSTReport>(file, query);
                 Assert.Equal(new DateTime(2026, 8, 1), report.StartDate);
-                Assert.Equal(new[] { 1705m, 222.39m, 330m, 43.04m, 179.35m }, new[] { report.TotalSales, report.TotalGSTCollectedOnSales, report.TotalPurchases, report.TotalGSTCollectedOnPurchases, report.PaymentAmount });
+                Assert.Equal(new[] { 1705m, 222.39m, 605m, 78.91m, 143.48m }, new[] { report.TotalSales, report.TotalGSTCollectedOnSales, report.TotalPurchases, report.TotalGSTCollectedOnPurchases, report.PaymentAmount });
                 var beforeConversion = Assert.Throws<ValidationException>(() => Report<NZGSTReport>(file, query.Replace("2026-09-30", "2026-06-30")));
                 Assert.Contains(beforeConversion.ValidationResults, r => r.Error.ErrorCode == (int)ValidationErrorCodes.ReportDateBeforeConversionDate);
                 Assert.Throws<ValidationException>(() => Report<NZGSTReport>(file, query.Replace("2m", "3m")));

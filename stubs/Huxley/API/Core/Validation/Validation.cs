@@ -163,7 +163,13 @@ namespace VALNEVIK.Huxley.API.Core.Validation
         ProcessedTimesheetCannotBeChanged = 1387,
         RowDoesNotBelongToEmployeeEntry = 1388,
         ActivitySlipDoesNotBelongToEmployee = 1389,
-        OnlyHourlyActivitiesAllowed = 1390
+        OnlyHourlyActivitiesAllowed = 1390,
+
+        // Supplier payments, debit settlements and debit refunds (the date checks are those a paycheck shares).
+        BusinessEvent_BusinessEventCardMustMatchPayBillOrBillCard = 1251,
+        PayBillEvent_AllApplicationsMustBeInTheSameCurrencyAsTheEventIfPayBillEventIsNotForTheCompanyFileCurrency = 1252,
+        EmployeePaycheck_DateIsNotWithinPeriodEndingDateRange = 1253,
+        EmployeePaycheck_PaycheckDateCannotBeSetIntoFuture = 1254
     }
 
     /// <summary>The validation codes of a settle sale return (credit settlement).</summary>
