@@ -165,7 +165,9 @@ namespace VALNEVIK.AccountRight.API.Version2.Contracts
         Unknown,
         Full_Time,
         Part_Time,
-        Casual
+        Casual,
+        PAYG,
+        Contractor
     }
 
     public enum EmploymentCategory

@@ -249,6 +249,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public bool? TaxablePaymentsReporting { get => GetValue<bool?>(); set => SetValue(value); }
         public int? SourcePurchaseOrderId { get => GetValue<int?>(); set => SetValue(value); }
         public int? ReversedBusinessEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public DateTime? PayPeriodStart { get => GetValue<DateTime?>(); set => SetValue(value); }
+        public DateTime? PayPeriodEnd { get => GetValue<DateTime?>(); set => SetValue(value); }
     }
 
     public partial class BusinessEventLineEntity : EntityBase2
@@ -842,7 +844,7 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public decimal? CalculationBasisAmount { get => GetValue<decimal?>(); set => SetValue(value); }
         public decimal? CalculationBasisHours { get => GetValue<decimal?>(); set => SetValue(value); }
         public int? CalculationBasisPeriod { get => GetValue<int?>(); set => SetValue(value); }
-        public bool PrintOnPayAdvice { get => GetValue<bool>(); set => SetValue(value); }
+        public bool? PrintOnPayAdvice { get => GetValue<bool?>(); set => SetValue(value); }
         public bool EndYearCarryOverEntitlement { get => GetValue<bool>(); set => SetValue(value); }
         public int? LimitType { get => GetValue<int?>(); set => SetValue(value); }
         public decimal? LimitPercentage { get => GetValue<decimal?>(); set => SetValue(value); }
@@ -1310,5 +1312,26 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses
         public int PayrollYear { get => GetValue<int>(); set => SetValue(value); }
         public decimal CarryOver { get => GetValue<decimal>(); set => SetValue(value); }
         public decimal YearToDate { get => GetValue<decimal>(); set => SetValue(value); }
+    }
+
+    public partial class EmployeePaymentSummaryEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public Guid? Uid { get => GetValue<Guid?>(); set => SetValue(value); }
+        public byte[] ChangeCtr { get => GetValue<byte[]>(); set => SetValue(value); }
+        public int EmployeePayrollDetailId { get => GetValue<int>(); set => SetValue(value); }
+        public int PayrollYear { get => GetValue<int>(); set => SetValue(value); }
+        public bool IsAmended { get => GetValue<bool>(); set => SetValue(value); }
+    }
+
+    public partial class PayLineEntity : EntityBase2
+    {
+        public int RecordId { get => GetValue<int>(); set => SetValue(value); }
+        public int? BusinessEventId { get => GetValue<int?>(); set => SetValue(value); }
+        public int EmployeeId { get => GetValue<int>(); set => SetValue(value); }
+        public int PayrollCategoryId { get => GetValue<int>(); set => SetValue(value); }
+        public DateTime PayDate { get => GetValue<DateTime>(); set => SetValue(value); }
+        public decimal Hours { get => GetValue<decimal>(); set => SetValue(value); }
+        public decimal Amount { get => GetValue<decimal>(); set => SetValue(value); }
     }
 }

@@ -42,6 +42,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.FactoryClasses
         public EntityQuery<EmployeePayAllocationEntity> EmployeePayAllocation => Query<EmployeePayAllocationEntity>();
         public EntityQuery<EmployeeStandardPayLineEntity> EmployeeStandardPayLine => Query<EmployeeStandardPayLineEntity>();
         public EntityQuery<EntitlementAccrualEntity> EntitlementAccrual => Query<EntitlementAccrualEntity>();
+        public EntityQuery<EmployeePaymentSummaryEntity> EmployeePaymentSummary => Query<EmployeePaymentSummaryEntity>();
+        public EntityQuery<PayLineEntity> PayLine => Query<PayLineEntity>();
         public EntityQuery<EmploymentClassificationEntity> EmploymentClassification => Query<EmploymentClassificationEntity>();
         public EntityQuery<EventPropertyEntity> EventProperty => Query<EventPropertyEntity>();
         public EntityQuery<FormTemplateSettingEntity> FormTemplateSetting => Query<FormTemplateSettingEntity>();

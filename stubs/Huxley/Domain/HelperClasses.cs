@@ -232,6 +232,8 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 TaxablePaymentsReporting => F();
         public static EntityField2 SourcePurchaseOrderId => F();
         public static EntityField2 ReversedBusinessEventId => F();
+        public static EntityField2 PayPeriodStart => F();
+        public static EntityField2 PayPeriodEnd => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(BusinessEventEntity));
     }
 
@@ -1313,5 +1315,28 @@ namespace VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses
         public static EntityField2 CarryOver => F();
         public static EntityField2 YearToDate => F();
         private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EntitlementAccrualEntity));
+    }
+
+    public static class EmployeePaymentSummaryFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 Uid => F();
+        public static EntityField2 ChangeCtr => F();
+        public static EntityField2 EmployeePayrollDetailId => F();
+        public static EntityField2 PayrollYear => F();
+        public static EntityField2 IsAmended => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(EmployeePaymentSummaryEntity));
+    }
+
+    public static class PayLineFields
+    {
+        public static EntityField2 RecordId => F();
+        public static EntityField2 BusinessEventId => F();
+        public static EntityField2 EmployeeId => F();
+        public static EntityField2 PayrollCategoryId => F();
+        public static EntityField2 PayDate => F();
+        public static EntityField2 Hours => F();
+        public static EntityField2 Amount => F();
+        private static EntityField2 F([CallerMemberName] string name = null) => new EntityField2(name, typeof(PayLineEntity));
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Huxley's date utilities: today, and the financial and payroll years (named by the year they end in) and
-// financial periods of a date, and the number of pays a year.
+// Stand-in for Huxley's date utilities: today, the financial and payroll years (named by the year they end in) and
+// financial periods of a date, a payroll year's first day, a month's last day, and the number of pays a year.
 using System;
 
 namespace VALNEVIK.Huxley.Utilities
@@ -29,6 +29,12 @@ namespace VALNEVIK.Huxley.Utilities
 
         /// <summary>The payroll year of the date: July to June, named by the year it ends in.</summary>
         public static int GetPayrollYear(DateTime date) => date.Month > LastPayrollMonth ? date.Year + 1 : date.Year;
+
+        /// <summary>The first day of the payroll year (1 July of the year before the one it is named by).</summary>
+        public static DateTime PayrollYearStartDate(int payrollYear) => new DateTime(payrollYear - 1, LastPayrollMonth + 1, 1);
+
+        /// <summary>The last day of the date's month.</summary>
+        public static DateTime GetMonthEnd(DateTime date) => new DateTime(date.Year, date.Month, DateTime.DaysInMonth(date.Year, date.Month));
     }
 
     public static class PayrollUtility

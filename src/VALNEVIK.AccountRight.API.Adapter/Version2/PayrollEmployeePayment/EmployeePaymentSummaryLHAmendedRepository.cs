@@ -4,7 +4,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.PayrollEmployeePayment
     using System.Web.Http.OData.Query;
 
     using VALNEVIK.AccountRight.API.Adapter.Common;
-    using VALNEVIK.AccountRight.API.Adapter.Version2.Common;
     using VALNEVIK.AccountRight.API.Core.Base;
     using VALNEVIK.AccountRight.API.Core.Domain;
     using VALNEVIK.AccountRight.API.Core.Interfaces;
@@ -13,6 +12,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.PayrollEmployeePayment
     using VALNEVIK.Huxley.API.Entities.PayrollAU;
     using VALNEVIK.Huxley.RF.API.FormTemplates;
     using VALNEVIK.Huxley.Services.API.PayrollAU.Services;
+    using FormTemplateType = VALNEVIK.Huxley.RF.API.FormTemplates.FormTemplateType;
 
     /// <summary>
     /// The employee payment summary amended repository.

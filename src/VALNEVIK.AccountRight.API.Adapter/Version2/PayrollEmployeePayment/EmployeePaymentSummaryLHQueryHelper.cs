@@ -2,12 +2,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.PayrollEmployeePayment
 {
     using VALNEVIK.Huxley.API.Entities.PayrollAU;
     using VALNEVIK.Huxley.API.Services.PayrollAU;
-    using VALNEVIK.Huxley.Services.API.PayrollAU.Queries;
     using System.Web.Http.OData.Query;
 
     using VALNEVIK.AccountRight.API.Adapter.Common;
     using VALNEVIK.AccountRight.API.Core.Interfaces.DTOs;
-    using VALNEVIK.AccountRight.API.Version2.Common;
     using VALNEVIK.AccountRight.API.Version2.Contracts;
 
     /// <summary>

@@ -6,7 +6,7 @@ using SD.LLBLGen.Pro.QuerySpec.Adapter;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Common
 {
-    public class ApiAdapter : DataAccessAdapter, IApiAdapter
+    public partial class ApiAdapter : DataAccessAdapter, IApiAdapter
     {
         public ApiAdapter(ApiCompanyFile companyFile)
             : base(companyFile.ConnectionString, preventThrowOnFailedDispose: false)

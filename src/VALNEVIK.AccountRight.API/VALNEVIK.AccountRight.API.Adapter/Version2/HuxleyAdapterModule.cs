@@ -134,7 +134,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<PayrollCategoryTaxRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTax, string>>();
             builder.RegisterType<PayrollCategoryTaxTableRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategoryTaxTable, string>>();
             builder.RegisterType<EmployeePayrollDetailsRepository>().As<IRepository3<IApiCompanyFile, EmployeePayrollDetails, string>>();
-            // not built yet builder.RegisterType<EmployeePaymentSummaryReportRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePaymentSummaryReport, string>>();
+            builder.RegisterType<EmployeePaymentSummaryReportRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePaymentSummaryReport, string>>();
             builder.RegisterType<TaxCodeSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TaxCodeSummary, string>>();
             builder.RegisterType<PayrollCategorySummaryRepository>().As<IReadableRepository<IApiCompanyFile, PayrollCategorySummary, string>>();
             
@@ -160,7 +160,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             builder.RegisterType<StatementRepository>().As<IReadableRepository<IApiCompanyFile, Statement, string>>();
 
-            // not built yet builder.RegisterType<EmployeePayrollAdviceRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePayrollAdvice, string>>();
+            builder.RegisterType<EmployeePayrollAdviceRepository>().As<IReadableRepository<IApiCompanyFile, EmployeePayrollAdvice, string>>();
 
             builder.RegisterType<OrderRepository>().As<IReadableRepository<IApiCompanyFile, Order, string>>();
 
@@ -214,18 +214,18 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             builder.RegisterType<PurchaseQuoteItemRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteItem, string>>();
             builder.RegisterType<PurchaseQuoteProfessionalRepository>().As<IRepository4<IApiCompanyFile, PurchaseQuoteProfessional, string>>();
 
-            // not built yet builder.RegisterType<EmployeePaymentRepository>().As<IRepository4<IApiCompanyFile, EmployeePayment, string>>();
+            builder.RegisterType<EmployeePaymentRepository>().As<IRepository4<IApiCompanyFile, EmployeePayment, string>>();
 
             builder.RegisterType<NZGSTReportRepository>().As<IReadableRepository<IApiCompanyFile, NZGSTReport, string>>();
 
-            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryINBRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryINB, string>>();
-            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryETPRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryETP, string>>();
-            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryLHRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryLH, string>>();
-            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryFBTRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryFBT, string>>();
-            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryINBAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryINBAmended, string>>();
-            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryETPAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryETPAmended, string>>();
-            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryLHAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryLHAmended, string>>();
-            // not built yet builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryFBTAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryFBTAmended, string>>();
+            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryINBRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryINB, string>>();
+            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryETPRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryETP, string>>();
+            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryLHRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryLH, string>>();
+            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryFBTRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryFBT, string>>();
+            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryINBAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryINBAmended, string>>();
+            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryETPAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryETPAmended, string>>();
+            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryLHAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryLHAmended, string>>();
+            builder.RegisterType<Version2.PayrollEmployeePayment.EmployeePaymentSummaryFBTAmendedRepository>().As<IRepository4<IApiCompanyFile, EmployeePaymentSummaryFBTAmended, string>>();
             builder.RegisterType<TransactionCodingSummaryRepository>().As<IReadableRepository<IApiCompanyFile, TransactionCodingSummaryMonth, string>>();
             builder.RegisterType<BankReconciliationReportRepository>().As<IReadableRepository<IApiCompanyFile, BankReconciliationReport, string>>();
             builder.RegisterType<PartnerRegistrationRepository>().As<IOperationRepository<IApiCompanyFile, PartnerRegistration, PartnerRegistrationResponse>>();

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace  VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    internal class EmployeePaymentRepositoryQueryHelperEx : ICustomerFormQueryHelper<EmployeePayment>
+    internal partial class EmployeePaymentRepositoryQueryHelperEx : ICustomerFormQueryHelper<EmployeePayment>
     {
         public int? GetPrimaryKeyValue(ApiCompanyFile accountRightCompanyFile, string surrogateKey)
         {

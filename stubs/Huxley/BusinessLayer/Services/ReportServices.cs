@@ -10,8 +10,8 @@
 //                     Rate}. The NZ return's boxes follow form GST101A (GST is 3/23 of a tax inclusive amount); its
 //                     adjustments are the movements of the adjustment accounts in the period; the company is CompanyInfo
 //                     {CompanyName, Address, Phone, Abn (the GST number)}.
-//   payroll           PayrollCategory {RecordId, Uid, Type, Description} and PayLine {RecordId, EmployeeId (Card.RecordId),
-//                     PayrollCategoryId, PayDate, Hours, Amount}, a line of an employee's pay.
+//   payroll           PayrollCategory {RecordId, Uid, Type, Description} and PayLine {RecordId, BusinessEventId (the pay),
+//                     EmployeeId (Card.RecordId), PayrollCategoryId, PayDate, Hours, Amount}, a line of an employee's pay.
 // On the cash (payments) basis a sale's or purchase's (BusinessEvent Type 6 or 7) journal lines and tax count in the share
 // of it paid ((AppliedAmount - AllocatedAmount) / (CachedAmount + CachedTaxAmount)); other transactions count in full.
 // The 13th period's (year-end adjustment) transactions count only when the report asks for them.

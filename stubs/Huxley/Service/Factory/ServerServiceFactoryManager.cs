@@ -87,6 +87,7 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(IWagesPayrollCategoryService)] = cf => new WagesPayrollCategoryService(cf),
             [typeof(ISuperannuationFundService)] = cf => new SuperannuationFundService(cf),
             [typeof(IPayrollSettingsService)] = cf => new PayrollSettingsService(cf),
+            [typeof(IEmployeePaymentSummaryService)] = cf => new EmployeePaymentSummaryService(cf),
             [typeof(IPaymentMethodService)] = cf => new PaymentMethodService(cf),
             [typeof(IReferralSourceService)] = cf => new ReferralSourceService(cf),
             [typeof(IShippingMethodService)] = cf => new ShippingMethodService(cf),

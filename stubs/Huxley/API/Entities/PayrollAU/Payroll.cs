@@ -25,7 +25,13 @@ namespace VALNEVIK.Huxley.API.Entities.PayrollAU
         SuperannuationDeductionBeforeTax = PreTaxDeduction,
         SuperannuationDeductionAfterTax = PostTaxDeduction,
         DeductionUserDefined = Deduction,
-        EmploymentExpense = Expense
+        EmploymentExpense = Expense,
+        /// <summary>An entitlement accrued in hours: the stand-in's entitlements are all so (a pay advice shows their hours only).</summary>
+        HourlyBasedEntitlement = Entitlement,
+        /// <summary>Kinds a pay advice tells apart that the stand-in's company file does not hold.</summary>
+        SalaryBasedEntitlement = 12,
+        Bonus = 13,
+        AccruedExpenseAdjustment = 14
     }
 }
 

@@ -1,6 +1,6 @@
 // Stand-in for Huxley's form template catalogue (VALNEVIK.Huxley.RF): the form categories and sub-categories, the base
-// (system) form templates (statements, remittances, the sales forms of the invoice layouts and the purchase forms), each a FormTemplateType
-// member marked with its FormType, and form template definitions.
+// (system) form templates (statements, remittances, the sales forms of the invoice layouts, the purchase forms and the
+// payment summaries), each a FormTemplateType member marked with its FormType, and form template definitions.
 // A custom form (a CustomForm row) names its base template by its FormSubCategory, which is the FormTemplateType's number.
 // Some categories and sub-categories go by two names (the forms engine's and the API's); both name the same number.
 using System;
@@ -26,7 +26,12 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         Payment = 7,
         Purchases = PURCHASES,
         Invoices = SALES,
-        StatementsADCGRV = STATEMENTS
+        StatementsADCGRV = STATEMENTS,
+
+        // The payroll forms: an employee's pay advice (of a pay) and payment summaries (of a payroll year) and their lodgement history.
+        ReceiptsAU = 8,
+        PaymentSummary = 9,
+        LodgementHistory = 10
     }
 
     public enum FormSubCategories
@@ -179,7 +184,33 @@ namespace VALNEVIK.Huxley.RF.API.FormTemplates
         PurchaseQuoteItem = 24,
 
         [FormType(FormCategories.STATEMENTS, FormSubCategories.PurchaseQuoteProfessional, "Professional Purchase Quote")]
-        PurchaseQuoteProfessional = 25
+        PurchaseQuoteProfessional = 25,
+
+        // The payment summaries: individual non-business (INB), employment termination payment (ETP), fringe benefits
+        // (FBT) and the lodgement history (LH), each in its original and amended form.
+        [FormType(FormCategories.PaymentSummary, FormSubCategories.None, "Individual Non-Business")]
+        INB = 26,
+
+        [FormType(FormCategories.PaymentSummary, FormSubCategories.None, "Individual Non-Business (Amended)")]
+        PBIS = 27,
+
+        [FormType(FormCategories.PaymentSummary, FormSubCategories.None, "Employment Termination Payment")]
+        ETP = 28,
+
+        [FormType(FormCategories.PaymentSummary, FormSubCategories.None, "Employment Termination Payment (Amended)")]
+        ETPIS = 29,
+
+        [FormType(FormCategories.PaymentSummary, FormSubCategories.None, "Fringe Benefits")]
+        FringeBenefitsTaxPaymentSummaryIndividual = 30,
+
+        [FormType(FormCategories.PaymentSummary, FormSubCategories.None, "Fringe Benefits (Amended)")]
+        PSIS = 31,
+
+        [FormType(FormCategories.LodgementHistory, FormSubCategories.None, "Lodgement History")]
+        EmployeePaymentSummaryLH = 32,
+
+        [FormType(FormCategories.LodgementHistory, FormSubCategories.None, "Lodgement History (Amended)")]
+        EmployeePaymentSummaryLHAmended = 33
     }
 
     /// <summary>What a form template type is: its category, sub-category and base template name (from its FormType).</summary>

@@ -19,7 +19,7 @@ using SD.LLBLGen.Pro.QuerySpec.Adapter;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
-    public class EmployeePaymentSummaryReportQueryHelperEx : QueryHelperEx<EmployeePaymentSummaryReport>
+    public partial class EmployeePaymentSummaryReportQueryHelperEx : QueryHelperEx<EmployeePaymentSummaryReport>
     {
         private const string AliasCard = "alias_card";
         public EmployeePaymentSummaryReportQueryHelperEx(IApiRequestLogWriter requestLogWriter)
