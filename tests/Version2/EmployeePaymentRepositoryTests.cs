@@ -31,11 +31,14 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         }
 
         [Fact]
-        public void FindsThePayOfAPayAdviceDocumentAndRefusesAnUnknownOne()
+        public void ReadsThePaysAndFindsThePayOfAPayAdviceDocument()
         {
             using (var file = new CompanyFileFixture(version: 2))
             {
-                var repository = (IGetDocument<IApiCompanyFile>)file.Repository4<EmployeePayment>();
+                var pays = file.Repository4<EmployeePayment>();
+                Assert.Equal(2, pays.GetRange(file.CompanyFile).Count());
+                Assert.Equal(SecondPay, pays.Get(file.CompanyFile, SecondPay.ToString()).UID);
+                var repository = (IGetDocument<IApiCompanyFile>)pays;
                 Assert.Throws<ResourceNotFoundException>(() => repository.GetDocument(file.CompanyFile, Guid.NewGuid(), Uri));
                 Assert.Equal(42, new EmployeePaymentRepositoryQueryHelperEx().GetCustomerFormInfo(file.CompanyFile, SecondPay, null).RecordId);
             }

@@ -11,17 +11,17 @@ namespace  VALNEVIK.AccountRight.API.Adapter.Version2
     {
         public int? GetPrimaryKeyValue(ApiCompanyFile accountRightCompanyFile, string surrogateKey)
         {
-            throw new NotImplementedException();
+            return Guid.TryParse(surrogateKey, out var uid) ? PayRecordId(accountRightCompanyFile, uid) : null;
         }
 
         public IQueryable<EmployeePayment> GetEntities(ApiCompanyFile apiCompanyFile, System.Web.Http.OData.Query.ODataQueryOptions options = null)
         {
-            throw new NotImplementedException();
+            return Pays(apiCompanyFile, null).AsQueryable();
         }
 
         public EmployeePayment GetEntity(ApiCompanyFile apiCompanyFile, Guid id, System.Web.Http.OData.Query.ODataQueryOptions options = null)
         {
-            throw new NotImplementedException();
+            return Pays(apiCompanyFile, id).SingleOrDefault();
         }
 
         public IApiRequestContext ApiRequestContext { get; set; }
