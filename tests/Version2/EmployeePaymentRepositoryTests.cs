@@ -106,7 +106,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Equal(1, new EmployeePaymentSummaryETPAmendedQueryHelper().GetCustomerFormInfo(file.CompanyFile, Summary, null).RecordId);
                 Assert.NotNull(new EmployeePaymentSummaryINBAmendedQueryHelper().GetCustomerFormInfo(file.CompanyFile, Summary, null));
                 Assert.Null(new EmployeePaymentSummaryETPQueryHelper().GetCustomerFormInfo(file.CompanyFile, Summary, null));
-                Assert.Throws<ResourceNotSupportedException>(() => file.Repository4<EmployeePaymentSummaryETPAmended>().GetRange(file.CompanyFile));
+                Assert.Equal(Summary, file.Repository4<EmployeePaymentSummaryETPAmended>().GetRange(file.CompanyFile).Single().UID);
+                Assert.Null(file.Repository4<EmployeePaymentSummaryETP>().Get(file.CompanyFile, Summary.ToString()));
             }
         }
 
