@@ -125,17 +125,6 @@ namespace SD.LLBLGen.Pro.QuerySpec.Expressions
 
         public FunctionMappingExpression Add(IExpression other) => new FunctionMappingExpression(Function.Add, this, other);
 
-        /// <summary>The function's value equals the value (or expression).</summary>
-        public static Predicate operator ==(FunctionMappingExpression expression, object value)
-            => new FieldCompareValuePredicate(expression, ComparisonOperator.Equal, value);
-
-        public static Predicate operator !=(FunctionMappingExpression expression, object value)
-            => new FieldCompareValuePredicate(expression, ComparisonOperator.NotEqual, value);
-
-        public override bool Equals(object obj) => ReferenceEquals(this, obj);
-
-        public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-
         object IEvaluable.Evaluate(QueryRow row)
         {
             if (_function == Function.Constant)
