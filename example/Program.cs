@@ -71,6 +71,7 @@ namespace VALNEVIK.AccountRight.API.Example
                 .FirstOrDefault(t => t.IsGenericType && t.GetGenericArguments().Length == 3
                                      && (t.GetGenericArguments()[1] == contractType || t.GetGenericArguments()[1].IsGenericType && t.GetGenericArguments()[1].GetGenericTypeDefinition() == contractType))
                 ?? throw new ArgumentException($"No repository is registered for {contract}");
+            contractType = service.GetGenericArguments()[1]; // the closed type the module registers, for a generic contract
             var repository = container.Resolve(service);
             // The request as the API service would have it: a query (report parameters included, such as asOfDate) in its
             // query string, otherwise a URI naming the contract and the action's arguments.

@@ -152,8 +152,8 @@ namespace System.Web.Http.OData.Query
             }
         }
 
-        // Gives both operands one type: null takes the other side's type, an enum read as a string compares as its
-        // name, numbers widen, a DateTime meets a DateTimeOffset as a DateTimeOffset, and a value meets a nullable as nullable.
+        // Gives both operands one type: null takes the other side's type, an enum met by a string compares as EnumOperands
+        // says, numbers widen, a DateTime meets a DateTimeOffset as a DateTimeOffset, and a value meets a nullable as nullable.
         private static void Unify(ref Expression left, ref Expression right)
         {
             if (IsNull(left) && IsNull(right))
@@ -173,11 +173,11 @@ namespace System.Web.Http.OData.Query
 
             if (IsEnum(left.Type) && right.Type == typeof(string))
             {
-                left = EnumName(left);
+                EnumOperands(ref left, ref right);
             }
             else if (IsEnum(right.Type) && left.Type == typeof(string))
             {
-                right = EnumName(right);
+                EnumOperands(ref right, ref left);
             }
 
             var leftType = Nullable.GetUnderlyingType(left.Type) ?? left.Type;
@@ -323,6 +323,16 @@ namespace System.Web.Http.OData.Query
             }
 
             throw new ODataException("The $filter expression is not a true/false condition.");
+        }
+
+        // A string naming a member of the enum (by any of its names) becomes that member's value; other strings meet the enum's name.
+        private static void EnumOperands(ref Expression value, ref Expression name)
+        {
+            var type = Nullable.GetUnderlyingType(value.Type) ?? value.Type;
+            if (name is ConstantExpression constant && constant.Value is string text && Enum.GetNames(type).Contains(text))
+                name = Expression.Constant(Enum.Parse(type, text), value.Type);
+            else
+                value = EnumName(value);
         }
 
         private static Expression EnumName(Expression expression)

@@ -176,13 +176,23 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         [Fact]
         public void ReportsTheOutstandingChequesOfABankAccount()
         {
-            using (var file = new CompanyFileFixture(CompanyFileFixture.WithoutJournals, version: 2))
+            using (var file = new CompanyFileFixture(data =>
             {
-                Repository3<SpendMoneyTxn>(file).Save(file.CompanyFile, new OperationContext(), Payment(PaymentLine(110)));
+                CompanyFileFixture.WithoutJournals(data);
+                data["Card"][0]["IsIndividual"] = true;
+                data["Card"][0]["Name"] = "Lee";
+                data["Card"][0]["Name2"] = "Ann";
+                data["Card"][0]["CompanyName"] = null;
+            }, version: 2))
+            {
+                var payment = Payment(PaymentLine(110));
+                payment.Contact = Cafe;
+                Repository3<SpendMoneyTxn>(file).Save(file.CompanyFile, new OperationContext(), payment);
                 var report = ReconciliationReport(file, "asOfDate=2026-08-31&accountUID=" + Cheque.UID);
                 Assert.Equal("1-1100    Cheque Account", report.Account);
                 Assert.Equal(new[] { "$4,890", "$110", "$5,000" }, new[] { report.BalanceOnBankStatementDate, report.FooterLine1Amount, report.ExpectedBalanceOnStatement });
-                Assert.Equal("101", report.BankReconciliationAccountGroupList.Single(g => g.GroupName == "Cheque Deposit").BankReconciliationAccountDetailList.Single().IDNo);
+                var cheque = report.BankReconciliationAccountGroupList.Single(g => g.GroupName == "Cheque Deposit").BankReconciliationAccountDetailList.Single();
+                Assert.Equal(new[] { "101", "Lee, Ann" }, new[] { cheque.IDNo, cheque.MemoOrPayee });
             }
         }
 

@@ -208,6 +208,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 }, true);
                 Assert.Equal(new object[] { "CS000001", 100m, "Harbour Cafe: Credit from 00000003" }, new object[] { settlement.Number, settlement.CreditAmount, settlement.Memo });
                 Assert.Equal(new[] { 1220m, -230m }, new[] { BalanceDue(file, UnpaidInvoice), BalanceDue(file, CreditNote) });
+                var posted = file.Readable<JournalTransaction>().GetRange(file.CompanyFile).Single(t => t.SourceTransaction.UID == settlement.UID);
+                Assert.Equal(new object[] { SourceTransactionType.CreditSettlement, JournalType.Sales }, new object[] { posted.SourceTransaction.TransactionType, posted.JournalType });
 
                 repository.Delete(file.CompanyFile, new OperationContext(), settlement.UID.ToString());
                 Assert.Equal(new[] { 1320m, -330m }, new[] { BalanceDue(file, UnpaidInvoice), BalanceDue(file, CreditNote) });

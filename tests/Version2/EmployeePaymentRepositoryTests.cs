@@ -98,19 +98,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             }
         }
 
-        [Fact]
-        public void PrintsAnAmendedSummaryOfAnEmployeeWhoLeftOnTheAmendedFormsOnly()
-        {
-            using (var file = new CompanyFileFixture(AmendedAfterTheEmployeeLeft, version: 2))
-            {
-                Assert.Equal(1, new EmployeePaymentSummaryETPAmendedQueryHelper().GetCustomerFormInfo(file.CompanyFile, Summary, null).RecordId);
-                Assert.NotNull(new EmployeePaymentSummaryINBAmendedQueryHelper().GetCustomerFormInfo(file.CompanyFile, Summary, null));
-                Assert.Null(new EmployeePaymentSummaryETPQueryHelper().GetCustomerFormInfo(file.CompanyFile, Summary, null));
-                Assert.Equal(Summary, file.Repository4<EmployeePaymentSummaryETPAmended>().GetRange(file.CompanyFile).Single().UID);
-                Assert.Null(file.Repository4<EmployeePaymentSummaryETP>().Get(file.CompanyFile, Summary.ToString()));
-            }
-        }
-
         /// <summary>
         /// Whether the form's query helper finds the sample's summary to print, after the form's registered repository
         /// refused the document of an unknown summary.

@@ -40,9 +40,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             => new InventoryAdjustment { Date = new DateTime(2026, 9, 1), Memo = "Stocktake", Lines = lines.ToList() };
 
         [Fact]
-        public void ReadsCreatesUpdatesAndDeletesAnInventoriedItem()
+        public void ReadsCreatesUpdatesAndDeletesAnInventoriedItemInAFileWithoutCustomLists()
         {
-            using (var file = new CompanyFileFixture(version: 2))
+            using (var file = new CompanyFileFixture(data => data.Remove("CustomList"), version: 2))
             {
                 Assert.Equal(new[] { "BEANS", "MUG", "FILTER", "GIFTBOX" }, file.Repository4<Item>().GetRange(file.CompanyFile).Select(i => i.Number));
                 var mug = Get<Item>(file, Guid.Parse(Mug));
@@ -100,6 +100,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Equal(new[] { 0d, 20d }, saved.SellingPrices.Select(p => p.QuantityOver));
                 Assert.Equal(13, Get<Item>(file, Guid.Parse(Mug)).SellingDetails.BaseSellingPrice);
                 Assert.Throws<DataChangedConflictException>(() => Save(file, stale));
+
+                var unknownLevel = Get<ItemPriceMatrix>(file, Guid.Parse(Mug));
+                unknownLevel.SellingPrices.First().Levels["LevelZ"] = 1;
+                Assert.Equal(new[] { ValidationErrorCodes.LevelNotSupported }, Codes(Assert.Throws<ValidationException>(() => Save(file, unknownLevel))));
             }
         }
 

@@ -169,6 +169,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 var posted = file.Readable<JournalTransaction>().GetRange(file.CompanyFile).Single();
                 Assert.Equal(220, posted.Lines.Sum(l => l.Amount));
                 Assert.Equal(SourceTransactionType.GeneralJournal, posted.SourceTransaction.TransactionType);
+                Assert.Equal(JournalType.ManualJournal, posted.JournalType);
                 var history = file.Readable<JournalTransactionHistory>().GetRange(file.CompanyFile, new ApiODataQueryOptions<JournalTransactionHistory>("$top=5")).Single();
                 Assert.Equal(new object[] { posted.UID, "GJ000001", JournalTransactionOperationType.Inserted }, new object[] { history.UID, history.DisplayID, history.OperationType });
                 Assert.Equal(4890, file.Repository4<Account>().Get(file.CompanyFile, accounts["1-1100"].ToString()).CurrentBalance);

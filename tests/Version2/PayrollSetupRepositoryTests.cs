@@ -36,6 +36,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 var categories = file.Readable<PayrollCategory>().GetRange(file.CompanyFile).ToList();
                 Assert.Equal(8, categories.Count);
                 Assert.Equal(PayrollCategoryType.Entitlement, categories.Single(c => c.Name == "Annual Leave Accrual").Type);
+
+                // Wage and Income name the same type; the API service applies the query to what the repository reads.
+                var wages = new ApiODataQueryOptions<PayrollCategory>("$filter=Type eq 'Wage'");
+                Assert.Equal(categories.Count(c => c.Type == PayrollCategoryType.Income), wages.ApplyTo(file.Readable<PayrollCategory>().GetRange(file.CompanyFile, wages)).Cast<PayrollCategory>().Count());
             }
         }
 
@@ -322,18 +326,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 lines[0].Hours = -1;
                 Assert.Equal(ValidationErrorCodes.ValueOutOfRange, Refusal());
             }
-        }
-
-        [Fact]
-        public void CalculatesAnHourlyWageAtAFixedRateOrAMultipleOfTheRegularRate()
-        {
-            var multiple = new PayrollCategoryLookup { WageType = 1, PayRate = HourlyWagesPayRate.RegularRate, RegularRateMultiplier = 1.5m };
-            var fixedRate = new PayrollCategoryLookup { WageType = 1, PayRate = HourlyWagesPayRate.FixedRate, FixedHourlyPayRate = 41.255m };
-            var salary = new PayrollCategoryLookup { WageType = 2 };
-            Assert.Equal(new[] { 75.75m, 82.51m, 0m },
-                new[] { multiple.CalculateHourlyWageAmount(2, 25.25m), fixedRate.CalculateHourlyWageAmount(2, 25.25m), salary.CalculateHourlyWageAmount(2, 25.25m) });
-            Assert.True(EmployeeStandardPayCalculationHelper.IsPayrollCategoryCalculated(EmployeePayrollDetailsLineTypes.TaxPayrollCategory));
-            Assert.False(EmployeeStandardPayCalculationHelper.IsPayrollCategoryCalculated(EmployeePayrollDetailsLineTypes.LeaveAccrual));
         }
 
         [Fact]

@@ -64,6 +64,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Null(quotes.Get(file.CompanyFile, Guid.NewGuid().ToString()));
                 Assert.Null(quotes.Get(file.CompanyFile, ServiceOrder));
                 Assert.Null(file.Repository4<PurchaseOrderService>().Get(file.CompanyFile, ServiceQuote));
+                Assert.Null(file.Readable<PurchaseOrderReverseInfo>().Get(file.CompanyFile, ServiceQuote));
 
                 var documents = (IGetDocument<IApiCompanyFile>)quotes;
                 Assert.Throws<ResourceNotFoundException>(() => documents.GetDocument(file.CompanyFile, Guid.NewGuid(), new Uri("https://localhost/cf/Purchase/Quote/Service/")));

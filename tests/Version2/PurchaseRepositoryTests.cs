@@ -32,6 +32,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
             Assert.Null(file.Repository3<T>().Get(file.CompanyFile, bill.UID.ToString()));
         }
 
+        private static decimal SupplierBalance(CompanyFileFixture file) => file.Repository4<Supplier>().Get(file.CompanyFile, Supplier.UID.ToString()).CurrentBalance;
+
         private static T SaveOrder<T>(CompanyFileFixture file, T order) => file.Repository4<T>().SaveByUid(file.CompanyFile, order, true);
 
         private static void DeleteOrder<T>(CompanyFileFixture file, T order) where T : IEntityUid
@@ -67,7 +69,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
 
                 created.Lines.Single().Total = 220;
                 Assert.Equal(20, SaveBill(file, created).TotalTax);
+                Assert.Equal(406 + 220, SupplierBalance(file));
                 DeleteBill(file, created);
+                Assert.Equal(406, SupplierBalance(file));
             }
         }
 
@@ -88,6 +92,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 line.BillQuantity = 4;
                 line.Total = 0;
                 Assert.Equal(72, SaveBill(file, created).Lines.Single().Total);
+                Assert.Null(file.Repository3<BillService>().Get(file.CompanyFile, created.UID.ToString()));
+                Assert.DoesNotContain(created.UID, file.Repository3<BillService>().GetRange(file.CompanyFile).Select(b => b.UID));
                 DeleteBill(file, created);
             }
         }

@@ -25,7 +25,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         private static void AddJournal(JObject data)
         {
             data["BusinessEvent"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000001', Type: 2, Description: 'GJ000001', DateOccurred: '2026-08-03', CategoryId: 2}]");
-            data["JournalTransaction"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000002', JournalType: 1, DateOccurred: '2026-08-03', DatePosted: '2026-08-03', Description: 'Stationery', BusinessEventId: 1, AuditOperationType: 1}]");
+            data["JournalTransaction"] = JArray.Parse("[{RecordId: 1, Uid: '0a1b2c3d-0000-4000-8000-000000000002', JournalType: 0, DateOccurred: '2026-08-03', DatePosted: '2026-08-03', Description: 'Stationery', BusinessEventId: 1, AuditOperationType: 1}]");
             data["JournalLine"] = JArray.Parse("[{RecordId: 1, JournalTransactionRecordId: 1, AccountRecordId: 10, Amount: 100, IsCredit: false}, {RecordId: 2, JournalTransactionRecordId: 1, AccountRecordId: 2, Amount: 100, IsCredit: true}]");
         }
 

@@ -120,7 +120,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         }
 
         [Fact]
-        public void CreatesAndUpdatesASystemUserOnly()
+        public void CreatesUpdatesAndDeletesASystemUserOnly()
         {
             using (var file = new CompanyFileFixture(version: 2))
             {
@@ -133,6 +133,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 created.Name = "Payroll";
                 Assert.Throws<ValidationException>(() => systemUsers.Save(file.CompanyFile, new OperationContext(), created));
                 Assert.DoesNotContain(systemUsers.GetRange(file.CompanyFile), u => u.Name == "Administrator");
+
+                systemUsers.Delete(file.CompanyFile, new OperationContext(), created.UID.ToString());
+                Assert.DoesNotContain(file.Rows("User"), r => (string)r["UserName"] == "PayrollService");
+                Assert.Throws<ResourceNotFoundException>(() => systemUsers.Delete(file.CompanyFile, new OperationContext(), "7e1c2a40-3b5d-4c6e-8f10-2a3b4c5d6e01"));
             }
         }
 

@@ -98,6 +98,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Equal(55, created.TotalAmount);
                 created.Lines.Single().Total = 70;
                 Assert.Equal(77, Save(file, created).TotalAmount);
+                created.Lines.Single().Account = new AccountLink { UID = Guid.NewGuid() };
+                Assert.Contains(Assert.Throws<ValidationException>(() => Save(file, created)).ValidationResults, r => r.Error.ErrorCode == (int)ValidationErrorCodes.XBRLValueNotFoundInSourceSystem);
                 Delete(file, created);
             }
         }

@@ -18,6 +18,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
     public class SaleWriteRepositoryTests
     {
         private const string ServiceInvoice = "6d1e2f3a-4b5c-4d6e-8f70-8192a3b4c5d6";
+        private const string SampleOrder = "7e2f3a4b-5c6d-4e7f-8a90-a1b2c3d4e5f6";
         private static readonly CustomerLink Customer = new CustomerLink { UID = Guid.Parse("cd9dcdc2-4e07-5384-a2cb-dbaac171209f") };
         private static readonly AccountLink Sales = new AccountLink { UID = Guid.Parse("bab1b36d-34d6-5301-bd7f-8ba7794da382") };
         private static readonly TaxCodeLink Gst = new TaxCodeLink { UID = Guid.Parse("fe773b96-8d09-56d7-9890-5df8bcdde110") };
@@ -27,6 +28,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
 
         private static T Save<T>(CompanyFileFixture file, T invoice) where T : class, IEntityUid
             => file.Repository4<T>().SaveByUid(file.CompanyFile, invoice, true);
+
+        private static decimal CustomerBalance(CompanyFileFixture file) => file.Repository4<Customer>().Get(file.CompanyFile, Customer.UID.ToString()).CurrentBalance;
 
         private static void Delete<T>(CompanyFileFixture file, T invoice) where T : class, IEntityUid
         {
@@ -68,8 +71,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 created.Lines.Single().Total = 220;
                 Assert.Equal(21, Save(file, created).TotalTax);
                 Assert.Equal(1200 + 200 + 10, file.Repository4<Account>().Get(file.CompanyFile, Sales.UID.ToString()).CurrentBalance);
+                Assert.Equal(1320 + 231, CustomerBalance(file));
                 Delete(file, created);
                 Assert.Equal(1200, file.Repository4<Account>().Get(file.CompanyFile, Sales.UID.ToString()).CurrentBalance);
+                Assert.Equal(1320, CustomerBalance(file));
             }
         }
 
@@ -124,6 +129,24 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 created.Lines.Single().Hours = 3;
                 Assert.Equal(360, Save(file, created).Lines.Single().Total);
                 Delete(file, created);
+            }
+        }
+
+        [Fact]
+        public void MakesAnInvoiceFromAnOrderWhichItNamesAndPairs()
+        {
+            using (var file = new CompanyFileFixture(version: 2))
+            {
+                InvoiceService FromOrder() => new InvoiceService
+                {
+                    Date = new DateTime(2026, 9, 1), Customer = Customer, Order = new SaleOrderLink { UID = Guid.Parse(SampleOrder) },
+                    Lines = new List<InvoiceServiceLine> { new InvoiceServiceLine { Type = InvoiceLineType.Transaction, Description = "Catering, September", Total = 500, Account = Sales, TaxCode = Gst } }
+                };
+                var created = Save(file, FromOrder());
+                Assert.Equal(Guid.Parse(SampleOrder), created.Order.UID);
+                created.Lines.Single().Total = 600;
+                Assert.Equal(660, Save(file, created).TotalAmount);
+                Assert.Throws<ValidationException>(() => Save(file, FromOrder()));
             }
         }
 

@@ -14,6 +14,12 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
         /// The path of line number index of the order.
         /// </summary>
         private static string GetLinePropertyPath(int index) => $"Lines[{index}]";
+
+        /// <summary>
+        /// The account and job a line names are the company file's (ValidateLine checks that a miscellaneous line names its account).
+        /// </summary>
+        protected override IEnumerable<ValidationResult> ValidateLineLinks(OrderMiscellaneousLine line, int index)
+            => SaleLineValidation.ValidateAccountAndJob(false, line.Account, line.Job, Data.GetAccounts.Value, Data.GetJobs.Value, index);
     }
 
     /// <summary>

@@ -168,7 +168,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
         }
 
         /// <summary>The value of the bill's event property of the name (the alias of its join is the name).</summary>
-        private static EntityField2 PropertyValue(string name) => EventPropertyFields.ValueInt.SetObjectAlias(name);
+        internal static EntityField2 PropertyValue(string name) => EventPropertyFields.ValueInt.SetObjectAlias(name);
 
         private static IJoinOperand JoinProperty(QueryFactory factory, IJoinOperand operand, string name)
             => operand.LeftJoin(factory.EventProperty.As(name))

@@ -52,7 +52,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                     .LeftJoin(factory.Term).On(BusinessEventFields.TermsId == TermFields.RecordId)
                     .LeftJoin(factory.ShippingMethod).On(BusinessEventFields.ShippingMethodId == ShippingMethodFields.RecordId)
                     .LeftJoin(factory.ReferralSource).On(BusinessEventFields.ReferralSourceId == ReferralSourceFields.RecordId)
-                    .LeftJoin(factory.BusinessEvent.As(AliasSaleOrder)).On(BusinessEventFields.SourceSaleOrderId == BusinessEventFields.RecordId.SetObjectAlias(AliasSaleOrder))
+                    .LeftJoin(factory.SaleOrder.As(AliasSaleOrder)).On(BusinessEventFields.SourceSaleOrderId == SaleOrderFields.RecordId.SetObjectAlias(AliasSaleOrder))
                     .Call(x => JoinProperty(factory, x, EventPropertyKeys.IsTaxInclusiveOnScreen))
                     .Call(x => JoinProperty(factory, x, EventPropertyKeys.Layout))
                     .Call(x => JoinProperty(factory, x, CanApplySurcharge))
@@ -92,8 +92,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                     InvoiceStatus = new EntityField2("InvoiceStatus", status).ToValue<SaleStatus>(),
                     BalanceDue = new EntityField2("BalanceDue", balanceDue).ToValue<decimal>(),
                     BalanceDueForeign = new EntityField2("BalanceDueForeign", balanceDueForeign).ToValue<decimal?>(),
-                    SourceSaleOrderUid = BusinessEventFields.Uid.SetObjectAlias(AliasSaleOrder).ToValue<Guid?>(),
-                    SourceSaleOrderNumber = BusinessEventFields.Description.SetObjectAlias(AliasSaleOrder).ToValue<string>(),
+                    SourceSaleOrderUid = SaleOrderFields.Uid.SetObjectAlias(AliasSaleOrder).ToValue<Guid?>(),
+                    SourceSaleOrderNumber = SaleOrderFields.Description.SetObjectAlias(AliasSaleOrder).ToValue<string>(),
                     CustomerLinkDto = new CardLinkDto
                     {
                         UID = CardFields.Uid.ToValue<Guid?>(),

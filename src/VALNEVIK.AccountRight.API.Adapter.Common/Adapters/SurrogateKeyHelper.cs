@@ -654,6 +654,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
                             RecordId = entity.RecordId,
                             Uid = entity.Uid.GetValueOrDefault(),
                             CardId = entity.CardId,
+                            Customer = new CardLinkDto { UID = GetCard(companyFile, entity.CardId)?.Uid },
+                            LayoutValue = (LayoutType?)adapter.FetchQueryEntity(new QueryFactory().SaleOrderProperty.Where(SaleOrderPropertyFields.SaleOrderId == entity.RecordId & SaleOrderPropertyFields.Name == "Layout")).FirstOrDefault()?.ValueInt,
                             ForeignCurrencyId = entity.ForeignCurrencyId,
                             BalanceDue = foreign ? decimal.Round(entity.CachedAmountForeign + entity.CachedTaxAmountForeign, 2) - entity.AppliedAmount.GetValueOrDefault() - entity.AllocatedAmountForeign.GetValueOrDefault() : decimal.Round(entity.CachedAmount + entity.CachedTaxAmount, 2) - entity.AppliedAmount.GetValueOrDefault() - entity.AllocatedAmount.GetValueOrDefault(),
                         })

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using VALNEVIK.AccountRight.API.Adapter.Common;
 using VALNEVIK.AccountRight.API.Core.Interfaces;
+using VALNEVIK.Huxley.API.Core;
 using VALNEVIK.Huxley.Domain.LLBLGen.EntityClasses;
 using VALNEVIK.Huxley.Domain.LLBLGen.HelperClasses;
 using SD.LLBLGen.Pro.ORMSupportClasses;
@@ -16,10 +17,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             return Common.Extensions.PrimaryKeyQuery<BusinessEventEntity>(BusinessEventFields.Uid == Guid.Parse(surrogateKey) & BillQueries.PurchaseBill);
         }
 
-        /// <summary>The bills that pass the single-entity predicate and the OData filter.</summary>
+        /// <summary>The bills of the helper's layout (any, when it has none) that pass the single-entity predicate and the OData filter.</summary>
         private DynamicQuery<BillQueryDto> BillQuery(IPredicate filterPredicate)
         {
-            return AppendODataRelatedWhereFilter(BillQueries.Bills(AppendODataRelatedJoins, filterPredicate));
+            var layout = BillType.HasValue ? BillQueries.PropertyValue(EventPropertyKeys.Layout) == (int)BillType.Value : null;
+            return AppendODataRelatedWhereFilter(BillQueries.Bills(AppendODataRelatedJoins, filterPredicate, layout));
         }
 
         /// <summary>The lines of those bills (of the page read when billIdsPredicate is given).</summary>

@@ -10,7 +10,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     internal partial class PurchaseOrderReverseInfoQueryHelperEx
     {
         /// <summary>
-        /// The purchase orders that pass the predicate with the bill made from each (be1: the bill whose
+        /// The purchase orders (not quotes) that pass the predicate with the bill made from each (be1: the bill whose
         /// SourcePurchaseOrderId names it) and the bill that reverses that one (be2), if any.
         /// </summary>
         private static DynamicQuery<PurchaseOrderReverseInfoDto> PurchaseOrderReverseInfoQuery(IPredicate filterPredicate)
@@ -32,6 +32,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                     ChangeCtr = PurchaseOrderFields.ChangeCtr.ToValue<byte[]>()
                 });
             query.AndWhere(filterPredicate);
+            query.AndWhere(PurchaseOrderFields.Status != (int)VALNEVIK.Huxley.API.Entities.PurchaseOrderStatus.Quote);
             return query;
         }
     }

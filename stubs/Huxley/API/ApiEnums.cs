@@ -16,12 +16,12 @@ namespace VALNEVIK.Huxley.API
 
     public enum SourceJournalType
     {
-        General = 1,
+        General = 0,
         Payment = 2,
-        Receipt = 3,
-        Sale = 4,
-        Purchase = 5,
+        Receipt = 1,
+        Sale = 3,
+        Purchase = 4,
         Inventory = 6,
-        WriteOff = 7
+        WriteOff = 5
     }
 }

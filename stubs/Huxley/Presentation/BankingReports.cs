@@ -137,7 +137,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         private static string Payee(CompanyFileStore store, JObject transaction)
         {
             var card = Rows.ById(store, "Card", Rows.ById(store, "BusinessEvent", transaction.GetInt("BusinessEventId"))?.GetInt("CardId"));
-            return card == null ? null : card.GetString("CompanyName") ?? $"{card.GetString("LastName")}, {card.GetString("FirstName")}";
+            return card == null ? null : card.GetString("CompanyName") ?? $"{card.GetString("Name")}, {card.GetString("Name2")}";
         }
 
         private sealed class Row : IRptReconciliation

@@ -36,8 +36,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
 
         int? GetTaxCodeId(ApiCompanyFile accountRightCompanyFile, Guid rgTaxCodeSurrogateKey);
 
-        IList<ITaxLookup> GetAllTaxInformation(ApiCompanyFile companyFile);
-
         int? GetPaymentMethodId(ApiCompanyFile companyFile, string method);
 
         int? GetReferralSourceId(ApiCompanyFile companyFile, string referralSource, bool isAutoInsert = false);

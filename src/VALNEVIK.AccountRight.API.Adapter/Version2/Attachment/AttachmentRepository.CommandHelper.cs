@@ -7,7 +7,7 @@ using VALNEVIK.AccountRight.API.Core.Utilities.Extensions;
 
 namespace VALNEVIK.AccountRight.API.Adapter.Version2.Attachment
 {
-    public class AttachmentRepositoryCommandHelper : CommandHelperBase4<ICashPaymentEvent, AttachmentsData, ICashPaymentService, ICommandContext>
+    public class AttachmentRepositoryCommandHelper : CommandHelperBase<ICashPaymentEvent, AttachmentsData, ICashPaymentService, ICommandContext>
     {
         public AttachmentRepositoryCommandHelper(IApiRequestLogWriter requestLogWriter, ICommandContext commandContext)
             : base(requestLogWriter, commandContext) { }

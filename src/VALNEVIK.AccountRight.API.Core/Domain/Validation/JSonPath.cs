@@ -80,6 +80,10 @@ namespace VALNEVIK.AccountRight.API.Core.Domain.Validation
                         names.Insert(0, $"[{Expression.Lambda(element.Arguments[0]).Compile().DynamicInvoke()}]");
                         node = element.Object;
                         break;
+                    case MethodCallExpression element when element.Method.Name == "ElementAt" && element.Arguments.Count == 2:
+                        names.Insert(0, $"[{Expression.Lambda(element.Arguments[1]).Compile().DynamicInvoke()}]");
+                        node = element.Arguments[0];
+                        break;
                     default:
                         throw new ArgumentException($"'{expression}' does not read a property.", nameof(expression));
                 }

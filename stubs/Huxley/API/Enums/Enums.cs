@@ -222,7 +222,7 @@ namespace VALNEVIK.Huxley.API.Enums
         InventoryAdjustment = 23,
         InventoryTransfer = 24,
         TransferMoney = 20,
-        CreditSettlement = 26,
+        CreditSettlement = CustomerCredit,
         CreditRefund = CustomerRefund,
         SupplierPayment = PaySupplier,
         DebitSettlement = 27,

@@ -5,7 +5,7 @@
 //                            AmountForeign, UnitCount}
 //   TaxTransaction          {RecordId, BusinessEventLineId, TaxCodeId, IsCollected}         (per line with a tax code)
 //   TaxTransactionComponent {RecordId, TaxTransactionId, TaxCodeId, Amount}                 (the line's tax)
-//   JournalTransaction      {..., JournalType: 1 (general), Description (memo), BusinessEventId}  (the journal as posted,
+//   JournalTransaction      {..., JournalType: 0 (general), Description (memo), BusinessEventId}  (the journal as posted,
 //                            which moves the accounts' balances and registers: see EventRows.cs)
 //   JournalLine             {RecordId, ChangeCtr, JournalTransactionRecordId, AccountRecordId, JobId, Amount, IsCredit,
 //                            Description, Cleared: false}  (one per line, and one per tax amount to the tax code's

@@ -3,7 +3,7 @@
 //   CustomList      {RecordId, ListType (CustomListType), ListIndex (1 to 3; an item list's 0 to 2), ListName, IsSystem} (read only)
 //   CustomListValue {RecordId, Uid, ChangeCtr, LastModified, CustomListRecordId, Value}
 //   Comment, ReferralSource, ShippingMethod {RecordId, Uid, ChangeCtr, LastModified, Description}
-//   Location        {RecordId, Uid, ..., IsDefault}: the default location is the one marked IsDefault, else the first
+//   Location        {RecordId, Uid, ..., IsVisible, CanSell (what the lines naming it are checked against), IsDefault}: the default location is the one marked IsDefault, else the first
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -69,9 +69,9 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         {
             lock (_companyFile.Store.SyncRoot)
             {
-                var row = _companyFile.Store.Rows("CustomList").FirstOrDefault(r => r.GetInt("ListType") == (int)type && r.GetInt("ListIndex") == index)
-                    ?? throw new HuxleyDataException(ExceptionCode.huxleyError_RecordNotFound, $"There is no custom list {index} of the type {type}.");
-                return new CustomList { Id = row.GetInt("RecordId") ?? 0, ChangeCtr = row.GetBytes("ChangeCtr") };
+                // A file without the list has no values in it (Id 0): a value chosen for it is refused when saved.
+                var row = _companyFile.Store.Rows("CustomList").FirstOrDefault(r => r.GetInt("ListType") == (int)type && r.GetInt("ListIndex") == index);
+                return new CustomList { Id = row?.GetInt("RecordId") ?? 0, ChangeCtr = row?.GetBytes("ChangeCtr") };
             }
         }
 

@@ -17,7 +17,7 @@
 //                      Date}; a line without an account: an item line is posted to the item's expense account
 //                      (Transactable.BuyingDefaultExpenseAccountId)
 //   TaxTransaction, TaxTransactionComponent: the tax paid of each financial line with a tax code (EventRows.WriteTax)
-//   JournalTransaction {JournalType: 5 (purchase), BusinessEventId}, JournalLine: each line's amount and its tax (to the
+//   JournalTransaction {JournalType: 4 (purchase), BusinessEventId}, JournalLine: each line's amount and its tax (to the
 //                      tax code's paid account; the line's account when the code has none) debited, the total credited to
 //                      the payables account (the bill's AccountId: the linked liability tracking account); see EventRows.cs
 //   PurchaseOrder     {RecordId, Uid, ChangeCtr, LastModified, Description (the order number), DateOccurred, CardId,
@@ -606,6 +606,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         protected override void Write(PurchaseEventObject bill, JObject row, bool isNew)
         {
             var id = row.GetInt("RecordId").Value;
+            var oldCardId = row.GetInt("CardId");
             row.Set("Type", BillType);
             row.Set("SourcePurchaseOrderId", bill.SourcePurchaseOrderId);
             EventRows.DeleteJournalTransactions(Store, id);
@@ -617,12 +618,15 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 order.Set("Status", (int)PurchaseOrderStatus.Closed);
                 order.Set("ChangeCtr", ChangeCounters.Next());
             }
+            PaymentRows.RefreshCardBalance(Store, oldCardId);
+            PaymentRows.RefreshCardBalance(Store, bill.CardId);
         }
 
         protected override void DeleteRows(JObject row)
         {
             EventRows.DeleteJournalTransactions(Store, row.GetInt("RecordId").Value);
             DeletePurchaseRows(row);
+            PaymentRows.RefreshCardBalance(Store, row.GetInt("CardId"), row.GetInt("RecordId"));
         }
 
         /// <summary>Record id of the linked payables (liability tracking) account; null when the company file has none.</summary>

@@ -25,7 +25,7 @@
 //                      account is posted to the item's income account (Item.IncomeAccountId)
 //   TaxTransaction, TaxTransactionComponent: the tax of each financial line with a tax code, as EventRows.WriteTax writes
 //                      it (a foreign currency sale's components also AmountForeign)
-//   JournalTransaction {JournalType: 4 (sale), Description: memo, BusinessEventId}, JournalLine: each line's amount and its
+//   JournalTransaction {JournalType: 3 (sale), Description: memo, BusinessEventId}, JournalLine: each line's amount and its
 //                      tax (to the tax code's collected account; the line's account when the code has none) credited, the
 //                      total debited to the receivables account (the CompanyDefaultAccount row of the linked trade debtors
 //                      account, AccountIndex 1); see EventRows.cs
@@ -311,6 +311,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         protected override void Write(SaleEventObject sale, JObject row, bool isNew)
         {
             var id = row.GetInt("RecordId").Value;
+            var oldCardId = row.GetInt("CardId");
             if (string.IsNullOrWhiteSpace(sale.EventId))
                 sale.EventId = EventRows.NextNumber(ObjectRows.Where(r => r.GetInt("RecordId") != id).Select(r => r.GetString("Description")), string.Empty, 8);
             sale.AccountId = ReceivablesAccountId();
@@ -416,6 +417,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 order.Set("Status", (int)SaleOrderStatus.PairedOrderCompleted);
                 order.Set("ChangeCtr", ChangeCounters.Next());
             }
+            PaymentRows.RefreshCardBalance(Store, oldCardId);
+            PaymentRows.RefreshCardBalance(Store, sale.CardId);
         }
 
         protected override void ValidateDelete(JObject row, ValidationErrors errors)
@@ -434,6 +437,7 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
             Rows.DeleteWhere(Store, "EInvoiceEvent", "BusinessEventId", id);
             if (Rows.ById(Store, "Term", row.GetInt("TermsId")) is JObject terms && !IsTermUsedElsewhere(terms.GetInt("RecordId").Value, row))
                 Store.Delete("Term", terms);
+            PaymentRows.RefreshCardBalance(Store, row.GetInt("CardId"), id);
         }
 
         /// <summary>Record id of the linked receivables (trade debtors) account; null when the company file has none.</summary>

@@ -6,7 +6,7 @@
 //                      (the total of the lines, tax exclusive), CachedTaxAmount (their tax), ForeignCurrencyId: null; a cash payment also Address, Text01..03,
 //                      ChequeAlreadyPrinted, DocumentActionIntended; a cash receipt also PaymentMethodId (a PaymentMethod row)}
 //   BusinessEventLine {..., Type: the event's, IsCredit: false for a payment's lines, true for a receipt's} per line
-//   JournalTransaction {JournalType: 2 (payment) or 3 (receipt), Description: memo}: a payment debits each line's account
+//   JournalTransaction {JournalType: 2 (payment) or 1 (receipt), Description: memo}: a payment debits each line's account
 //                      (and its tax to the tax code's paid account, or the line's account when the code has none) and
 //                      credits the account paid from with the total; a receipt the other way round (tax collected).
 // A blank number gets the next number of the account (digits, one more than the largest in use by the kind of event).

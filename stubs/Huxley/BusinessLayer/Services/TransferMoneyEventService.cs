@@ -3,7 +3,7 @@
 //                      transfer number), DateOccurred, Memo, AccountId (the account the money comes from), CategoryId,
 //                      CachedAmount (the amount), CachedTaxAmount: 0}
 //   BusinessEventLine {RecordId, ChangeCtr, ParentId, Type: 20, AccountId (the account the money goes to), Amount, IsCredit: false}
-//   JournalTransaction {JournalType: 1 (general), Description: memo}: debits the account the money goes to and credits the
+//   JournalTransaction {JournalType: 0 (general), Description: memo}: debits the account the money goes to and credits the
 //                      account it comes from with the amount (see EventRows.cs).
 // A blank number gets the next number of the transfers (digits, one more than the largest in use).
 using System;

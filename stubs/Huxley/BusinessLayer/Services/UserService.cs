@@ -21,7 +21,7 @@ using ValidationCodes = VALNEVIK.Huxley.API.Core.Validation.ValidationCodes;
 
 namespace VALNEVIK.Huxley.BusinessLayer.Services
 {
-    internal sealed class UserService : BusinessObjectService<IUser, User>, IUserService
+    internal sealed class UserService : BusinessObjectService<IUser, User>, IUserService, VALNEVIK.Huxley.Services.API.EntityServices.ISAPIUserService
     {
         public UserService(CompanyFile companyFile) : base(companyFile)
         {
@@ -53,6 +53,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
         public void MakeUserActive(string userName) => SetActive(userName, true);
 
         public void MakeUserInactive(string userName) => SetActive(userName, false);
+
+        public void DeleteSystemUser(int userId) => DeleteItem(userId);
 
         /// <summary>The user of a User row, with its roles.</summary>
         internal static User Read(CompanyFile companyFile, JObject row)

@@ -82,6 +82,7 @@ namespace VALNEVIK.Huxley.Service.Factory
             [typeof(IRecordJournalContainerService)] = cf => new RecordJournalContainerService(cf),
             [typeof(IRoleService)] = cf => new RoleService(cf),
             [typeof(IUserService)] = cf => new UserService(cf),
+            [typeof(ISAPIUserService)] = cf => new UserService(cf),
             [typeof(ICompanyPreferencesService)] = cf => new CompanyPreferencesService(cf),
             [typeof(ICompanySettingsService)] = cf => new CompanySettingsService(cf),
             [typeof(ICurrencyService)] = cf => new CurrencyService(cf),

@@ -20,8 +20,14 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             if (line == null)
                 return new[] { new ValidationResult(ValidationErrorCodes.ValueRequired, $"Lines[{index}]") };
             return HuxleyMappingValidator.ValidateRowIdExistInHuxley(line, order.Lines, $"Lines[{index}].RowID")
-                .Concat(TaxCodeValidator.ValidateNonNullTaxCodeExists(line.TaxCode, TaxCodeLookup.TaxCodes, $"Lines[{index}].TaxCode.UID"));
+                .Concat(TaxCodeValidator.ValidateNonNullTaxCodeExists(line.TaxCode, TaxCodeLookup.TaxCodes, $"Lines[{index}].TaxCode.UID"))
+                .Concat(ValidateLineLinks(line, index));
         }
+
+        /// <summary>
+        /// What a line of the layout names beyond its tax code is the company file's (nothing more to check here).
+        /// </summary>
+        protected virtual IEnumerable<ValidationResult> ValidateLineLinks(TEntityLine line, int index) => Enumerable.Empty<ValidationResult>();
 
         /// <summary>
         /// A line is of a known kind, and a header or subtotal line has no amount.

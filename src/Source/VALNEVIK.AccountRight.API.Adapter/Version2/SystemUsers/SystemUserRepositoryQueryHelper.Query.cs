@@ -9,11 +9,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 {
     internal partial class SystemUserRepositoryQueryHelper
     {
-        private static readonly IPredicate SystemUser = UserFields.IsSystem == true;
+        private static readonly IPredicate IsSystemUser = UserFields.IsSystem == true;
 
         protected override DynamicQuery<QueryEntity> GetPrimaryKeyQuery(string surrogateKey)
         {
-            return Common.Extensions.PrimaryKeyQuery<UserEntity>(UserFields.Uid == Guid.Parse(surrogateKey) & SystemUser);
+            return Common.Extensions.PrimaryKeyQuery<UserEntity>(UserFields.Uid == Guid.Parse(surrogateKey) & IsSystemUser);
         }
 
         private static DynamicQuery<SystemUserDto> SystemUserQuery(IPredicate filterPredicate)
@@ -21,7 +21,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             var factory = new QueryFactory();
             var query = factory.Create()
                 .From(factory.User)
-                .Where(SystemUser)
+                .Where(IsSystemUser)
                 .Select(() => new SystemUserDto
                 {
                     Uid = UserFields.Uid.ToValue<Guid>(),

@@ -20,8 +20,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         static SystemUserRepositoryQueryHelper()
         {
-            PropertyMapCache[GetFullODataPropertyPathName(i => i.UID)] = new PropertyMapEntry(UserFields.Uid);
-            PropertyMapCache[GetFullODataPropertyPathName(i => i.Name)] = new PropertyMapEntry(UserFields.UserName);
+            PropertyMapCache[GetFullODataPropertyPathName<SystemUser>(i => i.UID)] = new PropertyMapEntry(UserFields.Uid);
+            PropertyMapCache[GetFullODataPropertyPathName<SystemUser>(i => i.Name)] = new PropertyMapEntry(UserFields.UserName);
         }
 
         protected override IPredicate GetSingleEntityPredicate(Guid id)

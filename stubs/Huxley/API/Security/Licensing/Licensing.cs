@@ -1,5 +1,5 @@
 // Stand-in for Huxley's licensing: the licence of a company file. The stand-in's licence is never valid, so a
-// company file always reports read-only (see BusinessLayer/CompanyFileLicence.cs); nothing changes that.
+// company file always reports read-only (see BusinessLayer/CompanyFile.cs); nothing changes that.
 using System;
 
 namespace VALNEVIK.Huxley.API.Security.Licensing
