@@ -329,7 +329,7 @@ namespace System.Web.Http.OData.Query
         private static void EnumOperands(ref Expression value, ref Expression name)
         {
             var type = Nullable.GetUnderlyingType(value.Type) ?? value.Type;
-            if (name is ConstantExpression constant && constant.Value is string text && Enum.GetNames(type).Contains(text))
+            if (name is ConstantExpression constant && constant.Value is string text && Enum.IsDefined(type, text))
                 name = Expression.Constant(Enum.Parse(type, text), value.Type);
             else
                 value = EnumName(value);

@@ -618,7 +618,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 order.Set("Status", (int)PurchaseOrderStatus.Closed);
                 order.Set("ChangeCtr", ChangeCounters.Next());
             }
-            PaymentRows.RefreshCardBalance(Store, oldCardId);
+            if (oldCardId != bill.CardId)
+                PaymentRows.RefreshCardBalance(Store, oldCardId);
             PaymentRows.RefreshCardBalance(Store, bill.CardId);
         }
 

@@ -417,7 +417,8 @@ namespace VALNEVIK.Huxley.BusinessLayer.Services
                 order.Set("Status", (int)SaleOrderStatus.PairedOrderCompleted);
                 order.Set("ChangeCtr", ChangeCounters.Next());
             }
-            PaymentRows.RefreshCardBalance(Store, oldCardId);
+            if (oldCardId != sale.CardId)
+                PaymentRows.RefreshCardBalance(Store, oldCardId);
             PaymentRows.RefreshCardBalance(Store, sale.CardId);
         }
 
