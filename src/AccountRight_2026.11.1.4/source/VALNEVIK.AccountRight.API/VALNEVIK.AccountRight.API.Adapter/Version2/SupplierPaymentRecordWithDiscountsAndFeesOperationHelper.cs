@@ -57,7 +57,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             var results = Enumerable.Empty<ValidationResult>();
 
             // If we can't find our bills just exit
-            if (_data.GetBillBalances() == null)
+            if (request.Lines == null || _data.GetBillBalances() == null)
             {
                 return results;
             }
@@ -108,7 +108,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             var isForeignPayment = MultiCurrencyHelper.IsMultiCurrencyBusinessEvent(apiCompanyFile, request);
             var foreignCurrencyOfPayment = MultiCurrencyHelper.GetCurrencyDetailsByCurrencyLink(apiCompanyFile, request.ForeignCurrency);
 
-            var supplierId = _commandContext.SurrogateKeyHelper.GetCardDetails(apiCompanyFile, request.Supplier.UID, request.Supplier.DisplayID, CardType.Supplier);
+            var supplierId = request.Supplier.Maybe(s => _commandContext.SurrogateKeyHelper.GetCardDetails(apiCompanyFile, s.UID, s.DisplayID, CardType.Supplier));
 
             var validationResults = ValidateAtLeastOnePurchaseLine(request)
                                     .Concat(ContactValidator.ValidateNonNullCardExists(request.Supplier, g => supplierId.Maybe(a => (int?)a.CardRecordId), r => r.Supplier.UID))
