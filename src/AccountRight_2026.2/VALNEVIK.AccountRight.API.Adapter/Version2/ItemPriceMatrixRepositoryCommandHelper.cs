@@ -40,7 +40,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         private void ValidateApiEntity(ItemPriceMatrix apiEntity)
         {
-            if (!apiEntity.SellingPrices.Any(sp => sp.QuantityOver == 0))
+            if (!apiEntity.SellingPrices.Any(sp => sp.QuantityOver == 0 && sp.Levels.Any(l => l.Key == "LevelA")))
             {
                 throw new ValidationException(new[]
                 {
