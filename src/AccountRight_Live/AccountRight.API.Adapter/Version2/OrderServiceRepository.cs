@@ -31,7 +31,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         public override byte[] GetDocument(IApiCompanyFile context, Guid id, Uri uri)
         {
-            return GetXps(context, id, uri, InvoiceLayoutType.Item, FormSubCategories.HeaderFooter, FormTemplateType.Invoice_Service, null);
+            return GetXps(context, id, uri, InvoiceLayoutType.Service, FormSubCategories.HeaderFooter, FormTemplateType.Invoice_Service, null);
         }
     }
 }
