@@ -80,9 +80,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                     TaxCodeFields.Description, TaxCodeFields.Threshold, TaxCodeFields.ChangeCtr, 
                     TaxCodeFields.LastModified, TaxCodeFields.Uid)
                 .WithPath(TaxCodeEntity.PrefetchPathTaxCodePaidAccount.WithInclusions(TaxCodePaidAccountFields.AccountRecordId, TaxCodePaidAccountFields.TaxCodeId, TaxCodePaidAccountFields.ChangeCtr)
-                        .WithSubPath(TaxCodePaidAccountEntity.PrefetchPathAccount).WithInclusions(AccountFields.Identifier, AccountFields.AccountName))
+                        .WithSubPath(TaxCodePaidAccountEntity.PrefetchPathAccount).WithInclusions(AccountFields.Identifier, AccountFields.AccountName, AccountFields.Uid))
                 .WithPath(TaxCodeEntity.PrefetchPathTaxCodeCollectedAccount.WithInclusions(TaxCodeCollectedAccountFields.AccountRecordId, TaxCodeCollectedAccountFields.TaxCodeId, TaxCodeCollectedAccountFields.ChangeCtr)
-                        .WithSubPath(TaxCodeCollectedAccountEntity.PrefetchPathAccount).WithInclusions(AccountFields.Identifier, AccountFields.AccountName))
+                        .WithSubPath(TaxCodeCollectedAccountEntity.PrefetchPathAccount).WithInclusions(AccountFields.Identifier, AccountFields.AccountName, AccountFields.Uid))
                 .WithPath(TaxCodeEntity.PrefetchPathCard.WithInclusions(CardFields.CardIdentifier, CardFields.IsIndividual, CardFields.Name, CardFields.Name2, CardFields.CompanyName, CardFields.Uid));
         }
         private static AccountLink GetAccountLink(AccountEntity account)
