@@ -108,7 +108,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version1
 
             if (!employees.Any() && availableEmployee.Any())
             {
-                availableEmployee.First().Id = availableEmployee.First().EnteredId;
+                foreach (var contact in availableEmployee)
+                {
+                    contact.Id = contact.EnteredId;
+                }
                 return availableEmployee.AsQueryable();
             }
 
@@ -117,7 +120,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version1
                 var employee = availableEmployee.SingleOrDefault(a => a.Id == item.Id);
                 if (employee != null)
                 {
-                    employee.Id = employee.EnteredId;
                     employee.DateOfBirth = item.DateOfBirth;
                     employee.Gender = item.Gender;
                     employee.WagesExpenseAccountId = item.WagesExpenseAccountId;
@@ -146,6 +148,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version1
                     employee.IsReportable = item.IsReportable;
                     employee.ABN = item.ABN;
                 }
+            }
+
+            foreach (var contact in availableEmployee)
+            {
+                contact.Id = contact.EnteredId;
             }
 
             return availableEmployee.AsQueryable();
