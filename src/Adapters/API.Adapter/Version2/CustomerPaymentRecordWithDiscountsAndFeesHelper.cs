@@ -67,7 +67,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             var anyHuxInvoiceLine = request.Lines.Any(x => x.Type == CustomerPaymentLineType.Invoice) &&
                                     request.PaymentSource != TransactionSource.Bundled;
 
-            if (!anyHuxInvoiceLine || balances.Count() == invoiceForeignCurrencyMap.Select(a => a.Value.Item1).Count())
+            if (!anyHuxInvoiceLine || balances.Count() == request.Lines.Where(x => x.Type == CustomerPaymentLineType.Invoice).Select(x => x.Sale.UID).Distinct().Count())
             {
                 yield break;
             }
@@ -540,7 +540,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             {
                 case DepositTo.Account:
                     {
-                        var accountId = _commandContext.SurrogateKeyHelper.GetAccountId(apiCompanyFile, apiEntity.Account.UID);
+                        var accountId = apiEntity.Account == null ? null : _commandContext.SurrogateKeyHelper.GetAccountId(apiCompanyFile, apiEntity.Account.UID);
 
                         if (accountId == null)
                         {
