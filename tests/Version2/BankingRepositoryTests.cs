@@ -190,7 +190,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Repository3<SpendMoneyTxn>(file).Save(file.CompanyFile, new OperationContext(), payment);
                 var report = ReconciliationReport(file, "asOfDate=2026-08-31&accountUID=" + Cheque.UID);
                 Assert.Equal("1-1100    Cheque Account", report.Account);
-                Assert.Equal(new[] { "$4,890", "$110", "$5,000" }, new[] { report.BalanceOnBankStatementDate, report.FooterLine1Amount, report.ExpectedBalanceOnStatement });
+                Assert.Equal(new[] { "$4,890.00", "$110.00", "$5,000.00" }, new[] { report.BalanceOnBankStatementDate, report.FooterLine1Amount, report.ExpectedBalanceOnStatement });
                 var cheque = report.BankReconciliationAccountGroupList.Single(g => g.GroupName == "Cheque Deposit").BankReconciliationAccountDetailList.Single();
                 Assert.Equal(new[] { "101", "Lee, Ann" }, new[] { cheque.IDNo, cheque.MemoOrPayee });
             }

@@ -122,7 +122,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 BalanceOnBankStatementDate = ConvertToCurrencyWithCommas(balanceTotal),
                 FooterLine1 = accountNumPrefixForDescBalance.Contains(account.AccountNumberPrefix) ? "Add: Outstanding Cheques:" : "Subtract: Outstanding Charges:",
                 FooterLine1Amount = ConvertToCurrencyWithCommas(groupWithdrawalTotal),
-                FooterSubTotal = ConvertToCurrencyWithCommas(balanceTotal + (groupWithdrawalTotal)),
+                FooterSubTotal = accountNumPrefixForDescBalance.Contains(account.AccountNumberPrefix) ? ConvertToCurrencyWithCommas(balanceTotal + (groupWithdrawalTotal)) : ConvertToCurrencyWithCommas(balanceTotal - (groupWithdrawalTotal)),
                 FooterLine2 = accountNumPrefixForDescBalance.Contains(account.AccountNumberPrefix) ? "Deduct: Outstanding Deposits:" : "Add: Outstanding Payment:",
                 FooterLine2Amount = ConvertToCurrencyWithCommas(groupDepositTotal),
                 ExpectedBalanceOnStatement = accountNumPrefixForDescBalance.Contains(account.AccountNumberPrefix) ? ConvertToCurrencyWithCommas((balanceTotal + groupWithdrawalTotal) - groupDepositTotal) : ConvertToCurrencyWithCommas((balanceTotal - groupWithdrawalTotal) + groupDepositTotal),
@@ -137,7 +137,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
     
         private string ConvertToCurrencyWithCommas(decimal? amount)
         {          
-            return (amount == null || Decimal.Round((decimal)amount, 2) == 0) ? " " : "$" + Decimal.Round((decimal)amount, 2).ToString("#,###,###.##");
+            return (amount == null || Decimal.Round((decimal)amount, 2) == 0) ? " " : (Decimal.Round((decimal)amount, 2) < 0 ? "-$" : "$") + Math.Abs(Decimal.Round((decimal)amount, 2)).ToString("#,##0.00");
         }
 
         private int? GetAccountIdFromGuid(ApiCompanyFile apiCompanyFile, string accountGuidString)
