@@ -385,7 +385,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                     timesheet.Lines.SelectMany((l, i) =>
                         PendingPaymentValidator.ValidateCanImportTimesheet(
                             l.PayrollCategory.UID,
-                            l.Customer.Maybe(q => customerMap[q.UID].Id),
+                            l.Customer.Maybe(q => GetCustomerId(q, customerMap, customerMap2).Value),
                             l.Job.Maybe(q => jobsMap[q.UID].Id),
                             i,
                             GetByUid(payrollCategoriesMap), GetBy(customerMap),
