@@ -33,6 +33,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 Attachments = new List<AttachmentData>()
             };
 
+            if (instance.Attachments.Any(a => !SupportedFileTypes.Contains(Path.GetExtension(a.OriginalFileName.ToLower()))))
+            {
+                throw new ValidationException(new List<ValidationResult> { new ValidationResult(ValidationErrorCodes.AttachmentInvalidFileFormat, "") });
+            }
+
             foreach (var attachment in instance.Attachments)
             {
                 var fileType = Path.GetExtension(attachment.OriginalFileName.ToLower());
