@@ -236,7 +236,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                     switch (l.Type)
                     {
                         case ContractCreditSettlementLineType.SalesInvoice:
-                            return Enumerable.Empty<ValidationResult>();
+                            return ContactValidator.ValidateNonNullCardExists(l.Sale,
+                                g => context.GetInvoiceId(g),
+                                JSonPath.PathFor<CreditSettlement, Guid>(cs => cs.Lines[i].Sale.UID));
 
                         case ContractCreditSettlementLineType.SalesOrder:
                             return ContactValidator.ValidateNonNullCardExists(l.Sale,
