@@ -81,7 +81,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 case EmploymentBasis.Part_Time:
                     return EmploymentType.Part_Time;
                 case EmploymentBasis.Casual:
-                    return EmploymentType.Unknown;
+                    return EmploymentType.Casual;
                 default:
                     return EmploymentType.Unknown;
             }
