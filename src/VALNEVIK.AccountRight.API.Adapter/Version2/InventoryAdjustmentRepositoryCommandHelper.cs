@@ -255,7 +255,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 if (!line.UnitCost.HasValue)
                     line.UnitCost = CommandContext.SurrogateKeyHelper.GetAverageCostOfItem(companyFile, line.Item.UID);
 
-                line.Amount = line.UnitCost.Value*line.Quantity;
+                if (!line.Amount.HasValue)
+                    line.Amount = line.UnitCost.Value*line.Quantity;
             }    
         }
     }
