@@ -238,6 +238,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                         ? this.GetNewLine(huxleyAggregateService, line)
                         : huxleyAggregate.Lines.SingleOrDefault(l => l.Id == line.RowID);
 
+                if (huxLine == null && line.RowID != 0)
+                {
+                    throw new ResourceNotFoundException(ResourceNotFoundErrorCode.NotFoundWithId);
+                }
+
                 if (huxLine is ISaleQuoteHeaderLine headerLine)
                 {
                     headerLine.Description = line.Description;
