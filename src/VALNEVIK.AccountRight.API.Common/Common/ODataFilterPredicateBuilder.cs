@@ -55,6 +55,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
             var left = node.Maybe(n => n.Arguments.OfType<SingleValuePropertyAccessNode>().SingleOrDefault(), null);
             var right = node.Maybe(n => n.Arguments.OfType<ConstantNode>().SingleOrDefault(), null);
 
+            if (left == null)
+                return null;
+
             var propertyName = BuildPropertyName(left);
 
             var leftEntry = propertyMapCache.TryGetEntry(propertyName, out var c) ? c : null;
