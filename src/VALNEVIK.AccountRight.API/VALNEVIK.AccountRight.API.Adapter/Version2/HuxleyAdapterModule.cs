@@ -18,7 +18,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             // Make IApiCompanyFile injectable
             builder.RegisterType<ApiCompanyFile>().As<IApiCompanyFile>();
-            builder.Register((c) => c.Resolve<IApiCompanyFile>());
+            builder.Register((c) => (ApiCompanyFile)c.Resolve<IApiCompanyFile>());
 
             builder.RegisterType<CommandContext>().As<ICommandContext>();
 
