@@ -43,9 +43,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version1
             var values = base.GetApiEntities(accountRightCompanyFile, options, businessEventFilter).ToList();
 
             // we set the Id property so it appears on the wrapper
-            if (values.Any())
+            foreach (var value in values)
             {
-                values.First().Id = values.First().EnteredId;
+                value.Id = value.EnteredId;
             }
 
             return values.AsQueryable();
