@@ -43,10 +43,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             apiEntity.SetIsNew(itemImage.ItemImage == null);
 
-            using (var stream = new MemoryStream(apiEntity.Data))
-            {
-                itemImage.ItemImage = Image.FromStream(stream);
-            }
+            var stream = new MemoryStream(apiEntity.Data);
+            itemImage.ItemImage = Image.FromStream(stream);
             service.SetItemImage(itemImage);
 
             return apiEntity;
@@ -68,10 +66,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
             apiEntity.SetIsNew(itemImage.ItemImage == null);
 
-            using (var stream = new MemoryStream(apiEntity.Data))
-            {
-                itemImage.ItemImage = Image.FromStream(stream);
-            }
+            var stream = new MemoryStream(apiEntity.Data);
+            itemImage.ItemImage = Image.FromStream(stream);
             service.SetItemImage(itemImage);
 
             return apiEntity.UID;
