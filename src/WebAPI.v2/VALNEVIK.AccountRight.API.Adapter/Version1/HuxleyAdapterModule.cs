@@ -19,7 +19,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version1
 
             builder.RegisterType<ApiCompanyFile>().As<IApiCompanyFile>();
 
-            builder.Register(c => c.Resolve<IApiCompanyFile>());
+            builder.Register(c => (ApiCompanyFile)c.Resolve<IApiCompanyFile>());
 
             RegisterRepositories(builder);
 
