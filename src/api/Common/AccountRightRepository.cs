@@ -50,7 +50,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common
         {
             var primaryKeyLazy = new Lazy<int?>(() => companyFile.ExecuteOperation(accountRightCompanyFile => QueryHelper.GetPrimaryKeyValue(accountRightCompanyFile, id ?? instance.Id)));
 
-            return (!string.IsNullOrWhiteSpace(instance.Id) && primaryKeyLazy.Value.HasValue && primaryKeyLazy.Value != 0)
+            return (!string.IsNullOrWhiteSpace(id ?? instance.Id) && primaryKeyLazy.Value.HasValue && primaryKeyLazy.Value != 0)
                 ? Update(companyFile, instance, primaryKeyLazy.Value.Value)
                 : Insert(companyFile, instance);
         }
