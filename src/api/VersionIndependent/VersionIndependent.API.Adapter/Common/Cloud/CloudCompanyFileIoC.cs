@@ -17,6 +17,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common.Cloud
         private static IContainer CreateContainer()
         {
             var builder = new ContainerBuilder();
+            if (CloudConfiguration.Configuration.EventHubConfiguration != null)
             builder.Register(context =>
             {
                 var telemetryConfiguration = CloudConfiguration.Configuration.EventHubConfiguration;
