@@ -41,7 +41,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common.MultiCurrency
                 }
 
             }
-            return base.Insert(companyFile, apiEntity, context, getEntityFromSurrogateKeyFunc, newItemFactory, new object[]{});
+            return base.Insert(companyFile, apiEntity, context, getEntityFromSurrogateKeyFunc, newItemFactory, args);
         }
 
         public new TApiEntity Update(IApiCompanyFile companyFile, TApiEntity apiEntity, OperationContext context, int primaryKey, Func<IApiCompanyFile, string, TApiEntity> getEntityFromSurrogateKeyFunc, params object[] args)
