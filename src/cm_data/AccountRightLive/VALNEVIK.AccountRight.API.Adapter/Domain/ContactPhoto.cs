@@ -83,10 +83,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             ((IBaseEntity)apiEntity)?.SetIsNew(huxCardImage.Image == null);
 
             // Bit daunting but its the conversion from byte[] to a System.Drawing.Image
-            using (var memoryStream = new MemoryStream(apiEntity.Data))
-            {
-                huxCardImage.Image = System.Drawing.Image.FromStream(memoryStream);
-            }
+            var memoryStream = new MemoryStream(apiEntity.Data);
+            huxCardImage.Image = System.Drawing.Image.FromStream(memoryStream);
 
             huxleyCardService.SetCardImage(huxCardImage);
 
