@@ -107,6 +107,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
                         AllocatedAmount = SaleOrderFields.AllocatedAmount.ToValue<decimal?>(),
                         AmountForeign = SaleOrderFields.CachedAmountForeign.ToValue<decimal?>(),
                         TaxAmountForeign = SaleOrderFields.CachedTaxAmountForeign.ToValue<decimal?>(),
+                        AppliedAmountForeign = SaleOrderFields.AppliedAmountForeign.ToValue<decimal?>(),
                         AllocatedAmountForeign = SaleOrderFields.AllocatedAmountForeign.ToValue<decimal?>()
                     })
                     .Where(SaleOrderFields.RecordId.In(toArray.Distinct().ToArray()));
@@ -119,7 +120,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Helpers
                         {
                             var o = g.First();
                             return foreign
-                                ? decimal.Round(o.AmountForeign.GetValueOrDefault() + o.TaxAmountForeign.GetValueOrDefault(), 2) - o.AppliedAmount.GetValueOrDefault() - o.AllocatedAmountForeign.GetValueOrDefault()
+                                ? decimal.Round(o.AmountForeign.GetValueOrDefault() + o.TaxAmountForeign.GetValueOrDefault(), 2) - o.AppliedAmountForeign.GetValueOrDefault() - o.AllocatedAmountForeign.GetValueOrDefault()
                                 : decimal.Round(o.Amount.GetValueOrDefault() + o.TaxAmount.GetValueOrDefault(), 2) - o.AppliedAmount.GetValueOrDefault() - o.AllocatedAmount.GetValueOrDefault();
                         });
             }
