@@ -65,6 +65,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 {
                     throw new ValidationException(validationResult); //Send response
                 }
+            }
+
+            foreach (var attach in instance.Attachments)
+            {
+                var fileExtension = Path.GetExtension(attach.OriginalFileName.ToLower());
 
                 // get document service
                 var attachmentService = ((ApiCompanyFile)companyFile).CreateService<Huxley.ApplicationServices.Attachment.IAttachmentService>();
