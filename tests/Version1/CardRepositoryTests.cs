@@ -21,6 +21,12 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version1
             repository.Save(file.CompanyFile, created);
             var read = repository.Get(file.CompanyFile, card.EnteredId);
             Assert.Equal("Renamed", read.CoLastName);
+            Assert.All(repository.GetRange(file.CompanyFile), c => Assert.Equal(c.EnteredId, c.Id));
+
+            // The id of the request's URI names the card to update when the body has none.
+            read.Id = null;
+            repository.Save(file.CompanyFile, read, card.EnteredId);
+            Assert.Equal(cardsOfTheKind + 1, repository.GetRange(file.CompanyFile).Count());
 
             repository.Delete(file.CompanyFile, card.EnteredId);
             Assert.Null(repository.Get(file.CompanyFile, card.EnteredId));

@@ -239,12 +239,14 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 details.Wage.WageCategories.RemoveAll(c => c.Name == "Overtime (1.5x)");
                 details.Entitlements.Single().CarryOver = 30;
                 details.PaySlipEmail = "anna.nguyen@example.com";
+                details.EmploymentBasis = EmploymentBasis.Casual;
                 var updated = repository.Save(file.CompanyFile, new OperationContext(), details);
 
                 Assert.Equal(32m * 52 * 38, updated.Wage.AnnualSalary);
                 Assert.Equal(new[] { "Base Hourly" }, updated.Wage.WageCategories.Select(c => c.Name).ToArray());
                 Assert.Equal(88.46m, updated.Entitlements.Single().Total);
                 Assert.Equal("anna.nguyen@example.com", updated.PaySlipEmail);
+                Assert.Equal(EmploymentBasis.Casual, updated.EmploymentBasis);
                 Assert.Equal(32m * 38, (decimal)file.Rows("EmployeeStandardPayLine").Single(l => (int)l["PayrollCategoryId"] == 1)["Amount"]);
             }
         }

@@ -176,6 +176,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 repository.Delete(file.CompanyFile, new OperationContext(), saved.UID.ToString());
                 Assert.Empty(repository.Get(file.CompanyFile, ServiceBill)?.Attachments ?? new List<BillAttachmentData>());
 
+                var pdfAndText = new List<BillAttachmentData> { new BillAttachmentData { OriginalFileName = "receipt.pdf", FileBase64Content = Convert.ToBase64String(new byte[] { 37, 80, 68, 70 }) }, new BillAttachmentData { OriginalFileName = "notes.txt", FileBase64Content = "" } };
+                Assert.Throws<ValidationException>(() => repository.SaveByUid(file.CompanyFile, new BillAttachmentsData { UID = Guid.Parse(ServiceBill), Attachments = pdfAndText }, true));
+                Assert.Empty(repository.Get(file.CompanyFile, ServiceBill)?.Attachments ?? new List<BillAttachmentData>());
+
                 var ofAnotherLayout = file.WithRequestContext(file.Repository4<BillAttachmentsData>(), new Uri($"https://localhost/accountright/cf/Purchase/Bill/Item/{ServiceBill}/Attachment"));
                 Assert.Throws<ValidationException>(() => ofAnotherLayout.Get(file.CompanyFile, ServiceBill));
                 Assert.Throws<ValidationException>(() => repository.Get(file.CompanyFile, Guid.NewGuid().ToString()));

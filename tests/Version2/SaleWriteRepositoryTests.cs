@@ -241,6 +241,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 repository.Delete(file.CompanyFile, new OperationContext(), saved.UID.ToString());
                 Assert.Empty(repository.Get(file.CompanyFile, ServiceInvoice)?.Attachments ?? new List<AttachmentData>());
                 Assert.Throws<ValidationException>(() => repository.SaveByUid(file.CompanyFile, new AttachmentsData { UID = Guid.Parse(ServiceInvoice), Attachments = new List<AttachmentData> { new AttachmentData { OriginalFileName = "notes.txt", FileBase64Content = "" } } }, true));
+
+                var pdfAndText = new List<AttachmentData> { new AttachmentData { OriginalFileName = "receipt.pdf", FileBase64Content = Convert.ToBase64String(new byte[] { 37, 80, 68, 70 }) }, new AttachmentData { OriginalFileName = "notes.txt", FileBase64Content = "" } };
+                Assert.Throws<ValidationException>(() => repository.SaveByUid(file.CompanyFile, new AttachmentsData { UID = Guid.Parse(ServiceInvoice), Attachments = pdfAndText }, true));
+                Assert.Empty(repository.Get(file.CompanyFile, ServiceInvoice)?.Attachments ?? new List<AttachmentData>());
             }
         }
 

@@ -66,6 +66,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Equal(2, file.Rows("TimesheetEntry").Count);
                 var slip = file.Rows("ActivitySlip").Single();
                 Assert.Equal(new[] { 4m, 85m }, new[] { (decimal)slip["UnitCount"], (decimal)slip["Rate"] });
+
+                var byDisplayId = Line(new ActivityLink { UID = Guid.Parse(Installation) }, Entry(21, 2));
+                byDisplayId.Customer = new CustomerLink { DisplayID = "CUS001" };
+                Timesheets(file).Update(file.CompanyFile, Week(byDisplayId), new OperationContext());
+                Assert.Equal(1, (int)file.Rows("ActivitySlip").Single()["CustomerId"]);
                 Assert.Throws<NotSupportedException>(() => Timesheets(file).Execute(file.CompanyFile, Week()));
             }
         }
