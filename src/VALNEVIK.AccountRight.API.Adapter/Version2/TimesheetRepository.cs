@@ -100,8 +100,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
 
         public override Timesheet UpdateOperation(ApiCompanyFile companyFile, Timesheet request, OperationContext operationContext)
         {
-            var session = this._commandHelper.Update(companyFile, request, operationContext);
-            return session;
+            return this._commandHelper.Update(companyFile, request, operationContext);
         }
     }
 }

@@ -80,10 +80,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                     .Distinct()
                     .ToArray());
 
-            var validationResultsn = Validate(dataContext, request, payrollCategoriesMap, jobsMap, customerMap,
+            var validationResults = Validate(dataContext, request, payrollCategoriesMap, jobsMap, customerMap,
                 customerMap2, activitiesMap, cf);
 
-            if (validationResultsn.Any()) throw new ValidationException(validationResultsn);
+            if (validationResults.Any()) throw new ValidationException(validationResults);
 
             var selectedEmployeeId = dataContext.GetEmployeeId().GetValueOrDefault();
 

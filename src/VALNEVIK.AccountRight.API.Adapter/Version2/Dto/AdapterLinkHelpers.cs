@@ -79,8 +79,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2.Dto
         {
             Func<int[], IList<AccountLinkQueryDto>> func = batch => adapter.FetchQuery<AccountLinkQueryDto>(AccountLinkQuery(batch));
 
-            var LocationLinkQueryDtos = ExecuteByParameterBlockSizeBatch(ids, func);
-            var result = LocationLinkQueryDtos.ToDictionary(entry => entry.RecordId,
+            var AccountLinkQueryDtos = ExecuteByParameterBlockSizeBatch(ids, func);
+            var result = AccountLinkQueryDtos.ToDictionary(entry => entry.RecordId,
                                                        entry => new AccountLink
                                                        {
                                                            UID = entry.Uid,
