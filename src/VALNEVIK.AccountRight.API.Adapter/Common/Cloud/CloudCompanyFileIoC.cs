@@ -18,15 +18,17 @@ namespace VALNEVIK.AccountRight.API.Adapter.Common.Cloud
         {
             var builder = new ContainerBuilder();
             if (CloudConfiguration.Configuration.EventHubConfiguration != null)
-            builder.Register(context =>
             {
-                var telemetryConfiguration = CloudConfiguration.Configuration.EventHubConfiguration;
-                if (telemetryConfiguration == null) { return null; }
-                var eventEmitter = new EventEmitter(telemetryConfiguration.Enabled, telemetryConfiguration.MaxBatchSize, telemetryConfiguration.MinBatchSize, new AzureEventHubDelivery(telemetryConfiguration.ConnectionString));
-                eventEmitter.Start();
-                return eventEmitter;
-            })
-                .As<IEventEmitter>().SingleInstance();
+                builder.Register(context =>
+                {
+                    var telemetryConfiguration = CloudConfiguration.Configuration.EventHubConfiguration;
+                    if (telemetryConfiguration == null) { return null; }
+                    var eventEmitter = new EventEmitter(telemetryConfiguration.Enabled, telemetryConfiguration.MaxBatchSize, telemetryConfiguration.MinBatchSize, new AzureEventHubDelivery(telemetryConfiguration.ConnectionString));
+                    eventEmitter.Start();
+                    return eventEmitter;
+                })
+                    .As<IEventEmitter>().SingleInstance();
+            }
             RegisterDataPlatformTelemetry(builder);
             return builder.Build();
         }
