@@ -125,7 +125,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
         }
 
         [Fact]
-        public void FiltersAndPagesContactsInTheQueryAndLeavesAnUnsortableOrderToTheService()
+        public void FiltersAndPagesContactsInTheQueryAndLeavesAnUnsortableOrderOrAnUnmappedFilterToTheService()
         {
             using (var file = new CompanyFileFixture(version: 2))
             {
@@ -141,6 +141,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 var unsortable = new ApiODataQueryOptions<Contact>("$orderby=DisplayID desc&$top=1");
                 Assert.Equal(2, contacts.GetRange(file.CompanyFile, unsortable).Count());
                 Assert.False(unsortable.PagingAppliedDirectly);
+                Assert.Equal(2, contacts.GetRange(file.CompanyFile, new ApiODataQueryOptions<Contact>("$filter=startswith(tolower(DisplayID), 'sup')")).Count());
             }
         }
 
