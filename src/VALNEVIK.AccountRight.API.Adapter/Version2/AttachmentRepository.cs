@@ -33,11 +33,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 Attachments = new List<AttachmentData>()
             };
 
-            if (instance.Attachments.Any(a => !SupportedFileTypes.Contains(Path.GetExtension(a.OriginalFileName.ToLower()))))
-            {
-                throw new ValidationException(new List<ValidationResult> { new ValidationResult(ValidationErrorCodes.AttachmentInvalidFileFormat, "") });
-            }
-
             foreach (var attachment in instance.Attachments)
             {
                 var fileType = Path.GetExtension(attachment.OriginalFileName.ToLower());
@@ -51,7 +46,11 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 {
                     throw new ValidationException(validationErrors);
                 }
+            }
 
+            foreach (var attachment in instance.Attachments)
+            {
+                var fileType = Path.GetExtension(attachment.OriginalFileName.ToLower());
                 var uploadDocument = ((ApiCompanyFile)companyFile).CreateService<IAttachmentService>();
 
                 var uploadHuxleyAttachmentsResult = uploadDocument.UploadDocument(attachment.OriginalFileName, FileContentType(fileType),
