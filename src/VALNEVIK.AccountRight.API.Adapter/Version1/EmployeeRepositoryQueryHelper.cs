@@ -106,15 +106,6 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version1
                         .AsQueryable();
             }
 
-            if (!employees.Any() && availableEmployee.Any())
-            {
-                foreach (var contact in availableEmployee)
-                {
-                    contact.Id = contact.EnteredId;
-                }
-                return availableEmployee.AsQueryable();
-            }
-
             foreach (var item in employees)
             {
                 var employee = availableEmployee.SingleOrDefault(a => a.Id == item.Id);
