@@ -52,6 +52,10 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 photos.SaveByUid(file.CompanyFile, new ContactPhoto { UID = customer.UID, Data = image }, false);
                 Assert.NotEmpty(photos.Get(file.CompanyFile, customer.UID.ToString()).Data);
 
+                // Data that is not an image is refused and leaves the photo in place.
+                Assert.ThrowsAny<ArgumentException>(() => photos.SaveByUid(file.CompanyFile, new ContactPhoto { UID = customer.UID, Data = new byte[] { 1, 2, 3 } }, false));
+                Assert.NotEmpty(photos.Get(file.CompanyFile, customer.UID.ToString()).Data);
+
                 photos.Delete(file.CompanyFile, new OperationContext(), customer.UID.ToString());
                 Assert.Null(photos.Get(file.CompanyFile, customer.UID.ToString()));
             }

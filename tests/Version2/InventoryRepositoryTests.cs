@@ -78,6 +78,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 photos.SaveByUid(file.CompanyFile, new ItemPhoto { UID = Guid.Parse(Mug), Data = image }, true);
                 Assert.NotEmpty(Get<ItemPhoto>(file, Guid.Parse(Mug)).Data);
                 Assert.True(Get<Item>(file, Guid.Parse(Mug)).HasPhoto);
+                // Data that is not an image is refused and leaves the photo in place.
+                Assert.ThrowsAny<ArgumentException>(() => photos.SaveByUid(file.CompanyFile, new ItemPhoto { UID = Guid.Parse(Mug), Data = new byte[] { 1, 2, 3 } }, true));
+                Assert.NotEmpty(Get<ItemPhoto>(file, Guid.Parse(Mug)).Data);
                 Delete<ItemPhoto>(file, Guid.Parse(Mug));
             }
         }

@@ -33,6 +33,9 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
         {
             bool isNew = false;
 
+            // Data that is not an image is refused here, before the existing photo is removed.
+            System.Drawing.Image.FromStream(new MemoryStream(instance.Data)).Dispose();
+
             try
             {
                 this.Delete(companyFile, new OperationContext(), instance.UID.ToString());

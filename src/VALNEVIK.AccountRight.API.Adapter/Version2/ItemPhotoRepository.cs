@@ -34,6 +34,8 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
             bool returnEntity)
         {
             var isNew = false;
+            // Data that is not an image is refused here, before the existing photo is removed.
+            System.Drawing.Image.FromStream(new System.IO.MemoryStream(instance.Data)).Dispose();
             try
             {
                 Delete(companyFile, new OperationContext(), instance.UID.ToString());
