@@ -240,6 +240,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 details.Entitlements.Single().CarryOver = 30;
                 details.PaySlipEmail = "anna.nguyen@example.com";
                 details.EmploymentBasis = EmploymentBasis.Casual;
+                details.EmploymentCategory = EmploymentCategory.Seasonal;
                 var updated = repository.Save(file.CompanyFile, new OperationContext(), details);
 
                 Assert.Equal(32m * 52 * 38, updated.Wage.AnnualSalary);
@@ -247,6 +248,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Tests.Version2
                 Assert.Equal(88.46m, updated.Entitlements.Single().Total);
                 Assert.Equal("anna.nguyen@example.com", updated.PaySlipEmail);
                 Assert.Equal(EmploymentBasis.Casual, updated.EmploymentBasis);
+                Assert.Equal(EmploymentCategory.Seasonal, updated.EmploymentCategory);
                 Assert.Equal(32m * 38, (decimal)file.Rows("EmployeeStandardPayLine").Single(l => (int)l["PayrollCategoryId"] == 1)["Amount"]);
             }
         }

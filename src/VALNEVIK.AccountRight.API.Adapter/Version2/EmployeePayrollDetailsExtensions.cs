@@ -112,7 +112,7 @@ namespace VALNEVIK.AccountRight.API.Adapter.Version2
                 case Contracts.EmploymentCategory.Voluntary_Agreement:
                     return VALNEVIK.Huxley.API.Entities.EmploymentCategory.Voluntary_Agreement;
                 case Contracts.EmploymentCategory.Seasonal:
-                    return VALNEVIK.Huxley.API.Entities.EmploymentCategory.Regular;
+                    return VALNEVIK.Huxley.API.Entities.EmploymentCategory.Seasonal;
                 default:
                     return VALNEVIK.Huxley.API.Entities.EmploymentCategory.Regular;
             }
